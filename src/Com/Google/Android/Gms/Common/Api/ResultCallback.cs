@@ -1,0 +1,10 @@
+/*
+ * Receives a finished result, typed to a Result subtype.
+ */
+namespace Com.Google.Android.Gms.Common.Api
+{
+    public interface ResultCallback<R> where R : Result
+    {
+        void onResult(R arg_Result_1);
+    }
+}

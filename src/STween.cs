@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+public class STween : MonoBehaviour 
+{
+	public virtual void OnUpdate(float t)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UIStoneAttributeItem : MonoBehaviour
+{
+	public UISprite sprite;
+	public UILabel label;
+}
