@@ -1,12 +1,10 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
 using PriveRen;
-using Stores;
 using PriveRen.Network;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using PriveRen.UI;
 
 public class UIChallengeNew : UIPopupPanel
 {

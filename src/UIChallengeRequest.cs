@@ -136,7 +136,7 @@ public class UIChallengeRequest : UIPopupPanel
                 //  취소 요청
                 NetCancelChallenge.Param param = new NetCancelChallenge.Param();
                 param.uid = m_targetuid;
-                GameNet.Request<NetCancelChallenge>("cancelChallenge", param);
+                GameNet.Request<NetCancelChallenge>("cancelChallenge", param, null);
 
                 //  메시지 표시.
                 OpenMessageBox(msgboxChallengeError, (bool bOK) =>
@@ -193,7 +193,7 @@ public class UIChallengeRequest : UIPopupPanel
             //  취소 요청
             NetCancelChallenge.Param param = new NetCancelChallenge.Param();
             param.uid = m_targetuid;
-            GameNet.Request<NetCancelChallenge>("cancelChallenge", param);
+            GameNet.Request<NetCancelChallenge>("cancelChallenge", param, null);
         }
 
         gameObject.SetActive(false);

@@ -197,7 +197,7 @@ public class UIConcoursMode : UIContestMode
 						callback();
 					}
 				}
-			}, paging: true);
+			}, bWaiting: true);
 		}
 		else
 		{
@@ -229,7 +229,7 @@ public class UIConcoursMode : UIContestMode
 						callback();
 					}
 				}
-			}, paging: true);
+			}, bWaiting: true);
 		}
 	}
 
@@ -284,7 +284,7 @@ public class UIConcoursMode : UIContestMode
 				{
 					buttons.SetState(PlayButtons.State.NotYet);
 				}
-				else if (m_seletedStage.stageData.status == PriveRen.Festival.Stage.Status.Pending)
+				else if (m_seletedStage.stageData.status == PriveRen.Festival.Stage.Status.None)
 				{
 					buttons.SetState(PlayButtons.State.Play);
 				}
@@ -354,7 +354,7 @@ public class UIConcoursMode : UIContestMode
 			return;
 		}
 		PriveRen.Me.status = PriveRen.UserStatus.Busy;
-		UIInputWait.Add("StartGame", waiting: false);
+		UIInputWait.Add("StartGame", bInstance: false);
 		PriveRen.Network.NetPlayContest.Param param = new PriveRen.Network.NetPlayContest.Param();
 		param.stage = m_seletedStage.stageData.id;
 		PriveRen.Network.GameNet.Request("playContest", param, delegate(int error, PriveRen.Network.NetPlayContest data)
@@ -363,7 +363,7 @@ public class UIConcoursMode : UIContestMode
 			{
 				PriveRen.Me.gold = data.gold;
 				List<int> nextStageList = PriveRen.FestivalManager.stage.GetNextStageList(PriveRen.ContestType.Concours, m_seletedStage.stageData.id);
-				PriveRen.PlayInfo.InitContest(data.playkey, PriveRen.FestivalManager.contestType, m_seletedStage.stageData, nextStageList, m_seletedStage.musicData, m_seletedStage.noteData);
+				PriveRen.PlayInfo.InitContest(data.playkey, PriveRen.FestivalManager.contestType, m_seletedStage.stageData, nextStageList, m_seletedStage.musicData, m_seletedStage.noteData, stoneList);
 				NGUITools.PlaySound(startSound);
 				Invoke("StartGame", 1.3f);
 			}
@@ -373,7 +373,7 @@ public class UIConcoursMode : UIContestMode
 				UIInputWait.Remove("StartGame");
 				UpdateButton();
 			}
-		}, paging: true);
+		}, bWaiting: true);
 	}
 
 	private void StartGame()

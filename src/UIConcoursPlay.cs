@@ -123,7 +123,7 @@ public class UIConcoursPlay : UIPopupPanel
 		musicLevel.text = note.level.ToString();
 		musicNotes.text = note.noteCount.ToString();
 		musicDifficult.text = note.musicMode.ToString();
-		musicDifficult.color = note.musicMode.ToColor();
+		musicDifficult.color = PriveRen.MusicModeExtensions.ToColor(note.musicMode);
 		texture.mainTexture = music.texture;
 		passObject.SetActive(stageData.status == PriveRen.Festival.Stage.Status.Success);
 		failObject.SetActive(stageData.status == PriveRen.Festival.Stage.Status.Failed);
@@ -142,7 +142,7 @@ public class UIConcoursPlay : UIPopupPanel
 			buttons.SetState(PlayButtons.State.Ended);
 			break;
 		case PriveRen.FestivalManager.Status.Playing:
-			if (m_stageStatus == PriveRen.Festival.Stage.Status.Pending)
+			if (m_stageStatus == PriveRen.Festival.Stage.Status.None)
 			{
 				buttons.SetState(PlayButtons.State.Play);
 			}

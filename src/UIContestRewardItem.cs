@@ -39,7 +39,7 @@ public class UIContestRewardItem : MonoBehaviour
 
     public static event Action<UIContestRewardItem> onRewardClick;
 
-    public void SetItem(Festival.RewardData data)
+    public void SetItem(PriveRen.Festival.RewardData data)
     {
         rewardID = data.id;
         rankStart = data.start;

@@ -65,7 +65,7 @@ public class UIContestRewardList : UIPopupPanel
 			if( m_itemList == null )
 			{
 				m_itemList = new List<UIContestRewardItem>();
-				List<Festival.RewardData>.Enumerator it = FestivalManager.GetRewardEnumerator();
+				List<PriveRen.Festival.RewardData>.Enumerator it = FestivalManager.GetRewardEnumerator();
 				while( it.MoveNext() )
 				{
 					GameObject itemInst = NGUITools.AddChild(itemGrid.gameObject, itemPrefab);
@@ -156,7 +156,7 @@ public class UIContestRewardList : UIPopupPanel
 		   || FestivalManager.status == FestivalManager.Status.Closed )
 		{
 			// Only the first row whose rewardID matches the player's reward is marked.
-			UIContestRewardItem.Status status = FestivalManager.isRewardTaken ? UIContestRewardItem.Status.RewardTaken : UIContestRewardItem.Status.Receive;
+			UIContestRewardItem.Status status = FestivalManager.isRewardTaken ? UIContestRewardItem.Status.RewardTaken : UIContestRewardItem.Status.RewardReady;
 			
 			for( int i = 0; i < m_itemList.Count; ++i )
 			{

@@ -148,7 +148,7 @@ public class UICreateAccount : MonoBehaviour {
 		param.uuid		= m_uuid;
 
 		param.link.linkcode	= m_socialUser.linkCode.ToString();
-		param.link.linkid	= (m_socialUser.linkCode == LinkCode.None) ? m_uuid : m_socialUser.id;
+		param.link.linkid	= (m_socialUser.linkCode == LinkCode.NO) ? m_uuid : m_socialUser.id;
 		param.link.linkdata	= m_socialUser.linkData;
 
 		GameNet.Request<NetCreateUser>("createUser", param, 

@@ -29,7 +29,7 @@ public class UIFestivalDayItem : MonoBehaviour {
     int m_day;
     State m_state;
 
-    public void SetDay(Festival.DayInfo iday, int today)
+    public void SetDay(PriveRen.Festival.DayInfo iday, int today)
     {
         m_day = iday.day;
 

@@ -253,7 +253,7 @@ public class UIFestivalLobby : MonoBehaviour
     private void UpdateMissionRewardNotice()
     {
         int rewardCount = 0;
-        List<Festival.Quest> missions = PriveRen.FestivalManager.GetMissions();
+        List<PriveRen.Festival.Quest> missions = PriveRen.FestivalManager.GetMissions();
 
         for(int i=0; i<missions.Count; i++) {
             rewardCount += missions[i].rewardCount;
@@ -351,11 +351,11 @@ public class UIFestivalLobby : MonoBehaviour
         System.DateTime now = ServerTime.Now;
 
 
-        List<Festival.Quest> missionList = PriveRen.FestivalManager.GetMissions();
+        List<PriveRen.Festival.Quest> missionList = PriveRen.FestivalManager.GetMissions();
 
         int i = 0;
         for(i=0; i<missionList.Count; i++) {
-            Festival.Quest mission = missionList[i];
+            PriveRen.Festival.Quest mission = missionList[i];
             if(i < todayMission.items.Length) {
                 string missionKey = string.Format("fmt_festival_quest_{0}", mission.id);
 

@@ -18,7 +18,7 @@ public class UIFestivalMissionItem: MonoBehaviour
         get; private set;
     }
 
-    public void SetMission(Festival.Quest mission)
+    public void SetMission(PriveRen.Festival.Quest mission)
     {
         missionID = mission.id;
 

@@ -74,7 +74,7 @@ public class UIFestivalShopItem : MonoBehaviour
             {
                 musicInfo.texture.mainTexture = music.texture;
             }
-            hasObject.SetActive(!S.Me.musicRecord.IsLock(shopItem.musicid));
+            hasObject.SetActive(!S.Me.musicRecord.IsLock(shopItem.musicid, (int)S.MusicMode.ANOTHER));
         }
         else if(shopItem.stoneid != 0)
         {
@@ -110,7 +110,7 @@ public class UIFestivalShopItem : MonoBehaviour
                     couponInfo.gameObject.SetActive(true);
 
                     var sprite = couponInfo.spriteBack;
-                    var sprn = shopItem.coupon.ToCouponSprite();
+                    var sprn = S.MusicModeExtensions.ToCouponSprite(shopItem.coupon);
                     couponInfo.spriteIcon.spriteName = sprn;
                     sprite.spriteName = sprn;
                     couponInfo.name.text = items[i].name;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using BestHTTP;
 using PriveRen;
-using SimpleJSON;
 using PriveRen.Network;
 
 public class UIFriendListItem : MonoBehaviour

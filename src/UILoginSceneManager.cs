@@ -4,9 +4,7 @@ using System;
 using System.Collections;
 
 using PriveRen;
-using PriveRen.Collections;
 using PriveRen.Network;
-using PriveRen.Network.Protocol;
 using PriveRen.Notification;
 using PriveRen.SocialPlatforms;
 using PriveRen.Table;

@@ -205,7 +205,7 @@ public class UIMainMode : MonoBehaviour
 
     public void OnButtonFestival()
     {
-        if (FestivalManager.status != FestivalManager.Status.CLOSE)
+        if (FestivalManager.status != FestivalManager.Status.None)
         {
             CloseMode();
 

@@ -155,7 +155,7 @@ public class UIMainSceneManager : UISceneManager
 
         case GameMode.FESTIVAL:
             {
-                if(FestivalManager.status != FestivalManager.Status.NotOpened && FestivalManager.status != FestivalManager.Status.Closed)
+                if(FestivalManager.status != FestivalManager.Status.None && FestivalManager.status != FestivalManager.Status.Closed)
                 {
                     OpenFestivalMode();
                 }

@@ -71,7 +71,7 @@ public class UIMissionList : MonoBehaviour
 
         yield return null;
 
-        Table.MissionTable.Chapter chapter = GameApp.missionTable.GetChapter(chapterID);
+        PriveRen.Table.MissionTable.Chapter chapter = GameApp.missionTable.GetChapter(chapterID);
 
         for (int i = 0; i < chapter.missions.Count; i++)
         {

@@ -68,8 +68,9 @@ public class UIMissionPlay : UIPopupPanel
             justGreatObject.SetActive(false);
             npcObject.SetActive(false);
 
-            foreach (var item in mission.Conditions)
+            for (var conditions = mission.Conditions; conditions.MoveNext(); )
             {
+                var item = conditions.Current;
                 switch (item.Key)
                 {
                     case Mission.Condition.Score:

@@ -51,7 +51,7 @@ public class UIMusicInfo : UIPopupPanel
         musicLevel.text = note.level.ToString();
         musicNotes.text = note.noteCount.ToString();
         musicDifficult.text = note.musicMode.ToString();
-        musicDifficult.color = note.musicMode.ToColor();
+        musicDifficult.color = PriveRen.MusicModeExtensions.ToColor(note.musicMode);
 		texture.mainTexture = music.texture;
         
         m_mainSound = null;

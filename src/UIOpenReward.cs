@@ -165,7 +165,7 @@ public class UIOpenReward : UIPopupPanel
         gameObject.SetActive(true);
 
         rewardCoupon.labelCount.text = count.ToString();
-        rewardCoupon.spriteCoupon.spriteName = musicMode.ToCouponSprite();
+        rewardCoupon.spriteCoupon.spriteName = PriveRen.MusicModeExtensions.ToCouponSprite(musicMode);
         rewardCoupon.gameObject.SetActive(true);
     }
 

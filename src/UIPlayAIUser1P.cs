@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using PriveRen;
-using PriveRen.Network.BattleNet;
 using PriveRen.Network;
 
 public class UIPlayAIUser1P : MonoBehaviour {
@@ -24,7 +23,7 @@ public class UIPlayAIUser1P : MonoBehaviour {
     public  Action              onPlayFailed;
     public  Action              onPlayComplete;
 
-    UserStatus                  m_userStatus = new UserStatus();
+    PriveRen.Network.BattleNet.UserStatus m_userStatus = new PriveRen.Network.BattleNet.UserStatus();
 
     public bool      isPlaying { get; private set; }
 

@@ -25,7 +25,7 @@ public class UIPlayFailed : MonoBehaviour
 
     public void Open()
     {
-        switch (PlayInfo.gameMode)
+        switch (PriveRen.PlayInfo.gameMode)
         {
             case PriveRen.GameMode.BATTLE:
                 break;

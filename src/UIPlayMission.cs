@@ -206,8 +206,9 @@ public class UIPlayMission : MonoBehaviour
         {
             bool isComplete = false;
 
-            foreach(var cond in m_mission.Conditions)
+            for(var conditions = m_mission.Conditions; conditions.MoveNext(); )
             {
+                var cond = conditions.Current;
                 switch (cond.Key)
                 {
                     case Mission.Condition.Score:
@@ -393,8 +394,9 @@ public class UIPlayMission : MonoBehaviour
 
     private void ResetMission()
     {
-        foreach(var cond in m_mission.Conditions)
+        for(var conditions = m_mission.Conditions; conditions.MoveNext(); )
         {
+            var cond = conditions.Current;
             switch(cond.Key)
             {
                 case Mission.Condition.Score :
@@ -448,8 +450,9 @@ public class UIPlayMission : MonoBehaviour
     {
         m_mission = PlayInfo.mission;
 
-        foreach (var cond in m_mission.Conditions)
+        for (var conditions = m_mission.Conditions; conditions.MoveNext(); )
         {
+            var cond = conditions.Current;
             switch (cond.Key)
             {
                 case Mission.Condition.Score:

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using PriveRen;
-using PriveRen.Util;
 using PriveRen.Network;
 
 public class UIPlayPopup : MonoBehaviour, IPopupManager

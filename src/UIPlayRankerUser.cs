@@ -27,8 +27,8 @@ public class UIPlayRankerUser : MonoBehaviour, System.IComparable<UIPlayRankerUs
 
     UIPlayRankerUser m_topRanker;
     UINoteManager m_noteMgr;
-	Replay.IReplayNote m_notes;
-    Replay.IReplayAction m_actions;
+	PriveRen.Replay.IReplayNote m_notes;
+    PriveRen.Replay.IReplayAction m_actions;
 
     public int CompareTo(UIPlayRankerUser other)
     {
@@ -109,7 +109,7 @@ public class UIPlayRankerUser : MonoBehaviour, System.IComparable<UIPlayRankerUs
 			{
                 if (m_notes.Decision != NoteDecision.MISS)
                 {
-                    m_realScore += m_scoreRate.DecideScore(m_notes.Decision, m_combo);
+                    m_realScore += (float)m_scoreRate.DecideScore(m_notes.Decision, m_combo);
                     m_combo++;
                     if(m_realScore > m_totalScore)
                     {

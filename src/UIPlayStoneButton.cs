@@ -321,7 +321,7 @@ public class UIPlayStoneButton : MonoBehaviour
             while (iter.MoveNext())
             {
                 PriveRen.SecondaryAttribute att = iter.Current.Key;
-                if (att.IsPassive() && !m_passiveFX.ContainsKey(att))
+                if (PriveRen.SecondaryAttributeExtensions.IsPassive(att) && !m_passiveFX.ContainsKey(att))
                 {
                     GameObject go = NGUITools.AddChild(gameObject, passiveFxPrefab);
                     go.SetActive(false);

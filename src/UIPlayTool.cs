@@ -84,13 +84,13 @@ public class UIPlayTool : MonoBehaviour {
         glowValue = Me.gameOption.glow;
         blurValue = Me.gameOption.blur;
         brightnessValue = Me.gameOption.brightness;
-        visToggle.value = Me.gameOption.visuailizer;
+        visToggle.value = m_bShowVisualizer = Me.gameOption.visuailizer;
     }
 
     void OnDisable() {
         PlayScore.onPlayComplete -= OnPlayStop;
 
-        if (Network.GameNet.isConnected) {
+        if (PriveRen.Network.GameNet.isConnected) {
             GameOption option = Me.gameOption;
             if (option.glow != glowValue || option.blur != blurValue || option.brightness != brightnessValue ||
                     option.visuailizer != m_bShowVisualizer) {

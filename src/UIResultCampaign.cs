@@ -50,7 +50,7 @@ public class UIResultCampaign : MonoBehaviour
 	{
 		public GameObject gameObject;
 		public UISprite rank;
-        public Tween.UITween tween;
+        public PriveRen.Tween.UITween tween;
     }
 
     private const string _StarEnable = "icon_Star01";

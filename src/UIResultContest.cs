@@ -388,7 +388,7 @@ public class UIResultContest : MonoBehaviour
         }
 
         // 컨테스트 정보 설정
-        Festival.Stage stageData = FestivalManager.stage.Find(stageid);
+        PriveRen.Festival.Stage stageData = FestivalManager.stage.Find(stageid);
 
         // A stage with id 0 counts as not found.
         if (stageData.id == 0)

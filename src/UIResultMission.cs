@@ -103,8 +103,9 @@ public class UIResultMission : MonoBehaviour
             justGreatObject.gameObject.SetActive(false);
             npcObject.gameObject.SetActive(false);
 
-            foreach (KeyValuePair<Mission.Condition, int> data in PlayInfo.mission.Conditions)
+            for (var conditions = PlayInfo.mission.Conditions; conditions.MoveNext(); )
             {
+                KeyValuePair<Mission.Condition, int> data = conditions.Current;
                 switch (data.Key)
                 {
                     case Mission.Condition.Score:
@@ -467,7 +468,7 @@ public class UIResultMission : MonoBehaviour
                 Me.refine = data.refine;
 
             if (data.musicid > 0)
-                Me.musicRecord.SetUnlock(data.musicid, (int)MusicMode.Mission);
+                Me.musicRecord.SetUnlock(data.musicid, (int)MusicMode.ANOTHER);
         }
     }
 

@@ -164,7 +164,7 @@ public class UISceneManager : MonoBehaviour
 		PriveRen.Notification.NotificationManager.Clear();
 
 		// Notification Festival
-		if(PriveRen.FestivalManager.status != PriveRen.FestivalManager.Status.It_has_not_yet)
+		if(PriveRen.FestivalManager.status != PriveRen.FestivalManager.Status.None)
 		{
 			var startMsg = Localization.Get(ID_NotificationFestivalStart);
 			var endMsg = Localization.Get(ID_NotificationFestivalEnd);

@@ -167,7 +167,7 @@ public class UIShopPanel : UIPopupPanel
 
     void OnEventShopUpdate()
     {
-        ShopEventManager.RequestEventItems();
+        ShopEventManager.RequestEventItems(null);
     }
 
     void OnChangeCoupon(MusicMode mode, int count)

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 
 using PriveRen;
-using PriveRen.Campaign;
 
 using Random = UnityEngine.Random;
 

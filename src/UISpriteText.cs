@@ -38,12 +38,12 @@ public class UISpriteText : MonoBehaviour
 			GameObject obj = GameObject.Find("GameObject - SpriteFont");
 			if(obj != null)
 			{
-				UISpriteFont[] fonts = obj.GetComponents<UISpriteFont>();
-				for(int i = 0; i < fonts.Length; i++)
+				UISpriteFont[] spriteFonts = obj.GetComponents<UISpriteFont>();
+				for(int i = 0; i < spriteFonts.Length; i++)
 				{
-					if(fonts[i].fontStyle == UISpriteFont.FontStyle.Text)
+					if(spriteFonts[i].fontStyle == UISpriteFont.FontStyle.Text)
 					{
-						font = fonts[i];
+						font = spriteFonts[i];
 						break;
 					}
 				}

@@ -142,7 +142,7 @@ public class UISurvivalMode : UIContestMode
 		if (FestivalManager.status != FestivalManager.Status.Playing) {
 			return;
 		}
-		Festival.Stage stageData = FestivalManager.stage.Find(stageid);
+		PriveRen.Festival.Stage stageData = FestivalManager.stage.Find(stageid);
 		if (stageData.id == 0) {
 			Debug.LogError("Invalid stage id");
 			return;

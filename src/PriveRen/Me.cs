@@ -362,7 +362,7 @@ namespace PriveRen
 				{
 					if (m_stones[i].type == StoneType.Item)
 					{
-						m_stones[i].amount -= 1;
+						m_stones[i].amount = count;
 						if (m_stones[i].amount <= 0)
 						{
 							m_stones.Remove(m_stones[i]);

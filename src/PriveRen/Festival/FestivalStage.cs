@@ -184,7 +184,7 @@ namespace PriveRen.Festival
                         // Only other open stages in the same group are listed.
                         if (CurrentplayIndex == festivalIndex)
                         {
-                            if (s.status == StageStatus.Open)
+                            if (s.status == Stage.Status.None)
                             {
                                 list.Add(s.id);
                             }

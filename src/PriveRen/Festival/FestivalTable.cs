@@ -10,8 +10,6 @@ using System;
 using System.Collections.Generic;
 
 using PriveRen.Network;
-using stumn.game;
-using PriveRen.Q;
 
 namespace PriveRen.Festival
 {

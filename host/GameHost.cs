@@ -1,0 +1,94 @@
+// The program's start: does Unity's part (scene table, frame loop) and reads a player's commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class GameHost
+{
+	// scene name -> the root components the scene holds (its manager first)
+	public static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>
+	{
+		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
+		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
+	};
+
+	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
+	public static void Start(string dataPath, string serverURL)
+	{
+		if (string.IsNullOrEmpty(serverURL) == false) Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverURL);
+		Directory.CreateDirectory(dataPath);
+		Application.Configure(dataPath, FindAssets());
+		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
+		SceneManager.LoadScene("LogoScene");
+		EngineLoop.Step();
+	}
+
+	public static string FindAssets()
+	{
+		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			var assets = Path.Combine(dir.FullName, "assets");
+			if (Directory.Exists(Path.Combine(assets, "Resources"))) return assets;
+		}
+		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
+	}
+
+	// One command a line: call <Type>.<Method> [args], labels, wait <seconds>, quit. Returns false on quit.
+	public static bool Execute(string line, TextWriter output)
+	{
+		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) return true;
+		switch (words[0])
+		{
+		case "quit":
+			return false;
+		case "wait":
+			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);
+			break;
+		case "labels":
+			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+			{
+				if (label.gameObject.activeInHierarchy && string.IsNullOrEmpty(label.text) == false)
+					output.WriteLine("[{0}] {1}", label.name, label.text);
+			}
+			break;
+		case "call":
+			Call(words.Skip(1).ToArray(), output);
+			EngineLoop.Step();
+			break;
+		default:
+			output.WriteLine("unknown command: " + words[0]);
+			break;
+		}
+		return true;
+	}
+
+	static void Call(string[] words, TextWriter output)
+	{
+		int dot = words.Length > 0 ? words[0].LastIndexOf('.') : -1;
+		if (dot < 0) { output.WriteLine("usage: call <Type>.<Method> [args]"); return; }
+		string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
+		var type = typeof(UISceneManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName);
+		if (type == null) { output.WriteLine("no type " + typeName); return; }
+		var target = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().FirstOrDefault(b => b.isActiveAndEnabled);
+		var args = words.Skip(1).ToArray();
+		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+		if (method == null) { output.WriteLine("no method {0}.{1} with {2} arguments", typeName, methodName, args.Length); return; }
+		if (target == null && method.IsStatic == false) { output.WriteLine("no active " + typeName); return; }
+		var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+		var result = method.Invoke(method.IsStatic ? null : target, values);
+		if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour) behaviour.StartCoroutine(routine);
+		else if (result != null) output.WriteLine(result);
+	}
+
+	static object Convert(string value, Type type)
+	{
+		if (type.IsEnum) return Enum.Parse(type, value, true);
+		return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+	}
+}

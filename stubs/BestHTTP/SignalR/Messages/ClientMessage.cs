@@ -1,0 +1,7 @@
+// Stand-in for BestHTTP's SignalR.Messages.ClientMessage (no BestHTTP here): named by the first commit's BestHTTP fragments only.
+namespace BestHTTP.SignalR.Messages
+{
+	public class ClientMessage
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for BestHTTP's WebSocket.WebSocketResponse (no BestHTTP here): named by the first commit's BestHTTP fragments only.
+namespace BestHTTP.WebSocket
+{
+	public class WebSocketResponse
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for Facebook.Unity.ILoginResult (no Facebook SDK here): the answer to a login.
+namespace Facebook.Unity
+{
+	public interface ILoginResult : IResult
+	{
+	}
+}
