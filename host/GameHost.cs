@@ -14,6 +14,11 @@ public static class GameHost
 	{
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
+		{ "MainScene", new[] { typeof(UIMainSceneManager) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager) } },
+		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
+		{ "ToolScene", new[] { typeof(UIToolMenu) } },
+		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
