@@ -42,7 +42,7 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>.<Method> [args], labels, wait <seconds>, quit. Returns false on quit.
+	// One command a line: call <Type>.<Method> [args], type <text>, labels, wait <seconds>, quit. Returns false on quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -53,6 +53,13 @@ public static class GameHost
 			return false;
 		case "wait":
 			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);
+			break;
+		case "type":	// the player types into the text field that has the focus, and presses Enter
+			var input = UnityEngine.Object.FindObjectsOfType<UIInput>().FirstOrDefault(i => i.gameObject.activeInHierarchy);
+			if (input == null) { output.WriteLine("no active input"); break; }
+			input.value = line.Trim().Substring(4).Trim();
+			UIInput.current = input;
+			input.Submit();
 			break;
 		case "labels":
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
