@@ -24,7 +24,7 @@ public static class GameHost
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
 	public static void Start(string dataPath, string serverURL)
 	{
-		if (string.IsNullOrEmpty(serverURL) == false) Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverURL);
+		if (string.IsNullOrEmpty(serverURL) == false) PriveRen.GameApp.serverURL = serverURL;
 		Directory.CreateDirectory(dataPath);
 		Application.Configure(dataPath, FindAssets());
 		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
