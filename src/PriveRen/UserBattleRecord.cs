@@ -18,9 +18,8 @@ namespace PriveRen
         public int remainGold { get; private set; }
         public bool isInitialized
         {
-            // True only when a fill has happened and the server date of that fill differs from the
-            // current server date.
-            get { return this.m_initialized && (this.m_updateTime.Date != ServerTime.Now.Date); }
+            // True only when a fill has happened on the current server date.
+            get { return this.m_initialized && (this.m_updateTime.Date == ServerTime.Now.Date); }
         }
 
         private bool m_initialized;

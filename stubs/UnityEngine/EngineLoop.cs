@@ -871,6 +871,7 @@ namespace UnityEngine
 					object value = field.GetValue(target);
 					if (value != null && !(value is Object && (Object)value == null))
 					{
+						FillEmptySlots(value as Array, field.Name, owner, depth);
 						continue;
 					}
 					object made = MakeFieldValue(field.FieldType, field.Name, owner, depth);
@@ -931,6 +932,10 @@ namespace UnityEngine
 			{
 				return new AnimationCurve();
 			}
+			if (type == typeof(AudioClip))
+			{
+				return new AudioClip { name = fieldName };	// a silent clip of no length
+			}
 			if (type.IsArray && type.GetArrayRank() == 1)
 			{
 				return Array.CreateInstance(type.GetElementType(), 0);
@@ -947,6 +952,22 @@ namespace UnityEngine
 				return instance;
 			}
 			return null;
+		}
+
+		// An array that the code sized (new UILabel[7]) stands for the prefab's list: its empty slots get placeholders.
+		private static void FillEmptySlots(Array array, string fieldName, Component owner, int depth)
+		{
+			if (array == null || array.Rank != 1 || !IsPlaceholderType(array.GetType().GetElementType()))
+			{
+				return;
+			}
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (array.GetValue(i) == null || (Object)array.GetValue(i) == null)
+				{
+					array.SetValue(MakeFieldValue(array.GetType().GetElementType(), fieldName, owner, depth), i);
+				}
+			}
 		}
 
 		private static GameObject NewChild(Component owner, string name)

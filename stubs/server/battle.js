@@ -239,6 +239,7 @@ function attach(io, battleUrl)
         const me = room.players.get(uid);
         if (me.socket && me.socket !== socket) me.socket.disconnect(true);
         me.socket = socket;
+        me.left = false;
         socket.join(room.id);
         socket.on('sync', (...args) =>
         {
@@ -258,6 +259,8 @@ function attach(io, battleUrl)
             if (me.socket !== socket) return;
             me.socket = null;
             if (!room.cleared) socket.to(room.id).emit('event_disconnect');
+            // gone from the battle until it connects again (BattleNet reconnects within its time-out)
+            clearPlayer(room, uid);
         });
     });
 }
