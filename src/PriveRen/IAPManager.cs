@@ -4,11 +4,10 @@
  * server (purchaseComplete), whose reply fills the player's currencies, and onPurchaseSuccess is
  * raised. A purchase the store refuses raises onPurchaseFailed with the store's reason.
  *
- * No store can be reached here: the store answers every purchase as unpaid
- * (PurchasingUnavailable) and knows no prices. StoreBuy is the one place that asks the store.
+ * The store is Unity IAP: InitPurchasing registers the products, a Listener hears its answers. A
+ * paid purchase stays pending with the store until the server has confirmed it.
  */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -19,7 +18,7 @@ namespace PriveRen
 	public static class IAPManager
 	{
 		private static bool s_initialized;
-		private static List<string> s_products = new List<string>();
+		private static IStoreController s_controller;
 
 		// Products the store has charged whose purchase the server has not confirmed yet; their
 		// payload must be kept, not cancelled.
@@ -44,8 +43,12 @@ namespace PriveRen
 			}
 
 			s_initialized = true;
-			s_products.Clear();
-			s_products.AddRange(GameApp.shopTable.GetCrystalProducts());
+			ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+			foreach (string productId in GameApp.shopTable.GetCrystalProducts())
+			{
+				builder.AddProduct(productId, ProductType.Consumable);
+			}
+			UnityPurchasing.Initialize(new Listener(), builder);
 		}
 
 		/// <summary>
@@ -60,7 +63,12 @@ namespace PriveRen
 			}
 
 			IsPurchaseProcessing = true;
-			GameApp.StartCoroutine(StoreBuy(productId));
+			if (s_controller == null)
+			{
+				Failed(productId, PurchaseFailureReason.PurchasingUnavailable);
+				return;
+			}
+			s_controller.InitiatePurchase(productId);
 		}
 
 		/// <summary>
@@ -76,25 +84,17 @@ namespace PriveRen
 		/// </summary>
 		public static string GetProductPriceString(string productId)
 		{
-			return "-";
-		}
-
-		/// <summary>
-		/// Asks the store to charge the product. The store here is unavailable, so after a frame
-		/// the purchase fails as unpaid.
-		/// </summary>
-		private static IEnumerator StoreBuy(string productId)
-		{
-			yield return null;
-			Failed(productId, PurchaseFailureReason.PurchasingUnavailable);
+			Product product = s_controller != null ? s_controller.products.WithID(productId) : null;
+			return product != null && !string.IsNullOrEmpty(product.metadata.localizedPriceString) ? product.metadata.localizedPriceString : "-";
 		}
 
 		/// <summary>
 		/// The store charged the product: the server checks the receipt with the purchase's payload
 		/// and hands out the goods.
 		/// </summary>
-		private static void Paid(string productId, string receipt)
+		private static void Paid(Product product)
 		{
+			string productId = product.definition.id;
 			string payload;
 			if (!Me.payload.TryGetValue(productId, out payload))
 			{
@@ -106,7 +106,7 @@ namespace PriveRen
 
 			NetPurchaseComplete.Param param = new NetPurchaseComplete.Param();
 			param.payload = payload;
-			param.receipt = receipt;
+			param.receipt = product.receipt;
 
 			GameNet.Request<NetPurchaseComplete>("purchaseComplete", param, (error, data) =>
 			{
@@ -119,6 +119,7 @@ namespace PriveRen
 
 				s_incomplete.Remove(productId);
 				Me.payload.Remove(productId);
+				s_controller.ConfirmPendingPurchase(product);
 
 				if (data.hasCrystal) Me.crystal = data.crystal;
 				if (data.hasGold) Me.gold = data.gold;
@@ -151,6 +152,30 @@ namespace PriveRen
 			if (onPurchaseFailed != null)
 			{
 				onPurchaseFailed(productId, reason);
+			}
+		}
+
+		private class Listener : IStoreListener
+		{
+			public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+			{
+				s_controller = controller;
+			}
+
+			public void OnInitializeFailed(InitializationFailureReason error)
+			{
+				Debug.LogWarning("IAPManager: the store did not start : " + error);
+			}
+
+			public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
+			{
+				Paid(e.purchasedProduct);
+				return PurchaseProcessingResult.Pending;
+			}
+
+			public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+			{
+				Failed(product.definition.id, reason);
 			}
 		}
 	}

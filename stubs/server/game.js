@@ -29,6 +29,17 @@ const REDEEM = env.REDEEM_CODES ? JSON.parse(env.REDEEM_CODES) : {
     'GIFT-2024': { crystal: 50, refine: 2, coupons: [1, 1, 1, 1, 0] },
 };
 
+// Timed shop offers: SHOP_EVENTS as JSON [{"eventid": 1, "type": 1, "productid": "gold_1000", "price": 5,
+// "items": {"gold": 2000}, "limit": 1, "forever": true, "start": -1, "end": 24}, ...], start and end in hours from the
+// server's start; type 1 is a first-purchase offer, limit 0 is no limit.
+const SHOP_EVENTS = (env.SHOP_EVENTS ? JSON.parse(env.SHOP_EVENTS) : [
+    { eventid: 1, type: 1, productid: 'gold_1000', price: 5, items: { gold: 2000 }, limit: 1, forever: true },
+    { eventid: 2, type: 0, productid: 'stone_heal', price: 1000, items: { stones: [10001] }, start: -1, end: 24 },
+    { eventid: 3, type: 0, productid: 'coupon_pack', price: 40, items: { easy: 5, normal: 5, hard: 5, extreme: 2 }, start: -1, end: 24 },
+    { eventid: 4, type: 0, productid: 'coupon_easy_5', price: 5, items: { easy: 5 }, start: -48, end: -24 },
+]).map((e) => Object.assign({ type: 0, limit: 0, forever: false }, e,
+    { start: now() + num(e.start) * 3600000, end: now() + num(e.end) * 3600000 }));
+
 const S = {
     accounts: new Map(),  // uid -> account
     links: new Map(),     // "FB:id" -> uid
@@ -75,7 +86,7 @@ function createAccount(p, uuid)
         stamp: 0, stampstone: 0, arena: -1, starEarned: 0, starSpent: -START.star, coupons: START.coupons.slice(),
         stones: [], stoneSeq: 1, likes: new Set(), option: '', changename: false, changenation: false,
         message: { text: '', option: 0 }, daily: { order: 0, recvtime: 0 }, redeemed: new Set(), redeemFails: 0,
-        redeemremain: 0, payloads: [], records: new Map(), playcount: 0,
+        redeemremain: 0, payloads: [], eventBuys: {}, records: new Map(), playcount: 0,
         campaign: { level: 1, stages: new Map() }, missions: new Map(),
         battle: { win: 0, lose: 0, draw: 0, winning: 0, maxwinning: 0, maxbp: START.bp, goldDay: '', goldCount: 0 },
         matchLogs: [], following: new Set(), newFollowers: [], stampFrom: new Set(), stampSent: new Map(), fest: null,
@@ -908,18 +919,30 @@ H.createStone = (c, p) =>
 
 // --- shop
 
-H.getShopEvent = () => [0, { events: [] }];
+H.getShopEvent = (c) => [0, { events: SHOP_EVENTS.map((e) => Object.assign({}, e, { purchasecount: c.acc.eventBuys[e.eventid] || 0 })) }];
+
+// The offer eventid of the product, if it is on now and under its limit for this account.
+function shopEvent(acc, productid, eventid)
+{
+    const e = SHOP_EVENTS.find((x) => x.eventid === num(eventid) && x.productid === productid);
+    if (!e || (!e.forever && (now() < e.start || now() >= e.end))) return null;
+    return e.limit && (acc.eventBuys[e.eventid] || 0) >= e.limit ? null : e;
+}
 
 H.purchase = (c, p) =>
 {
     const acc = c.acc;
     const item = T.shopItem(p.productid);
     if (!item) return [E.FAIL];
-    if (item.payment === 'CRYSTAL') { if (acc.crystal < item.price) return [E.FAIL]; acc.crystal -= item.price; }
-    else if (item.payment === 'GOLD') { if (acc.gold < item.price) return [E.FAIL]; acc.gold -= item.price; }
+    const ev = num(p.eventid) ? shopEvent(acc, item.productid, p.eventid) : null;
+    if (num(p.eventid) && !ev) return [E.FAIL];
+    const price = ev ? ev.price : item.price;
+    if (item.payment === 'CRYSTAL') { if (acc.crystal < price) return [E.FAIL]; acc.crystal -= price; }
+    else if (item.payment === 'GOLD') { if (acc.gold < price) return [E.FAIL]; acc.gold -= price; }
     else return [E.FAIL];
+    if (ev) acc.eventBuys[ev.eventid] = (acc.eventBuys[ev.eventid] || 0) + 1;
     const reply = {};
-    giveGoods(acc, item.goods, reply);
+    giveGoods(acc, ev ? ev.items : item.goods, reply);
     return [0, Object.assign(reply, { crystal: acc.crystal, gold: acc.gold, diamond: acc.diamond, stamp: acc.stamp })];
 };
 

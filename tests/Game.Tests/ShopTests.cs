@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PriveRen;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Shop, crystal purchase, stones, daily reward and redeem, played from MainScene. The test process keeps one guest
+// account (this install's id), so the tests count from what the account has.
+[Collection("engine")]
+public class ShopTests
+{
+	// MainScene, logged in, and the menu's popup manager (added to the scene's blank manager when the scene lacks one).
+	static UIMainPopup EnterMain()
+	{
+		if (Me.IsLoggedIn == false) TestGame.CreateAccount("Shopper");
+		SceneManager.LoadScene("MainScene");
+		EngineLoop.Step();
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIMainSceneManager>() != null, 5));
+		var popup = UnityEngine.Object.FindObjectOfType<UIMainPopup>() ?? UnityEngine.Object.FindObjectOfType<UIMainSceneManager>().gameObject.GetComponent<UIMainPopup>();
+		Frames(0.2f);
+		return popup;
+	}
+
+	static void Frames(float seconds) { TestGame.StepUntil(() => false, seconds); }
+
+	static List<T> Shown<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.gameObject.activeInHierarchy).ToList();
+	}
+
+	static UIShopPanel OpenShop(UIMainPopup popup)
+	{
+		popup.OpenShop();
+		var panel = UnityEngine.Object.FindObjectOfType<UIShopPanel>();
+		Assert.True(TestGame.StepUntil(() => panel.contentsObject.activeSelf, 5));
+		return panel;
+	}
+
+	// A tab of the shop: the component of its list object, shown; the other tabs' components are off (their blank
+	// lists share one scroll view, so the list objects stay).
+	static T Tab<T>(GameObject list) where T : MonoBehaviour
+	{
+		foreach (var other in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(c => c is UIShopGold || c is UIShopCoupon || c is UIShopStone || c is UIShopCrystal))
+			if (other is T == false) other.enabled = false;
+		list.SetActive(true);
+		var tab = list.GetComponent<T>();
+		tab.enabled = true;
+		Frames(0.3f);
+		return tab;
+	}
+
+	static void Toggle(UIToggle toggle, Action onChange)
+	{
+		toggle.value = true;
+		UIToggle.current = toggle;
+		onChange();
+	}
+
+	static string Price(UIShopGoldItem row) { return row.itemPrice.labelPrice.text; }
+
+	static UIShopGoldItem GoldRow(string name) { return Shown<UIShopGoldItem>().Single(r => r.itemName.text == name); }
+
+	[Fact]
+	public void ShopTabsListTheTableAndTheLiveOffers()
+	{
+		var panel = OpenShop(EnterMain());
+
+		Tab<UIShopGold>(panel.goldList);
+		var gold = Shown<UIShopGoldItem>();
+		Assert.Equal(GameApp.shopTable.goldItems.Count, gold.Count);
+		Assert.Equal("50", Price(GoldRow("5,500 Gold")));
+		Assert.False(GoldRow("5,500 Gold").itemEvent.eventObject.activeSelf);
+
+		Tab<UIShopCoupon>(panel.couponList);
+		var coupons = Shown<UIShopCouponItem>();
+		Assert.Equal(GameApp.shopTable.couponItems.Count, coupons.Count);
+		var prices = coupons.Select(r => r.itemPrice.labelPrice.text).ToList();
+		Assert.Contains("40", prices);			// coupon_pack's live offer, for 60
+		Assert.Contains("60", coupons.Select(r => r.itemPrice.labelOldPrice.text));
+		Assert.Contains("10", prices);			// coupon_easy_5 at its own price: its offer is over
+		Assert.DoesNotContain("5", prices);
+	}
+
+	[Fact]
+	public void BuyingWithCrystalsOrGoldChangesTheCurrenciesCouponsAndStones()
+	{
+		var popup = EnterMain();
+		var panel = OpenShop(popup);
+		int crystal = Me.crystal, goldBefore = Me.gold, stones = Me.stones.Count, easy = Me.GetCoupons(MusicMode.EASY);
+
+		// gold for crystals: the first-purchase offer
+		var goldTab = Tab<UIShopGold>(panel.goldList);
+		GoldRow("1,000 Gold").SendMessage("OnClick");
+		goldTab.purchaseBox.msgbox.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => Me.gold == goldBefore + 2000, 5));
+		Assert.Equal(crystal - 5, Me.crystal);
+
+		// coupons for crystals, and a package (the coupon pack's offer)
+		var couponTab = Tab<UIShopCoupon>(panel.couponList);
+		Frames(0.3f);
+		Shown<UIShopCouponItem>().First(r => r.itemPrice.labelPrice.text == "10").SendMessage("OnClick");
+		couponTab.purchaseBox.msgbox.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => Me.GetCoupons(MusicMode.EASY) == easy + 5, 5));
+		Frames(0.3f);
+		Shown<UIShopCouponItem>().First(r => r.itemPrice.labelPrice.text == "40").SendMessage("OnClick");
+		couponTab.packagePurchase.OnButtonPurchase();
+		Assert.True(TestGame.StepUntil(() => Me.GetCoupons(MusicMode.EXTREME) == 3 + 2, 5));
+		Assert.Equal(easy + 10, Me.GetCoupons(MusicMode.EASY));
+		Assert.Equal(crystal - 5 - 10 - 40, Me.crystal);
+
+		// a stone for gold, through the stone's info box
+		var stoneTab = Tab<UIShopStone>(panel.stoneList);
+		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), stoneTab.OnToggleAll);
+		Frames(0.3f);
+		var heal = GameApp.stoneTable.Find(10001);
+		Shown<UIShopStoneItem>().First(r => r.itemName.text == heal.name).SendMessage("OnClick");
+		Shown<UIStoneInfo>().Single().OnButtonBuy();
+		Assert.True(TestGame.StepUntil(() => Me.stones.Count == stones + 1, 5));
+		Assert.Equal(goldBefore + 2000 - 1000, Me.gold);
+
+		// the first-purchase offer is at its limit: not shown when the shop opens again
+		panel.OnButtonClose();
+		Frames(0.5f);
+		panel = OpenShop(popup);
+		Tab<UIShopGold>(panel.goldList);
+		Assert.Equal("10", Price(GoldRow("1,000 Gold")));
+	}
+
+	[Fact]
+	public void NotEnoughCurrencyIsRefusedBeforeAnyRequest()
+	{
+		var panel = OpenShop(EnterMain());
+		int gold = Me.gold;
+		var stoneTab = Tab<UIShopStone>(panel.stoneList);
+		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), stoneTab.OnToggleAll);
+		Frames(0.3f);
+		var dear = GameApp.shopTable.stoneItems.Where(i => i.payment == ShopItem.Payment.GOLD).OrderBy(i => i.price).Last();
+		Assert.True(gold < dear.price, "the account has too much gold for this test");
+		Shown<UIShopStoneItem>().First(r => r.itemName.text == dear.items.GetStone().name).SendMessage("OnClick");
+		Shown<UIStoneInfo>().Single().OnButtonBuy();
+
+		Assert.False(UIInputWait.Contains("purchase"));
+		Assert.True(panel.msgboxNotEnoughGold.isOpened);
+		Frames(0.5f);
+		Assert.Equal(gold, Me.gold);
+		Assert.Equal(UserStatus.Busy, Me.status);
+		panel.msgboxNotEnoughGold.OnButtonOK();
+		Assert.Equal(UserStatus.StandBy, Me.status);
+	}
+
+	[Fact]
+	public void CrystalPurchaseFailsUnpaidAndCancelsThenPaysWhenTheStoreIsPaid()
+	{
+		var popup = EnterMain();
+		IAPManager.InitPurchasing();
+		var panel = OpenShop(popup);
+		var tab = Tab<UIShopCrystal>(panel.crystalList);
+		int crystal = Me.crystal;
+		UIShopCrystalItem Row() { return Shown<UIShopCrystalItem>().First(r => r.itemName.text == GameApp.shopTable.crystalItems[0].name); }
+
+		Row().SendMessage("OnClick");
+		tab.purchaseBox.msgbox.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => tab.msgboxPurchaseError.labelMessage.text == "PurchasingUnavailable", 5));
+		Assert.False(Me.payload.Contains("crystal_60"));		// cancelled
+		Assert.False(IAPManager.IsPurchaseProcessing);
+		Assert.Equal(crystal, Me.crystal);
+		tab.msgboxPurchaseError.OnButtonOK();
+		Frames(0.3f);
+
+		UnityPurchasing.paid = true;
+		try
+		{
+			Row().SendMessage("OnClick");
+			tab.purchaseBox.msgbox.OnButtonOK();
+			Assert.True(TestGame.StepUntil(() => Me.crystal == crystal + 60, 5));
+			Assert.False(Me.payload.Contains("crystal_60"));
+			Assert.False(IAPManager.IsIncomplete("crystal_60"));
+		}
+		finally
+		{
+			UnityPurchasing.paid = false;
+		}
+	}
+}
