@@ -844,6 +844,11 @@ namespace UnityEngine
 				c = go.AddComponent(type);
 				if (c != null)
 				{
+					Component made;
+					if (type.Assembly != typeof(Object).Assembly && (!s_SceneMade.TryGetValue(type, out made) || made.m_Destroyed))
+					{
+						s_SceneMade[type] = c;	// its parts' references back to it find it
+					}
 					FillFields(c, c.GetType(), c, 0);
 				}
 			}
@@ -875,6 +880,18 @@ namespace UnityEngine
 					{
 						FillFields(value, ft, owner, depth + 1);	// a [Serializable] struct: Unity fills it as a class
 						field.SetValue(target, value);
+						continue;
+					}
+					Array array = value as Array;
+					if (array != null && array.Rank == 1 && Object.IsSerializableClass(ft.GetElementType()) && !typeof(Object).IsAssignableFrom(ft.GetElementType()))
+					{
+						for (int i = 0; i < array.Length; i++)	// Unity leaves no element of a [Serializable] class null
+						{
+							if (array.GetValue(i) == null)
+							{
+								array.SetValue(MakeFieldValue(ft.GetElementType(), field.Name, owner, depth), i);
+							}
+						}
 						continue;
 					}
 					if (value != null && !(value is Object && (Object)value == null))

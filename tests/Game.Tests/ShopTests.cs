@@ -184,4 +184,66 @@ public class ShopTests
 			UnityPurchasing.paid = false;
 		}
 	}
+
+	static List<Stone> SlotStones() { return Shown<UIStoneInvenSlot>().Where(x => x.stone != null).Select(x => x.stone).ToList(); }
+
+	static void Select(Stone stone)
+	{
+		var slot = Shown<UIStoneInvenSlot>().First(x => x.stone != null && x.stone.uid == stone.uid);
+		Toggle(slot.toggle, slot.OnToggle);
+	}
+
+	[Fact]
+	public void StonesFilterEquipShowDiscardRefineAndReset()
+	{
+		var popup = EnterMain();
+		// the inventory prefab's content: five slots a line
+		popup.inventoryPrefab.SetActive(false);
+		popup.inventoryPrefab.GetComponent<UIStoneInven>().itemGrid.maxPerLine = 5;
+		popup.OpenInventory();
+		var inven = Shown<UIStoneInven>().Single();
+		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
+
+		// filter: damage stones only
+		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), inven.OnToggleDamage);
+		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count(x => x.attribute.IsDamage()), 5));
+		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), inven.OnToggleAll);
+		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
+
+		// info, then discard for a refine point
+		var meteor = Me.stones.First(x => x.attribute == PrimaryAttribute.Meteor && x.type != StoneType.Item);
+		Select(meteor);
+		Assert.Equal(meteor.name, inven.stoneInfo.stoneName.text);
+		int refine = Me.refine;
+		inven.stoneInfo.OnButtonDestroy();
+		inven.msgboxRequestStoneDestroy.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => Me.refine == refine + 1, 5));
+		Assert.DoesNotContain(Me.stones, x => x.uid == meteor.uid);
+
+		// refine with a refine point: a new attribute, shown; then reset
+		var heal = Me.stones.First(x => x.attribute == PrimaryAttribute.Heal && x.type != StoneType.Item);
+		Assert.True(TestGame.StepUntil(() => SlotStones().Any(x => x.uid == heal.uid), 5));
+		Select(heal);
+		int attrs = heal.secondary != null ? heal.secondary.Count : 0;
+		inven.stoneInfo.OnButtonRefine();
+		inven.stoneRefine.OnButtonRefine();
+		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == heal.uid).secondary?.Count == attrs + 1, 5));
+		Assert.Equal(refine, Me.refine);
+		Assert.True(TestGame.StepUntil(() => inven.stoneRefine.refineComplete.labelDesc.text != "", 5));
+		inven.stoneRefine.OnButtonReset();
+		inven.stoneRefine.msgboxRequestReset.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => (Me.stones.Single(x => x.uid == heal.uid).secondary?.Count ?? 0) == 0, 5));
+		inven.stoneRefine.OnButtonCancel();
+		inven.OnButtonClose();
+		Frames(0.5f);
+
+		// equip to a mode's slot: the inventory in equip mode hands the stone to the mode, which keeps it
+		popup.OpenSelectStone(new List<Stone>(), stone => Me.SetStoneSlot("battle", 0, stone));
+		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
+		Select(heal);
+		Assert.True(inven.isCanEquip);
+		inven.stoneInfo.OnButtonEquip();
+		Assert.Equal(heal.uid, GamePrefs.GetInt("stone_set_battle_0", 0));
+		Assert.Equal(heal.uid, Me.GetStoneSlot("battle", 0).uid);
+	}
 }
