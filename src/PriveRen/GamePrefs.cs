@@ -27,6 +27,7 @@ namespace PriveRen
 		private const string CryptoIV = "PrefsStoreVector";
 
 		private static Dictionary<string, object> s_data;
+		private static string s_dataPath;
 		private static bool s_dirty;
 		private static bool s_encryption;
 		private static AESEncoder s_encoder;
@@ -209,14 +210,15 @@ namespace PriveRen
 		}
 
 		/// <summary>
-		/// The store, read from the file on first use; an unreadable file starts it empty.
+		/// The store, read from the file on first use (and when the data folder changes); an unreadable file starts it empty.
 		/// </summary>
 		private static Dictionary<string, object> Data
 		{
 			get
 			{
-				if (s_data == null)
+				if (s_data == null || s_dataPath != filePath)
 				{
+					s_dataPath = filePath;
 					s_data = Load() ?? new Dictionary<string, object>();
 				}
 				return s_data;

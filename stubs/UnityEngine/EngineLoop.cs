@@ -857,7 +857,7 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance.
+		// child (a GameObject field named after a scene root's type is that root), arrays and lists are empty, strings "", [Serializable] classes a new filled instance.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -886,6 +886,14 @@ namespace UnityEngine
 		{
 			if (type == typeof(GameObject))
 			{
+				// the scene's root named after the field ("mainMode": UIMainMode) is the object the scene wires there
+				foreach (Component c in s_SceneMade.Values)
+				{
+					if (c.m_GameObject.m_Transform.parent == null && string.Equals(c.GetType().Name, "UI" + fieldName, StringComparison.OrdinalIgnoreCase))
+					{
+						return c.m_GameObject;
+					}
+				}
 				return NewChild(owner, fieldName);
 			}
 			if (type == typeof(Transform))
