@@ -21,6 +21,20 @@ public static class GameHost
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
+	// prefab field -> the components its prefab holds, where the code finds them by a base class
+	public static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>
+	{
+		{ "UIGameLoading.singlePrefab", new[] { typeof(UISingleLoading) } },
+		{ "UIGameLoading.battlePrefab", new[] { typeof(UIBattleLoading) } },
+		{ "UIGameLoading.missionPrefab", new[] { typeof(UIMissionLoading) } },
+		{ "UIGameLoading.aiPrefab", new[] { typeof(UIAILoading) } },
+		{ "UINoteManager.ShortNotePrefab", new[] { typeof(UIShortNote) } },
+		{ "UINoteManager.LongNotePrefab", new[] { typeof(UILongNote) } },
+		{ "UINoteManager.LinkNotePrefab", new[] { typeof(UILinkNote) } },
+		{ "UINoteManager.LinkTailNotePrefab", new[] { typeof(UILinkTail) } },
+		{ "UINoteManager.BombNotePrefab", new[] { typeof(UIBombNote) } },
+	};
+
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
 	public static void Start(string dataPath, string serverURL)
 	{
@@ -28,6 +42,7 @@ public static class GameHost
 		Directory.CreateDirectory(dataPath);
 		Application.Configure(dataPath, FindAssets());
 		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
+		foreach (var prefab in prefabs) EngineLoop.RegisterPrefab(prefab.Key, prefab.Value);
 		SceneManager.LoadScene("LogoScene");
 		EngineLoop.Step();
 	}

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine.SceneManagement;
@@ -43,6 +44,8 @@ namespace UnityEngine
 		private static readonly Dictionary<string, Type[]> s_Scenes = new Dictionary<string, Type[]>();
 		private static readonly List<string> s_SceneOrder = new List<string>();
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
+		private static readonly Dictionary<string, Type[]> s_Prefabs = new Dictionary<string, Type[]>();
+		private static readonly Dictionary<Type, Type> s_Kinds = new Dictionary<Type, Type>();
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -50,6 +53,12 @@ namespace UnityEngine
 
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
+
+		// A prefab field ("Owner.field") whose blank prefab carries these components (the code looks them up by a base class).
+		public static void RegisterPrefab(string field, params Type[] componentTypes)
+		{
+			s_Prefabs[field] = componentTypes;
+		}
 
 		public static void RegisterScene(string sceneName, params Type[] rootComponentTypes)
 		{
@@ -845,6 +854,7 @@ namespace UnityEngine
 				if (c != null)
 				{
 					FillFields(c, c.GetType(), c, 0);
+					BlankSprite(c);
 				}
 			}
 			finally
@@ -857,7 +867,7 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance.
+		// child, arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -886,11 +896,31 @@ namespace UnityEngine
 		{
 			if (type == typeof(GameObject))
 			{
-				return NewChild(owner, fieldName);
+				GameObject go = NewChild(owner, fieldName);
+				Type[] parts;
+				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out parts))
+				{
+					foreach (Type part in parts)
+					{
+						AddPlaceholderComponent(go, part);
+					}
+				}
+				return go;
 			}
 			if (type == typeof(Transform))
 			{
 				return NewChild(owner, fieldName).m_Transform;
+			}
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+			{
+				// an abstract part (a tween, a sprite) is one of its kinds in the prefab: the first by name
+				Type kind;
+				if (!s_Kinds.TryGetValue(type, out kind))
+				{
+					Type abstractType = type;
+					s_Kinds[type] = kind = type.Assembly.GetTypes().Where(t => abstractType.IsAssignableFrom(t) && IsPlaceholderType(t)).OrderBy(t => t.Name).FirstOrDefault();
+				}
+				type = kind ?? type;
 			}
 			if (IsPlaceholderType(type))
 			{
@@ -920,6 +950,7 @@ namespace UnityEngine
 				else
 				{
 					FillFields(made, type, made, depth + 1);	// NGUI widgets' own parts (scroll bars, labels)
+					BlankSprite(made);
 				}
 				return made;
 			}
@@ -931,9 +962,24 @@ namespace UnityEngine
 			{
 				return new AnimationCurve();
 			}
+			if (type == typeof(Color[]))
+			{
+				return new[] { Color.white, Color.white };	// a blank palette: a first and a next colour
+			}
 			if (type.IsArray && type.GetArrayRank() == 1)
 			{
-				return Array.CreateInstance(type.GetElementType(), 0);
+				// a blank prefab's list of engine parts (renderers, effects, colliders: one a key) holds eight blank
+				// entries, a list of settings one
+				Type element = type.GetElementType();
+				bool part = IsPlaceholderType(element) && element.Assembly == typeof(Object).Assembly;
+				bool setting = !typeof(Object).IsAssignableFrom(element) && !element.IsValueType && element != typeof(string);
+				object entry = part || setting ? MakeFieldValue(element, fieldName, owner, depth + 1) : null;
+				Array array = Array.CreateInstance(element, entry == null ? 0 : part ? 8 : 1);
+				for (int i = 0; i < array.Length; i++)
+				{
+					array.SetValue(i == 0 ? entry : MakeFieldValue(element, fieldName, owner, depth + 1), i);
+				}
+				return array;
 			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
@@ -947,6 +993,16 @@ namespace UnityEngine
 				return instance;
 			}
 			return null;
+		}
+
+		// A blank prefab's sprite renderer shows a blank sprite.
+		private static void BlankSprite(Component c)
+		{
+			SpriteRenderer renderer = c as SpriteRenderer;
+			if (renderer != null && renderer.sprite == null)
+			{
+				renderer.sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+			}
 		}
 
 		private static GameObject NewChild(Component owner, string name)

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public class LineRenderer : Renderer
 	{
-		private Vector3[] m_positions = new Vector3[0];
+		private Vector3[] m_positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };	// Unity's new line: two points
 
 		public bool useWorldSpace { get; set; } = true;
 		public Color startColor { get; set; } = Color.white;
