@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using PriveRen;
+using UnityEngine;
+using Xunit;
+
+// Friends, rankings, chat, profile, options and notifications, driven from a logged-in account's MainScene.
+[Collection("engine")]
+public class SocialTests
+{
+	static int s_count;
+
+	// A new guest account (its data folder); it ends in the tutorial's PlayScene.
+	static string NewAccount(string name)
+	{
+		OtherDevice();
+		string data = TestGame.Start();
+		TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UICreateAccount>()?.gameObject.activeInHierarchy == true);
+		TestGame.Do("type " + name, "call UICreateAccount.OnCountrySelected Country KR", "call UICreateAccount.OnButtonRegister");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene"));
+		return data;
+	}
+
+	// The account of that data folder starts again and logs in to MainScene.
+	static void Enter(string data)
+	{
+		OtherDevice();
+		EngineLoop.Reset();
+		GameHost.Start(data, TestServer.url);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UISceneManager.popMgr != null));
+	}
+
+	// As on another phone: the connection closes and the game's store is read again from the next data folder.
+	static void OtherDevice()
+	{
+		PriveRen.Network.GameNet.Disconnect();
+		TestGame.StepUntil(() => PriveRen.Network.GameNet.isConnected == false, 5);
+		typeof(GamePrefs).GetField("s_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+	}
+
+	static string Unique(string name) { return name + (Environment.TickCount % 10000) + (s_count++); }
+
+	static T Find<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+	}
+
+	static bool Shows(string text)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UILabel>().Any(l => l.gameObject.activeInHierarchy && l.text == text);
+	}
+
+	[Fact]
+	public void FriendsFindFollowUnfollowAndProfile()
+	{
+		string other = Unique("Pal");
+		NewAccount(other);
+		int otherUid = Me.uid;
+		Enter(NewAccount(Unique("Me")));
+
+		UISceneManager.popMgr.OpenFriends();
+		var panel = Find<UIFriendsPanel>();
+		panel.findList.gameObject.SetActive(true);
+		panel.findList.inputName.value = other;
+		panel.findList.OnButtonFind();
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid, 5));
+
+		Find<UIFriendListItem>().OnButtonFollow();
+		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid), 5));
+
+		panel.findList.gameObject.SetActive(false);
+		panel.followingList.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid && Shows(other), 5));
+
+		Find<UIFriendListItem>().SendMessage("OnClick");
+		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null && Shows(other), 5));
+
+		Find<UIFriendListItem>().OnButtonUnfollow();
+		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid) == false, 5));
+	}
+}
