@@ -857,7 +857,7 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance.
+		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance, structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -869,6 +869,14 @@ namespace UnityEngine
 						continue;
 					}
 					object value = field.GetValue(target);
+					Type ft = field.FieldType;
+					if (ft.IsValueType && !ft.IsPrimitive && !ft.IsEnum && ft.IsSerializable && depth < k_MaxFillDepth &&
+						ft.Assembly != typeof(Object).Assembly && ft.Assembly != typeof(object).Assembly)
+					{
+						FillFields(value, ft, owner, depth + 1);	// a [Serializable] struct's fields, in its boxed copy
+						field.SetValue(target, value);
+						continue;
+					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
 						continue;

@@ -19,7 +19,7 @@ const E = { FAIL: 1, TAKEN_NAME: 2, NO_ACCOUNT: 1, UNKNOWN: 99 };
 
 const START = {
     gold: envNum('START_GOLD', 1000), crystal: envNum('START_CRYSTAL', 100), diamond: envNum('START_DIAMOND', 10),
-    refine: envNum('START_REFINE', 3), star: envNum('START_STAR', 0), bp: envNum('START_BP', 0),
+    refine: envNum('START_REFINE', 3), star: envNum('START_STAR', 0), bp: envNum('START_BP', 0), stamp: envNum('START_STAMP', 0),
     coupons: (env.START_COUPONS || '3,3,3,3,0').split(',').map((s) => num(s)),
 };
 
@@ -72,7 +72,7 @@ function createAccount(p, uuid)
         uid: S.nextUid++, name: String(p.name), nation: p.nation || 'US', image: p.image || '', joindate: now(),
         links: {}, lastUuid: p.uuid || uuid, logouttime: now(),
         sp: 0, bp: START.bp, gold: START.gold, crystal: START.crystal, diamond: START.diamond, refine: START.refine,
-        stamp: 0, stampstone: 0, arena: -1, starEarned: 0, starSpent: -START.star, coupons: START.coupons.slice(),
+        stamp: START.stamp, stampstone: 0, arena: -1, starEarned: 0, starSpent: -START.star, coupons: START.coupons.slice(),
         stones: [], stoneSeq: 1, likes: new Set(), option: '', changename: false, changenation: false,
         message: { text: '', option: 0 }, daily: { order: 0, recvtime: 0 }, redeemed: new Set(), redeemFails: 0,
         redeemremain: 0, payloads: [], records: new Map(), playcount: 0,

@@ -78,4 +78,77 @@ public class SocialTests
 		Find<UIFriendListItem>().OnButtonUnfollow();
 		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid) == false, 5));
 	}
+
+	// The stand-in sign-in's local identity (GAME_SOCIAL_*) of this process.
+	static void SignInAs(string id, string friend)
+	{
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_ID", id);
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_NAME", id + " name");
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_FRIENDS", friend);
+	}
+
+	// The friends panel's Facebook tab; the login offered there binds the signed-in identity and lists its friends.
+	static UIFriendFacebookList OpenFacebookFriends()
+	{
+		UISceneManager.popMgr.OpenFriends();
+		var list = Find<UIFriendsPanel>().facebookList;
+		list.gameObject.SetActive(true);
+		Assert.True(list.loginButton.activeSelf);
+		list.OnButtonFacebookLogin();
+		Find<UIMessageBox>()?.OnButtonOK();
+		return list;
+	}
+
+	[Fact]
+	public void FacebookFriendsSendReceiveAndTradeStamps()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "START_STAMP", "4" } });
+		try
+		{
+			string idA = Unique("fbA"), idB = Unique("fbB");
+			string dataB = NewAccount(Unique("Bee"));
+			int uidB = Me.uid;
+			string dataA = NewAccount(Unique("Ann"));
+			int uidA = Me.uid;
+
+			SignInAs(null, null);
+			Enter(dataB);
+			var offered = OpenFacebookFriends();
+			TestGame.StepUntil(() => false, 1);
+			Assert.False(Me.links.isBindLink(LinkCode.FB));
+			Assert.True(offered.loginButton.activeSelf);
+
+			SignInAs(idB, idA);
+			Enter(dataB);
+			OpenFacebookFriends();
+			Assert.True(TestGame.StepUntil(() => Me.links.isBindLink(LinkCode.FB), 5));
+
+			SignInAs(idA, idB);
+			Enter(dataA);
+			OpenFacebookFriends();
+			Assert.True(TestGame.StepUntil(() => Find<UIFriendFacebookItem>()?.itemData?.uid == uidB, 5));
+			Find<UIFriendFacebookItem>().OnButtonFollow();
+			Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(uidB), 5));
+			Find<UIFriendFacebookItem>().OnButtonSendGift();
+			TestGame.StepUntil(() => false, 1);
+
+			SignInAs(idB, idA);
+			Enter(dataB);
+			var list = OpenFacebookFriends();
+			Assert.True(TestGame.StepUntil(() => Find<UIFriendFacebookItem>()?.itemData?.hasGift == true, 5));
+			Find<UIFriendFacebookItem>().OnButtonReceiveGift();
+			Assert.True(TestGame.StepUntil(() => Me.stamp == 5, 5));
+
+			int refine = Me.refine;
+			var stamp = list.gameObject.GetComponent<UIFriendFacebookStamp>();
+			Assert.True(TestGame.StepUntil(() => stamp.buttonObject.activeSelf, 5));
+			stamp.OnButtonReceive();
+			Assert.True(TestGame.StepUntil(() => Me.stamp == 0 && Me.refine == refine + 1, 5));
+		}
+		finally
+		{
+			SignInAs(null, null);
+			TestServer.Restart();
+		}
+	}
 }
