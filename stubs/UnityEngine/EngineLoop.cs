@@ -299,6 +299,7 @@ namespace UnityEngine
 			{
 				return;
 			}
+			go.m_WasActive |= go.activeInHierarchy;
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				RefreshComponent(c);
@@ -852,6 +853,12 @@ namespace UnityEngine
 				s_Suspend--;
 			}
 			RefreshTree(go);
+			// made now, it stands for one there from the start: an object once shown has had its Awake
+			if (c != null && !c.m_Awoken && go.m_WasActive && !go.m_Destroyed)
+			{
+				c.m_Awoken = true;
+				CallLifecycle(c, "Awake");
+			}
 			return c;
 		}
 

@@ -151,4 +151,78 @@ public class SocialTests
 			TestServer.Restart();
 		}
 	}
+
+	// The logged-in account plays a free chart to a clear with its recording, as UIResultSingle saves it.
+	static Music RecordScore(int score)
+	{
+		var music = GameApp.musicTable.Find(GameApp.musicTable.GetFreeMusic()[0]);
+		var note = music.GetNote(0);
+		bool saved = false;
+		PriveRen.Network.GameNet.Request<PriveRen.Network.NetPlaySingle>("playSingle", new PriveRen.Network.NetPlaySingle.Param { musicid = music.id, noteid = 0 }, (error, play) =>
+		{
+			var param = new PriveRen.Network.NetSaveSingle.SuccessParam { playkey = play.playkey };
+			param.result.score = score;
+			param.result.rank = (int)MusicRank.RANK_S;
+			var replay = new PriveRen.Replay.RecordData(GameMode.SINGLE, music, note).ToBytes();
+			PriveRen.Network.GameNet.Request<PriveRen.Network.NetSaveSingle>("saveSingle", (e, d) => saved = e == 0, param, replay);
+		});
+		Assert.True(TestGame.StepUntil(() => saved, 5));
+		return music;
+	}
+
+	static UIRankingListItem Row(int uid)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UIRankingListItem>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.iteminfo?.uid == uid);
+	}
+
+	[Fact]
+	public void RankingsListPlayersOpenProfilesAndReplays()
+	{
+		string top = Unique("Top");
+		NewAccount(top);
+		int topUid = Me.uid;
+		var music = RecordScore(900000);
+		Enter(NewAccount(Unique("Fan")));
+
+		UISceneManager.popMgr.OpenRanking();
+		var panel = Find<UIRankingPanel>();
+		panel.singleAll.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Shows(top), 5));
+		Row(topUid).SendMessage("OnClick");
+		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null, 5));
+
+		panel.singleAll.gameObject.SetActive(false);
+		panel.singleRegion.singleMode = UIRankingSingle.SingleMode.REGION;
+		panel.singleRegion.ClearRanking();
+		panel.singleRegion.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Row(Me.uid) != null, 5));
+		panel.singleRegion.gameObject.SetActive(false);
+
+		// the scene's placeholders share one scroll view (one per type, under singleAll): the battle lists show in their labels
+		UISceneManager.popMgr.OpenBattleRanking();
+		Assert.True(panel.toggleBattle.value);
+		panel.battleAll.gameObject.SetActive(true);	// as the toggle's OnToggleBattleAll does
+		Assert.True(TestGame.StepUntil(() => panel.battleAll.labelRanking.text.StartsWith("[i]"), 5));
+		panel.battleAll.gameObject.SetActive(false);
+		panel.battleRegion.battleMode = UIRankingBattle.BattleMode.REGION;
+		panel.battleRegion.ClearRanking();
+		panel.battleRegion.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => panel.battleRegion.labelRanking.text.StartsWith("[i]"), 5));
+
+		panel.country.SetActive(true);
+		panel.nationRank.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => panel.nationRank.myRanking.text.StartsWith("[i]"), 5));
+
+		panel.singleAll.gameObject.SetActive(true);	// where the shared scroll view hangs
+		UISceneManager.popMgr.OpenMusicRanking(music, 0);
+		var musicRanking = Find<UIMusicRanking>();
+		Assert.True(musicRanking.easyButton.toggle.value);
+		UIToggle.current = musicRanking.easyButton.toggle;	// as the toggle's onChange does
+		musicRanking.OnToggleButton();
+		UIMusicRankingItem row = null;
+		Assert.True(TestGame.StepUntil(() => (row = UnityEngine.Object.FindObjectsOfType<UIMusicRankingItem>().FirstOrDefault(r => r.iteminfo?.uid == topUid)) != null, 5));
+		row.OnButtonReplay();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
+		Assert.Equal(GameMode.REPLAY, PlayInfo.gameMode);
+	}
 }
