@@ -844,6 +844,10 @@ namespace UnityEngine
 				c = go.AddComponent(type);
 				if (c != null)
 				{
+					if (type.Assembly != typeof(Object).Assembly)
+					{
+						s_SceneMade[type] = c;	// the prefab's own parts refer back to it
+					}
 					FillFields(c, c.GetType(), c, 0);
 				}
 			}
@@ -857,7 +861,8 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance.
+		// child (an abstract game type: one of its concrete kinds), arrays and lists are empty, strings "", [Serializable]
+		// classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -869,6 +874,14 @@ namespace UnityEngine
 						continue;
 					}
 					object value = field.GetValue(target);
+					Type ft = field.FieldType;
+					if (depth < k_MaxFillDepth && ft.IsValueType && !ft.IsPrimitive && !ft.IsEnum && ft.IsSerializable &&
+						ft.Assembly != typeof(Object).Assembly && ft.Assembly != typeof(object).Assembly)
+					{
+						FillFields(value, ft, owner, depth + 1);	// the game's [Serializable] structs: filled in place
+						field.SetValue(target, value);
+						continue;
+					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
 						continue;
@@ -884,6 +897,10 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
+			{
+				type = ConcreteType(type) ?? type;	// the game's abstract part: the scene held one of its kinds
+			}
 			if (type == typeof(GameObject))
 			{
 				return NewChild(owner, fieldName);
@@ -947,6 +964,20 @@ namespace UnityEngine
 				return instance;
 			}
 			return null;
+		}
+
+		private static Type ConcreteType(Type type)
+		{
+			Type found = null;
+			foreach (Type t in type.Assembly.GetTypes())
+			{
+				if (type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters &&
+					(found == null || string.CompareOrdinal(t.FullName, found.FullName) < 0))
+				{
+					found = t;
+				}
+			}
+			return found;
 		}
 
 		private static GameObject NewChild(Component owner, string name)
