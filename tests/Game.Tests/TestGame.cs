@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -13,6 +14,7 @@ static class TestGame
 	{
 		EngineLoop.Reset();
 		string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		typeof(PriveRen.GamePrefs).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// a new install's prefs
 		GameHost.Start(dataPath, TestServer.url);
 		return dataPath;
 	}
