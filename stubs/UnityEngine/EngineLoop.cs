@@ -854,6 +854,10 @@ namespace UnityEngine
 				c = go.AddComponent(type);
 				if (c != null)
 				{
+					if (type.Assembly != typeof(Object).Assembly)
+					{
+						s_SceneMade[type] = c;	// the prefab's own parts refer back to it
+					}
 					FillFields(c, c.GetType(), c, 0);
 					BlankSprite(c);
 				}
@@ -874,7 +878,8 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child (a GameObject field named after a scene root's type is that root), arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance, [Serializable] structs filled.
+		// child (a GameObject field named after a scene root's type is that root; an abstract game type: one of its concrete kinds),
+		// arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -909,6 +914,10 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
+			{
+				type = ConcreteType(type) ?? type;	// the game's abstract part: the scene held one of its kinds
+			}
 			if (type == typeof(GameObject))
 			{
 				// the scene's root named after the field ("mainMode": UIMainMode) is the object the scene wires there
@@ -1026,6 +1035,20 @@ namespace UnityEngine
 			{
 				renderer.sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
 			}
+		}
+
+		private static Type ConcreteType(Type type)
+		{
+			Type found = null;
+			foreach (Type t in type.Assembly.GetTypes())
+			{
+				if (type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters &&
+					(found == null || string.CompareOrdinal(t.FullName, found.FullName) < 0))
+				{
+					found = t;
+				}
+			}
+			return found;
 		}
 
 		private static GameObject NewChild(Component owner, string name)
