@@ -4,24 +4,23 @@ using System.Linq;
 using PriveRen;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-// Shop, crystal purchase, stones, daily reward and redeem, played from MainScene. The test process keeps one guest
-// account (this install's id), so the tests count from what the account has.
+// Shop, crystal purchase, stones, daily reward and redeem, each with a new guest account that logs in to MainScene.
 [Collection("engine")]
 public class ShopTests
 {
-	// MainScene, logged in, and the menu's popup manager (added to the scene's blank manager when the scene lacks one).
+	static int s_count;
+
+	// A new account, then the app started again on its data folder: MainScene, and the menu's popup manager.
 	static UIMainPopup EnterMain()
 	{
-		if (Me.IsLoggedIn == false) TestGame.CreateAccount("Shopper");
-		SceneManager.LoadScene("MainScene");
-		EngineLoop.Step();
-		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIMainSceneManager>() != null, 5));
-		var popup = UnityEngine.Object.FindObjectOfType<UIMainPopup>() ?? UnityEngine.Object.FindObjectOfType<UIMainSceneManager>().gameObject.GetComponent<UIMainPopup>();
+		TestGame.CreateAccount("Shop" + Environment.TickCount % 10000 + "x" + ++s_count);
+		EngineLoop.Reset();
+		GameHost.Start(Application.persistentDataPath, TestServer.url);
+		Assert.True(TestGame.StepUntil(() => UIMainSceneManager.instance != null && UIMainSceneManager.instance.mainMode.activeSelf, 10));
 		Frames(0.2f);
-		return popup;
+		return UnityEngine.Object.FindObjectOfType<UIMainPopup>();
 	}
 
 	static void Frames(float seconds) { TestGame.StepUntil(() => false, seconds); }
@@ -71,6 +70,8 @@ public class ShopTests
 		Tab<UIShopGold>(panel.goldList);
 		var gold = Shown<UIShopGoldItem>();
 		Assert.Equal(GameApp.shopTable.goldItems.Count, gold.Count);
+		Assert.Equal("5", Price(GoldRow("1,000 Gold")));				// the first-purchase offer, for 10
+		Assert.Equal("10", GoldRow("1,000 Gold").itemPrice.labelOldPrice.text);
 		Assert.Equal("50", Price(GoldRow("5,500 Gold")));
 		Assert.False(GoldRow("5,500 Gold").itemEvent.eventObject.activeSelf);
 
@@ -137,9 +138,8 @@ public class ShopTests
 		var stoneTab = Tab<UIShopStone>(panel.stoneList);
 		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), stoneTab.OnToggleAll);
 		Frames(0.3f);
-		var dear = GameApp.shopTable.stoneItems.Where(i => i.payment == ShopItem.Payment.GOLD).OrderBy(i => i.price).Last();
-		Assert.True(gold < dear.price, "the account has too much gold for this test");
-		Shown<UIShopStoneItem>().First(r => r.itemName.text == dear.items.GetStone().name).SendMessage("OnClick");
+		var speed = GameApp.stoneTable.Find(10007);		// 3000 gold, more than the account has
+		Shown<UIShopStoneItem>().First(r => r.itemName.text == speed.name).SendMessage("OnClick");
 		Shown<UIStoneInfo>().Single().OnButtonBuy();
 
 		Assert.False(UIInputWait.Contains("purchase"));
@@ -155,7 +155,6 @@ public class ShopTests
 	public void CrystalPurchaseFailsUnpaidAndCancelsThenPaysWhenTheStoreIsPaid()
 	{
 		var popup = EnterMain();
-		IAPManager.InitPurchasing();
 		var panel = OpenShop(popup);
 		var tab = Tab<UIShopCrystal>(panel.crystalList);
 		int crystal = Me.crystal;
@@ -245,5 +244,128 @@ public class ShopTests
 		inven.stoneInfo.OnButtonEquip();
 		Assert.Equal(heal.uid, GamePrefs.GetInt("stone_set_battle_0", 0));
 		Assert.Equal(heal.uid, Me.GetStoneSlot("battle", 0).uid);
+	}
+
+	static long Ms(DateTime local) { return new DateTimeOffset(local).ToUnixTimeMilliseconds(); }
+
+	[Fact]
+	public void DailyRewardStepsGetReadyAsServerTimePassesAndTakingOnePays()
+	{
+		var popup = EnterMain();
+		// the panel prefab's content: the second step's item
+		popup.dailyPrefab.SetActive(false);
+		popup.dailyPrefab.GetComponent<UIDailyRewardItem>().dailyStep = 2;
+		popup.OpenDailyReward();
+		var panel = Shown<UIDailyReward>().Single();
+		var second = Shown<UIDailyRewardItem>().Single();
+		Assert.Equal(UserDailyReward.Step.Step1Ready, Me.dailyReward.step);		// the first step has no wait
+
+		int gold = Me.gold;
+		panel.OnButtonReward();
+		Assert.True(TestGame.StepUntil(() => Me.gold == gold + GameApp.dailyRewardTable.Find(1).gold, 5));
+		Assert.Equal("100", Shown<UIOpenReward>().Single().rewardGold.labelGold.text);
+		Assert.Equal(UserDailyReward.Step.Step2Progress, Me.dailyReward.step);
+		Assert.True(second.progressObject.activeSelf);
+
+		try
+		{
+			ServerTime.Reset(Ms(ServerTime.Now.AddMinutes(GameApp.dailyRewardTable.Find(2).interval + 1)));
+			Assert.True(TestGame.StepUntil(() => Me.dailyReward.step == UserDailyReward.Step.Step2Ready, 3));
+			Assert.True(second.rewardObject.activeSelf);
+		}
+		finally
+		{
+			ServerTime.Reset(Ms(DateTime.Now));
+		}
+	}
+
+	[Fact]
+	public void RedeemPaysAGoodCodeSaysAUsedOneAndLocksAfterWrongOnes()
+	{
+		var popup = EnterMain();
+		popup.OpenOption();
+		var options = Shown<UIGameOptions>().Single();
+		options.OnButtonRedeem();
+		var redeem = options.redeemObject.GetComponent<UISettingRedeem>();
+		void Send(string code)
+		{
+			redeem.enableObject.inputCoupon1.value = code.Substring(0, 4);
+			redeem.enableObject.inputCoupon2.value = code.Substring(5);
+			redeem.OnInputChange();
+			Assert.True(redeem.enableObject.acceptButton.isEnabled);
+			redeem.OnButtonAccept();
+			Assert.True(TestGame.StepUntil(() => redeem.enableObject.inputCoupon1.value == "", 5));
+		}
+
+		int gold = Me.gold;
+		Send("gold-1000");
+		Assert.Equal(gold + 1000, Me.gold);
+		Assert.Equal("1,000", Shown<UIOpenReward>().Single().rewardGold.labelGold.text);
+		Send("GOLD-1000");
+		Assert.True(redeem.msgboxAlreadyUsed.isOpened);
+		Assert.Equal(gold + 1000, Me.gold);
+
+		for (int i = 0; i < 4; i++) Send("NOPE-" + i + "000");
+		Assert.True(redeem.enableObject.gameObject.activeSelf);			// four wrong codes: not locked yet
+		Send("NOPE-9999");
+		Assert.False(redeem.enableObject.gameObject.activeSelf);
+		Assert.True(redeem.disableObject.gameObject.activeSelf);
+		Assert.StartsWith("try again in 6", redeem.disableObject.labelTime.text);		// an hour
+		Assert.True(Me.redeemResetTime > ServerTime.Now.AddMinutes(59));
+	}
+
+	// The shop's check before a purchase: the offer's price when bought as the offer, in the item's own currency.
+	[Fact]
+	public void PriceCheckTakesTheOfferPriceInTheItemsCurrency()
+	{
+		var panel = OpenShop(EnterMain());
+		ShopItem Item(string id) { return GameApp.shopTable.goldItems.Concat(GameApp.shopTable.couponItems).Concat(GameApp.shopTable.stoneItems).Single(i => i.productID == id); }
+		bool Buy(string id, ShopEvent offer = null)
+		{
+			panel.RequestPurchase(Item(id), offer);
+			bool sent = UIInputWait.Contains("purchase");
+			if (sent) Assert.True(TestGame.StepUntil(() => UIInputWait.Contains("purchase") == false, 5));
+			panel.msgboxPurchaseComplete.OnButtonOK();
+			Frames(0.2f);
+			return sent;
+		}
+
+		Assert.True(Buy("gold_5500") && Buy("coupon_extreme_5") && Buy("coupon_normal_5"));
+		Assert.Equal(100 - 50 - 30 - 15, Me.crystal);
+		Assert.False(Buy("coupon_easy_5"));						// 10 crystals
+		Assert.Equal(5, Me.crystal);
+		var offer = ShopEventManager.FindItems("gold_1000").Single();	// 5 crystals instead of 10
+		int gold = Me.gold;
+		Assert.True(Buy("gold_1000", offer));
+		Assert.Equal(0, Me.crystal);
+		Assert.Equal(gold + 2000, Me.gold);
+		Assert.True(Buy("stone_heal_item"));					// 1500 gold: no crystal needed
+		Assert.Equal(gold + 2000 - 1500, Me.gold);
+	}
+
+	static UserDailyReward.Step StepAfter(int order, DateTime received)
+	{
+		var data = new PriveRen.Network.LoginData { profile = new PriveRen.Network.LoginData.Profile(), lastreward = new PriveRen.Network.LoginData.LastReward() };
+		data.profile.dailyreward = new PriveRen.Network.LoginData.Profile.DailyReward { order = order, recvtime = Ms(received) };
+		var reward = new UserDailyReward();
+		reward.Login(data);
+		return reward.step;
+	}
+
+	// A step is ready its table interval after the previous one was taken; a new day starts again at the first.
+	[Fact]
+	public void DailyRewardStepRules()
+	{
+		if (GameApp.isInitTable == false) EnterMain();
+		var now = ServerTime.Now;
+		int third = GameApp.dailyRewardTable.Find(3).interval;
+		Assert.Equal(UserDailyReward.Step.Step1Ready, StepAfter(0, new DateTime(1970, 1, 1)));
+		Assert.Equal(UserDailyReward.Step.Step1Ready, StepAfter(2, ServerTime.Today.AddMinutes(-1)));
+		if (now.AddMinutes(-third - 1) >= ServerTime.Today)
+		{
+			Assert.Equal(UserDailyReward.Step.Step3Progress, StepAfter(2, now.AddMinutes(-third + 1)));
+			Assert.Equal(UserDailyReward.Step.Step3Ready, StepAfter(2, now.AddMinutes(-third - 1)));
+		}
+		Assert.Equal(UserDailyReward.Step.Done, StepAfter(GameApp.dailyRewardTable.lastOrder, now));
 	}
 }
