@@ -949,8 +949,12 @@ H.purchase = (c, p) =>
 H.purchasePrepare = (c, p) =>
 {
     if (!T.shopItem(p.productid)) return [E.FAIL];
+    const ev = num(p.eventid) ? shopEvent(c.acc, p.productid, p.eventid) : null;
+    if (num(p.eventid) && !ev) return [E.FAIL];
     const payload = newKey();
-    c.acc.payloads.push([p.productid, payload, p.store || 'google']);
+    const entry = [p.productid, payload, p.store || 'google'];
+    entry.event = ev;   // kept beside the entry: the login profile sends the entries' three values
+    c.acc.payloads.push(entry);
     return [0, { payload: payload }];
 };
 
@@ -963,8 +967,9 @@ H.purchaseComplete = (c, p) =>
     const item = entry && T.shopItem(entry[0]);
     if (!item) return [E.FAIL];
     acc.payloads = acc.payloads.filter((x) => x !== entry);
+    if (entry.event) acc.eventBuys[entry.event.eventid] = (acc.eventBuys[entry.event.eventid] || 0) + 1;
     const reply = {};
-    giveGoods(acc, item.goods, reply);
+    giveGoods(acc, entry.event ? entry.event.items : item.goods, reply);
     return [0, Object.assign(reply, { crystal: acc.crystal, gold: acc.gold, diamond: acc.diamond, stamp: acc.stamp })];
 };
 
