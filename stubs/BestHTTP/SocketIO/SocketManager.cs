@@ -69,7 +69,10 @@ namespace BestHTTP.SocketIO
 			if (State != States.Initial && State != States.Closed && State != States.Reconnecting)
 				return;
 			if (State != States.Reconnecting)
+			{
 				State = States.Opening;
+				Fire("connecting");
+			}
 			Connect();
 		}
 
