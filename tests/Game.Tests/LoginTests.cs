@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BestHTTP.SocketIO;
 using PriveRen;
 using PriveRen.Network;
@@ -145,6 +146,37 @@ public class LoginTests
 		finally
 		{
 			other.Close();
+		}
+	}
+
+	// The game's connection drops under it (its socket.io client closes), as when the network goes away.
+	static void DropConnection()
+	{
+		object manager = typeof(GameNet).GetField("s_manager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		object client = typeof(SocketManager).GetField("m_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+		client.GetType().GetMethod("DisconnectAsync", Type.EmptyTypes).Invoke(client, null);
+	}
+
+	[Fact]
+	public void MainSceneLogsInAgainAfterADrop()
+	{
+		TestGame.CreateAccount("Roamer" + Environment.TickCount % 1000);
+		Relaunch(Application.persistentDataPath);
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIMainMode>() != null && GameNet.IsLoggedIn));
+		int relogins = 0;
+		Action counted = () => ++relogins;
+		Me.onRelogin += counted;
+		try
+		{
+			DropConnection();
+			Assert.True(TestGame.StepUntil(() => GameNet.isConnected == false, 5f));
+			Assert.True(TestGame.StepUntil(() => relogins == 1 && GameNet.IsLoggedIn, 10f));
+			Assert.Equal("MainScene", EngineLoop.activeScene);
+			Assert.False(UIInputWait.isPlaying);
+		}
+		finally
+		{
+			Me.onRelogin -= counted;
 		}
 	}
 }
