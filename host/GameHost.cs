@@ -21,18 +21,22 @@ public static class GameHost
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
-	// prefab field -> the components its prefab holds, where the code finds them by a base class
-	public static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>
+	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
+	// EngineLoop.RegisterPrefab), and the values the prefab gives them
+	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
 	{
-		{ "UIGameLoading.singlePrefab", new[] { typeof(UISingleLoading) } },
-		{ "UIGameLoading.battlePrefab", new[] { typeof(UIBattleLoading) } },
-		{ "UIGameLoading.missionPrefab", new[] { typeof(UIMissionLoading) } },
-		{ "UIGameLoading.aiPrefab", new[] { typeof(UIAILoading) } },
-		{ "UINoteManager.ShortNotePrefab", new[] { typeof(UIShortNote) } },
-		{ "UINoteManager.LongNotePrefab", new[] { typeof(UILongNote) } },
-		{ "UINoteManager.LinkNotePrefab", new[] { typeof(UILinkNote) } },
-		{ "UINoteManager.LinkTailNotePrefab", new[] { typeof(UILinkTail) } },
-		{ "UINoteManager.BombNotePrefab", new[] { typeof(UIBombNote) } },
+		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
+		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
+		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
+		{ "UIGameLoading.aiPrefab", (new[] { typeof(UIAILoading) }, null) },
+		{ "UINoteManager.ShortNotePrefab", (new[] { typeof(UIShortNote) }, null) },
+		{ "UINoteManager.LongNotePrefab", (new[] { typeof(UILongNote) }, null) },
+		{ "UINoteManager.LinkNotePrefab", (new[] { typeof(UILinkNote) }, null) },
+		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
+		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
+		// the six touch buttons of the decide ring, KEY_1 to KEY_6
+		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
+			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
 	};
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
@@ -42,7 +46,7 @@ public static class GameHost
 		Directory.CreateDirectory(dataPath);
 		Application.Configure(dataPath, FindAssets());
 		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
-		foreach (var prefab in prefabs) EngineLoop.RegisterPrefab(prefab.Key, prefab.Value);
+		foreach (var prefab in prefabs) EngineLoop.RegisterPrefab(prefab.Key, prefab.Value.parts, prefab.Value.setup);
 		SceneManager.LoadScene("LogoScene");
 		EngineLoop.Step();
 	}

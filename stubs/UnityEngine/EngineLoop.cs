@@ -44,7 +44,7 @@ namespace UnityEngine
 		private static readonly Dictionary<string, Type[]> s_Scenes = new Dictionary<string, Type[]>();
 		private static readonly List<string> s_SceneOrder = new List<string>();
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
-		private static readonly Dictionary<string, Type[]> s_Prefabs = new Dictionary<string, Type[]>();
+		private static readonly Dictionary<string, Prefab> s_Prefabs = new Dictionary<string, Prefab>();
 		private static readonly Dictionary<Type, Type> s_Kinds = new Dictionary<Type, Type>();
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
@@ -54,10 +54,18 @@ namespace UnityEngine
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
 
-		// A prefab field ("Owner.field") whose blank prefab carries these components (the code looks them up by a base class).
-		public static void RegisterPrefab(string field, params Type[] componentTypes)
+		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
+		// prefab carrying these components (found by a base class), an array field one component of each type; setup
+		// gives them the values the prefab would (keys, kinds).
+		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
-			s_Prefabs[field] = componentTypes;
+			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
+		}
+
+		private sealed class Prefab
+		{
+			public Type[] types;
+			public Action<Component[]> setup;
 		}
 
 		public static void RegisterScene(string sceneName, params Type[] rootComponentTypes)
@@ -897,13 +905,11 @@ namespace UnityEngine
 			if (type == typeof(GameObject))
 			{
 				GameObject go = NewChild(owner, fieldName);
-				Type[] parts;
-				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out parts))
+				Prefab prefab;
+				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
 				{
-					foreach (Type part in parts)
-					{
-						AddPlaceholderComponent(go, part);
-					}
+					Component[] parts = prefab.types.Select(t => AddPrefabPart(go, t)).ToArray();
+					prefab.setup?.Invoke(parts);
 				}
 				return go;
 			}
@@ -966,6 +972,17 @@ namespace UnityEngine
 			{
 				return new[] { Color.white, Color.white };	// a blank palette: a first and a next colour
 			}
+			Prefab list;
+			if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out list))
+			{
+				Array array = Array.CreateInstance(type.GetElementType(), list.types.Length);
+				for (int i = 0; i < array.Length; i++)
+				{
+					array.SetValue(AddPrefabPart(NewChild(owner, fieldName + i), list.types[i]), i);
+				}
+				list.setup?.Invoke((Component[])array);
+				return array;
+			}
 			if (type.IsArray && type.GetArrayRank() == 1)
 			{
 				// a blank prefab's list of engine parts (renderers, effects, colliders: one a key) holds eight blank
@@ -993,6 +1010,28 @@ namespace UnityEngine
 				return instance;
 			}
 			return null;
+		}
+
+		// A registered prefab part; its own parts' references to its type are to it (a note's press effect to its note).
+		private static Component AddPrefabPart(GameObject go, Type type)
+		{
+			Component c;
+			s_Suspend++;
+			try
+			{
+				c = go.AddComponent(type);
+				if (!s_SceneMade.ContainsKey(type))
+				{
+					s_SceneMade[type] = c;
+				}
+				FillFields(c, type, c, 0);
+			}
+			finally
+			{
+				s_Suspend--;
+			}
+			RefreshTree(go);
+			return c;
 		}
 
 		// A blank prefab's sprite renderer shows a blank sprite.
