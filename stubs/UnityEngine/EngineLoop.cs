@@ -907,6 +907,18 @@ namespace UnityEngine
 						field.SetValue(target, value);
 						continue;
 					}
+					Array array = value as Array;
+					if (array != null && array.Rank == 1 && Object.IsSerializableClass(ft.GetElementType()) && !typeof(Object).IsAssignableFrom(ft.GetElementType()))
+					{
+						for (int i = 0; i < array.Length; i++)	// Unity leaves no element of a [Serializable] class null
+						{
+							if (array.GetValue(i) == null)
+							{
+								array.SetValue(MakeFieldValue(ft.GetElementType(), field.Name, owner, depth), i);
+							}
+						}
+						continue;
+					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
 						continue;
