@@ -6,9 +6,12 @@ using Xunit;
 
 // Friends, rankings, chat, profile, options and notifications, driven from a logged-in account's MainScene.
 [Collection("engine")]
-public class SocialTests
+public class SocialTests : IDisposable
 {
 	static int s_count;
+
+	// The next test starts as on a fresh phone.
+	public void Dispose() { OtherDevice(); }
 
 	// A new guest account (its data folder); it ends in the tutorial's PlayScene.
 	static string NewAccount(string name)
