@@ -907,6 +907,19 @@ namespace UnityEngine
 			{
 				return NewChild(owner, fieldName).m_Transform;
 			}
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(Object).Assembly)
+			{
+				// an abstract stand-in type (UITweener): the scene held some concrete one; the first by name stands for it
+				Type concrete = null;
+				foreach (Type t in type.Assembly.GetTypes())
+				{
+					if (type.IsAssignableFrom(t) && IsPlaceholderType(t) && (concrete == null || string.CompareOrdinal(t.Name, concrete.Name) < 0))
+					{
+						concrete = t;
+					}
+				}
+				type = concrete ?? type;
+			}
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;

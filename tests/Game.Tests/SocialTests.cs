@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using PriveRen;
+using PriveRen.Network;
 using UnityEngine;
 using Xunit;
 
@@ -227,5 +228,74 @@ public class SocialTests : IDisposable
 		row.OnButtonReplay();
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
 		Assert.Equal(GameMode.REPLAY, PlayInfo.gameMode);
+	}
+
+	// Another player's phone, online at the same time: a bare socket.io client logged in with that account's id.
+	static SocketIOClient.SocketIO OtherPhone(string uuid)
+	{
+		var options = new SocketIOClient.SocketIOOptions { Path = "/socket.io", Reconnection = false, Transport = SocketIOClient.Common.TransportProtocol.Polling };
+		options.Query = new System.Collections.Specialized.NameValueCollection { { "linkcode", "NO" }, { "linkid", uuid }, { "uuid", uuid } };
+		var client = new SocketIOClient.SocketIO(new Uri(TestServer.url), options);
+		Assert.True(client.ConnectAsync().Wait(5000));
+		return client;
+	}
+
+	static void Emit(SocketIOClient.SocketIO client, string method, object param)
+	{
+		client.EmitAsync(method, new System.Collections.Generic.List<object> { param }).Wait(5000);
+	}
+
+	[Fact]
+	public void ChatPushesReachTickerBadgeAndChatBox()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "NOTICE", "Server notice" } });
+		SocketIOClient.SocketIO pal = null;
+		try
+		{
+			string palName = Unique("Chatty");
+			NewAccount(palName);
+			int palUid = Me.uid;
+			string palId = GameApp.uuid;
+			Enter(NewAccount(Unique("Listener")));
+			Assert.Contains(GameChat.messages, m => m.type == ChatEventType.Notice);
+
+			// the main menu's ticker and chat button (scene content)
+			var ticker = UIMainSceneManager.instance.chatNotice.GetComponent<UIChatNotice>();
+			var badge = UIMainSceneManager.instance.chatNotice.GetComponent<UIChatButton>();
+			TestGame.StepUntil(() => Time.time > 3f, 5);	// the ticker holds back what comes within 3 s of the last
+			pal = OtherPhone(palId);
+			Emit(pal, "chat", new { channel = GameChat.Channel, message = "Hello all" });
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("Hello all") && badge.noticeCount.text == "1", 5));
+			Emit(pal, "whisper", new { uid = Me.uid, message = "psst" });
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("from [90ff00]" + palName) && badge.noticeCount.text == "2", 5));
+			float shown = Time.time;
+			TestGame.StepUntil(() => Time.time - shown > 3f, 5);
+			string whisperShown = ticker.chatText.text;
+			RecordScore(700000);	// the ticker's text comes from its label key, scene content not here
+			Assert.True(TestGame.StepUntil(() => GameChat.messages.Any(m => m.type == ChatEventType.MusicRecord) && ticker.chatText.text != whisperShown, 5));
+
+			badge.SendMessage("OnClick");
+			var box = Find<UIChatting>();
+			Assert.False(badge.noticeObject.activeSelf);
+			Assert.Contains("Server notice", box.labelMessages.text);
+			Assert.Contains("Hello all", box.labelMessages.text);
+			Assert.Contains("psst", box.labelMessages.text);
+			Assert.Contains("700,000 #1", box.labelMessages.text);
+			box.input.value = "Hi back";
+			box.OnButtonSend();
+			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + "[ffffff]: Hi back"), 5));
+
+			string whispered = null;
+			pal.On("event_whisper", response => { whispered = response.GetValue<System.Text.Json.JsonElement>(0).GetProperty("message").GetString(); return System.Threading.Tasks.Task.CompletedTask; });
+			UISceneManager.popMgr.OpenChatWhisper(palUid, palName);
+			box.input.value = "just you";
+			box.OnButtonSend();
+			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + " > " + palName) && whispered == "just you", 5));
+		}
+		finally
+		{
+			pal?.DisconnectAsync().Wait(5000);
+			TestServer.Restart();
+		}
 	}
 }
