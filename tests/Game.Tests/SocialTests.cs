@@ -265,7 +265,7 @@ public class SocialTests : IDisposable
 			TestGame.StepUntil(() => Time.time > 3f, 5);	// the ticker holds back what comes within 3 s of the last
 			pal = OtherPhone(palId);
 			Emit(pal, "chat", new { channel = GameChat.Channel, message = "Hello all" });
-			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("Hello all") && badge.noticeCount.text == "1", 5));
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("Hello all") && badge.noticeCount.text == "1", 5), ticker.chatText.text + "|" + badge.noticeCount.text + "|" + GameChat.messages.Count);
 			Emit(pal, "whisper", new { uid = Me.uid, message = "psst" });
 			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("from [90ff00]" + palName) && badge.noticeCount.text == "2", 5));
 			float shown = Time.time;
