@@ -14,7 +14,7 @@ public static class GameHost
 	{
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
-		{ "MainScene", new[] { typeof(UIMainSceneManager) } },
+		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup) } },
 		{ "PlayScene", new[] { typeof(UIPlaySceneManager) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },

@@ -861,7 +861,7 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child (an abstract game type: one of its concrete kinds), arrays and lists are empty, strings "", [Serializable]
+		// child (an abstract game or NGUI type: one of its concrete kinds), arrays and lists are empty, strings "", [Serializable]
 		// classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
@@ -897,9 +897,9 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
-			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
 			{
-				type = ConcreteType(type) ?? type;	// the game's abstract part: the scene held one of its kinds
+				type = ConcreteType(type) ?? type;	// an abstract part (a tween, a widget): the scene held one of its kinds
 			}
 			if (type == typeof(GameObject))
 			{

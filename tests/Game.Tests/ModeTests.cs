@@ -25,6 +25,16 @@ public class ModeTests
 		TestGame.StepUntil(() => UIMainSceneManager.instance != null && UIMainSceneManager.instance.mainMode.activeSelf, 5);
 	}
 
+	// Single mode from the main menu; its scene holds a coupon count label for each difficulty.
+	static void OpenSingle()
+	{
+		UIMainSceneManager.instance.OpenSingleMode();
+		Assert.True(TestGame.StepUntil(() => Active<UISingleMusicListItem>() != null, 5));
+		var mode = Active<UISingleMode>();
+		if (mode.couponCount.Length == 0)
+			mode.couponCount = Enumerable.Range(0, 5).Select(i => new GameObject("coupon" + i).AddComponent<UILabel>()).ToArray();
+	}
+
 	// The song list centers the item of that song (as a drag of the list would).
 	static UISingleMusicListItem Center(int musicid)
 	{
@@ -50,8 +60,7 @@ public class ModeTests
 	public void SingleModePlaysASongAndTheResultIsSaved()
 	{
 		EnterMain();
-		UIMainSceneManager.instance.OpenSingleMode();
-		Assert.True(TestGame.StepUntil(() => Active<UISingleMusicListItem>() != null, 5));
+		OpenSingle();
 		var mode = Active<UISingleMode>();
 		// the buttons show the current choice and move to the next: EASY -> NORMAL, Unlock -> Level, ALL -> HOT -> NEW
 		TestGame.Do("call UISingleMusicDifficulty.OnButtonEasy", "call UISingleMusicSort.OnButtonUnlock", "call UISingleMusicCategory.OnButtonALL", "call UISingleMusicCategory.OnButtonHot");
@@ -93,5 +102,53 @@ public class ModeTests
 		Center(1);
 		TestGame.StepUntil(() => false, 0.3f);
 		Assert.Contains("[myBestScore] 300,000", Labels());
+	}
+
+	// Unlock: a locked chart with a coupon, then one with none left (the shop's coupon page), then several at once.
+	[Fact]
+	public void LockedChartsUnlockWithCoupons()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "START_COUPONS", "1,2,3,3,0" } });
+		try
+		{
+			EnterMain();
+			OpenSingle();
+			Assert.True(Me.musicRecord.IsLock(2, 0));
+
+			var item = Center(2);
+			item.SendMessage("OnClick");	// play a locked chart: the unlock popup
+			Assert.True(TestGame.StepUntil(() => Active<UISingleMusicUnlock>() != null, 3));
+			TestGame.Do("call UISingleMusicUnlock.OnButtonUnlock");
+			Assert.True(TestGame.StepUntil(() => Me.musicRecord.IsLock(2, 0) == false, 5));
+			Assert.Equal(0, Me.GetCoupons(MusicMode.EASY));
+			TestGame.Do("call UIMessageBox.OnButtonOK");
+			TestGame.StepUntil(() => false, 0.5f);
+			Assert.Null(Active<UISingleMusicUnlock>());
+
+			Center(3).SendMessage("OnClick");
+			Assert.True(TestGame.StepUntil(() => Active<UISingleMusicUnlock>() != null, 3));
+			TestGame.Do("call UISingleMusicUnlock.OnButtonUnlock", "call UIMessageBox.OnButtonOK");	// no coupon: to the shop?
+			Assert.True(TestGame.StepUntil(() => Active<UIShopPanel>() != null, 5));
+			Assert.True(Me.musicRecord.IsLock(3, 0));
+			TestGame.Do("call UIShopPanel.OnButtonClose", "call UISingleMusicUnlock.OnButtonClose");
+			TestGame.StepUntil(() => false, 0.5f);
+
+			TestGame.Do("call UISingleMusicDifficulty.OnButtonEasy", "call UISingleMusicList.OnButtonUnlockSelectOpen");	// NORMAL, select mode
+			Assert.True(TestGame.StepUntil(() => Active<UISingleUnlockMode>() != null, 3));
+			var unlock = Active<UISingleUnlockMode>();
+			TestGame.StepUntil(() => unlock.frameTween.isPlaying == false, 3);
+			unlock.toggleAll.value = true;
+			UIToggle.current = unlock.toggleAll;
+			TestGame.Do("call UISingleUnlockMode.OnToggleAll", "wait 0.1");
+			Assert.Equal("2", unlock.labelSelected.text);
+			Assert.True(unlock.unlockButton.isEnabled);
+			TestGame.Do("call UISingleUnlockMode.OnButtonUnlock", "call UIMessageBox.OnButtonOK");
+			Assert.True(TestGame.StepUntil(() => Me.musicRecord.IsLock(2, 1) == false && Me.musicRecord.IsLock(3, 1) == false, 5));
+			Assert.Equal(0, Me.GetCoupons(MusicMode.NORMAL));
+		}
+		finally
+		{
+			TestServer.Restart();
+		}
 	}
 }
