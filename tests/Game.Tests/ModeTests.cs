@@ -43,6 +43,16 @@ public class ModeTests
 		return item;
 	}
 
+	// The campaign's song list centers its first song (as a drag would); its item, null before the list is up.
+	static object CenterCampaign()
+	{
+		var mode = Active<UICampaignMode>();
+		var items = mode == null ? null : (System.Collections.Generic.List<UICampaignMusicItem>)Field(mode, "m_itemList");
+		if (items == null || items.Count == 0) return null;
+		((UICampaignScrollView.OnCenterCallback)Field(mode.scrollView, "onCenter"))?.Invoke(items[0].gameObject);
+		return Field(mode, "m_curItem");
+	}
+
 	// What the play scene hands to the result: a finished play of that many notes, all judged as given.
 	static PlayScore Score(int notes, NoteDecision decision)
 	{
@@ -150,5 +160,39 @@ public class ModeTests
 		{
 			TestServer.Restart();
 		}
+	}
+
+	// Campaign: the levels, play the level's song, the result saves it, opens the next level and gives its coupon.
+	[Fact]
+	public void CampaignLevelClearedOpensTheNextAndGivesCoupons()
+	{
+		EnterMain();
+		UIMainSceneManager.instance.OpenCampaignMode();
+		Assert.True(TestGame.StepUntil(() => CenterCampaign() != null, 5));
+		Assert.Equal(1, Me.campaign.currentLevel);
+		Assert.Contains("[labelMusicLeve] LEVEL 1", Labels());
+		Assert.Contains("[musicTitle] First Light", Labels());
+		int coupons = Me.GetCoupons(MusicMode.EASY);
+
+		string oldKey = PlayInfo.playkey;
+		TestGame.Do("call UICampaignMode.OnButtonPlay");
+		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
+		Assert.Equal(GameMode.CAMPAIGN, PlayInfo.gameMode);
+		var played = Score(24, NoteDecision.GREAT);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 5));
+		UIPlaySceneManager.instance.result.Open(played);
+		Assert.True(TestGame.StepUntil(() => Me.campaign.currentLevel == 2, 5));
+		Assert.Equal(coupons + 1, Me.GetCoupons(MusicMode.EASY));
+		Assert.True(Me.campaign.Contains(1, 1));
+		Assert.True(TestGame.StepUntil(() => Active<UIResultCampaign>()?.nextButton.activeSelf == true, 3));	// the next level's song
+
+		TestGame.StepUntil(() => false, 3);
+		TestGame.Do("call UIResultCampaign.OnButtonExit");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && CenterCampaign() != null, 10));
+		Assert.Contains("[clearCount] 1/1", Labels());	// back at the level played, cleared
+		TestGame.Do("call UICampaignMode.OnButtonLevel");
+		CenterCampaign();
+		Assert.Contains("[labelMusicLeve] LEVEL 2", Labels());
+		Assert.True(Active<UICampaignMode>().musicInfo.menuPlayObject.activeSelf);	// open to play
 	}
 }
