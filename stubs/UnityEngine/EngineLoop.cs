@@ -934,9 +934,9 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
-			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
 			{
-				type = ConcreteType(type) ?? type;	// the game's abstract part: the scene held one of its kinds
+				type = ConcreteType(type) ?? type;	// an abstract part (a tween, a widget): the scene held one of its kinds
 			}
 			if (type == typeof(GameObject))
 			{
