@@ -17,7 +17,7 @@ namespace Facebook.Unity
 
 		public static bool IsLoggedIn
 		{
-			get { return s_userId != null; }
+			get { return s_userId != null && s_userId == UnityEngine.SocialPlatforms.LocalIdentity.id; }	// lapses when the setting changes
 		}
 
 		public static void Init(Action onInitComplete, Action<bool> onHideUnity)

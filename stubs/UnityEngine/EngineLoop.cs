@@ -161,8 +161,15 @@ namespace UnityEngine
 		}
 
 		// Destroys every object (OnDisable/OnDestroy run) and clears the clock, queues and input; the scene table stays.
+		// Raised when Reset begins (the stand-ins drop what an app's end drops: connections).
+		public static event Action onReset;
+
 		public static void Reset()
 		{
+			if (onReset != null)
+			{
+				onReset();
+			}
 			foreach (Transform root in s_Roots.ToArray())
 			{
 				DestroyNow(root.m_GameObject);

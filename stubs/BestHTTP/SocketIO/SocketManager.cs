@@ -40,8 +40,30 @@ namespace BestHTTP.SocketIO
 		}
 
 		/// <summary>uri: the server and the engine path, as "http://host:port/socket.io/".</summary>
+		// the app's end (EngineLoop.Reset) drops every connection at once, with no event
+		static readonly List<WeakReference<SocketManager>> s_managers = new List<WeakReference<SocketManager>>();
+
+		static SocketManager()
+		{
+			UnityEngine.EngineLoop.onReset += () =>
+			{
+				foreach (var reference in s_managers)
+				{
+					SocketManager manager;
+					if (reference.TryGetTarget(out manager) && manager.State != States.Closed)
+					{
+						manager.State = States.Closed;
+						manager.m_reconnectAttempts = 0;
+						++manager.m_generation;
+						manager.DropClient();
+					}
+				}
+			};
+		}
+
 		public SocketManager(Uri uri, SocketOptions options)
 		{
+			s_managers.Add(new WeakReference<SocketManager>(this));
 			m_uri = uri;
 			Options = options;
 			State = States.Initial;

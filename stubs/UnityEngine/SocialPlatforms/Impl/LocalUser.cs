@@ -13,7 +13,10 @@ namespace UnityEngine.SocialPlatforms.Impl
 		{
 		}
 
-		public bool authenticated { get; private set; }
+		private bool m_authenticated;
+
+		// the sign-in lapses when the setting's identity changes
+		public bool authenticated { get { return m_authenticated && id == LocalIdentity.id; } private set { m_authenticated = value; } }
 
 		public IUserProfile[] friends
 		{
