@@ -115,7 +115,7 @@ public class UIBattleMode : MonoBehaviour
 			PriveRen.Me.battleRecord.RequestInfo(OnChangeBattleRecord);
 		}
 
-		for (int i = 0; i < stoneSlot.Length; i++)
+		for (int i = 0; i < 3; i++)
 		{
 			stoneSlot[i].stone = PriveRen.Me.GetStoneSlot("battle", i);
 		}

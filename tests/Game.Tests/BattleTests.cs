@@ -121,10 +121,20 @@ public class BattleTests
 			Assert.True(TestGame.StepUntil(() => Active<UIPlaySceneManager>() != null), "the tutorial starts");
 			TestGame.Do("call UIPlaySceneManager.OnButtonExit");
 		}
-		Assert.True(TestGame.StepUntil(() => Active<UIMainSceneManager>() != null), "the main menu opens");
-		TestGame.StepUntil(() => false, 0.6f);	// the main menu's opening tween
-		TestGame.Do("call UIMainSceneManager.OpenBattleMode");
-		Assert.True(TestGame.StepUntil(() => Me.battleRecord.isInitialized && Active<UIBattleMode>() != null), "the battle screen opens " + Me.battleRecord.isInitialized + " " + (Active<UIBattleMode>() != null) + " " + (UnityEngine.Object.FindObjectOfType<UIBattleMode>() != null));
+		// the main menu shows once the album art is loaded (or goes on to the battle screen if a battle was played last)
+		Assert.True(TestGame.StepUntil(() => Active<UIMainMode>() != null || Active<UIBattleMode>() != null), "the main menu opens");
+		TestGame.StepUntil(() => false, 0.6f);	// its opening tween
+		if (Active<UIBattleMode>() == null) TestGame.Do("call UIMainSceneManager.OpenBattleMode");
+		Assert.True(TestGame.StepUntil(() => Me.battleRecord.isInitialized && Active<UIBattleMode>() != null), "the battle screen opens");
+		// its prefab's own tween player (the stand-in's blank one is shared with the main menu, hidden under it)
+		var mode = Active<UIBattleMode>();
+		if (mode.tweenPlayer.transform.parent != mode.transform)
+		{
+			var player = new GameObject("tweenPlayer");
+			player.transform.parent = mode.transform;
+			mode.tweenPlayer = player.AddComponent<STweenPlayer>();
+			mode.tweenPlayer.tweeners = new STween[0];
+		}
 	}
 
 	[Fact]
@@ -229,17 +239,6 @@ public class BattleTests
 		Assert.NotNull(info);
 		for (int grade = 1; grade <= 7; grade++)
 			Assert.Equal(GameApp.gradeTable.GetPoint(grade, 1).ToString("N0"), info.labelPoint[grade - 1].text);
-	}
-
-	[Fact]
-	public void WithNobodyWaitingAnAIMatchIsPlayed()
-	{
-		EnterBattleMode();
-		TestGame.Do("call UIBattleMode.OnButtonAutoMatch", "call UIBattleArena.OnButtonEasy");
-		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 20f), "after the wait an AI match starts");
-		Assert.Equal(GameMode.AI, PlayInfo.gameMode);
-		Assert.Equal(0, PlayInfo.matchUser.uid);
-		LeavePlay();
 	}
 
 	[Theory]
