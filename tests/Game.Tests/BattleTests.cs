@@ -135,6 +135,7 @@ public class BattleTests
 			mode.tweenPlayer = player.AddComponent<STweenPlayer>();
 			mode.tweenPlayer.tweeners = new STween[0];
 		}
+		TestGame.StepUntil(() => false, 0.3f);	// the battle screen's opening tween
 	}
 
 	[Fact]
@@ -239,6 +240,17 @@ public class BattleTests
 		Assert.NotNull(info);
 		for (int grade = 1; grade <= 7; grade++)
 			Assert.Equal(GameApp.gradeTable.GetPoint(grade, 1).ToString("N0"), info.labelPoint[grade - 1].text);
+	}
+
+	[Fact]
+	public void WithNobodyWaitingAnAIMatchIsPlayed()
+	{
+		EnterBattleMode();
+		TestGame.Do("call UIBattleMode.OnButtonAutoMatch", "call UIBattleArena.OnButtonEasy");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 20f), "after the wait an AI match starts");
+		Assert.Equal(GameMode.AI, PlayInfo.gameMode);
+		Assert.Equal(0, PlayInfo.matchUser.uid);
+		LeavePlay();
 	}
 
 	[Theory]
