@@ -857,7 +857,7 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance.
+		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance (also in arrays), [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -869,6 +869,23 @@ namespace UnityEngine
 						continue;
 					}
 					object value = field.GetValue(target);
+					Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : null;
+					if (element != null && value is Array array && Object.IsSerializableClass(element) && !typeof(Object).IsAssignableFrom(element))
+					{
+						for (int i = 0; i < array.Length; i++)	// Unity keeps no null element in an array of a [Serializable] class
+						{
+							if (array.GetValue(i) == null)
+							{
+								array.SetValue(MakeFieldValue(element, field.Name, owner, depth), i);
+							}
+						}
+					}
+					if (field.FieldType.IsValueType && field.FieldType.IsSerializable && !field.FieldType.IsPrimitive && !field.FieldType.IsEnum &&
+						field.FieldType.Assembly != typeof(Object).Assembly && field.FieldType.Assembly != typeof(object).Assembly && depth < k_MaxFillDepth)
+					{
+						FillFields(value, field.FieldType, owner, depth + 1);	// a [Serializable] struct: filled in its box, then set back
+						field.SetValue(target, value);
+					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
 						continue;
@@ -884,6 +901,18 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
+			{
+				Type kind = null;	// a field of an abstract game type holds one of its kinds: the first by name
+				foreach (Type t in type.Assembly.GetTypes())
+				{
+					if (type.IsAssignableFrom(t) && IsPlaceholderType(t) && (kind == null || string.CompareOrdinal(t.Name, kind.Name) < 0))
+					{
+						kind = t;
+					}
+				}
+				type = kind ?? type;
+			}
 			if (type == typeof(GameObject))
 			{
 				return NewChild(owner, fieldName);

@@ -248,6 +248,7 @@ function festival()
     let start = t - 3600000, end = start + days * day, nextStart = end + day;
     if (state === 'coming') { start = 0; end = 0; nextStart = t + 3600000; }
     if (state === 'ended') { end = t - 3600000; start = end - days * day; nextStart = t + day; }
+    if (state === 'playing' && env.FESTIVAL_END_MS) { end = t + envNum('FESTIVAL_END_MS'); start = end - days * day; nextStart = end + day; }
     const songs = T.notes().filter((n) => n.noteid < ANOTHER && n.musicid > 0);
     const stages = [];
     for (let i = 0; i < count && songs.length; i++)
@@ -1025,8 +1026,9 @@ H.addFestivalQuest = withFestival((c, p, f) =>
     const u = festUser(c.acc, f);
     const q = f.quest.find((x) => x[0] === num(p.mission));
     if (!q) return [E.FAIL];
+    // [count, rewards waiting]: reaching the goal leaves one reward to take.
     const cur = u.quest.get(q[0]) || [0, 0];
-    u.quest.set(q[0], [Math.min(q[1], cur[0] + 1), cur[1]]);
+    if (cur[0] < q[1]) u.quest.set(q[0], [cur[0] + 1, cur[1] + (cur[0] + 1 === q[1] ? 1 : 0)]);
     return [0, { quest: questList(c.acc, f) }];
 });
 
@@ -1035,9 +1037,9 @@ H.setFestivalQuestReward = withFestival((c, p, f) =>
     const u = festUser(c.acc, f);
     const q = f.quest.find((x) => x[0] === num(p.mission));
     const cur = q && u.quest.get(q[0]);
-    if (!cur || cur[0] < q[1] || cur[1]) return [E.FAIL];
-    u.quest.set(q[0], [cur[0], 1]);
-    c.acc.diamond += q[2];
+    if (!cur || cur[1] <= 0) return [E.FAIL];
+    u.quest.set(q[0], [cur[0], 0]);
+    c.acc.diamond += q[2] * cur[1];
     return [0, { diamond: c.acc.diamond, quest: questList(c.acc, f) }];
 });
 

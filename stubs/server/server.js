@@ -5,6 +5,7 @@
 // /news). State lives in memory. Settings (environment): PORT, PUBLIC_URL, BATTLE_URL, ASSETS_DIR,
 // BUNDLE_DIR, MUSIC_DIR, NEWS_FILE, TABLES_DIR, APP_VERSION, ASSET_VERSION, MAINTENANCE_UNTIL,
 // SUSPEND (refund|hack), NOTICE, FESTIVAL (survival|concours), FESTIVAL_STATE (playing|coming|ended),
+// FESTIVAL_END_MS (a playing contest ends that long after the first login),
 // MATCH_AI_WAIT_MS, REDEEM_CODES, MUSIC_IDS, START_* (first currencies, coupons, stones), SERVER_LOG=1.
 'use strict';
 
