@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine.SceneManagement;
@@ -43,6 +44,8 @@ namespace UnityEngine
 		private static readonly Dictionary<string, Type[]> s_Scenes = new Dictionary<string, Type[]>();
 		private static readonly List<string> s_SceneOrder = new List<string>();
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
+		private static readonly Dictionary<string, Prefab> s_Prefabs = new Dictionary<string, Prefab>();
+		private static readonly Dictionary<Type, Type> s_Kinds = new Dictionary<Type, Type>();
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -50,6 +53,20 @@ namespace UnityEngine
 
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
+
+		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
+		// prefab carrying these components (found by a base class), an array field one component of each type; setup
+		// gives them the values the prefab would (keys, kinds).
+		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
+		{
+			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
+		}
+
+		private sealed class Prefab
+		{
+			public Type[] types;
+			public Action<Component[]> setup;
+		}
 
 		public static void RegisterScene(string sceneName, params Type[] rootComponentTypes)
 		{
@@ -299,6 +316,7 @@ namespace UnityEngine
 			{
 				return;
 			}
+			go.m_WasActive |= go.activeInHierarchy;
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				RefreshComponent(c);
@@ -844,7 +862,12 @@ namespace UnityEngine
 				c = go.AddComponent(type);
 				if (c != null)
 				{
+					if (type.Assembly != typeof(Object).Assembly)
+					{
+						s_SceneMade[type] = c;	// the prefab's own parts refer back to it
+					}
 					FillFields(c, c.GetType(), c, 0);
+					BlankSprite(c);
 				}
 			}
 			finally
@@ -852,12 +875,19 @@ namespace UnityEngine
 				s_Suspend--;
 			}
 			RefreshTree(go);
+			// made now, it stands for one there from the start: an object once shown has had its Awake
+			if (c != null && !c.m_Awoken && go.m_WasActive && !go.m_Destroyed)
+			{
+				c.m_Awoken = true;
+				CallLifecycle(c, "Awake");
+			}
 			return c;
 		}
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty, strings "", [Serializable] classes a new filled instance (also in arrays), [Serializable] structs filled.
+		// child (a GameObject field named after a scene root's type is that root; an abstract game type: one of its concrete kinds),
+		// arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -869,22 +899,25 @@ namespace UnityEngine
 						continue;
 					}
 					object value = field.GetValue(target);
-					Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : null;
-					if (element != null && value is Array array && Object.IsSerializableClass(element) && !typeof(Object).IsAssignableFrom(element))
+					Type ft = field.FieldType;
+					if (ft.IsValueType && ft.IsSerializable && !ft.IsPrimitive && !ft.IsEnum && depth < k_MaxFillDepth &&
+						ft.Assembly != typeof(Object).Assembly && ft.Assembly != typeof(object).Assembly)
 					{
-						for (int i = 0; i < array.Length; i++)	// Unity keeps no null element in an array of a [Serializable] class
+						FillFields(value, ft, owner, depth + 1);	// a [Serializable] struct: Unity fills it as a class
+						field.SetValue(target, value);
+						continue;
+					}
+					Array array = value as Array;
+					if (array != null && array.Rank == 1 && Object.IsSerializableClass(ft.GetElementType()) && !typeof(Object).IsAssignableFrom(ft.GetElementType()))
+					{
+						for (int i = 0; i < array.Length; i++)	// Unity leaves no element of a [Serializable] class null
 						{
 							if (array.GetValue(i) == null)
 							{
-								array.SetValue(MakeFieldValue(element, field.Name, owner, depth), i);
+								array.SetValue(MakeFieldValue(ft.GetElementType(), field.Name, owner, depth), i);
 							}
 						}
-					}
-					if (field.FieldType.IsValueType && field.FieldType.IsSerializable && !field.FieldType.IsPrimitive && !field.FieldType.IsEnum &&
-						field.FieldType.Assembly != typeof(Object).Assembly && field.FieldType.Assembly != typeof(object).Assembly && depth < k_MaxFillDepth)
-					{
-						FillFields(value, field.FieldType, owner, depth + 1);	// a [Serializable] struct: filled in its box, then set back
-						field.SetValue(target, value);
+						continue;
 					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
@@ -901,25 +934,43 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
-			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
 			{
-				Type kind = null;	// a field of an abstract game type holds one of its kinds: the first by name
-				foreach (Type t in type.Assembly.GetTypes())
-				{
-					if (type.IsAssignableFrom(t) && IsPlaceholderType(t) && (kind == null || string.CompareOrdinal(t.Name, kind.Name) < 0))
-					{
-						kind = t;
-					}
-				}
-				type = kind ?? type;
+				type = ConcreteType(type) ?? type;	// an abstract part (a tween, a widget): the scene held one of its kinds
 			}
 			if (type == typeof(GameObject))
 			{
-				return NewChild(owner, fieldName);
+				// the scene's root named after the field ("mainMode": UIMainMode) is the object the scene wires there
+				foreach (Component c in s_SceneMade.Values)
+				{
+					if (c.m_GameObject.m_Transform.parent == null && string.Equals(c.GetType().Name, "UI" + fieldName, StringComparison.OrdinalIgnoreCase))
+					{
+						return c.m_GameObject;
+					}
+				}
+				GameObject go = NewChild(owner, fieldName);
+				Prefab prefab;
+				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
+				{
+					Component[] parts = prefab.types.Select(t => AddPrefabPart(go, t)).ToArray();
+					prefab.setup?.Invoke(parts);
+				}
+				return go;
 			}
 			if (type == typeof(Transform))
 			{
 				return NewChild(owner, fieldName).m_Transform;
+			}
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+			{
+				// an abstract part (a tween, a sprite) is one of its kinds in the prefab: the first by name
+				Type kind;
+				if (!s_Kinds.TryGetValue(type, out kind))
+				{
+					Type abstractType = type;
+					s_Kinds[type] = kind = type.Assembly.GetTypes().Where(t => abstractType.IsAssignableFrom(t) && IsPlaceholderType(t)).OrderBy(t => t.Name).FirstOrDefault();
+				}
+				type = kind ?? type;
 			}
 			if (IsPlaceholderType(type))
 			{
@@ -949,6 +1000,7 @@ namespace UnityEngine
 				else
 				{
 					FillFields(made, type, made, depth + 1);	// NGUI widgets' own parts (scroll bars, labels)
+					BlankSprite(made);
 				}
 				return made;
 			}
@@ -960,9 +1012,35 @@ namespace UnityEngine
 			{
 				return new AnimationCurve();
 			}
+			if (type == typeof(Color[]))
+			{
+				return new[] { Color.white, Color.white };	// a blank palette: a first and a next colour
+			}
+			Prefab list;
+			if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out list))
+			{
+				Array array = Array.CreateInstance(type.GetElementType(), list.types.Length);
+				for (int i = 0; i < array.Length; i++)
+				{
+					array.SetValue(AddPrefabPart(NewChild(owner, fieldName + i), list.types[i]), i);
+				}
+				list.setup?.Invoke((Component[])array);
+				return array;
+			}
 			if (type.IsArray && type.GetArrayRank() == 1)
 			{
-				return Array.CreateInstance(type.GetElementType(), 0);
+				// a blank prefab's list of engine parts (renderers, effects, colliders: one a key) holds eight blank
+				// entries, a list of settings one
+				Type element = type.GetElementType();
+				bool part = IsPlaceholderType(element) && element.Assembly == typeof(Object).Assembly;
+				bool setting = !typeof(Object).IsAssignableFrom(element) && !element.IsValueType && element != typeof(string);
+				object entry = part || setting ? MakeFieldValue(element, fieldName, owner, depth + 1) : null;
+				Array array = Array.CreateInstance(element, entry == null ? 0 : part ? 8 : 1);
+				for (int i = 0; i < array.Length; i++)
+				{
+					array.SetValue(i == 0 ? entry : MakeFieldValue(element, fieldName, owner, depth + 1), i);
+				}
+				return array;
 			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
@@ -976,6 +1054,52 @@ namespace UnityEngine
 				return instance;
 			}
 			return null;
+		}
+
+		// A registered prefab part; its own parts' references to its type are to it (a note's press effect to its note).
+		private static Component AddPrefabPart(GameObject go, Type type)
+		{
+			Component c;
+			s_Suspend++;
+			try
+			{
+				c = go.AddComponent(type);
+				if (!s_SceneMade.ContainsKey(type))
+				{
+					s_SceneMade[type] = c;
+				}
+				FillFields(c, type, c, 0);
+			}
+			finally
+			{
+				s_Suspend--;
+			}
+			RefreshTree(go);
+			return c;
+		}
+
+		// A blank prefab's sprite renderer shows a blank sprite.
+		private static void BlankSprite(Component c)
+		{
+			SpriteRenderer renderer = c as SpriteRenderer;
+			if (renderer != null && renderer.sprite == null)
+			{
+				renderer.sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+			}
+		}
+
+		private static Type ConcreteType(Type type)
+		{
+			Type found = null;
+			foreach (Type t in type.Assembly.GetTypes())
+			{
+				if (type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters &&
+					(found == null || string.CompareOrdinal(t.FullName, found.FullName) < 0))
+				{
+					found = t;
+				}
+			}
+			return found;
 		}
 
 		private static GameObject NewChild(Component owner, string name)
