@@ -1088,7 +1088,22 @@ namespace UnityEngine
 			}
 		}
 
-		private static Type ConcreteType(Type type)
+		internal static Type KindOf(Type type, string name)
+		{
+			string stem = name.Replace("(Clone)", "").Replace("Prefab", "").Replace("prefab", "");
+			Type found = null;
+			foreach (Type t in stem.Length < 3 ? Type.EmptyTypes : type.Assembly.GetTypes())
+			{
+				if (t != type && type.IsAssignableFrom(t) && IsPlaceholderType(t) && t.Name.IndexOf(stem, StringComparison.OrdinalIgnoreCase) >= 0 &&
+					(found == null || string.CompareOrdinal(t.FullName, found.FullName) < 0))
+				{
+					found = t;
+				}
+			}
+			return found ?? (type.IsAbstract ? ConcreteType(type) : type);
+		}
+
+		internal static Type ConcreteType(Type type)
 		{
 			Type found = null;
 			foreach (Type t in type.Assembly.GetTypes())

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.GameObject (engine not available here): components, activation, lookups and messages.
-// A blank placeholder (made by a scene build) answers GetComponent<T> for a missing concrete T by adding a T.
+// A blank placeholder (made by a scene build) answers GetComponent<T> for a missing concrete T by adding a T
+// (for a game type T, the kind of T that the prefab's name tells, "concoursPrefab": UIConcoursMode; else an abstract T's first kind).
 using System;
 using System.Collections.Generic;
 
@@ -140,9 +141,11 @@ namespace UnityEngine
 		private Component FindOrMake(Type type)
 		{
 			Component found = FindComponent(type);
-			if (found == null && m_IsPlaceholder && EngineLoop.IsPlaceholderType(type))
+			Type kind = found == null && m_IsPlaceholder && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly
+				? EngineLoop.KindOf(type, name) : type;
+			if (found == null && m_IsPlaceholder && kind != null && EngineLoop.IsPlaceholderType(kind))
 			{
-				found = EngineLoop.AddPlaceholderComponent(this, type);
+				found = EngineLoop.AddPlaceholderComponent(this, kind);
 			}
 			return found;
 		}

@@ -1120,6 +1120,10 @@ H.playContest = withFestival((c, p, f) =>
         if (acc.gold < cost) return [E.FAIL];
         acc.gold -= cost;
     }
+    // A started play counts as failed until its result (the song completed) is saved: a failed play leaves
+    // the play scene without saveContest.
+    st.played++;
+    if (st.status !== 2) st.status = 1;
     return [0, { playkey: play(acc, { mode: 'contest', stage: id }), gold: acc.gold }];
 });
 
@@ -1129,11 +1133,8 @@ H.saveContest = withFestival((c, p, f) =>
     if (!pl) return [E.FAIL];
     const st = festStage(c.acc, f, pl.stage);
     const res = p.result || {};
-    const pass = num(res.finish) === 1;
-    st.played++;
-    if (pass) st.passed++;
+    if (num(res.finish) === 1) { st.passed++; st.status = 2; }
     st.score = Math.max(st.score, num(res.score));
-    st.status = pass ? 2 : (st.status === 2 ? 2 : 1);
     return [0, {}];
 });
 
