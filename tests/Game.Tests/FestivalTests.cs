@@ -49,27 +49,57 @@ public class FestivalTests : IDisposable
 		return score;
 	}
 
+	// The blank scene shares one tween player among the panels (its host may be hidden): the panel gets its own.
+	static void OwnTween(MonoBehaviour panel)
+	{
+		var player = panel.gameObject.AddComponent<STweenPlayer>();
+		player.tweeners = new STween[0];
+		panel.GetType().GetField("tweenPlayer").SetValue(panel, player);
+	}
+
+	// The survival map's path points (scene content): filled as the map is made, before the stages come.
+	static void MapPoints()
+	{
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UISurvivalStageList>() != null, 10));
+		UnityEngine.Object.FindObjectOfType<UISurvivalStageList>().pointTR = Enumerable.Range(0, 8).Select(i => new GameObject("point" + i).transform).ToArray();
+	}
+
+	// The play panel's three stone slots (prefab content).
+	static UISurvivalPlay Slots(UISurvivalPlay panel)
+	{
+		if (panel.stoneSlot[0] == null)
+			panel.stoneSlot = Enumerable.Range(0, 3).Select(i => new GameObject("slot" + i).AddComponent<UIStone>()).ToArray();
+		return panel;
+	}
+
 	// From the lobby into the survival map; a tap on that stage opens its play panel.
 	static UISurvivalPlay OpenSurvivalStage(int stageid)
 	{
 		if (Active<UISurvivalMode>() == null)
 		{
+			OwnTween(Active<UIFestivalLobby>());
 			TestGame.Do("call UIFestivalLobby.OnButtonContest");
-			Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 5));
+			MapPoints();
+			Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 5), string.Join(",", UnityEngine.Object.FindObjectsOfType<UIContestMode>().Select(c => c.GetType().Name + c.name + c.gameObject.activeInHierarchy)) + " lobby " + (Active<UIFestivalLobby>() != null));
 		}
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().Any(s => s.stageID == stageid), 5), FestivalManager.stage.Count + " " + UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().Length);
 		var stage = UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().First(s => s.stageID == stageid);
 		stage.SendMessage("OnClick");
 		Assert.True(TestGame.StepUntil(() => Active<UISurvivalPlay>() != null, 5));
 		Frames(0.3f);
-		return Active<UISurvivalPlay>();
+		return Slots(Active<UISurvivalPlay>());
 	}
 
 	// The play panel's play button: playContest, then PlayScene with the contest's stage.
-	static void PlayStage(string panel)
+	// Returns the completed play of that many GREAT notes that the play scene will hand to the result.
+	static PlayScore PlayStage(string panel, int notes = 0)
 	{
 		string oldKey = PlayInfo.playkey;
 		TestGame.Do("call " + panel + ".OnButtonPlay");
-		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey && EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null, 10));
+		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
+		var score = notes > 0 ? Score(notes, NoteDecision.GREAT) : null;
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null, 10));
+		return score;
 	}
 
 	// The result of a completed play, saved (saveContest) and shown to its end.
@@ -110,5 +140,45 @@ public class FestivalTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => result.top3User.All(u => u.gameObject.activeSelf), 3));	// nobody played: three empty places
 		Assert.All(result.top3User, u => Assert.Equal(0, u.uid));
 		Assert.False(result.rewardNotice.gameObject.activeSelf);
+	}
+
+	// Job 23: the stage map and lives; a play that dies counts as failed, a life revives the stage, a completed play is
+	// saved by the result (saveContest) and its Next opens the next stage, which plays again.
+	[Fact]
+	public void SurvivalStageFailsRevivesClearsAndGoesOnToTheNextStage()
+	{
+		EnterFestival("survival", "playing");
+		var panel = OpenSurvivalStage(1);
+		var mode = Active<UISurvivalMode>();
+		Assert.Equal("3", mode.labelLife.text);
+		Assert.Equal(5, FestivalManager.stage.Count);
+
+		PlayStage("UISurvivalPlay");
+		Assert.Equal(GameMode.FESTIVAL, PlayInfo.gameMode);
+		Assert.Equal(1, PlayInfo.contest.stage.id);
+		Assert.Equal(new List<int> { 2, 3, 4, 5 }, PlayInfo.contest.nextStage);
+		TestGame.Do("call UIPlaySceneManager.OnButtonExit");	// died and left: no result saved
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene", 10));
+		MapPoints();	// back to the map
+		Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 10));
+		Frames(0.5f);
+		Assert.Equal(Stage.Status.Failed, FestivalManager.stage.Find(1).status);
+
+		panel = OpenSurvivalStage(1);
+		TestGame.Do("call UISurvivalPlay.OnButtonRevive");
+		Assert.True(TestGame.StepUntil(() => FestivalManager.stage.Life == 2, 5));
+		Assert.Equal("2", Active<UISurvivalMode>().labelLife.text);
+		Assert.Equal(Stage.Status.None, FestivalManager.stage.Find(1).status);
+
+		var result = Result(PlayStage("UISurvivalPlay", 20));
+		Assert.True(result.nextButton.activeSelf);
+		TestGame.Do("call UIResultContest.OnButtonNext");	// the stages are updated (getContestUpdate), stage 2's panel opens
+		Assert.True(TestGame.StepUntil(() => Active<UISurvivalPlay>() != null && (int)Field(Active<UISurvivalPlay>(), "m_stageID") == 2, 5));
+		Assert.Equal(Stage.Status.Success, FestivalManager.stage.Find(1).status);
+		Assert.Equal(300000, FestivalManager.stage.Find(1).score);
+		Slots(Active<UISurvivalPlay>());
+		PlayStage("UISurvivalPlay");
+		Assert.Equal(2, PlayInfo.contest.stage.id);
+		Assert.Equal(new List<int> { 3, 4, 5 }, PlayInfo.contest.nextStage);
 	}
 }
