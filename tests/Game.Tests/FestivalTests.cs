@@ -181,4 +181,69 @@ public class FestivalTests : IDisposable
 		Assert.Equal(2, PlayInfo.contest.stage.id);
 		Assert.Equal(new List<int> { 3, 4, 5 }, PlayInfo.contest.nextStage);
 	}
+
+	// Job 22, quests: an all-combo contest play moves today's all-combo quest on (addFestivalQuest); its reward, taken in
+	// the quest popup, pays the diamonds (setFestivalQuestReward) once.
+	[Fact]
+	public void AnAllComboPlayMovesTheQuestOnAndItsRewardPaysDiamonds()
+	{
+		EnterFestival("survival", "playing");
+		Assert.True(FestivalManager.IsMissionEnabled(QuestType.AllCombo));
+		OpenSurvivalStage(1);
+		Result(PlayStage("UISurvivalPlay", 20));
+		var quest = FestivalManager.GetMissions().First(q => q.id == (int)QuestType.AllCombo);
+		Assert.Equal((1, 1, 1), (quest.curCount, quest.tarCount, quest.rewardCount));
+		Assert.False(FestivalManager.IsMissionEnabled(QuestType.AllCombo));	// done for today
+
+		TestGame.Do("call UIResultContest.OnButtonExit");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene", 10));
+		MapPoints();	// the festival opens on the contest it came from
+		Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 10));
+		OwnTween(Active<UISurvivalMode>());
+		TestGame.Do("call UISurvivalMode.OnButtonBack");
+		Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() == null && Active<UIFestivalLobby>() != null && Active<UIFestivalLobby>().missionRewardNotice.gameObject.activeSelf, 5));
+		Assert.Equal("1", Active<UIFestivalLobby>().missionRewardNotice.noticeCount.text);
+
+		TestGame.Do("call UIFestivalLobby.OnButtonMission");
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UIFestivalMissionItem>().Any(i => i.missionID == 3), 5));
+		var item = UnityEngine.Object.FindObjectsOfType<UIFestivalMissionItem>().First(i => i.missionID == 3);
+		Assert.True(item.buttonObj.activeSelf);
+		int diamond = Me.diamond;
+		item.OnButtonReward();
+		Assert.True(TestGame.StepUntil(() => Me.diamond == diamond + 5, 5));
+		Assert.Equal("5", Active<UIFestivalMissionReward>().labelPoint.text);
+		Assert.True(item.completeObj.activeSelf);
+		Assert.False(item.buttonObj.activeSelf);
+		item.OnButtonReward();	// taken: the server refuses a second time
+		Frames(0.5f);
+		Assert.Equal(diamond + 5, Me.diamond);
+	}
+
+	// Job 22, shop: a coupon bought with diamonds (purchaseFestival); one that costs more than the diamonds left is
+	// refused before any request.
+	[Fact]
+	public void FestivalShopSellsForDiamondsAndRefusesWithoutEnough()
+	{
+		EnterFestival("concours", "playing");
+		TestGame.Do("call UIFestivalLobby.OnButtonShop");
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().Count(i => i.shopItem != null) == 4, 5));
+		var shop = Active<UIFestivalShop>();
+		UIFestivalShopItem Item(int id) => UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().First(i => i.productID == id);
+		Assert.Equal(10, Me.diamond);
+		int easy = Me.GetCoupons(MusicMode.EASY), normal = Me.GetCoupons(MusicMode.NORMAL);
+
+		Item(1).SendMessage("OnClick");	// 1 easy coupon for 5 diamonds
+		Assert.Equal("1", shop.msgboxPurchaseCoupon.buyCoupon.labelCount.text);
+		shop.msgboxPurchaseCoupon.msgbox.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => Me.diamond == 5, 5));
+		Assert.Equal(easy + 1, Me.GetCoupons(MusicMode.EASY));
+		Assert.Equal((easy + 1).ToString(), shop.couponInfo.labelEasy.text);
+		Frames(0.3f);
+
+		Item(2).SendMessage("OnClick");	// 1 normal coupon for 10: not enough
+		shop.msgboxPurchaseCoupon.msgbox.OnButtonOK();
+		Frames(0.5f);
+		Assert.Equal(5, Me.diamond);
+		Assert.Equal(normal, Me.GetCoupons(MusicMode.NORMAL));
+	}
 }
