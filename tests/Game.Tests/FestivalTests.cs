@@ -246,4 +246,70 @@ public class FestivalTests : IDisposable
 		Assert.Equal(5, Me.diamond);
 		Assert.Equal(normal, Me.GetCoupons(MusicMode.NORMAL));
 	}
+
+	static long At(double seconds) => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (long)(seconds * 1000);
+
+	// FestivalManager follows the clock: before the next contest Coming, at its start Playing; a running contest
+	// Playing, at its end Ended (the reward asked), at the next start Closed; a festival without contests None.
+	[Fact]
+	public void FestivalStatusChangesWithTheClock()
+	{
+		EnterFestival("survival", "playing");
+		var seen = new List<FestivalManager.Status>();
+		Action<FestivalManager.Status> onChange = status => seen.Add(status);
+		FestivalManager.onChangeStatus += onChange;
+		try
+		{
+			FestivalManager.Init(new FestivalData { order = 1, valid = false, contest = 1, cycle = 86400000,
+				next = new FestivalData.Next { valid = true, contest = 1, start = At(1.2), end = At(100) } });
+			Assert.Equal(FestivalManager.Status.Coming, FestivalManager.status);
+			Assert.True(FestivalManager.nextLeftTime.TotalSeconds > 0);
+			Assert.True(TestGame.StepUntil(() => seen.Contains(FestivalManager.Status.Playing), 3));	// the start (the server then tells the new contest)
+
+			seen.Clear();
+			FestivalManager.Init(new FestivalData { order = 1, valid = true, contest = 2, cycle = 86400000, start = At(-3600), end = At(1.2),
+				next = new FestivalData.Next { valid = true, contest = 1, start = At(2.4), end = At(100) } });
+			Assert.Equal(FestivalManager.Status.Playing, FestivalManager.status);
+			Assert.Equal(ContestType.Concours, FestivalManager.contestType);
+			Assert.Equal(1, FestivalManager.GetDay(ServerTime.Now));
+			Assert.True(TestGame.StepUntil(() => FestivalManager.status == FestivalManager.Status.Closed, 4));
+			Assert.Equal(new[] { FestivalManager.Status.Ended, FestivalManager.Status.Closed }, seen.Skip(seen.Count - 2));
+			Assert.Equal(TimeSpan.Zero, FestivalManager.endLeftTime);
+
+			FestivalManager.Init(new FestivalData { next = new FestivalData.Next() });
+			Assert.Equal(FestivalManager.Status.None, FestivalManager.status);
+		}
+		finally
+		{
+			FestivalManager.onChangeStatus -= onChange;
+		}
+	}
+
+	static int[] Row(int id, int status) => new[] { id, 1, 0, 0, 0, 0, 0, 0, status, 0, 0, 0 };
+
+	// FestivalStage's next stages: survival every later stage; concours the other unplayed stages of the same day
+	// (stages in sixes); revive gives a failed stage back, and an update of another stage count is dropped.
+	[Fact]
+	public void FestivalStageNextStagesFollowTheContestRules()
+	{
+		var stages = new FestivalStage();
+		stages.Init(Enumerable.Range(1, 12).Select(id => Row(id, id == 9 ? 2 : id == 10 ? 1 : 0)).ToList());
+
+		Assert.Equal(new[] { 4, 5, 6, 7, 8, 9, 10, 11, 12 }, stages.GetNextStageList(ContestType.Survival, 3));
+		Assert.Equal(new[] { 7, 11, 12 }, stages.GetNextStageList(ContestType.Concours, 8));
+		Assert.Equal(new[] { 2, 3, 4, 5, 6 }, stages.GetNextStageList(ContestType.Concours, 1));
+		Assert.Empty(stages.GetNextStageList(ContestType.None, 1));
+
+		stages.SetStageRevive(10);
+		stages.SetStageRevive(9);
+		Assert.Equal(Stage.Status.None, stages.Find(10).status);
+		Assert.Equal(Stage.Status.Success, stages.Find(9).status);
+		Assert.Equal(0, stages.Find(13).id);
+
+		stages.Update(new List<int[]> { new[] { 1, 250000, 2, 3, 1, 90000 } });	// one row for twelve: dropped
+		Assert.Equal(0, stages.Find(1).score);
+		stages.Update(Enumerable.Range(1, 12).Select(id => new[] { id, id * 1000, 1, 2, 1, 500 }).ToList());
+		var stage = stages.Find(4);
+		Assert.Equal((4000, Stage.Status.Failed, 2, 1, 1, 500), (stage.score, stage.status, stage.playedCount, stage.passCount, stage.failCount, stage.average));
+	}
 }
