@@ -23,10 +23,18 @@ public class FestivalTests : IDisposable
 	static void Frames(float seconds) { TestGame.StepUntil(() => false, seconds); }
 
 	// A new account on a server holding that festival logs in again; the main menu's festival banner opens the hub.
-	static void EnterFestival(string kind, string state)
+	static void EnterFestival(string kind, string state, string endMs = null)
 	{
-		TestServer.Restart(new Dictionary<string, string> { { "FESTIVAL", kind }, { "FESTIVAL_STATE", state } });
+		var settings = new Dictionary<string, string> { { "FESTIVAL", kind }, { "FESTIVAL_STATE", state } };
+		if (endMs != null) settings["FESTIVAL_END_MS"] = endMs;
+		TestServer.Restart(settings);
 		TestGame.CreateAccount("Fest" + Environment.TickCount % 10000);
+		Relaunch();
+	}
+
+	// The game started again on the same device: the account logs in, the main menu's festival banner opens the hub.
+	static void Relaunch()
+	{
 		string data = Application.persistentDataPath;
 		EngineLoop.Reset();
 		GameHost.Start(data, TestServer.url);
@@ -311,5 +319,53 @@ public class FestivalTests : IDisposable
 		stages.Update(Enumerable.Range(1, 12).Select(id => new[] { id, id * 1000, 1, 2, 1, 500 }).ToList());
 		var stage = stages.Find(4);
 		Assert.Equal((4000, Stage.Status.Failed, 2, 1, 1, 500), (stage.score, stage.status, stage.playedCount, stage.passCount, stage.failCount, stage.average));
+	}
+
+	// Job 22, ranking and reward: a cleared stage ranks me first (getFestivalRanking, my rank and score); after the end
+	// the result shows me in the top 3 and my tier's reward is taken once (setFestivalReward).
+	[Fact]
+	public void RankingAndTheRewardTakenOnceAfterTheEnd()
+	{
+		EnterFestival("survival", "playing", "15000");
+		OpenSurvivalStage(1);	// the stages come (getContest); less than five minutes left: too late to play
+		TestGame.Do("call UISurvivalPlay.OnButtonPlay");
+		Frames(0.3f);
+		Assert.True(Active<UISurvivalPlay>().closingBox.isOpened);
+		string said = null;
+		Assert.True(CC.Execute("clear 1", text => said = text));	// the festival's developer command: playContest, saveContest
+		Assert.True(TestGame.StepUntil(() => said != null, 5));
+		Assert.Equal("success !", said);
+
+		UnityEngine.Object.FindObjectOfType<UIFestivalRanking>().gameObject.SetActive(false);	// a popup is hidden until opened
+		TestGame.Do("call UISurvivalMode.OnButtonRanking");
+		var ranking = Active<UIFestivalRanking>();
+		Assert.True(TestGame.StepUntil(() => ranking.labelRanking.text != "-", 5));
+		Assert.Equal("[i]1", ranking.labelRanking.text);
+		Assert.Equal("[i]280,000", ranking.labelScore.text);
+		Assert.True(TestGame.StepUntil(() => ((System.Collections.IList)Field(ranking, "m_itemList")).Count == 1, 5));
+		var mine = (UIFestivalRanking.ItemInfo)((System.Collections.IList)Field(ranking, "m_itemList"))[0];
+		Assert.Equal((Me.uid, "[i]1/5", "[i]280,000"), (mine.uid, mine.stage, mine.score));
+
+		Assert.True(TestGame.StepUntil(() => FestivalManager.status == FestivalManager.Status.Ended, 20));	// the contest ends
+		Assert.True(TestGame.StepUntil(() => FestivalManager.rewardID == 1, 10));	// getFestivalReward: the first tier
+		Relaunch();
+		var result = Active<UIFestivalResult>();
+		Assert.True(TestGame.StepUntil(() => result.top3User[0].uid == Me.uid && result.top3User[0].survival.gameObject.activeSelf, 5));
+		Assert.Equal(Me.name, result.top3User[0].survival.name.text);
+		Assert.Equal("280,000", result.top3User[0].survival.score.text);
+		Assert.Equal("1", result.rewardNotice.noticeCount.text);
+
+		TestGame.Do("call UIFestivalResult.OnButtonContestReward");
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UIContestRewardItem>().Any(i => i.rewardID == 1 && i.buttonObj.activeSelf), 5));
+		var item = UnityEngine.Object.FindObjectsOfType<UIContestRewardItem>().First(i => i.rewardID == 1);
+		int crystal = Me.crystal, stones = Me.stones.Count;
+		item.OnButtonReward();
+		Assert.True(TestGame.StepUntil(() => Me.crystal == crystal + 300, 5));
+		Assert.Equal(stones + 1, Me.stones.Count);
+		Assert.True(FestivalManager.isRewardTaken);
+		Assert.True(item.completeObj.activeSelf);
+		item.OnButtonReward();	// taken: refused
+		Frames(0.5f);
+		Assert.Equal(crystal + 300, Me.crystal);
 	}
 }
