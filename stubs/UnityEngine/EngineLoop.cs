@@ -884,6 +884,20 @@ namespace UnityEngine
 						field.SetValue(target, value);
 						continue;
 					}
+					Array slots = value as Array;
+					if (slots != null && slots.Rank == 1 && depth < k_MaxFillDepth)
+					{
+						// a pre-sized array (new UISprite[5]): its empty slots get placeholders as the prefab's would be set
+						for (int i = 0; i < slots.Length; i++)
+						{
+							object slot = slots.GetValue(i);
+							if (slot == null || (slot is Object && (Object)slot == null))
+							{
+								slots.SetValue(MakeFieldValue(ft.GetElementType(), field.Name + i, owner, depth + 1), i);
+							}
+						}
+						continue;
+					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
 						continue;
