@@ -364,4 +364,38 @@ public class SocialTests : IDisposable
 		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetProfile>("getProfile", new PriveRen.Network.NetGetProfile.Param { uid = Me.uid }, (e, d) => saved = d.message.text);
 		Assert.True(TestGame.StepUntil(() => saved == "Hello there", 5));
 	}
+
+	[Fact]
+	public void NotificationsOnPauseWithPushOnAndClearedWithPushOff()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "FESTIVAL", "survival" }, { "FESTIVAL_STATE", "playing" } });
+		try
+		{
+			Enter(NewAccount(Unique("Sleeper")));
+			var scheduled = Prime31.EtceteraAndroid.scheduledNotifications;
+			EngineLoop.SendApplicationPause(true);
+			Assert.Contains(scheduled, n => n.subtitle == Localization.Get("msg_notification_festival_start"));
+			Assert.Equal(2, scheduled.Count(n => n.subtitle == Localization.Get("msg_notification_festival_end")));
+			bool daily = Me.dailyReward.step == PriveRen.UserDailyReward.Step.Step1Progress;
+			Assert.Equal(daily, scheduled.Any(n => n.subtitle == Localization.Get("msg_notification_daily_reward")));
+			EngineLoop.SendApplicationPause(false);
+			Assert.Empty(scheduled);
+
+			UISceneManager.popMgr.OpenOption();
+			var options = Find<UIGameOptions>();
+			options.OnButtonGameSettings();
+			var settings = options.gameSettings.GetComponent<UISettingGameOption>();	// what the object holds
+			settings.PushAlram.toggleOn.Set(false, true);
+			settings.PushAlram.toggleOff.Set(true, true);
+			settings.OnButtonClose();
+			Assert.True(TestGame.StepUntil(() => Me.gameOption.pushAlram == false, 5));
+			EngineLoop.SendApplicationPause(true);
+			Assert.Empty(scheduled);
+			EngineLoop.SendApplicationPause(false);
+		}
+		finally
+		{
+			TestServer.Restart();
+		}
+	}
 }
