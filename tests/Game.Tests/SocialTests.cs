@@ -398,4 +398,42 @@ public class SocialTests : IDisposable
 			TestServer.Restart();
 		}
 	}
+
+	[Fact]
+	public void OptionsSavedSoundSyncCreditsTutorialAndExit()
+	{
+		string data = NewAccount(Unique("Tuner"));
+		Enter(data);
+		UISceneManager.popMgr.OpenOption();
+		var options = Find<UIGameOptions>();
+		options.OnButtonGameSettings();
+		var settings = options.gameSettings.GetComponent<UISettingGameOption>();
+		settings.Vibration.toggleOn.Set(false, true);
+		settings.Vibration.toggleOff.Set(true, true);
+		settings.OnButtonClose();
+		Assert.True(TestGame.StepUntil(() => Me.gameOption.vibration == false, 5));
+
+		UISceneManager.popMgr.OpenSoundSync();
+		var sync = Find<UISoundSync>();
+		sync.syncThumb.syncTime = -0.05f;	// where the player dragged the thumb
+		sync.OnButtonClose();
+		Assert.Equal(-0.05f, NoteSettings.SoundSyncTime);
+
+		options.OnButtonCredits();
+		Assert.NotNull(Find<UICredit>());
+
+		Enter(data);	// the options came back from the server
+		Assert.False(Me.gameOption.vibration);
+		Assert.True(Me.gameOption.pushAlram);
+
+		UISceneManager.popMgr.OpenOption();
+		options = Find<UIGameOptions>();
+		options.OnButtonExit();
+		Assert.True(Application.quitRequested);
+		typeof(Application).GetProperty("quitRequested").SetValue(null, false);	// the tests' process goes on
+		options.OnButtonTutorial();
+		options.msgboxTutorial.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
+		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
+	}
 }
