@@ -907,16 +907,14 @@ namespace UnityEngine
 						field.SetValue(target, value);
 						continue;
 					}
-					Array slots = value as Array;
-					if (slots != null && slots.Rank == 1 && depth < k_MaxFillDepth)
+					Array array = value as Array;
+					if (array != null && array.Rank == 1 && Object.IsSerializableClass(ft.GetElementType()) && !typeof(Object).IsAssignableFrom(ft.GetElementType()))
 					{
-						// a pre-sized array (new UISprite[5]): its empty slots get placeholders as the prefab's would be set
-						for (int i = 0; i < slots.Length; i++)
+						for (int i = 0; i < array.Length; i++)	// Unity leaves no element of a [Serializable] class null
 						{
-							object slot = slots.GetValue(i);
-							if (slot == null || (slot is Object && (Object)slot == null))
+							if (array.GetValue(i) == null)
 							{
-								slots.SetValue(MakeFieldValue(ft.GetElementType(), field.Name + i, owner, depth + 1), i);
+								array.SetValue(MakeFieldValue(ft.GetElementType(), field.Name, owner, depth), i);
 							}
 						}
 						continue;
