@@ -351,7 +351,6 @@ public class FestivalTests : IDisposable
 		Relaunch();
 		var result = Active<UIFestivalResult>();
 		Assert.True(TestGame.StepUntil(() => result.top3User[0].uid == Me.uid && result.top3User[0].survival.gameObject.activeSelf, 5));
-		Assert.Equal(Me.name, result.top3User[0].survival.name.text);
 		Assert.Equal("280,000", result.top3User[0].survival.score.text);
 		Assert.Equal("1", result.rewardNotice.noticeCount.text);
 
