@@ -179,4 +179,80 @@ public class LoginTests
 			Me.onRelogin -= counted;
 		}
 	}
+
+	// The account of that data folder in MainScene, its options open, the Facebook button pressed and its bind box
+	// answered OK: the account popup of the options (UIUserAccount) then signs in and binds.
+	static UIUserAccount BindFacebook(string dataPath)
+	{
+		Relaunch(dataPath);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UISceneManager.popMgr != null && GameNet.IsLoggedIn));
+		UISceneManager.popMgr.OpenOption();
+		TestGame.Do("call UIGameOptions.OnButtonFacebook");
+		var account = UnityEngine.Object.FindObjectOfType<UIUserAccount>();
+		Assert.True(account.facebook.msgboxBind.isOpened);
+		account.facebook.msgboxBind.OnButtonOK();
+		return account;
+	}
+
+	static void SignIn(string id, string name)
+	{
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_ID", id);
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_NAME", name);
+	}
+
+	[Fact]
+	public void BindingWithoutASignInFailsCleanly()
+	{
+		TestGame.CreateAccount("Loner" + Environment.TickCount % 1000);
+		var account = BindFacebook(Application.persistentDataPath);
+
+		TestGame.StepUntil(() => false, 0.5f);
+		Assert.False(Me.links.isBindLink(LinkCode.FB));
+		Assert.False(UIInputWait.isPlaying);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<UISelectAccount>());
+		Assert.False(UnityEngine.Object.FindObjectOfType<UIGameOptions>().account.facebook.bindObject.activeSelf);
+		Assert.True(GameNet.IsLoggedIn);
+	}
+
+	[Fact]
+	public void BoundIdentityBringsItsAccountToAnotherGuest()
+	{
+		string id = "fb" + Guid.NewGuid().ToString("N").Substring(0, 8), owner = "Owner" + Environment.TickCount % 1000;
+		TestGame.CreateAccount("Visitor" + Environment.TickCount % 1000);
+		string visitor = Application.persistentDataPath;
+		TestGame.CreateAccount(owner);
+		string ownerData = Application.persistentDataPath;
+		SignIn(id, "Fay");
+		try
+		{
+			BindFacebook(ownerData);
+			Assert.True(TestGame.StepUntil(() => Me.links.isBindLink(LinkCode.FB)));
+			Assert.True(UnityEngine.Object.FindObjectOfType<UIGameOptions>().account.facebook.bindObject.activeSelf);
+
+			// the guest on the other phone binds the same identity: it is the owner's, so it offers the switch
+			BindFacebook(visitor);
+			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UISelectAccount>()?.otherChar.userName.text == owner));
+			var select = UnityEngine.Object.FindObjectOfType<UISelectAccount>();
+			Assert.Equal("Guest", select.currentChar.linkName.text);
+			select.OnButtonAccept();
+			var warning = select.warningBox;
+			Assert.True(warning.gameObject.activeInHierarchy);
+			Assert.False(warning.acceptButton.isEnabled);
+			UIInput.current = warning.input;
+			warning.input.value = "confirm";
+			warning.OnInputSubmit();
+			Assert.True(warning.acceptButton.isEnabled);
+			warning.OnButtonAccept();
+			Assert.True(select.msgboxRelogin.isOpened);
+			select.msgboxRelogin.OnButtonOK();
+
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && Me.name == owner && GameNet.IsLoggedIn));
+			Assert.Equal(LinkCode.FB, GameApp.localUser.linkCode);
+			Assert.Equal(id, GameApp.localUser.linkID);
+		}
+		finally
+		{
+			SignIn(null, null);
+		}
+	}
 }
