@@ -255,4 +255,53 @@ public class LoginTests
 			SignIn(null, null);
 		}
 	}
+
+	[Fact]
+	public void MainMenuOpensEachPopup()
+	{
+		TestGame.CreateAccount("Menu" + Environment.TickCount % 1000);
+		Relaunch(Application.persistentDataPath);
+		Assert.True(TestGame.StepUntil(() => UISceneManager.popMgr != null && GameNet.IsLoggedIn && UnityEngine.Object.FindObjectOfType<UIMainMode>() != null));
+		IPopupManager menu = UISceneManager.popMgr;
+		((UIMainPopup)menu).inventoryPrefab.GetComponent<UIStoneInven>().itemGrid.maxPerLine = 5;	// the prefab's grid
+		Stone stone = Me.stones[0];
+		Music music = Music.Find(2);
+		var popups = new List<(string, Action, Type)>
+		{
+			("profile", () => menu.OpenProfile(Me.uid), typeof(UIUserInfoPanel)),
+			("ranking", menu.OpenRanking, typeof(UIRankingPanel)),
+			("battle ranking", menu.OpenBattleRanking, typeof(UIRankingPanel)),
+			("friends", menu.OpenFriends, typeof(UIFriendsPanel)),
+			("inventory", menu.OpenInventory, typeof(UIStoneInven)),
+			("select stone", () => menu.OpenSelectStone(new List<Stone>(), s => { }), typeof(UIStoneInven)),
+			("shop", menu.OpenShop, typeof(UIShopPanel)),
+			("shop crystal", menu.OpenShopCrystal, typeof(UIShopPanel)),
+			("shop gold", menu.OpenShopGold, typeof(UIShopPanel)),
+			("shop coupon", menu.OpenShopCoupon, typeof(UIShopPanel)),
+			("daily reward", menu.OpenDailyReward, typeof(UIDailyReward)),
+			("chat", menu.OpenChatBox, typeof(UIChatting)),
+			("whisper", () => menu.OpenChatWhisper(Me.uid, Me.name), typeof(UIChatting)),
+			("play mode", menu.OpenPlayMode, typeof(UIPlayMode)),
+			("options", menu.OpenOption, typeof(UIGameOptions)),
+			("music ranking", () => menu.OpenMusicRanking(music, 0), typeof(UIMusicRanking)),
+			("mission", menu.OpenMission, typeof(UIMissionPanel)),
+			("stone info", () => menu.OpenStoneInfo(stone), typeof(UIStoneInfo)),
+			("music info", () => menu.OpenMusicInfo(music, Music.FindNote(2, 0)), typeof(UIMusicInfo)),
+			("buy stone", () => menu.OpenBuyStone(stone, UIStoneInfo.PriceType.Gold, 100, () => { }), typeof(UIStoneInfo)),
+			("unequip stone", () => menu.OpenUnequipStone(stone, () => { }), typeof(UIStoneInfo)),
+			("visualizer", menu.OpenVisualizerOption, typeof(UISettingVisualizer)),
+			("sound sync", menu.OpenSoundSync, typeof(UISoundSync)),
+			("credits", menu.OpenCredits, typeof(UICredit)),
+		};
+		var failed = new List<string>();
+		foreach (var (name, open, panel) in popups)
+		{
+			EngineLoop.lastException = null;
+			try { open(); } catch (Exception e) { EngineLoop.lastException = e; }
+			TestGame.StepUntil(() => false, 0.1f);
+			bool shown = UnityEngine.Object.FindObjectsOfType(panel).OfType<Component>().Any(c => c.gameObject.activeInHierarchy);
+			if (!shown || EngineLoop.lastException != null) failed.Add(name + ": " + (shown ? EngineLoop.lastException.Message + EngineLoop.lastException.StackTrace.Split((char)10)[0] : "not shown"));
+		}
+		Assert.Empty(failed);
+	}
 }
