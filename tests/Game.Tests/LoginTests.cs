@@ -14,6 +14,8 @@ public class LoginTests
 	// The app started again on the same data folder: the account made there logs in.
 	static void Relaunch(string dataPath)
 	{
+		var lastPlay = typeof(PlayInfo).GetField("m_lastInfo", BindingFlags.NonPublic | BindingFlags.Static);
+		lastPlay.SetValue(null, Activator.CreateInstance(lastPlay.FieldType, true));	// a new process has played nothing yet
 		EngineLoop.Reset();
 		GameHost.Start(dataPath, TestServer.url);
 	}
@@ -71,6 +73,11 @@ public class LoginTests
 		Assert.Equal("100", mode.userInfo.userCrystal.text);
 		Assert.Equal("1,000", mode.userInfo.userGold.text);
 		Assert.Same(UnityEngine.Object.FindObjectOfType<UIMainPopup>(), UISceneManager.popMgr);
+		// the news come from the server (assets/news.json) and their count is the menu's badge
+		Assert.True(TestGame.StepUntil(() => GameApp.gameNews.initialized));
+		Assert.Equal(new[] { "Welcome", "Maintenance" }, GameApp.gameNews.items.Select(n => n.title));
+		Assert.Equal(10001, GameApp.gameNews.items[0].newStones[0]);
+		Assert.Equal(GameApp.gameNews.newNoticeCount.ToString(), mode.newNotices.newsCount.text);
 	}
 
 	[Fact]
@@ -129,7 +136,7 @@ public class LoginTests
 	{
 		TestGame.CreateAccount("Twin" + Environment.TickCount % 1000);
 		Relaunch(Application.persistentDataPath);
-		Assert.True(TestGame.StepUntil(() => GameNet.IsLoggedIn));
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIGameUpdate>()?.gameObject.activeInHierarchy == true));	// logged in, loading
 
 		var query = new PlatformSupport.Collections.ObjectModel.ObservableDictionary<string, string>();
 		query.Add("linkcode", GameApp.localUser.linkCode.ToString());
