@@ -861,7 +861,8 @@ namespace UnityEngine
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child (an abstract game or NGUI type: one of its concrete kinds), arrays and lists are empty, strings "", [Serializable]
+		// child (an abstract game or NGUI type: one of its concrete kinds), arrays and lists are empty (the empty slots of an
+		// array that the code sized get a placeholder each), strings "", [Serializable]
 		// classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
@@ -880,6 +881,19 @@ namespace UnityEngine
 					{
 						FillFields(value, ft, owner, depth + 1);	// the game's [Serializable] structs: filled in place
 						field.SetValue(target, value);
+						continue;
+					}
+					if (value is Array slots && IsPlaceholderType(ft.GetElementType()))
+					{
+						for (int i = 0; i < slots.Length; i++)	// an array the code sized: the prefab filled each slot
+						{
+							if (slots.GetValue(i) as Object == null)
+							{
+								Component part = NewChild(owner, field.Name + i).AddComponent(ft.GetElementType());
+								FillFields(part, part.GetType(), part, depth + 1);
+								slots.SetValue(part, i);
+							}
+						}
 						continue;
 					}
 					if (value != null && !(value is Object && (Object)value == null))

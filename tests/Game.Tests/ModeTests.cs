@@ -53,6 +53,22 @@ public class ModeTests
 		return Field(mode, "m_curItem");
 	}
 
+	static object Invoke(object target, string method, params object[] args) =>
+		target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+
+	// The prefab's chapter list and stage list each hold a scroll view (blank placeholders share one of a type).
+	static void OwnScrollView(UIMissionList list)
+	{
+		bool active = list.gameObject.activeSelf;
+		list.gameObject.SetActive(false);
+		list.scrollView = NGUITools.AddChild(list.gameObject, list.scrollView.itemPrefab).GetComponent<UIScrollView2>();
+		list.gameObject.SetActive(active);
+	}
+
+	// The item of that mission stage in the open chapter's list.
+	static UIMissionItem MissionItem(int chapter, int stage) =>
+		UnityEngine.Object.FindObjectsOfType<UIMissionItem>().FirstOrDefault(i => i.isActiveAndEnabled && Field(i, "m_data") != null && i.mission.chapterID == chapter && i.mission.stageID == stage);
+
 	// What the play scene hands to the result: a finished play of that many notes, all judged as given.
 	static PlayScore Score(int notes, NoteDecision decision)
 	{
@@ -194,5 +210,67 @@ public class ModeTests
 		CenterCampaign();
 		Assert.Contains("[labelMusicLeve] LEVEL 2", Labels());
 		Assert.True(Active<UICampaignMode>().musicInfo.menuPlayObject.activeSelf);	// open to play
+	}
+
+	// Mission: a chapter's stages, unlock one with stars, a stone for the play, the result's first-clear reward.
+	[Fact]
+	public void MissionStageUnlocksWithStarsAndItsFirstClearRewards()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "START_STAR", "3" } });
+		try
+		{
+			EnterMain();
+			Assert.Equal(3, Me.star);
+			TestGame.Do("call UIMainPopup.OpenMission");
+			Assert.True(TestGame.StepUntil(() => Active<UIMissionPanel>() != null && Field(Active<UIMissionPanel>(), "m_userChapter") != null, 5));	// getMissionAll
+			OwnScrollView(Active<UIMissionPanel>().missionList);
+			Invoke(Active<UIMissionChapterList>(), "OnSelectChapter", 1);	// a tap on chapter 1
+			Assert.True(TestGame.StepUntil(() => MissionItem(1, 1) != null, 5));
+			Assert.Contains("[labelChapter] Chapter 1  0 / 4", Labels());
+			var stages = (FastList<UIMissionList.ItemData>)Field(Active<UIMissionList>(), "m_viewList");
+			Assert.Equal(new[] { 0, 0, 0, 0 }, Enumerable.Range(0, stages.Count).Select(i => stages[i].status));	// all locked
+			Assert.True(stages[0].isCurStage);
+
+			var play = Active<UIMissionPlay>() ?? (UIMissionPlay)Field(Active<UIMissionList>(), "missionPlay");
+			MissionItem(1, 1).SendMessage("OnClick");
+			Assert.True(play.lockObject.gameObject.activeSelf);
+			TestGame.Do("call UIMissionPlay.OnButtonUnlock");
+			Assert.True(TestGame.StepUntil(() => play.playObject.gameObject.activeSelf, 5));
+
+			TestGame.Do("call UIMissionPlay.OnSelectStone1");	// the stone inventory, to equip one
+			Assert.True(TestGame.StepUntil(() => Active<UIStoneInven>() != null, 3));
+			var stone = Me.stones[0];
+			Invoke(Active<UIStoneInven>(), "OnStoneDoubleClick", stone);
+			Assert.Same(stone, play.playObject.stoneSlot[0].stone);
+
+			int gold = Me.gold;
+			string oldKey = PlayInfo.playkey;
+			TestGame.Do("call UIMissionPlay.OnButtonPlay");
+			Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
+			Assert.Equal(GameMode.MISSION, PlayInfo.gameMode);
+			Assert.Contains(stone, PlayInfo.playUser.stones);
+			var played = Score(24, NoteDecision.GREAT);
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 5));
+			UIPlaySceneManager.instance.result.Open(played);
+			Assert.True(TestGame.StepUntil(() => Me.gold == gold + 300, 5));	// stage 1's first-clear gold
+			Assert.True(TestGame.StepUntil(() => (bool)Field(Active<UIResultMission>(), "m_effectComplete"), 8));	// the first-clear reward popup
+			Assert.True(Active<UIResultMissionReward>().rewardGold.gameObject.activeSelf);
+
+			TestGame.Do("call UIResultMissionReward.OnButtonClose", "call UIResultMission.OnButtonExit");	// back to the chapter: stage 2 next, for a star
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && MissionItem(1, 1) != null, 10));
+			Assert.Contains("[labelChapter] Chapter 1  1 / 4", Labels());
+			var shown = MissionItem(1, 1);
+			Invoke(Active<UIMissionList>(), "OnIndexChanged", shown.gameObject, 1);	// the list scrolled to stage 2
+			Assert.Equal(2, shown.mission.stageID);
+			shown.SendMessage("OnClick");
+			play = Active<UIMissionPlay>();
+			Assert.Equal("1", play.lockObject.labelCost.text);
+			TestGame.Do("call UIMissionPlay.OnButtonUnlock");
+			Assert.True(TestGame.StepUntil(() => Me.star == 2, 5));
+		}
+		finally
+		{
+			TestServer.Restart();
+		}
 	}
 }
