@@ -43,6 +43,7 @@ namespace UnityEngine
 		private static readonly Dictionary<string, Type[]> s_Scenes = new Dictionary<string, Type[]>();
 		private static readonly List<string> s_SceneOrder = new List<string>();
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
+		private static readonly HashSet<(Component, Type)> s_MadeFor = new HashSet<(Component, Type)>();
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -158,6 +159,7 @@ namespace UnityEngine
 			s_DelayedDestroy.Clear();
 			s_SceneLoads.Clear();
 			s_SceneMade.Clear();
+			s_MadeFor.Clear();
 			s_Reported.Clear();
 			Action ignored;
 			while (s_MainThreadQueue.TryDequeue(out ignored))
@@ -790,6 +792,7 @@ namespace UnityEngine
 				Time.s_LevelLoadTime = Time.time;
 			}
 			s_SceneMade.Clear();
+			s_MadeFor.Clear();
 			List<GameObject> built = new List<GameObject>();
 			s_Suspend++;
 			try
@@ -860,10 +863,10 @@ namespace UnityEngine
 		}
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
-		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child (an abstract game or NGUI type: one of its concrete kinds), arrays and lists are empty (the empty slots of an
-		// array that the code sized get a placeholder each), strings "", [Serializable]
-		// classes a new filled instance, [Serializable] structs filled.
+		// components get a placeholder child (one per game type per scene; an owner's further fields of a type get their
+		// own; an abstract game or NGUI type: one of its concrete kinds), GameObject and Transform fields a blank child,
+		// arrays and lists are empty (the empty slots of an array that the code sized get a placeholder each), strings "",
+		// [Serializable] classes a new filled instance, [Serializable] structs filled in place.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -926,12 +929,13 @@ namespace UnityEngine
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
+				bool again = ownType && !s_MadeFor.Add((owner, type));	// another field of this owner: a part of its own
 				Component made;
-				if (ownType && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed)
+				if (ownType && !again && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed)
 				{
 					return made;
 				}
-				if (ownType)
+				if (ownType && !again)
 				{
 					foreach (Component c in s_SceneMade.Values)
 					{
@@ -945,7 +949,10 @@ namespace UnityEngine
 				made = child.AddComponent(type);
 				if (ownType)
 				{
-					s_SceneMade[type] = made;
+					if (!again)
+					{
+						s_SceneMade[type] = made;
+					}
 					FillFields(made, type, made, 0);
 				}
 				else

@@ -69,16 +69,30 @@ public class ModeTests
 	static UIMissionItem MissionItem(int chapter, int stage) =>
 		UnityEngine.Object.FindObjectsOfType<UIMissionItem>().FirstOrDefault(i => i.isActiveAndEnabled && Field(i, "m_data") != null && i.mission.chapterID == chapter && i.mission.stageID == stage);
 
-	// What the play scene hands to the result: a finished play of that many notes, all judged as given.
-	static PlayScore Score(int notes, NoteDecision decision)
+	// What the play scene hands to the result: a finished play of these judgements, one a note.
+	static PlayScore Score(params NoteDecision[] decisions)
 	{
 		var track = (NoteTrack)RuntimeHelpers.GetUninitializedObject(typeof(NoteTrack));
 		foreach (var name in new[] { "noteCount", "maxCombo" })
-			typeof(NoteTrack).GetField("<" + name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(track, notes);
+			typeof(NoteTrack).GetField("<" + name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(track, decisions.Length);
 		var score = new PlayScore(track);
-		for (int i = 0; i < notes; i++) score.Decide(decision, true);
+		foreach (var decision in decisions) score.Decide(decision, true);
 		score.PlayComplete(true);
 		return score;
+	}
+
+	static NoteDecision[] Notes(int count, NoteDecision decision) => Enumerable.Repeat(decision, count).ToArray();
+
+	// From the single mode's list: a tap on the centered song, playSingle, PlayScene, the result shown and saved.
+	static void PlaySingle(int musicid, NoteDecision[] decisions)
+	{
+		string oldKey = PlayInfo.playkey;
+		Center(musicid).SendMessage("OnClick");
+		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
+		var played = Score(decisions);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 5));
+		UIPlaySceneManager.instance.result.Open(played);
+		Assert.True(TestGame.StepUntil(() => Active<UIResultSingle>() != null && (bool)Field(Active<UIResultSingle>(), "m_rankComplete"), 10));
 	}
 
 	// Single: the list, its category, sort and difficulty, a song's info (top 3), like, play, the result saved.
@@ -109,13 +123,7 @@ public class ModeTests
 		Assert.True(TestGame.StepUntil(() => Me.IsLikeMusic(1), 3));
 		Assert.Equal(1, Music.Find(1).likeCount);
 
-		string oldKey = PlayInfo.playkey;
-		item.SendMessage("OnClick");	// a tap on the centered song plays it
-		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
-		var played = Score(24, NoteDecision.GREAT);
-		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 5));
-		UIPlaySceneManager.instance.result.Open(played);
-		Assert.True(TestGame.StepUntil(() => Active<UIResultSingle>() != null && (bool)Field(Active<UIResultSingle>(), "m_rankComplete"), 10));
+		PlaySingle(1, Notes(24, NoteDecision.GREAT));
 
 		Assert.Equal(300000, Me.musicRecord.GetScore(1, 0));
 		Assert.Equal(MusicRank.RANK_P, Me.musicRecord.GetRank(1, 0));
@@ -144,16 +152,18 @@ public class ModeTests
 			var item = Center(2);
 			item.SendMessage("OnClick");	// play a locked chart: the unlock popup
 			Assert.True(TestGame.StepUntil(() => Active<UISingleMusicUnlock>() != null, 3));
+			var popup = Active<UISingleMusicUnlock>();
 			TestGame.Do("call UISingleMusicUnlock.OnButtonUnlock");
 			Assert.True(TestGame.StepUntil(() => Me.musicRecord.IsLock(2, 0) == false, 5));
 			Assert.Equal(0, Me.GetCoupons(MusicMode.EASY));
-			TestGame.Do("call UIMessageBox.OnButtonOK");
+			popup.msgboxUnlock.OnButtonOK();
 			TestGame.StepUntil(() => false, 0.5f);
 			Assert.Null(Active<UISingleMusicUnlock>());
 
 			Center(3).SendMessage("OnClick");
 			Assert.True(TestGame.StepUntil(() => Active<UISingleMusicUnlock>() != null, 3));
-			TestGame.Do("call UISingleMusicUnlock.OnButtonUnlock", "call UIMessageBox.OnButtonOK");	// no coupon: to the shop?
+			TestGame.Do("call UISingleMusicUnlock.OnButtonUnlock");
+			popup.msgboxUnlockNoCoupon.OnButtonOK();	// no coupon left: to the shop?
 			Assert.True(TestGame.StepUntil(() => Active<UIShopPanel>() != null, 5));
 			Assert.True(Me.musicRecord.IsLock(3, 0));
 			TestGame.Do("call UIShopPanel.OnButtonClose", "call UISingleMusicUnlock.OnButtonClose");
@@ -168,7 +178,8 @@ public class ModeTests
 			TestGame.Do("call UISingleUnlockMode.OnToggleAll", "wait 0.1");
 			Assert.Equal("2", unlock.labelSelected.text);
 			Assert.True(unlock.unlockButton.isEnabled);
-			TestGame.Do("call UISingleUnlockMode.OnButtonUnlock", "call UIMessageBox.OnButtonOK");
+			TestGame.Do("call UISingleUnlockMode.OnButtonUnlock");
+			unlock.unlockMsgBox.msgbox.OnButtonOK();
 			Assert.True(TestGame.StepUntil(() => Me.musicRecord.IsLock(2, 1) == false && Me.musicRecord.IsLock(3, 1) == false, 5));
 			Assert.Equal(0, Me.GetCoupons(MusicMode.NORMAL));
 		}
@@ -194,7 +205,7 @@ public class ModeTests
 		TestGame.Do("call UICampaignMode.OnButtonPlay");
 		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
 		Assert.Equal(GameMode.CAMPAIGN, PlayInfo.gameMode);
-		var played = Score(24, NoteDecision.GREAT);
+		var played = Score(Notes(24, NoteDecision.GREAT));
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 5));
 		UIPlaySceneManager.instance.result.Open(played);
 		Assert.True(TestGame.StepUntil(() => Me.campaign.currentLevel == 2, 5));
@@ -249,7 +260,7 @@ public class ModeTests
 			Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
 			Assert.Equal(GameMode.MISSION, PlayInfo.gameMode);
 			Assert.Contains(stone, PlayInfo.playUser.stones);
-			var played = Score(24, NoteDecision.GREAT);
+			var played = Score(Notes(24, NoteDecision.GREAT));
 			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 5));
 			UIPlaySceneManager.instance.result.Open(played);
 			Assert.True(TestGame.StepUntil(() => Me.gold == gold + 300, 5));	// stage 1's first-clear gold
@@ -272,5 +283,58 @@ public class ModeTests
 		{
 			TestServer.Restart();
 		}
+	}
+
+	// The record of a chart keeps the best score, the highest rank and the all-combo once had, here and on the server.
+	[Fact]
+	public void RecordKeepsTheBestScoreRankAndAllCombo()
+	{
+		EnterMain();
+		OpenSingle();
+		PlaySingle(1, Notes(24, NoteDecision.GREAT));
+		TestGame.Do("call UIResultSingle.OnButtonExit");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && Active<UISingleMusicListItem>() != null, 10));
+		var worse = Notes(24, NoteDecision.GREAT);
+		worse[3] = NoteDecision.MISS;
+		worse[9] = NoteDecision.GOOD;
+		PlaySingle(1, worse);
+		var result = Active<UIResultSingle>();
+		Assert.False(result.newRecordObject.activeSelf);
+		Assert.Equal(300000, result.scoreInfo.bestScore.value);
+
+		Assert.Equal(300000, Me.musicRecord.GetScore(1, 0));
+		Assert.Equal(MusicRank.RANK_P, Me.musicRecord.GetRank(1, 0));
+		Assert.True(Me.musicRecord.IsAllCombo(1, 0));
+		Assert.Equal(5, Me.star);	// no medal twice
+		int[] record = null;
+		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetRecordAll>("getRecordAll", null, (error, data) => record = data.records.First(r => r[0] == 1 && r[1] == 0));
+		Assert.True(TestGame.StepUntil(() => record != null, 5));
+		Assert.Equal(new[] { 1, 0, (int)MusicRank.RANK_P, 300000, 1 }, record);
+	}
+
+	// The result of a mission judges the play against the stage's conditions (chapter 1: score, max combo, misses).
+	[Fact]
+	public void MissionConditionsJudgeThePlay()
+	{
+		EnterMain();
+		var result = NGUITools.AddChild(UIMainSceneManager.instance.gameObject, UIMainSceneManager.instance.msgboxExit).GetComponent<UIResultMission>();
+		Func<int, NoteDecision[], bool> judge = (stage, decisions) =>
+		{
+			PlayInfo.InitMission("", GameApp.missionTable.Find(1, stage), false, new System.Collections.Generic.List<Stone>());
+			return result.objective.SetData(Score(decisions));
+		};
+		var broken = Notes(24, NoteDecision.GREAT);
+		broken[10] = NoteDecision.MISS;	// max combo 13
+		var sixMisses = Notes(24, NoteDecision.GREAT);
+		for (int i = 0; i < 6; i++) sixMisses[i * 4] = NoteDecision.MISS;
+
+		Assert.True(judge(1, Notes(24, NoteDecision.GREAT)));	// score 150,000 or more
+		Assert.False(judge(1, Notes(24, NoteDecision.BAD)));
+		Assert.True(result.objective.scoreObject.failed.activeSelf);
+		Assert.True(judge(2, Notes(24, NoteDecision.GOOD)));	// max combo 20 or more
+		Assert.False(judge(2, broken));
+		Assert.True(judge(3, broken));	// 5 misses at most
+		Assert.False(judge(3, sixMisses));
+		Assert.True(result.objective.missObject.failed.activeSelf);
 	}
 }
