@@ -14,11 +14,29 @@ public static class GameHost
 	{
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
-		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup) } },
+		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
 		{ "PlayScene", new[] { typeof(UIPlaySceneManager) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
+	};
+
+	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
+	// EngineLoop.RegisterPrefab), and the values the prefab gives them
+	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
+	{
+		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
+		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
+		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
+		{ "UIGameLoading.aiPrefab", (new[] { typeof(UIAILoading) }, null) },
+		{ "UINoteManager.ShortNotePrefab", (new[] { typeof(UIShortNote) }, null) },
+		{ "UINoteManager.LongNotePrefab", (new[] { typeof(UILongNote) }, null) },
+		{ "UINoteManager.LinkNotePrefab", (new[] { typeof(UILinkNote) }, null) },
+		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
+		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
+		// the six touch buttons of the decide ring, KEY_1 to KEY_6
+		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
+			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
 	};
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
@@ -28,6 +46,7 @@ public static class GameHost
 		Directory.CreateDirectory(dataPath);
 		Application.Configure(dataPath, FindAssets());
 		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
+		foreach (var prefab in prefabs) EngineLoop.RegisterPrefab(prefab.Key, prefab.Value.parts, prefab.Value.setup);
 		SceneManager.LoadScene("LogoScene");
 		EngineLoop.Step();
 	}

@@ -1,0 +1,301 @@
+using System;
+using System.Linq;
+using PriveRen;
+using PriveRen.Network;
+using UnityEngine;
+using Xunit;
+
+// Friends, rankings, chat, profile, options and notifications, driven from a logged-in account's MainScene.
+[Collection("engine")]
+public class SocialTests : IDisposable
+{
+	static int s_count;
+
+	// The next test starts as on a fresh phone.
+	public void Dispose() { OtherDevice(); }
+
+	// A new guest account (its data folder); it ends in the tutorial's PlayScene.
+	static string NewAccount(string name)
+	{
+		OtherDevice();
+		string data = TestGame.Start();
+		TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UICreateAccount>()?.gameObject.activeInHierarchy == true);
+		TestGame.Do("type " + name, "call UICreateAccount.OnCountrySelected Country KR", "call UICreateAccount.OnButtonRegister");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene"));
+		return data;
+	}
+
+	// The account of that data folder starts again and logs in to MainScene.
+	static void Enter(string data)
+	{
+		OtherDevice();
+		EngineLoop.Reset();
+		GameHost.Start(data, TestServer.url);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UISceneManager.popMgr != null));
+	}
+
+	// As on another phone: the connection closes and the game's store is read again from the next data folder.
+	static void OtherDevice()
+	{
+		PriveRen.Network.GameNet.Disconnect();
+		TestGame.StepUntil(() => PriveRen.Network.GameNet.isConnected == false, 5);
+		typeof(GamePrefs).GetField("s_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+	}
+
+	static string Unique(string name) { return name + (Environment.TickCount % 10000) + (s_count++); }
+
+	static T Find<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+	}
+
+	static bool Shows(string text)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UILabel>().Any(l => l.gameObject.activeInHierarchy && l.text == text);
+	}
+
+	[Fact]
+	public void FriendsFindFollowUnfollowAndProfile()
+	{
+		string other = Unique("Pal");
+		NewAccount(other);
+		int otherUid = Me.uid;
+		Enter(NewAccount(Unique("Me")));
+
+		UISceneManager.popMgr.OpenFriends();
+		var panel = Find<UIFriendsPanel>();
+		panel.findList.gameObject.SetActive(true);
+		panel.findList.inputName.value = other;
+		panel.findList.OnButtonFind();
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid, 5));
+
+		Find<UIFriendListItem>().OnButtonFollow();
+		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid), 5));
+
+		panel.findList.gameObject.SetActive(false);
+		panel.followingList.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid && Shows(other), 5));
+
+		Find<UIFriendListItem>().SendMessage("OnClick");
+		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null && Shows(other), 5));
+
+		Find<UIFriendListItem>().OnButtonUnfollow();
+		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid) == false, 5));
+	}
+
+	// The stand-in sign-in's local identity (GAME_SOCIAL_*) of this process.
+	static void SignInAs(string id, string friend)
+	{
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_ID", id);
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_NAME", id + " name");
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_FRIENDS", friend);
+	}
+
+	// The friends panel's Facebook tab; the login offered there binds the signed-in identity and lists its friends.
+	static UIFriendFacebookList OpenFacebookFriends()
+	{
+		UISceneManager.popMgr.OpenFriends();
+		var list = Find<UIFriendsPanel>().facebookList;
+		list.gameObject.SetActive(true);
+		Assert.True(list.loginButton.activeSelf);
+		list.OnButtonFacebookLogin();
+		Find<UIMessageBox>()?.OnButtonOK();
+		return list;
+	}
+
+	[Fact]
+	public void FacebookFriendsSendReceiveAndTradeStamps()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "START_STAMP", "4" } });
+		try
+		{
+			string idA = Unique("fbA"), idB = Unique("fbB");
+			string dataB = NewAccount(Unique("Bee"));
+			int uidB = Me.uid;
+			string dataA = NewAccount(Unique("Ann"));
+			int uidA = Me.uid;
+
+			SignInAs(null, null);
+			Enter(dataB);
+			var offered = OpenFacebookFriends();
+			TestGame.StepUntil(() => false, 1);
+			Assert.False(Me.links.isBindLink(LinkCode.FB));
+			Assert.True(offered.loginButton.activeSelf);
+
+			SignInAs(idB, idA);
+			Enter(dataB);
+			OpenFacebookFriends();
+			Assert.True(TestGame.StepUntil(() => Me.links.isBindLink(LinkCode.FB), 5));
+
+			SignInAs(idA, idB);
+			Enter(dataA);
+			OpenFacebookFriends();
+			Assert.True(TestGame.StepUntil(() => Find<UIFriendFacebookItem>()?.itemData?.uid == uidB, 5));
+			Find<UIFriendFacebookItem>().OnButtonFollow();
+			Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(uidB), 5));
+			Find<UIFriendFacebookItem>().OnButtonSendGift();
+			TestGame.StepUntil(() => false, 1);
+
+			SignInAs(idB, idA);
+			Enter(dataB);
+			var list = OpenFacebookFriends();
+			Assert.True(TestGame.StepUntil(() => Find<UIFriendFacebookItem>()?.itemData?.hasGift == true, 5));
+			Find<UIFriendFacebookItem>().OnButtonReceiveGift();
+			Assert.True(TestGame.StepUntil(() => Me.stamp == 5, 5));
+
+			int refine = Me.refine;
+			var stamp = list.gameObject.GetComponent<UIFriendFacebookStamp>();
+			Assert.True(TestGame.StepUntil(() => stamp.buttonObject.activeSelf, 5));
+			stamp.OnButtonReceive();
+			Assert.True(TestGame.StepUntil(() => Me.stamp == 0 && Me.refine == refine + 1, 5));
+		}
+		finally
+		{
+			SignInAs(null, null);
+			TestServer.Restart();
+		}
+	}
+
+	// The logged-in account plays a free chart to a clear with its recording, as UIResultSingle saves it.
+	static Music RecordScore(int score)
+	{
+		var music = GameApp.musicTable.Find(GameApp.musicTable.GetFreeMusic()[0]);
+		var note = music.GetNote(0);
+		bool saved = false;
+		PriveRen.Network.GameNet.Request<PriveRen.Network.NetPlaySingle>("playSingle", new PriveRen.Network.NetPlaySingle.Param { musicid = music.id, noteid = 0 }, (error, play) =>
+		{
+			var param = new PriveRen.Network.NetSaveSingle.SuccessParam { playkey = play.playkey };
+			param.result.score = score;
+			param.result.rank = (int)MusicRank.RANK_S;
+			var replay = new PriveRen.Replay.RecordData(GameMode.SINGLE, music, note).ToBytes();
+			PriveRen.Network.GameNet.Request<PriveRen.Network.NetSaveSingle>("saveSingle", (e, d) => saved = e == 0, param, replay);
+		});
+		Assert.True(TestGame.StepUntil(() => saved, 5));
+		return music;
+	}
+
+	static UIRankingListItem Row(int uid)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UIRankingListItem>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.iteminfo?.uid == uid);
+	}
+
+	[Fact]
+	public void RankingsListPlayersOpenProfilesAndReplays()
+	{
+		string top = Unique("Top");
+		NewAccount(top);
+		int topUid = Me.uid;
+		var music = RecordScore(900000);
+		Enter(NewAccount(Unique("Fan")));
+
+		UISceneManager.popMgr.OpenRanking();
+		var panel = Find<UIRankingPanel>();
+		panel.singleAll.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Shows(top), 5));
+		Row(topUid).SendMessage("OnClick");
+		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null, 5));
+
+		panel.singleAll.gameObject.SetActive(false);
+		panel.singleRegion.singleMode = UIRankingSingle.SingleMode.REGION;
+		panel.singleRegion.ClearRanking();
+		panel.singleRegion.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Row(Me.uid) != null, 5));
+		panel.singleRegion.gameObject.SetActive(false);
+
+		// the scene's placeholders share one scroll view (one per type, under singleAll): the battle lists show in their labels
+		UISceneManager.popMgr.OpenBattleRanking();
+		Assert.True(panel.toggleBattle.value);
+		panel.battleAll.gameObject.SetActive(true);	// as the toggle's OnToggleBattleAll does
+		Assert.True(TestGame.StepUntil(() => panel.battleAll.labelRanking.text.StartsWith("[i]"), 5));
+		panel.battleAll.gameObject.SetActive(false);
+		panel.battleRegion.battleMode = UIRankingBattle.BattleMode.REGION;
+		panel.battleRegion.ClearRanking();
+		panel.battleRegion.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => panel.battleRegion.labelRanking.text.StartsWith("[i]"), 5));
+
+		panel.country.SetActive(true);
+		panel.nationRank.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => panel.nationRank.myRanking.text.StartsWith("[i]"), 5));
+
+		panel.singleAll.gameObject.SetActive(true);	// where the shared scroll view hangs
+		UISceneManager.popMgr.OpenMusicRanking(music, 0);
+		var musicRanking = Find<UIMusicRanking>();
+		Assert.True(musicRanking.easyButton.toggle.value);
+		UIToggle.current = musicRanking.easyButton.toggle;	// as the toggle's onChange does
+		musicRanking.OnToggleButton();
+		UIMusicRankingItem row = null;
+		Assert.True(TestGame.StepUntil(() => (row = UnityEngine.Object.FindObjectsOfType<UIMusicRankingItem>().FirstOrDefault(r => r.iteminfo?.uid == topUid)) != null, 5));
+		row.OnButtonReplay();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
+		Assert.Equal(GameMode.REPLAY, PlayInfo.gameMode);
+	}
+
+	// Another player's phone, online at the same time: a bare socket.io client logged in with that account's id.
+	static SocketIOClient.SocketIO OtherPhone(string uuid)
+	{
+		var options = new SocketIOClient.SocketIOOptions { Path = "/socket.io", Reconnection = false, Transport = SocketIOClient.Common.TransportProtocol.Polling };
+		options.Query = new System.Collections.Specialized.NameValueCollection { { "linkcode", "NO" }, { "linkid", uuid }, { "uuid", uuid } };
+		var client = new SocketIOClient.SocketIO(new Uri(TestServer.url), options);
+		Assert.True(client.ConnectAsync().Wait(5000));
+		return client;
+	}
+
+	static void Emit(SocketIOClient.SocketIO client, string method, object param)
+	{
+		client.EmitAsync(method, new System.Collections.Generic.List<object> { param }).Wait(5000);
+	}
+
+	[Fact]
+	public void ChatPushesReachTickerBadgeAndChatBox()
+	{
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "NOTICE", "Server notice" } });
+		SocketIOClient.SocketIO pal = null;
+		try
+		{
+			string palName = Unique("Chatty");
+			NewAccount(palName);
+			int palUid = Me.uid;
+			string palId = GameApp.uuid;
+			Enter(NewAccount(Unique("Listener")));
+			Assert.Contains(GameChat.messages, m => m.type == ChatEventType.Notice);
+
+			// the main menu's ticker and chat button (scene content)
+			var ticker = UIMainSceneManager.instance.chatNotice.GetComponent<UIChatNotice>();
+			var badge = UIMainSceneManager.instance.chatNotice.GetComponent<UIChatButton>();
+			TestGame.StepUntil(() => Time.time > 3f, 5);	// the ticker holds back what comes within 3 s of the last
+			pal = OtherPhone(palId);
+			Emit(pal, "chat", new { channel = GameChat.Channel, message = "Hello all" });
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("Hello all") && badge.noticeCount.text == "1", 5), ticker.chatText.text + "|" + badge.noticeCount.text + "|" + GameChat.messages.Count);
+			Emit(pal, "whisper", new { uid = Me.uid, message = "psst" });
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("from [90ff00]" + palName) && badge.noticeCount.text == "2", 5));
+			float shown = Time.time;
+			TestGame.StepUntil(() => Time.time - shown > 3f, 5);
+			string whisperShown = ticker.chatText.text;
+			RecordScore(700000);	// the ticker's text comes from its label key, scene content not here
+			Assert.True(TestGame.StepUntil(() => GameChat.messages.Any(m => m.type == ChatEventType.MusicRecord) && ticker.chatText.text != whisperShown, 5));
+
+			badge.SendMessage("OnClick");
+			var box = Find<UIChatting>();
+			Assert.False(badge.noticeObject.activeSelf);
+			Assert.Contains("Server notice", box.labelMessages.text);
+			Assert.Contains("Hello all", box.labelMessages.text);
+			Assert.Contains("psst", box.labelMessages.text);
+			Assert.Contains("700,000 #1", box.labelMessages.text);
+			box.input.value = "Hi back";
+			box.OnButtonSend();
+			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + "[ffffff]: Hi back"), 5));
+
+			string whispered = null;
+			pal.On("event_whisper", response => { whispered = response.GetValue<System.Text.Json.JsonElement>(0).GetProperty("message").GetString(); return System.Threading.Tasks.Task.CompletedTask; });
+			UISceneManager.popMgr.OpenChatWhisper(palUid, palName);
+			box.input.value = "just you";
+			box.OnButtonSend();
+			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + " > " + palName) && whispered == "just you", 5));
+		}
+		finally
+		{
+			pal?.DisconnectAsync().Wait(5000);
+			TestServer.Restart();
+		}
+	}
+}
