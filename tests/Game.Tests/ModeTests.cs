@@ -339,4 +339,27 @@ public class ModeTests : IDisposable
 		Assert.False(judge(3, sixMisses));
 		Assert.True(result.objective.missObject.failed.activeSelf);
 	}
+
+	// Preview: a locked chart played from its unlock popup (at most 30 seconds) saves nothing.
+	[Fact]
+	public void PreviewOfALockedChartSavesNothing()
+	{
+		EnterMain();
+		OpenSingle();
+		Center(2).SendMessage("OnClick");
+		Assert.True(TestGame.StepUntil(() => Active<UISingleMusicUnlock>() != null, 3));
+		TestGame.Do("call UISingleMusicUnlock.OnButtonPreview");
+		Assert.True(PlayInfo.isPreview);
+		Assert.Equal("", PlayInfo.playkey);
+		var notes = (Func<UINoteManager>)(() => UIPlaySceneManager.instance?.noteManager);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && notes() != null && notes().isInit && notes().isPlaying, 10));
+		EngineLoop.Run(Math.Min(PlayInfo.previewTime, PlayInfo.curMusic.noteTrack.playTime) + 1f);	// the sample charts are shorter than 30 s
+		Assert.False(notes().isPlaying);
+		Assert.True(TestGame.StepUntil(() => Active<UIResultSingle>() != null && (bool)Field(Active<UIResultSingle>(), "m_rankComplete"), 10));
+		Assert.True(Me.musicRecord.IsLock(2, 0));
+		int[][] records = null;
+		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetRecordAll>("getRecordAll", null, (error, data) => records = data.records);
+		Assert.True(TestGame.StepUntil(() => records != null, 5));
+		Assert.Empty(records);
+	}
 }
