@@ -892,9 +892,10 @@ namespace UnityEngine
 		}
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
-		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
+		// components get a placeholder child (one per game type per scene root), GameObject and Transform fields a blank
 		// child (a GameObject field named after a scene root's type is that root; an abstract game type: one of its concrete kinds),
-		// arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance, [Serializable] structs filled.
+		// arrays and lists are empty (but for engine parts, settings and colours, see below; the empty slots of an array of
+		// parts that the code sized get a part each), strings "", [Serializable] classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -912,6 +913,19 @@ namespace UnityEngine
 					{
 						FillFields(value, ft, owner, depth + 1);	// a [Serializable] struct: Unity fills it as a class
 						field.SetValue(target, value);
+						continue;
+					}
+					if (value is Array slots && IsPlaceholderType(ft.GetElementType()))
+					{
+						for (int i = 0; i < slots.Length; i++)	// an array of parts the code sized: the prefab filled each slot
+						{
+							if (slots.GetValue(i) as Object == null)
+							{
+								Component part = NewChild(owner, field.Name + i).AddComponent(ft.GetElementType());
+								FillFields(part, part.GetType(), part, depth + 1);
+								slots.SetValue(part, i);
+							}
+						}
 						continue;
 					}
 					Array array = value as Array;
@@ -941,10 +955,6 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
-			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
-			{
-				type = ConcreteType(type) ?? type;	// an abstract part (a tween, a widget): the scene held one of its kinds
-			}
 			if (type == typeof(GameObject))
 			{
 				// the scene's root named after the field ("mainMode": UIMainMode) is the object the scene wires there
@@ -983,7 +993,7 @@ namespace UnityEngine
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
 				Component made;
-				if (ownType && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed)
+				if (ownType && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
 				{
 					return made;
 				}
@@ -991,7 +1001,7 @@ namespace UnityEngine
 				{
 					foreach (Component c in s_SceneMade.Values)
 					{
-						if (type.IsInstanceOfType(c) && !c.m_Destroyed)
+						if (type.IsInstanceOfType(c) && !c.m_Destroyed && SameRoot(c, owner))
 						{
 							return c;
 						}
@@ -1095,18 +1105,10 @@ namespace UnityEngine
 			}
 		}
 
-		private static Type ConcreteType(Type type)
+		// A scene root's parts are its own: another root (a screen of its own) gets parts of its own.
+		private static bool SameRoot(Component a, Component b)
 		{
-			Type found = null;
-			foreach (Type t in type.Assembly.GetTypes())
-			{
-				if (type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters &&
-					(found == null || string.CompareOrdinal(t.FullName, found.FullName) < 0))
-				{
-					found = t;
-				}
-			}
-			return found;
+			return a.m_GameObject.m_Transform.root == b.m_GameObject.m_Transform.root;
 		}
 
 		private static GameObject NewChild(Component owner, string name)
