@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PriveRen;
 using PriveRen.Network;
+using PriveRen.Replay;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -43,30 +44,39 @@ public class PlayTests : IDisposable
 
 	// The player's finger on the decide ring (NGUI's messages to the touch buttons), on time for every note of the chart:
 	// a short note tapped, a long note held to its end, a link slid to its tail's key; runs until the play stops.
-	static void TouchOnTime()
+	static void TouchOnTime(Func<int, float> late = null)
 	{
+		int n = 0;
 		UIDecideTouch[] keys = notes.decideRing.decideTouches;
 		var touches = new List<(float time, Action act)>();
+		int i = 0;
 		foreach (INote note in PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote))
 		{
 			GameObject key = keys[(int)note.key - 1].gameObject;
-			touches.Add((note.playTime, () => key.SendMessage("OnPress", true)));
-			float up = note.playTime + 0.01f;
-			if (note.isLong) up = note.longTime + 0.01f;
+			float down = note.playTime + (late != null ? late(n++) : 0f);
+			touches.Add((down, () => key.SendMessage("OnPress", true)));
+			float up = down + 0.01f;
+			if (note.isLong) up = Math.Max(up, note.longTime + 0.01f);
 			if (note.isLink)
 			{
 				NoteLink tail = note.link.GetTail();
 				GameObject tailKey = keys[(int)tail.key - 1].gameObject;
 				touches.Add((tail.playTime, () => tailKey.SendMessage("OnDragOver")));
-				up = tail.playTime + 0.01f;
+				up = Math.Max(up, tail.playTime + 0.01f);
 			}
 			touches.Add((up, () => key.SendMessage("OnPress", false)));
 		}
 		touches = touches.OrderBy(t => t.time).ToList();
-		for (int i = 0, frames = 0; notes.isPlaying && frames < 6000; frames++)
+		PlayOut(() => { while (i < touches.Count && notes.isPlaying && notes.currentTime >= touches[i].time) touches[i++].act(); });
+	}
+
+	// Runs frames until the play stops, doing each frame's part.
+	static void PlayOut(Action frame = null)
+	{
+		for (int frames = 0; notes.isPlaying && frames < 6000; frames++)
 		{
 			EngineLoop.Step();
-			while (i < touches.Count && notes.isPlaying && notes.currentTime >= touches[i].time) touches[i++].act();
+			frame?.Invoke();
 		}
 	}
 
@@ -90,6 +100,42 @@ public class PlayTests : IDisposable
 		Assert.True(score.isAllCombo);
 		TestGame.StepUntil(() => scene.result.gameObject.activeSelf, 5f);
 		Assert.True(scene.result.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PlayIsRecordedSavedDownloadedAndWatchedWithTheSameDecisions()
+	{
+		StartSingle();
+		TouchOnTime(n => n % 4 == 1 ? 0.07f : n % 4 == 2 ? 0.11f : n % 4 == 3 && n % 8 != 7 ? 0.15f : 0f);	// great, cool, good, bad
+		PlayScore played = notes.playScore;
+		Assert.True(played.nGreat > 0 && played.nCool > 0 && played.nGood > 0 && played.nBad > 0);
+
+		// UIResultSingle uploads the record with saveSingle; the server keeps it at replayURL/<uid>-<music>-<note>
+		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false));
+		string url = System.IO.Path.Combine(GameApp.replayURL, string.Format("{0}-{1}-{2}", Me.uid, 1, 0));
+		ReplayData replay = null;
+		Assert.True(TestGame.StepUntil(() =>
+		{
+			var www = new WWW(url);
+			while (www.isDone == false) System.Threading.Thread.Sleep(5);
+			return string.IsNullOrEmpty(www.error) && (replay = ReplayData.FromBytes(www.bytes)) != null;
+		}));
+		Assert.Equal(played.nScore, replay.score);
+
+		// watched as UIMusicRanking does: the replay's player, PlayInfo.InitReplay, PlayScene
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+		PlayInfo.InitReplay(new PlayUser(Me.uid, Me.name, Me.nation, Me.singlePoint, Me.battlePoint, Me.image), replay);
+		UISceneManager.LoadLevel("PlayScene", true);
+		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
+		PlayOut();
+
+		PlayScore watched = notes.playScore;
+		Assert.Equal((played.nGreat, played.nCool, played.nGood, played.nBad, played.nMiss, played.nScore),
+			(watched.nGreat, watched.nCool, watched.nGood, watched.nBad, watched.nMiss, watched.nScore));
+		Assert.Equal(played.nMaxCombo, replay.maxcombo);	// the replay's result shows the recorded combo
+		Assert.True(TestGame.StepUntil(() => scene.result.gameObject.activeSelf, 5f));
+		Assert.NotNull(scene.result.GetComponentInChildren<UIResultReplay>());
 	}
 
 	[Fact]
