@@ -139,6 +139,39 @@ public class PlayTests : IDisposable
 	}
 
 	[Fact]
+	public void PauseResumeRetryAndExit()
+	{
+		StartSingle();
+		EngineLoop.Run(4f);
+		scene.OnButtonPause();
+		float paused = notes.currentTime;
+		Assert.True(notes.isPause);
+		Assert.True(notes.playStatus.pause.gameObject.activeSelf);
+		EngineLoop.Run(2f);
+		Assert.Equal(paused, notes.currentTime);
+
+		scene.OnButtonResume();	// counts 3, 2, 1 then plays on
+		EngineLoop.Run(0.5f);
+		Assert.True(notes.isPause);
+		EngineLoop.Run(2f);
+		Assert.True(notes.isPlaying);
+		Assert.True(notes.currentTime > paused);
+		Assert.True(notes.playScore.nMiss > 0);
+
+		scene.OnButtonPause();
+		string playkey = PlayInfo.playkey;
+		scene.OnButtonRestart();	// a new play key from playSingle, the song from its start
+		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != playkey && notes.isPlaying));
+		Assert.True(notes.currentTime < 1f);
+		Assert.Equal(0, notes.playScore.nMiss + notes.playScore.decideCount);
+
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene"));
+		Assert.Equal(GameMode.NONE, PlayInfo.gameMode);
+		Assert.Equal(UserStatus.StandBy, Me.status);
+	}
+
+	[Fact]
 	public void SinglePlayWithoutTouchesEndsAllMissOnTheResultScreen()
 	{
 		StartSingle();
