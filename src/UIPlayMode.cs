@@ -132,7 +132,7 @@ public class UIPlayMode : UIPopupPanel
     //-------------------------------------------------
     public void OnButtonSpeedNext()
     {
-        if(m_speedMode < SpeedMode.SPEED_05)
+        if(m_speedMode < SpeedMode.SPEED_85)
             ChangeSpeed(m_speedMode + 1);
         else
             ChangeSpeed(SpeedMode.SPEED_05);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PriveRen;
 using PriveRen.Network;
+using PriveRen.Notes;
 using PriveRen.Replay;
 using UnityEngine;
 using Xunit;
@@ -169,6 +170,81 @@ public class PlayTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene"));
 		Assert.Equal(GameMode.NONE, PlayInfo.gameMode);
 		Assert.Equal(UserStatus.StandBy, Me.status);
+	}
+
+	[Fact]
+	public void JudgementWindowsAfterTheNoteTime()
+	{
+		StartSingle();
+		float[] late = { 0.03f, 0.07f, 0.11f, 0.16f };	// a touch arrives up to a frame later still
+		INote[] chart = PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote).ToArray();
+		Func<int, float> lateness = n => chart[n].type == NoteType.SHORT ? late[n % 4] : 0f;	// long and link notes on time
+		TouchOnTime(lateness);
+
+		PlayScore score = notes.playScore;
+		Func<int, int> count = k => Enumerable.Range(0, chart.Length).Count(n => lateness(n) == late[k]);
+		Assert.Equal((count(0) + chart.Count(n => n.type != NoteType.SHORT), count(1), count(2), count(3), 0), (score.nGreat, score.nCool, score.nGood, score.nBad, score.nMiss));
+		Assert.True(score.accuracy < 100f && score.accuracy > 30f);
+	}
+
+	[Fact]
+	public void MissesTakeHpUntilThePlayFailsAndTheFailedScreenOpens()
+	{
+		StartSingle(1, 3);	// song001 extreme: a miss costs 60 HP
+		PlayScore score = notes.playScore;
+		PlayOut();
+		Assert.True(score.failed);
+		Assert.True(score.curHP <= 0f);
+		Assert.True(score.nMiss < score.nNoteCount);
+		Assert.True(notes.playStatus.failed.gameObject.activeSelf);	// its buttons retry or exit
+		Assert.True(notes.isPause);
+	}
+
+	// a chart in a bundle, read by NoteReader as NoteTrack.Create does
+	static NoteReader Read(byte[] chart, MirrorMode mirror)
+	{
+		string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chart-" + Guid.NewGuid().ToString("N") + ".unity3d");
+		using (var zip = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+		{
+			using (var stream = zip.CreateEntry("chart.bytes").Open()) stream.Write(chart, 0, chart.Length);
+			using (var stream = zip.CreateEntry("key.wav").Open()) stream.Write(ChartWriter.SilentWav(0.1f));
+			using (var stream = zip.CreateEntry("music.wav").Open()) stream.Write(ChartWriter.SilentWav(1f));
+		}
+		var reader = new NoteReader();
+		Assert.True(reader.Load(AssetBundle.LoadFromFile(path), "chart", mirror));
+		System.IO.File.Delete(path);
+		return reader;
+	}
+
+	[Fact]
+	public void NoteReaderReadsVersion2And3ChartsInEachMirrorMode()
+	{
+		var chart = ChartWriter.Sample(8);
+		chart[0] = new ChartWriter.ChartNote { tune = 1, key = 1, dir = 2 };	// a short note to slide up-right
+		var v3 = Read(ChartWriter.Write(chart, 3), MirrorMode.None);
+		var v2 = Read(ChartWriter.Write(chart, 2), MirrorMode.None);
+		Assert.False(v3.isOldVersion);
+		Assert.True(v2.isOldVersion);
+		Assert.Equal(v3.noteList.Select(n => (n.type, n.key, n.playTime)), v2.noteList.Select(n => (n.type, n.key, n.playTime)));
+		Assert.Equal(8, v3.noteCount);
+		Assert.Equal(8 + 2 + 2, v3.maxCombo);	// a long and a link a quarter tune each: two combo steps more each
+		Assert.Equal(NoteKeyType.KEY_1, v3.noteList.OfType<LinkNote>().Single().link.GetTail().key);
+
+		int[] rightLeft = { 0, 6, 5, 4, 3, 2, 1 }, topDown = { 0, 3, 2, 1, 6, 5, 4 }, all = { 0, 4, 5, 6, 1, 2, 3 };
+		foreach (var (mode, keys) in new[] { (MirrorMode.RightLeft, rightLeft), (MirrorMode.TopDown, topDown), (MirrorMode.All, all) })
+		{
+			foreach (int version in new[] { 2, 3 })
+			{
+				var mirrored = Read(ChartWriter.Write(chart, version), mode);
+				Assert.Equal(v3.noteList.Where(n => n.isNote).Select(n => (NoteKeyType)keys[(int)n.key]), mirrored.noteList.Where(n => n.isNote).Select(n => n.key));
+				Assert.Equal((NoteKeyType)keys[1], mirrored.noteList.OfType<LinkNote>().Single().link.GetTail().key);
+			}
+		}
+		Assert.Equal(NoteDirectionMode.TOPLEFT, Read(ChartWriter.Write(chart, 3), MirrorMode.RightLeft).noteList.First(n => n.isNote).dir);
+
+		// a link on the seventh key
+		var seventh = new List<ChartWriter.ChartNote> { new ChartWriter.ChartNote { tune = 1, key = 7, length = 0.25f, link = 7 }, new ChartWriter.ChartNote { tune = 2, key = 7 } };
+		Assert.Equal(2, Read(ChartWriter.Write(seventh, 3), MirrorMode.None).noteCount);
 	}
 
 	[Fact]

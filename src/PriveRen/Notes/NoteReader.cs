@@ -667,7 +667,7 @@ public class NoteReader : IDisposable
         maxCombo = 0;
         int duelID = 1;
         INote prevNote = null;
-        LinkNote[] linkNotes = new LinkNote[7];
+        LinkNote[] linkNotes = new LinkNote[8];
         for (int i = 0; i < this.noteList.Count; i++)
         {
             INote note2 = this.noteList[i];
