@@ -19,6 +19,7 @@ public class UIPlaySceneManager : UISceneManager
 	public UIBackEffect			backEffect = null;
 	public UIGameLoading		gameLoading = null;
 	public UIResult				result = null;
+	public UITutorialManager	tutorial = null;
 
 	//--------------------------------------------------------------------------------
 	// private
@@ -56,6 +57,7 @@ public class UIPlaySceneManager : UISceneManager
 			Me.status = UserStatus.Playing;
 		}
 		result.gameObject.SetActive(false);
+		tutorial.gameObject.SetActive(PlayInfo.gameMode == GameMode.TUTORIAL);
 	}
 
 	void Start()

@@ -248,6 +248,31 @@ public class PlayTests : IDisposable
 	}
 
 	[Fact]
+	public void TutorialPlaysItselfWithHandsThenGoesToTheMainMenu()
+	{
+		TestGame.CreateAccount("Learner" + Environment.TickCount % 100000);
+		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
+		UITutorialManager tutorial = scene.tutorial;
+		Assert.True(tutorial.gameObject.activeInHierarchy);
+		Assert.True(TestGame.StepUntil(() => notes.isPlaying));
+		int count = PlayInfo.curMusic.noteTrack.noteCount;
+		float shown = 0f;
+		int greats = 0;
+		bool auto = false;
+		while (EngineLoop.activeScene == "PlayScene" && notes.isPlaying)
+		{
+			EngineLoop.Step();
+			shown = Math.Max(shown, Math.Max(tutorial.leftHand.spriteNormal.alpha, tutorial.rightHand.spriteNormal.alpha));
+			auto |= notes.isAuto;
+			greats = notes.playScore.nGreat + notes.playScore.nCool + notes.playScore.nGood + notes.playScore.nBad;
+		}
+		Assert.True(shown > 0f);
+		Assert.True(auto);
+		Assert.Equal(count, greats);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+	}
+
+	[Fact]
 	public void SinglePlayWithoutTouchesEndsAllMissOnTheResultScreen()
 	{
 		StartSingle();
