@@ -34,6 +34,7 @@ public static class GameHost
 		{ "UINoteManager.LinkNotePrefab", (new[] { typeof(UILinkNote) }, null) },
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
+		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },

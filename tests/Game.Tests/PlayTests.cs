@@ -273,6 +273,44 @@ public class PlayTests : IDisposable
 	}
 
 	[Fact]
+	public void ChartToolListsTheNotesFolderAndPlaysAChartWithAuto()
+	{
+		TestGame.CreateAccount("Charter" + Environment.TickCount % 100000);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		// the tool's Notes folder (beside the data folder on Android) holds a song folder: a chart and its sounds
+		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample-" + Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(song);
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
+		try
+		{
+			UnityEngine.SceneManagement.SceneManager.LoadScene("ToolScene");
+			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+			UIToolMusicItem item = UnityEngine.Object.FindObjectsOfType<UIToolMusicItem>().Single(i => i.ToString() == song);
+			item.SendMessage("OnClick");
+			UIToolNoteItem note = UnityEngine.Object.FindObjectsOfType<UIToolNoteItem>().Single(n => n.gameObject.activeInHierarchy);
+			note.SendMessage("OnClick");
+			UnityEngine.Object.FindObjectOfType<UIToolMenu>().OnCircleButton();
+
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isPlaying));
+			Assert.Equal(GameMode.TOOL, PlayInfo.gameMode);
+			Assert.NotNull(PlayInfo.curMusic.noteTrack.mainSoundClip);
+			UIToggle.current = new GameObject("auto").AddComponent<UIToggle>();
+			UIToggle.current.value = true;
+			UnityEngine.Object.FindObjectOfType<UIPlayTool>().OnToggleAuto();
+			PlayScore score = notes.playScore;
+			PlayOut();
+			Assert.Equal(0, score.nMiss);
+			Assert.Equal(score.nNoteCount, score.decideCount);
+		}
+		finally
+		{
+			System.IO.Directory.Delete(song, true);
+		}
+	}
+
+	[Fact]
 	public void SinglePlayWithoutTouchesEndsAllMissOnTheResultScreen()
 	{
 		StartSingle();

@@ -343,7 +343,7 @@ public class NoteReader : IDisposable
         m_mirrorMode = mirrorMode;
         FileInfo fileInfo = new FileInfo(fileName);
         string path = "file://" + fileName;
-        m_soundPath = "file://" + fileInfo.DirectoryName + '\\';
+        m_soundPath = "file://" + fileInfo.DirectoryName + '/';
         var www = new WWW(path);
         while (!www.isDone)
         {
