@@ -316,6 +316,7 @@ namespace UnityEngine
 			{
 				return;
 			}
+			go.m_WasActive |= go.activeInHierarchy;
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				RefreshComponent(c);
@@ -861,6 +862,10 @@ namespace UnityEngine
 				c = go.AddComponent(type);
 				if (c != null)
 				{
+					if (type.Assembly != typeof(Object).Assembly)
+					{
+						s_SceneMade[type] = c;	// the prefab's own parts refer back to it
+					}
 					FillFields(c, c.GetType(), c, 0);
 					BlankSprite(c);
 				}
@@ -870,12 +875,19 @@ namespace UnityEngine
 				s_Suspend--;
 			}
 			RefreshTree(go);
+			// made now, it stands for one there from the start: an object once shown has had its Awake
+			if (c != null && !c.m_Awoken && go.m_WasActive && !go.m_Destroyed)
+			{
+				c.m_Awoken = true;
+				CallLifecycle(c, "Awake");
+			}
 			return c;
 		}
 
 		// Fills the empty serialized fields that the game's own types declare (the stand-ins' types are left as made):
 		// components get a placeholder child (one per game type per scene), GameObject and Transform fields a blank
-		// child, arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance.
+		// child (a GameObject field named after a scene root's type is that root; an abstract game type: one of its concrete kinds),
+		// arrays and lists are empty (but for engine parts, settings and colours, see below), strings "", [Serializable] classes a new filled instance, [Serializable] structs filled.
 		private static void FillFields(object target, Type type, Component owner, int depth)
 		{
 			for (Type t = type; t != null && (t.Assembly != typeof(Object).Assembly || (t.Namespace == null && depth < 2)); t = t.BaseType)
@@ -887,6 +899,26 @@ namespace UnityEngine
 						continue;
 					}
 					object value = field.GetValue(target);
+					Type ft = field.FieldType;
+					if (ft.IsValueType && ft.IsSerializable && !ft.IsPrimitive && !ft.IsEnum && depth < k_MaxFillDepth &&
+						ft.Assembly != typeof(Object).Assembly && ft.Assembly != typeof(object).Assembly)
+					{
+						FillFields(value, ft, owner, depth + 1);	// a [Serializable] struct: Unity fills it as a class
+						field.SetValue(target, value);
+						continue;
+					}
+					Array array = value as Array;
+					if (array != null && array.Rank == 1 && Object.IsSerializableClass(ft.GetElementType()) && !typeof(Object).IsAssignableFrom(ft.GetElementType()))
+					{
+						for (int i = 0; i < array.Length; i++)	// Unity leaves no element of a [Serializable] class null
+						{
+							if (array.GetValue(i) == null)
+							{
+								array.SetValue(MakeFieldValue(ft.GetElementType(), field.Name, owner, depth), i);
+							}
+						}
+						continue;
+					}
 					if (value != null && !(value is Object && (Object)value == null))
 					{
 						continue;
@@ -902,8 +934,20 @@ namespace UnityEngine
 
 		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
 		{
+			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
+			{
+				type = ConcreteType(type) ?? type;	// an abstract part (a tween, a widget): the scene held one of its kinds
+			}
 			if (type == typeof(GameObject))
 			{
+				// the scene's root named after the field ("mainMode": UIMainMode) is the object the scene wires there
+				foreach (Component c in s_SceneMade.Values)
+				{
+					if (c.m_GameObject.m_Transform.parent == null && string.Equals(c.GetType().Name, "UI" + fieldName, StringComparison.OrdinalIgnoreCase))
+					{
+						return c.m_GameObject;
+					}
+				}
 				GameObject go = NewChild(owner, fieldName);
 				Prefab prefab;
 				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
@@ -1042,6 +1086,20 @@ namespace UnityEngine
 			{
 				renderer.sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
 			}
+		}
+
+		private static Type ConcreteType(Type type)
+		{
+			Type found = null;
+			foreach (Type t in type.Assembly.GetTypes())
+			{
+				if (type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters &&
+					(found == null || string.CompareOrdinal(t.FullName, found.FullName) < 0))
+				{
+					found = t;
+				}
+			}
+			return found;
 		}
 
 		private static GameObject NewChild(Component owner, string name)
