@@ -10,7 +10,7 @@ using Xunit;
 using Xunit.Abstractions;
 
 [Collection("engine")]
-public class PlayTests : IDisposable
+public class PlayTests
 {
 	readonly ITestOutputHelper m_out;
 
@@ -19,10 +19,11 @@ public class PlayTests : IDisposable
 		m_out = output;
 	}
 
-	// the game's device id is the same for every test: a fresh server, so that the next test's guest is new
-	public void Dispose()
+	// The game's device id is the same for every test: a fresh server, so that this guest is new (it stays logged in).
+	static void NewAccount(string name)
 	{
 		TestServer.Restart();
+		TestGame.CreateAccount(name + Environment.TickCount % 100000);
 	}
 
 	static UIPlaySceneManager scene { get { return UIPlaySceneManager.instance; } }
@@ -32,7 +33,7 @@ public class PlayTests : IDisposable
 	// does: playSingle, PlayInfo.InitSingle, PlayScene; returns when the song's chart is loaded and playing.
 	static void StartSingle(int musicid = 1, int noteid = 0)
 	{
-		TestGame.CreateAccount("Player" + Environment.TickCount % 100000);
+		NewAccount("Player");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
 		NetPlaySingle data = null;
 		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid }, (error, reply) => data = reply, true);
@@ -250,7 +251,7 @@ public class PlayTests : IDisposable
 	[Fact]
 	public void TutorialPlaysItselfWithHandsThenGoesToTheMainMenu()
 	{
-		TestGame.CreateAccount("Learner" + Environment.TickCount % 100000);
+		NewAccount("Learner");
 		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
 		UITutorialManager tutorial = scene.tutorial;
 		Assert.True(tutorial.gameObject.activeInHierarchy);
@@ -275,7 +276,7 @@ public class PlayTests : IDisposable
 	[Fact]
 	public void ChartToolListsTheNotesFolderAndPlaysAChartWithAuto()
 	{
-		TestGame.CreateAccount("Charter" + Environment.TickCount % 100000);
+		NewAccount("Charter");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
 		// the tool's Notes folder (beside the data folder on Android) holds a song folder: a chart and its sounds
 		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample-" + Guid.NewGuid().ToString("N"));
