@@ -34,6 +34,7 @@ public static class GameHost
 		{ "UINoteManager.LinkNotePrefab", (new[] { typeof(UILinkNote) }, null) },
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
+		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6

@@ -259,6 +259,7 @@ function festival()
     let start = t - 3600000, end = start + days * day, nextStart = end + day;
     if (state === 'coming') { start = 0; end = 0; nextStart = t + 3600000; }
     if (state === 'ended') { end = t - 3600000; start = end - days * day; nextStart = t + day; }
+    if (state === 'playing' && env.FESTIVAL_END_MS) { end = t + envNum('FESTIVAL_END_MS'); start = end - days * day; nextStart = end + day; }
     const songs = T.notes().filter((n) => n.noteid < ANOTHER && n.musicid > 0);
     const stages = [];
     for (let i = 0; i < count && songs.length; i++)
@@ -1053,8 +1054,9 @@ H.addFestivalQuest = withFestival((c, p, f) =>
     const u = festUser(c.acc, f);
     const q = f.quest.find((x) => x[0] === num(p.mission));
     if (!q) return [E.FAIL];
+    // [count, rewards waiting]: reaching the goal leaves one reward to take.
     const cur = u.quest.get(q[0]) || [0, 0];
-    u.quest.set(q[0], [Math.min(q[1], cur[0] + 1), cur[1]]);
+    if (cur[0] < q[1]) u.quest.set(q[0], [cur[0] + 1, cur[1] + (cur[0] + 1 === q[1] ? 1 : 0)]);
     return [0, { quest: questList(c.acc, f) }];
 });
 
@@ -1063,9 +1065,9 @@ H.setFestivalQuestReward = withFestival((c, p, f) =>
     const u = festUser(c.acc, f);
     const q = f.quest.find((x) => x[0] === num(p.mission));
     const cur = q && u.quest.get(q[0]);
-    if (!cur || cur[0] < q[1] || cur[1]) return [E.FAIL];
-    u.quest.set(q[0], [cur[0], 1]);
-    c.acc.diamond += q[2];
+    if (!cur || cur[1] <= 0) return [E.FAIL];
+    u.quest.set(q[0], [cur[0], 0]);
+    c.acc.diamond += q[2] * cur[1];
     return [0, { diamond: c.acc.diamond, quest: questList(c.acc, f) }];
 });
 
@@ -1123,6 +1125,10 @@ H.playContest = withFestival((c, p, f) =>
         if (acc.gold < cost) return [E.FAIL];
         acc.gold -= cost;
     }
+    // A started play counts as failed until its result (the song completed) is saved: a failed play leaves
+    // the play scene without saveContest.
+    st.played++;
+    if (st.status !== 2) st.status = 1;
     return [0, { playkey: play(acc, { mode: 'contest', stage: id }), gold: acc.gold }];
 });
 
@@ -1132,11 +1138,8 @@ H.saveContest = withFestival((c, p, f) =>
     if (!pl) return [E.FAIL];
     const st = festStage(c.acc, f, pl.stage);
     const res = p.result || {};
-    const pass = num(res.finish) === 1;
-    st.played++;
-    if (pass) st.passed++;
+    if (num(res.finish) === 1) { st.passed++; st.status = 2; }
     st.score = Math.max(st.score, num(res.score));
-    st.status = pass ? 2 : (st.status === 2 ? 2 : 1);
     return [0, {}];
 });
 

@@ -14,6 +14,8 @@ public class LoginTests
 	// The app started again on the same data folder: the account made there logs in.
 	static void Relaunch(string dataPath)
 	{
+		var lastPlay = typeof(PlayInfo).GetField("m_lastInfo", BindingFlags.NonPublic | BindingFlags.Static);
+		lastPlay.SetValue(null, Activator.CreateInstance(lastPlay.FieldType, true));	// a new process has played nothing yet
 		EngineLoop.Reset();
 		GameHost.Start(dataPath, TestServer.url);
 	}
@@ -71,6 +73,11 @@ public class LoginTests
 		Assert.Equal("100", mode.userInfo.userCrystal.text);
 		Assert.Equal("1,000", mode.userInfo.userGold.text);
 		Assert.Same(UnityEngine.Object.FindObjectOfType<UIMainPopup>(), UISceneManager.popMgr);
+		// the news come from the server (assets/news.json) and their count is the menu's badge
+		Assert.True(TestGame.StepUntil(() => GameApp.gameNews.initialized));
+		Assert.Equal(new[] { "Welcome", "Maintenance" }, GameApp.gameNews.items.Select(n => n.title));
+		Assert.Equal(10001, GameApp.gameNews.items[0].newStones[0]);
+		Assert.Equal(GameApp.gameNews.newNoticeCount.ToString(), mode.newNotices.newsCount.text);
 	}
 
 	[Fact]
@@ -129,7 +136,7 @@ public class LoginTests
 	{
 		TestGame.CreateAccount("Twin" + Environment.TickCount % 1000);
 		Relaunch(Application.persistentDataPath);
-		Assert.True(TestGame.StepUntil(() => GameNet.IsLoggedIn));
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIGameUpdate>()?.gameObject.activeInHierarchy == true));	// logged in, loading
 
 		var query = new PlatformSupport.Collections.ObjectModel.ObservableDictionary<string, string>();
 		query.Add("linkcode", GameApp.localUser.linkCode.ToString());
@@ -178,5 +185,130 @@ public class LoginTests
 		{
 			Me.onRelogin -= counted;
 		}
+	}
+
+	// The account of that data folder in MainScene, its options open, the Facebook button pressed and its bind box
+	// answered OK: the account popup of the options (UIUserAccount) then signs in and binds.
+	static UIUserAccount BindFacebook(string dataPath)
+	{
+		Relaunch(dataPath);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UISceneManager.popMgr != null && GameNet.IsLoggedIn));
+		UISceneManager.popMgr.OpenOption();
+		TestGame.Do("call UIGameOptions.OnButtonFacebook");
+		var account = UnityEngine.Object.FindObjectOfType<UIUserAccount>();
+		Assert.True(account.facebook.msgboxBind.isOpened);
+		account.facebook.msgboxBind.OnButtonOK();
+		return account;
+	}
+
+	static void SignIn(string id, string name)
+	{
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_ID", id);
+		Environment.SetEnvironmentVariable("GAME_SOCIAL_NAME", name);
+	}
+
+	[Fact]
+	public void BindingWithoutASignInFailsCleanly()
+	{
+		TestGame.CreateAccount("Loner" + Environment.TickCount % 1000);
+		var account = BindFacebook(Application.persistentDataPath);
+
+		TestGame.StepUntil(() => false, 0.5f);
+		Assert.False(Me.links.isBindLink(LinkCode.FB));
+		Assert.False(UIInputWait.isPlaying);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<UISelectAccount>());
+		Assert.False(UnityEngine.Object.FindObjectOfType<UIGameOptions>().account.facebook.bindObject.activeSelf);
+		Assert.True(GameNet.IsLoggedIn);
+	}
+
+	[Fact]
+	public void BoundIdentityBringsItsAccountToAnotherGuest()
+	{
+		string id = "fb" + Guid.NewGuid().ToString("N").Substring(0, 8), owner = "Owner" + Environment.TickCount % 1000;
+		TestGame.CreateAccount("Visitor" + Environment.TickCount % 1000);
+		string visitor = Application.persistentDataPath;
+		TestGame.CreateAccount(owner);
+		string ownerData = Application.persistentDataPath;
+		SignIn(id, "Fay");
+		try
+		{
+			BindFacebook(ownerData);
+			Assert.True(TestGame.StepUntil(() => Me.links.isBindLink(LinkCode.FB)));
+			Assert.True(UnityEngine.Object.FindObjectOfType<UIGameOptions>().account.facebook.bindObject.activeSelf);
+
+			// the guest on the other phone binds the same identity: it is the owner's, so it offers the switch
+			BindFacebook(visitor);
+			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UISelectAccount>()?.otherChar.userName.text == owner));
+			var select = UnityEngine.Object.FindObjectOfType<UISelectAccount>();
+			Assert.Equal("Guest", select.currentChar.linkName.text);
+			select.OnButtonAccept();
+			var warning = select.warningBox;
+			Assert.True(warning.gameObject.activeInHierarchy);
+			Assert.False(warning.acceptButton.isEnabled);
+			UIInput.current = warning.input;
+			warning.input.value = "confirm";
+			warning.OnInputSubmit();
+			Assert.True(warning.acceptButton.isEnabled);
+			warning.OnButtonAccept();
+			Assert.True(select.msgboxRelogin.isOpened);
+			select.msgboxRelogin.OnButtonOK();
+
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && Me.name == owner && GameNet.IsLoggedIn));
+			Assert.Equal(LinkCode.FB, GameApp.localUser.linkCode);
+			Assert.Equal(id, GameApp.localUser.linkID);
+		}
+		finally
+		{
+			SignIn(null, null);
+		}
+	}
+
+	[Fact]
+	public void MainMenuOpensEachPopup()
+	{
+		TestGame.CreateAccount("Menu" + Environment.TickCount % 1000);
+		Relaunch(Application.persistentDataPath);
+		Assert.True(TestGame.StepUntil(() => UISceneManager.popMgr != null && GameNet.IsLoggedIn && UnityEngine.Object.FindObjectOfType<UIMainMode>() != null));
+		IPopupManager menu = UISceneManager.popMgr;
+		((UIMainPopup)menu).inventoryPrefab.GetComponent<UIStoneInven>().itemGrid.maxPerLine = 5;	// the prefab's grid
+		Stone stone = Me.stones[0];
+		Music music = Music.Find(2);
+		var popups = new List<(string, Action, Type)>
+		{
+			("profile", () => menu.OpenProfile(Me.uid), typeof(UIUserInfoPanel)),
+			("ranking", menu.OpenRanking, typeof(UIRankingPanel)),
+			("battle ranking", menu.OpenBattleRanking, typeof(UIRankingPanel)),
+			("friends", menu.OpenFriends, typeof(UIFriendsPanel)),
+			("inventory", menu.OpenInventory, typeof(UIStoneInven)),
+			("select stone", () => menu.OpenSelectStone(new List<Stone>(), s => { }), typeof(UIStoneInven)),
+			("shop", menu.OpenShop, typeof(UIShopPanel)),
+			("shop crystal", menu.OpenShopCrystal, typeof(UIShopPanel)),
+			("shop gold", menu.OpenShopGold, typeof(UIShopPanel)),
+			("shop coupon", menu.OpenShopCoupon, typeof(UIShopPanel)),
+			("daily reward", menu.OpenDailyReward, typeof(UIDailyReward)),
+			("chat", menu.OpenChatBox, typeof(UIChatting)),
+			("whisper", () => menu.OpenChatWhisper(Me.uid, Me.name), typeof(UIChatting)),
+			("play mode", menu.OpenPlayMode, typeof(UIPlayMode)),
+			("options", menu.OpenOption, typeof(UIGameOptions)),
+			("music ranking", () => menu.OpenMusicRanking(music, 0), typeof(UIMusicRanking)),
+			("mission", menu.OpenMission, typeof(UIMissionPanel)),
+			("stone info", () => menu.OpenStoneInfo(stone), typeof(UIStoneInfo)),
+			("music info", () => menu.OpenMusicInfo(music, Music.FindNote(2, 0)), typeof(UIMusicInfo)),
+			("buy stone", () => menu.OpenBuyStone(stone, UIStoneInfo.PriceType.Gold, 100, () => { }), typeof(UIStoneInfo)),
+			("unequip stone", () => menu.OpenUnequipStone(stone, () => { }), typeof(UIStoneInfo)),
+			("visualizer", menu.OpenVisualizerOption, typeof(UISettingVisualizer)),
+			("sound sync", menu.OpenSoundSync, typeof(UISoundSync)),
+			("credits", menu.OpenCredits, typeof(UICredit)),
+		};
+		var failed = new List<string>();
+		foreach (var (name, open, panel) in popups)
+		{
+			EngineLoop.lastException = null;
+			try { open(); } catch (Exception e) { EngineLoop.lastException = e; }
+			TestGame.StepUntil(() => false, 0.1f);
+			bool shown = UnityEngine.Object.FindObjectsOfType(panel).OfType<Component>().Any(c => c.gameObject.activeInHierarchy);
+			if (!shown || EngineLoop.lastException != null) failed.Add(name + ": " + (shown ? EngineLoop.lastException.Message + EngineLoop.lastException.StackTrace.Split((char)10)[0] : "not shown"));
+		}
+		Assert.Empty(failed);
 	}
 }

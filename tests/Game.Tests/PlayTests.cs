@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using PriveRen;
 using PriveRen.Network;
+using PriveRen.Notes;
+using PriveRen.Replay;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
 [Collection("engine")]
-public class PlayTests : IDisposable
+public class PlayTests
 {
 	readonly ITestOutputHelper m_out;
 
@@ -17,10 +19,11 @@ public class PlayTests : IDisposable
 		m_out = output;
 	}
 
-	// the game's device id is the same for every test: a fresh server, so that the next test's guest is new
-	public void Dispose()
+	// The game's device id is the same for every test: a fresh server, so that this guest is new (it stays logged in).
+	static void NewAccount(string name)
 	{
 		TestServer.Restart();
+		TestGame.CreateAccount(name + Environment.TickCount % 100000);
 	}
 
 	static UIPlaySceneManager scene { get { return UIPlaySceneManager.instance; } }
@@ -30,7 +33,7 @@ public class PlayTests : IDisposable
 	// does: playSingle, PlayInfo.InitSingle, PlayScene; returns when the song's chart is loaded and playing.
 	static void StartSingle(int musicid = 1, int noteid = 0)
 	{
-		TestGame.CreateAccount("Player" + Environment.TickCount % 100000);
+		NewAccount("Player");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
 		NetPlaySingle data = null;
 		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid }, (error, reply) => data = reply, true);
@@ -43,30 +46,39 @@ public class PlayTests : IDisposable
 
 	// The player's finger on the decide ring (NGUI's messages to the touch buttons), on time for every note of the chart:
 	// a short note tapped, a long note held to its end, a link slid to its tail's key; runs until the play stops.
-	static void TouchOnTime()
+	static void TouchOnTime(Func<int, float> late = null)
 	{
+		int n = 0;
 		UIDecideTouch[] keys = notes.decideRing.decideTouches;
 		var touches = new List<(float time, Action act)>();
+		int i = 0;
 		foreach (INote note in PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote))
 		{
 			GameObject key = keys[(int)note.key - 1].gameObject;
-			touches.Add((note.playTime, () => key.SendMessage("OnPress", true)));
-			float up = note.playTime + 0.01f;
-			if (note.isLong) up = note.longTime + 0.01f;
+			float down = note.playTime + (late != null ? late(n++) : 0f);
+			touches.Add((down, () => key.SendMessage("OnPress", true)));
+			float up = down + 0.01f;
+			if (note.isLong) up = Math.Max(up, note.longTime + 0.01f);
 			if (note.isLink)
 			{
 				NoteLink tail = note.link.GetTail();
 				GameObject tailKey = keys[(int)tail.key - 1].gameObject;
 				touches.Add((tail.playTime, () => tailKey.SendMessage("OnDragOver")));
-				up = tail.playTime + 0.01f;
+				up = Math.Max(up, tail.playTime + 0.01f);
 			}
 			touches.Add((up, () => key.SendMessage("OnPress", false)));
 		}
 		touches = touches.OrderBy(t => t.time).ToList();
-		for (int i = 0, frames = 0; notes.isPlaying && frames < 6000; frames++)
+		PlayOut(() => { while (i < touches.Count && notes.isPlaying && notes.currentTime >= touches[i].time) touches[i++].act(); });
+	}
+
+	// Runs frames until the play stops, doing each frame's part.
+	static void PlayOut(Action frame = null)
+	{
+		for (int frames = 0; notes.isPlaying && frames < 6000; frames++)
 		{
 			EngineLoop.Step();
-			while (i < touches.Count && notes.isPlaying && notes.currentTime >= touches[i].time) touches[i++].act();
+			frame?.Invoke();
 		}
 	}
 
@@ -90,6 +102,213 @@ public class PlayTests : IDisposable
 		Assert.True(score.isAllCombo);
 		TestGame.StepUntil(() => scene.result.gameObject.activeSelf, 5f);
 		Assert.True(scene.result.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PlayIsRecordedSavedDownloadedAndWatchedWithTheSameDecisions()
+	{
+		StartSingle();
+		TouchOnTime(n => n % 4 == 1 ? 0.07f : n % 4 == 2 ? 0.11f : n % 4 == 3 && n % 8 != 7 ? 0.15f : 0f);	// great, cool, good, bad
+		PlayScore played = notes.playScore;
+		Assert.True(played.nGreat > 0 && played.nCool > 0 && played.nGood > 0 && played.nBad > 0);
+
+		// UIResultSingle uploads the record with saveSingle; the server keeps it at replayURL/<uid>-<music>-<note>
+		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false));
+		string url = System.IO.Path.Combine(GameApp.replayURL, string.Format("{0}-{1}-{2}", Me.uid, 1, 0));
+		ReplayData replay = null;
+		Assert.True(TestGame.StepUntil(() =>
+		{
+			var www = new WWW(url);
+			while (www.isDone == false) System.Threading.Thread.Sleep(5);
+			return string.IsNullOrEmpty(www.error) && (replay = ReplayData.FromBytes(www.bytes)) != null;
+		}));
+		Assert.Equal(played.nScore, replay.score);
+
+		// watched as UIMusicRanking does: the replay's player, PlayInfo.InitReplay, PlayScene
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+		PlayInfo.InitReplay(new PlayUser(Me.uid, Me.name, Me.nation, Me.singlePoint, Me.battlePoint, Me.image), replay);
+		UISceneManager.LoadLevel("PlayScene", true);
+		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
+		PlayOut();
+
+		PlayScore watched = notes.playScore;
+		Assert.Equal((played.nGreat, played.nCool, played.nGood, played.nBad, played.nMiss, played.nScore),
+			(watched.nGreat, watched.nCool, watched.nGood, watched.nBad, watched.nMiss, watched.nScore));
+		Assert.Equal(played.nMaxCombo, replay.maxcombo);	// the replay's result shows the recorded combo
+		Assert.True(TestGame.StepUntil(() => scene.result.gameObject.activeSelf, 5f));
+		Assert.NotNull(scene.result.GetComponentInChildren<UIResultReplay>());
+	}
+
+	[Fact]
+	public void PauseResumeRetryAndExit()
+	{
+		StartSingle();
+		EngineLoop.Run(4f);
+		scene.OnButtonPause();
+		float paused = notes.currentTime;
+		Assert.True(notes.isPause);
+		Assert.True(notes.playStatus.pause.gameObject.activeSelf);
+		EngineLoop.Run(2f);
+		Assert.Equal(paused, notes.currentTime);
+
+		scene.OnButtonResume();	// counts 3, 2, 1 then plays on
+		EngineLoop.Run(0.5f);
+		Assert.True(notes.isPause);
+		EngineLoop.Run(2f);
+		Assert.True(notes.isPlaying);
+		Assert.True(notes.currentTime > paused);
+		Assert.True(notes.playScore.nMiss > 0);
+
+		scene.OnButtonPause();
+		string playkey = PlayInfo.playkey;
+		scene.OnButtonRestart();	// a new play key from playSingle, the song from its start
+		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != playkey && notes.isPlaying));
+		Assert.True(notes.currentTime < 1f);
+		Assert.Equal(0, notes.playScore.nMiss + notes.playScore.decideCount);
+
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene"));
+		Assert.Equal(GameMode.NONE, PlayInfo.gameMode);
+		Assert.Equal(UserStatus.StandBy, Me.status);
+	}
+
+	[Fact]
+	public void JudgementWindowsAfterTheNoteTime()
+	{
+		StartSingle();
+		float[] late = { 0.03f, 0.07f, 0.11f, 0.16f };	// a touch arrives up to a frame later still
+		INote[] chart = PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote).ToArray();
+		Func<int, float> lateness = n => chart[n].type == NoteType.SHORT ? late[n % 4] : 0f;	// long and link notes on time
+		TouchOnTime(lateness);
+
+		PlayScore score = notes.playScore;
+		Func<int, int> count = k => Enumerable.Range(0, chart.Length).Count(n => lateness(n) == late[k]);
+		Assert.Equal((count(0) + chart.Count(n => n.type != NoteType.SHORT), count(1), count(2), count(3), 0), (score.nGreat, score.nCool, score.nGood, score.nBad, score.nMiss));
+		Assert.True(score.accuracy < 100f && score.accuracy > 30f);
+	}
+
+	[Fact]
+	public void MissesTakeHpUntilThePlayFailsAndTheFailedScreenOpens()
+	{
+		StartSingle(1, 3);	// song001 extreme: a miss costs 60 HP
+		PlayScore score = notes.playScore;
+		PlayOut();
+		Assert.True(score.failed);
+		Assert.True(score.curHP <= 0f);
+		Assert.True(score.nMiss < score.nNoteCount);
+		Assert.True(notes.playStatus.failed.gameObject.activeSelf);	// its buttons retry or exit
+		Assert.True(notes.isPause);
+	}
+
+	// a chart in a bundle, read by NoteReader as NoteTrack.Create does
+	static NoteReader Read(byte[] chart, MirrorMode mirror)
+	{
+		string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chart-" + Guid.NewGuid().ToString("N") + ".unity3d");
+		using (var zip = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+		{
+			using (var stream = zip.CreateEntry("chart.bytes").Open()) stream.Write(chart, 0, chart.Length);
+			using (var stream = zip.CreateEntry("key.wav").Open()) stream.Write(ChartWriter.SilentWav(0.1f));
+			using (var stream = zip.CreateEntry("music.wav").Open()) stream.Write(ChartWriter.SilentWav(1f));
+		}
+		var reader = new NoteReader();
+		Assert.True(reader.Load(AssetBundle.LoadFromFile(path), "chart", mirror));
+		System.IO.File.Delete(path);
+		return reader;
+	}
+
+	[Fact]
+	public void NoteReaderReadsVersion2And3ChartsInEachMirrorMode()
+	{
+		var chart = ChartWriter.Sample(8);
+		chart[0] = new ChartWriter.ChartNote { tune = 1, key = 1, dir = 2 };	// a short note to slide up-right
+		var v3 = Read(ChartWriter.Write(chart, 3), MirrorMode.None);
+		var v2 = Read(ChartWriter.Write(chart, 2), MirrorMode.None);
+		Assert.False(v3.isOldVersion);
+		Assert.True(v2.isOldVersion);
+		Assert.Equal(v3.noteList.Select(n => (n.type, n.key, n.playTime)), v2.noteList.Select(n => (n.type, n.key, n.playTime)));
+		Assert.Equal(8, v3.noteCount);
+		Assert.Equal(8 + 2 + 2, v3.maxCombo);	// a long and a link a quarter tune each: two combo steps more each
+		Assert.Equal(NoteKeyType.KEY_1, v3.noteList.OfType<LinkNote>().Single().link.GetTail().key);
+
+		int[] rightLeft = { 0, 6, 5, 4, 3, 2, 1 }, topDown = { 0, 3, 2, 1, 6, 5, 4 }, all = { 0, 4, 5, 6, 1, 2, 3 };
+		foreach (var (mode, keys) in new[] { (MirrorMode.RightLeft, rightLeft), (MirrorMode.TopDown, topDown), (MirrorMode.All, all) })
+		{
+			foreach (int version in new[] { 2, 3 })
+			{
+				var mirrored = Read(ChartWriter.Write(chart, version), mode);
+				Assert.Equal(v3.noteList.Where(n => n.isNote).Select(n => (NoteKeyType)keys[(int)n.key]), mirrored.noteList.Where(n => n.isNote).Select(n => n.key));
+				Assert.Equal((NoteKeyType)keys[1], mirrored.noteList.OfType<LinkNote>().Single().link.GetTail().key);
+			}
+		}
+		Assert.Equal(NoteDirectionMode.TOPLEFT, Read(ChartWriter.Write(chart, 3), MirrorMode.RightLeft).noteList.First(n => n.isNote).dir);
+
+		// a link on the seventh key
+		var seventh = new List<ChartWriter.ChartNote> { new ChartWriter.ChartNote { tune = 1, key = 7, length = 0.25f, link = 7 }, new ChartWriter.ChartNote { tune = 2, key = 7 } };
+		Assert.Equal(2, Read(ChartWriter.Write(seventh, 3), MirrorMode.None).noteCount);
+	}
+
+	[Fact]
+	public void TutorialPlaysItselfWithHandsThenGoesToTheMainMenu()
+	{
+		NewAccount("Learner");
+		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
+		UITutorialManager tutorial = scene.tutorial;
+		Assert.True(tutorial.gameObject.activeInHierarchy);
+		Assert.True(TestGame.StepUntil(() => notes.isPlaying));
+		int count = PlayInfo.curMusic.noteTrack.noteCount;
+		float shown = 0f;
+		int greats = 0;
+		bool auto = false;
+		while (EngineLoop.activeScene == "PlayScene" && notes.isPlaying)
+		{
+			EngineLoop.Step();
+			shown = Math.Max(shown, Math.Max(tutorial.leftHand.spriteNormal.alpha, tutorial.rightHand.spriteNormal.alpha));
+			auto |= notes.isAuto;
+			greats = notes.playScore.nGreat + notes.playScore.nCool + notes.playScore.nGood + notes.playScore.nBad;
+		}
+		Assert.True(shown > 0f);
+		Assert.True(auto);
+		Assert.Equal(count, greats);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+	}
+
+	[Fact]
+	public void ChartToolListsTheNotesFolderAndPlaysAChartWithAuto()
+	{
+		NewAccount("Charter");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		// the tool's Notes folder (beside the data folder on Android) holds a song folder: a chart and its sounds
+		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample-" + Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(song);
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
+		try
+		{
+			UnityEngine.SceneManagement.SceneManager.LoadScene("ToolScene");
+			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+			UIToolMusicItem item = UnityEngine.Object.FindObjectsOfType<UIToolMusicItem>().Single(i => i.ToString() == song);
+			item.SendMessage("OnClick");
+			UIToolNoteItem note = UnityEngine.Object.FindObjectsOfType<UIToolNoteItem>().Single(n => n.gameObject.activeInHierarchy);
+			note.SendMessage("OnClick");
+			UnityEngine.Object.FindObjectOfType<UIToolMenu>().OnCircleButton();
+
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isPlaying));
+			Assert.Equal(GameMode.TOOL, PlayInfo.gameMode);
+			Assert.NotNull(PlayInfo.curMusic.noteTrack.mainSoundClip);
+			UIToggle.current = new GameObject("auto").AddComponent<UIToggle>();
+			UIToggle.current.value = true;
+			UnityEngine.Object.FindObjectOfType<UIPlayTool>().OnToggleAuto();
+			PlayScore score = notes.playScore;
+			PlayOut();
+			Assert.Equal(0, score.nMiss);
+			Assert.Equal(score.nNoteCount, score.decideCount);
+		}
+		finally
+		{
+			System.IO.Directory.Delete(song, true);
+		}
 	}
 
 	[Fact]
