@@ -40,6 +40,40 @@ public static class GameHost
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
+		// the song lists centre the item tapped: NGUI's UICenterOnChild on the grid of their scroll view (the single mode's
+		// list runs top to bottom; the campaign's row is its mode's grid); the mission's chapters and stages each scroll
+		{ "UIMainSceneManager.singleModePrefab", (new[] { typeof(UISingleMode) }, parts =>
+			{
+				var list = ((UISingleMode)parts[0]).musicList.scrollView;
+				list.movement = UIScrollView.Movement.Vertical;
+				list.itemGrid.arrangement = UIGrid.Arrangement.Vertical;
+				list.itemGrid.transform.localPosition = new Vector3(0f, 2 * list.itemGrid.cellHeight, 0f);	// two songs above the centre
+				list.itemGrid.gameObject.AddComponent<UICenterOnChild>();
+				parts[0].gameObject.SetActive(false);
+				parts[0].transform.parent = null;
+			}) },
+		{ "UICurveScrollView.itemPrefab", (new[] { typeof(UISingleMusicListItem) }, parts =>
+			{
+				parts[0].gameObject.SetActive(false);
+				parts[0].transform.parent = null;
+			}) },
+		{ "UIMainSceneManager.campaignModePrefab", (new[] { typeof(UICampaignMode) }, parts =>
+			{
+				var mode = (UICampaignMode)parts[0];
+				mode.itemGrid.transform.parent = mode.scrollView.transform;
+				mode.scrollView.itemGrid = mode.itemGrid;
+				mode.centerOnChild = mode.itemGrid.gameObject.AddComponent<UICenterOnChild>();
+				mode.levelPanel.gameObject.SetActive(false);	// the level list, opened by its button
+				parts[0].gameObject.SetActive(false);
+				parts[0].transform.parent = null;
+			}) },
+		{ "UIMainPopup.missionPrefab", (new[] { typeof(UIMissionPanel) }, parts =>
+			{
+				var list = ((UIMissionPanel)parts[0]).missionList;
+				list.scrollView = NGUITools.AddChild(list.gameObject, list.scrollView.itemPrefab).GetComponent<UIScrollView2>();
+				parts[0].gameObject.SetActive(false);
+				parts[0].transform.parent = null;
+			}) },
 	};
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
@@ -64,7 +98,7 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>.<Method> [args], type <text>, labels, wait <seconds>, quit. Returns false on quit.
+	// One command a line: call <Type>[#n].<Method> [args], type <text>, labels, wait <seconds>, quit. Returns false on quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -106,9 +140,13 @@ public static class GameHost
 		int dot = words.Length > 0 ? words[0].LastIndexOf('.') : -1;
 		if (dot < 0) { output.WriteLine("usage: call <Type>.<Method> [args]"); return; }
 		string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
+		string[] pick = typeName.Split('#');	// Type#n: the n-th of them shown, top to bottom and left to right (an item of a list)
+		typeName = pick[0];
 		var type = typeof(UISceneManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName);
 		if (type == null) { output.WriteLine("no type " + typeName); return; }
-		var target = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().FirstOrDefault(b => b.isActiveAndEnabled);
+		var shown = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().Where(b => b.isActiveAndEnabled);
+		var target = pick.Length == 1 ? shown.FirstOrDefault() :
+			shown.OrderBy(b => -b.transform.position.y).ThenBy(b => b.transform.position.x).ElementAtOrDefault(int.Parse(pick[1]) - 1);
 		var args = words.Skip(1).ToArray();
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);

@@ -34,6 +34,10 @@ public class UICenterOnChild : MonoBehaviour
 		if (m_scrollView == null)
 		{
 			m_scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
+			if (m_scrollView != null)
+			{
+				m_scrollView.centerOnChild = this;	// as NGUI's Recenter does when it first finds the scroll view
+			}
 		}
 		return m_scrollView != null && m_scrollView.panel != null;
 	}

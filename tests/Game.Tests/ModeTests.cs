@@ -32,41 +32,36 @@ public class ModeTests : IDisposable
 	static void OpenSingle()
 	{
 		UIMainSceneManager.instance.OpenSingleMode();
-		Assert.True(TestGame.StepUntil(() => Active<UISingleMusicListItem>() != null, 5));
+		Assert.True(TestGame.StepUntil(Settled, 5));	// the list centres its first song
 		var mode = Active<UISingleMode>();
 		if (mode.couponCount.Length == 0)
 			mode.couponCount = Enumerable.Range(0, 5).Select(i => new GameObject("coupon" + i).AddComponent<UILabel>()).ToArray();
 	}
 
-	// The song list centers the item of that song (as a drag of the list would).
+	// The song list has centred a song and stands still.
+	static bool Settled() => UnityEngine.Object.FindObjectsOfType<UISingleMusicListItem>().Any(i => i.isActiveAndEnabled && i.selected) && Active<SpringPanel>() == null;
+
+	// A tap on the item of that song (the n-th shown from the top) unless centred: the list centres it, its song shown.
 	static UISingleMusicListItem Center(int musicid)
 	{
-		var item = UnityEngine.Object.FindObjectsOfType<UISingleMusicListItem>().First(i => i.isActiveAndEnabled && i.musicData != null && i.musicData.id == musicid);
-		Active<UICurveScrollView>().onCenter(item.gameObject);
+		Assert.True(TestGame.StepUntil(Settled, 5));
+		var shown = UnityEngine.Object.FindObjectsOfType<UISingleMusicListItem>().Where(i => i.isActiveAndEnabled).OrderBy(i => -i.transform.position.y).ToList();
+		var item = shown.First(i => i.musicData != null && i.musicData.id == musicid);
+		if (item.selected == false)
+			TestGame.Do("call UISingleMusicListItem#" + (shown.IndexOf(item) + 1) + ".OnClick");
+		Assert.True(TestGame.StepUntil(() => item.selected && Field(Active<UISingleMusicList>(), "m_curMusic") == item.musicData, 3));
 		return item;
 	}
 
-	// The campaign's song list centers its first song (as a drag would); its item, null before the list is up.
+	// The campaign's song row centres the level's song; its item, null before the list is up.
 	static object CenterCampaign()
 	{
 		var mode = Active<UICampaignMode>();
-		var items = mode == null ? null : (System.Collections.Generic.List<UICampaignMusicItem>)Field(mode, "m_itemList");
-		if (items == null || items.Count == 0) return null;
-		((UICampaignScrollView.OnCenterCallback)Field(mode.scrollView, "onCenter"))?.Invoke(items[0].gameObject);
-		return Field(mode, "m_curItem");
+		return mode == null ? null : Field(mode, "m_curItem");
 	}
 
 	static object Invoke(object target, string method, params object[] args) =>
 		target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-
-	// The prefab's chapter list and stage list each hold a scroll view (blank placeholders share one of a type).
-	static void OwnScrollView(UIMissionList list)
-	{
-		bool active = list.gameObject.activeSelf;
-		list.gameObject.SetActive(false);
-		list.scrollView = NGUITools.AddChild(list.gameObject, list.scrollView.itemPrefab).GetComponent<UIScrollView2>();
-		list.gameObject.SetActive(active);
-	}
 
 	// The item of that mission stage in the open chapter's list.
 	static UIMissionItem MissionItem(int chapter, int stage) =>
@@ -220,8 +215,10 @@ public class ModeTests : IDisposable
 		TestGame.Do("call UIResultCampaign.OnButtonExit");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && CenterCampaign() != null, 10));
 		Assert.Contains("[clearCount] 1/1", Labels());	// back at the level played, cleared
-		TestGame.Do("call UICampaignMode.OnButtonLevel");
-		CenterCampaign();
+		TestGame.Do("call UICampaignMode.OnButtonLevelList");	// the level list: a tap on level 2
+		Assert.True(TestGame.StepUntil(() => Active<UICampaignLevelItem>() != null && Active<SpringPanel>() == null, 3));
+		TestGame.Do("call UICampaignLevelItem#2.OnButtonMusicList");
+		Assert.True(TestGame.StepUntil(() => Active<UICampaignLevelItem>() == null, 3));
 		Assert.Contains("[labelMusicLeve] LEVEL 2", Labels());
 		Assert.True(Active<UICampaignMode>().musicInfo.menuPlayObject.activeSelf);	// open to play
 	}
@@ -237,8 +234,7 @@ public class ModeTests : IDisposable
 			Assert.Equal(3, Me.star);
 			TestGame.Do("call UIMainPopup.OpenMission");
 			Assert.True(TestGame.StepUntil(() => Active<UIMissionPanel>() != null && Field(Active<UIMissionPanel>(), "m_userChapter") != null, 5));	// getMissionAll
-			OwnScrollView(Active<UIMissionPanel>().missionList);
-			Invoke(Active<UIMissionChapterList>(), "OnSelectChapter", 1);	// a tap on chapter 1
+			TestGame.Do("call UIMissionChapterItem#1.OnClick");	// a tap on chapter 1
 			Assert.True(TestGame.StepUntil(() => MissionItem(1, 1) != null, 5));
 			Assert.Contains("[labelChapter] Chapter 1  0 / 4", Labels());
 			var stages = (FastList<UIMissionList.ItemData>)Field(Active<UIMissionList>(), "m_viewList");
@@ -246,7 +242,7 @@ public class ModeTests : IDisposable
 			Assert.True(stages[0].isCurStage);
 
 			var play = Active<UIMissionPlay>() ?? (UIMissionPlay)Field(Active<UIMissionList>(), "missionPlay");
-			MissionItem(1, 1).SendMessage("OnClick");
+			TestGame.Do("call UIMissionItem#1.OnClick");
 			Assert.True(play.lockObject.gameObject.activeSelf);
 			TestGame.Do("call UIMissionPlay.OnButtonUnlock");
 			Assert.True(TestGame.StepUntil(() => play.playObject.gameObject.activeSelf, 5));
@@ -273,11 +269,9 @@ public class ModeTests : IDisposable
 			TestGame.Do("call UIResultMissionReward.OnButtonClose", "call UIResultMission.OnButtonExit");	// back to the chapter: stage 2 next, for a star
 			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && MissionItem(1, 1) != null, 10));
 			Assert.Contains("[labelChapter] Chapter 1  1 / 4", Labels());
-			var shown = MissionItem(1, 1);
-			Invoke(Active<UIMissionList>(), "OnIndexChanged", shown.gameObject, 1);	// the list scrolled to stage 2
-			Assert.Equal(2, shown.mission.stageID);
-			shown.SendMessage("OnClick");
+			TestGame.Do("call UIMissionItem#2.OnClick");
 			play = Active<UIMissionPlay>();
+			Assert.Equal(2, ((UIMissionItem)Field(play, "m_item")).mission.stageID);
 			Assert.Equal("1", play.lockObject.labelCost.text);
 			TestGame.Do("call UIMissionPlay.OnButtonUnlock");
 			Assert.True(TestGame.StepUntil(() => Me.star == 2, 5));
