@@ -15,7 +15,7 @@ public static class GameHost
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
 		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
-		{ "PlayScene", new[] { typeof(UIPlaySceneManager) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UIPlayMission) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },

@@ -334,6 +334,41 @@ public class ModeTests : IDisposable
 		Assert.True(result.objective.missObject.failed.activeSelf);
 	}
 
+	// In play the mission HUD (UIPlayMission) keeps the stage's rules: the sixth miss of "5 misses at most" fails the play
+	// before the chart ends; stage 4's NPC casts its skill stone on the player once its cool time (10 s) has run.
+	[Fact]
+	public void MissionRulesFailThePlayAndTheNpcCastsItsSkill()
+	{
+		EnterMain();
+		var notes = (Func<UINoteManager>)(() => UIPlaySceneManager.instance?.noteManager);
+		int received = 0;
+		Action<Stone> onReceive = stone => received++;
+		PlayScore.onReceiveStoneEvent += onReceive;
+		try
+		{
+			foreach (int stage in new[] { 3, 4 })
+			{
+				PlayInfo.InitMission("", GameApp.missionTable.Find(1, stage), false, new System.Collections.Generic.List<Stone>());
+				UISceneManager.LoadLevel("PlayScene", true);
+				Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && notes() != null && notes().isInit && notes().isPlaying, 10));
+				Assert.True(Active<UIPlayMission>() != null);
+				for (int frame = 0; frame < 60 * 40 && notes().isPlaying; frame++) EngineLoop.Step();	// no touch: every note missed
+				var score = notes().playScore;
+				Assert.False(score.success);
+				if (stage == 3)
+				{
+					Assert.Equal(6, score.nMiss);	// failed at the sixth of 24 notes
+					Assert.Equal(0, received);
+				}
+			}
+			Assert.True(received > 0);
+		}
+		finally
+		{
+			PlayScore.onReceiveStoneEvent -= onReceive;
+		}
+	}
+
 	// Preview: a locked chart played from its unlock popup (at most 30 seconds) saves nothing.
 	[Fact]
 	public void PreviewOfALockedChartSavesNothing()
