@@ -369,12 +369,14 @@ public class ModeTests : IDisposable
 		}
 	}
 
-	// Preview: a locked chart played from its unlock popup (at most 30 seconds) saves nothing.
+	// Preview: a locked chart played from its unlock popup stops at 30 seconds (song 2's EXTREME chart lasts 34) and saves nothing.
 	[Fact]
-	public void PreviewOfALockedChartSavesNothing()
+	public void PreviewOfALockedChartStopsAt30SecondsAndSavesNothing()
 	{
 		EnterMain();
 		OpenSingle();
+		TestGame.Do("call UISingleMusicDifficulty.OnButtonEasy", "call UISingleMusicDifficulty.OnButtonNormal", "call UISingleMusicDifficulty.OnButtonHard");	// EXTREME
+		Assert.True(Me.musicRecord.IsLock(2, 3));
 		Center(2).SendMessage("OnClick");
 		Assert.True(TestGame.StepUntil(() => Active<UISingleMusicUnlock>() != null, 3));
 		TestGame.Do("call UISingleMusicUnlock.OnButtonPreview");
@@ -382,10 +384,15 @@ public class ModeTests : IDisposable
 		Assert.Equal("", PlayInfo.playkey);
 		var notes = (Func<UINoteManager>)(() => UIPlaySceneManager.instance?.noteManager);
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && notes() != null && notes().isInit && notes().isPlaying, 10));
-		EngineLoop.Run(Math.Min(PlayInfo.previewTime, PlayInfo.curMusic.noteTrack.playTime) + 1f);	// the sample charts are shorter than 30 s
+		Assert.True(PlayInfo.curMusic.noteTrack.playTime > PlayInfo.previewTime);
+		notes().SetToolAuto(true);	// every note hit (as the chart tool's auto play does), so that the player lives
+		EngineLoop.Run(PlayInfo.previewTime - 1f);
+		Assert.True(notes().isPlaying);
+		EngineLoop.Run(1.5f);
 		Assert.False(notes().isPlaying);
-		Assert.True(TestGame.StepUntil(() => Active<UIResultSingle>() != null && (bool)Field(Active<UIResultSingle>(), "m_rankComplete"), 10));
-		Assert.True(Me.musicRecord.IsLock(2, 0));
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIResultSingle>() != null, 10));	// the result, which saves a play (saveSingle)
+		TestGame.StepUntil(() => false, 2);
+		Assert.True(Me.musicRecord.IsLock(2, 3));
 		int[][] records = null;
 		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetRecordAll>("getRecordAll", null, (error, data) => records = data.records);
 		Assert.True(TestGame.StepUntil(() => records != null, 5));
