@@ -67,6 +67,8 @@ public static class GameHost
 				parts[0].gameObject.SetActive(false);
 				parts[0].transform.parent = null;
 			}) },
+		// a concours day page: its six stages
+		{ "UIConcoursStep.stage", (Enumerable.Repeat(typeof(UIConcoursStage), 6).ToArray(), null) },
 		{ "UIMainPopup.missionPrefab", (new[] { typeof(UIMissionPanel) }, parts =>
 			{
 				var list = ((UIMissionPanel)parts[0]).missionList;

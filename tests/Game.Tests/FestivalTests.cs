@@ -190,6 +190,54 @@ public class FestivalTests : IDisposable
 		Assert.Equal(new List<int> { 3, 4, 5 }, PlayInfo.contest.nextStage);
 	}
 
+	// Job 24: the concours days are pages of six stages; a tapped stage shows its top 3 (getContestStageTop3) and plays
+	// (playContest, its sample chart in PlayScene, here played by the auto player); the result saves it (saveContest);
+	// playing it again costs the retry gold.
+	[Fact]
+	public void ConcoursStagePlaysFromItsDayPageAndARetryCostsGold()
+	{
+		EnterFestival("concours", "playing");
+		OwnTween(Active<UIFestivalLobby>());
+		TestGame.Do("call UIFestivalLobby.OnButtonContest");
+		Assert.True(TestGame.StepUntil(() => Active<UIConcoursMode>() != null && UnityEngine.Object.FindObjectsOfType<UIConcoursStage>().Count(s => s.isActiveAndEnabled) == 18, 5));
+		var days = UnityEngine.Object.FindObjectsOfType<UIConcoursStep>().Where(d => d.isActiveAndEnabled).ToList();
+		Assert.Equal(3, days.Count);
+		Assert.Equal(Enumerable.Range(1, 6), days[0].stage.Select(s => s.stageData.id));
+		Assert.Equal(Enumerable.Range(13, 6), days[2].stage.Select(s => s.stageData.id));
+
+		TestGame.Do("call UIConcoursStage#1.OnClick");	// the first day's first stage
+		var mode = Active<UIConcoursMode>();
+		Assert.Equal(1, ((UIConcoursStage)Field(mode, "m_seletedStage")).stageData.id);
+		Assert.True(TestGame.StepUntil(() => ((System.Collections.IDictionary)Field(mode.stageInfo, "m_ranker")).Contains(1), 5));	// its top 3 (nobody yet)
+		TestGame.Do("call UIConcoursMode.OnButtonPlay");
+		Assert.True(TestGame.StepUntil(() => Active<UIConcoursPlay>() != null, 3));
+		Frames(0.3f);
+		PlayStage("UIConcoursPlay");
+		Assert.Equal(1, PlayInfo.contest.stage.id);
+		Assert.Equal(new List<int> { 2, 3, 4, 5, 6 }, PlayInfo.contest.nextStage);
+		var notes = UIPlaySceneManager.instance.noteManager;
+		Assert.True(TestGame.StepUntil(() => notes.isInit && notes.isPlaying, 10));
+		notes.SetToolAuto(true);
+		EngineLoop.Run(PlayInfo.curMusic.noteTrack.playTime + 1f);
+		Assert.True(TestGame.StepUntil(() => Active<UIResultContest>() != null && (bool)Field(Active<UIResultContest>(), "m_rankComplete"), 20));
+		int score = notes.playScore.nScore;
+		Assert.True(notes.playScore.finished && score > 250000);
+
+		TestGame.Do("call UIResultContest.OnButtonExit");	// back to the concours, its stages updated (getContestUpdate)
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && Active<UIConcoursMode>() != null && FestivalManager.stage.Find(1).status == Stage.Status.Success, 10));
+		Assert.Equal(score, FestivalManager.stage.Find(1).score);
+		Frames(0.5f);
+		TestGame.Do("call UIConcoursStage#1.OnClick", "call UIConcoursMode.OnButtonRetry");
+		Assert.True(TestGame.StepUntil(() => Active<UIConcoursPlay>() != null, 3));
+		Frames(0.3f);
+		int gold = Me.gold;
+		string oldKey = PlayInfo.playkey;
+		TestGame.Do("call UIConcoursPlay.OnButtonRetry");
+		Active<UIConcoursPlay>().retryMsgBox.msgbox.OnButtonOK();
+		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
+		Assert.Equal(gold - GameApp.commonTable.FestivalRetryCost, Me.gold);
+	}
+
 	// Job 22, quests: an all-combo contest play moves today's all-combo quest on (addFestivalQuest); its reward, taken in
 	// the quest popup, pays the diamonds (setFestivalQuestReward) once.
 	[Fact]
