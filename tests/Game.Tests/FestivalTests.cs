@@ -12,10 +12,12 @@ using Xunit;
 [Collection("engine")]
 public class FestivalTests : IDisposable
 {
-	// the next test's server holds no festival
+	// the next test's server holds no festival, and its game (a new process) no festival's stages nor last play
 	public void Dispose()
 	{
 		TestServer.Restart();
+		FestivalManager.Init(null);
+		PlayInfo.lastInfo.gameMode = GameMode.NONE;
 	}
 
 	static T Active<T>() where T : Behaviour => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(b => b.isActiveAndEnabled);
