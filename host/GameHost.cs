@@ -40,7 +40,104 @@ public static class GameHost
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
+		// the shop: a tab a list, each with its scroll view, shown by its toggle; the stone tab lists all stones first
+		{ "UIMainPopup.shopPrefab", (new[] { typeof(UIShopPanel) }, parts => Shop((UIShopPanel)parts[0])) },
+		// the stone inventory: five slots a line, filtered by four toggles; a slot is picked by its toggle
+		{ "UIMainPopup.inventoryPrefab", (new[] { typeof(UIStoneInven) }, parts =>
+			{
+				var inven = (UIStoneInven)parts[0];
+				Asset(inven);
+				inven.itemGrid.maxPerLine = 5;
+				foreach (var filter in new[] { "OnToggleAll", "OnToggleSelf", "OnToggleDamage", "OnToggleDisturb" }) NewToggle(inven, filter, inven.transform, 2);
+			}) },
+		{ "UIStoneInven.itemPrefab", (new[] { typeof(UIStoneInvenSlot) }, parts =>
+			{
+				Asset(parts[0], true);
+				Wire(((UIStoneInvenSlot)parts[0]).toggle, (UIStoneInvenSlot)parts[0], "OnToggle", 3);
+			}) },
+		// the options' parts that their buttons show, and the language list: an item a language, named after it
+		{ "UIGameOptions.gameSettings", (new[] { typeof(UISettingGameOption) }, parts => Hide(parts[0], ((UISettingGameOption)parts[0]).musicDownload)) },
+		{ "UIGameOptions.redeemObject", (new[] { typeof(UISettingRedeem) }, parts => Hide(parts[0])) },
+		{ "UIGameOptions.languagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
+		{ "UICreateAccount.selectLanguagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
+		{ "UIMainPopup.visOptionPrefab", (new[] { typeof(UISettingVisualizer) }, parts => Visualizer((UISettingVisualizer)parts[0])) },
 	};
+
+	// A prefab is no part of the scene's screens: an object of its own, cloned where the code opens it (inactive where
+	// the code shows the clone itself).
+	static void Asset(Component prefab, bool active = false)
+	{
+		prefab.gameObject.SetActive(active);
+		prefab.transform.parent = null;
+	}
+
+	// Parts of a screen that are hidden until the code shows them.
+	static void Hide(params Component[] parts)
+	{
+		foreach (var part in parts) part.gameObject.SetActive(false);
+	}
+
+	// The toggle calls the handler of its owner when it changes; toggles of one group (not 0) turn each other off.
+	static UIToggle Wire(UIToggle toggle, MonoBehaviour owner, string handler, int group)
+	{
+		toggle.group = group;
+		toggle.onChange.Add(new EventDelegate(owner, handler));
+		return toggle;
+	}
+
+	static UIToggle NewToggle(MonoBehaviour owner, string name, Transform parent, int group)
+	{
+		var item = new GameObject(name);
+		item.transform.parent = parent;
+		return Wire(item.AddComponent<UIToggle>(), owner, name.StartsWith("On") ? name : "OnToggleLanguage", group);
+	}
+
+	static void Shop(UIShopPanel shop)
+	{
+		Asset(shop);
+		var crystal = new GameObject("userCrystal");	// a label of its own beside the gold's
+		crystal.transform.parent = shop.transform;
+		crystal.AddComponent<UILabel>();
+		shop.userCrystal = crystal.AddComponent<UIIntEffect>();
+		ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
+		ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
+		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
+		NewToggle(stone, "OnToggleAll", stone.transform, 4).startsActive = true;
+		ShopTab<UIShopCoupon>(shop, shop.couponList, shop.toggleCoupon, "OnToggleCoupon", (tab, view) => tab.scrollView = view);
+	}
+
+	static T ShopTab<T>(UIShopPanel shop, GameObject list, UIToggle toggle, string handler, Action<T, UIScrollView2> setView) where T : Component
+	{
+		list.SetActive(false);
+		Wire(toggle, shop, handler, 1);
+		var view = list.GetComponent<UIScrollView2>();
+		var tab = list.GetComponent<T>();
+		setView(tab, view);
+		return tab;
+	}
+
+	static void Languages(UISettingLanguage panel)
+	{
+		Asset(panel);
+		var list = new GameObject("languageList").transform;
+		list.parent = panel.transform;
+		foreach (var language in new[] { "English", "Russian" })
+		{
+			NewToggle(panel, language, list, 5).gameObject.AddComponent<UIButton>();
+		}
+		panel.languageList = new[] { list };
+	}
+
+	static void Visualizer(UISettingVisualizer panel)
+	{
+		Asset(panel);
+		Wire(panel.toggleSet1, panel, "OnToggleSet1", 6);
+		Wire(panel.toggleSet2, panel, "OnToggleSet2", 6);
+		Wire(panel.toggleSet3, panel, "OnToggleSet3", 6);
+		Wire(panel.toggleUser, panel, "OnToggleSet4", 6);
+		Wire(panel.toggleVis, panel, "OnToggleVisualization", 0);
+		Wire(panel.toggleGlow, panel, "OnToggleGlowShader", 0);
+	}
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
 	public static void Start(string dataPath, string serverURL)
@@ -110,6 +207,15 @@ public static class GameHost
 		if (type == null) { output.WriteLine("no type " + typeName); return; }
 		var target = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().FirstOrDefault(b => b.isActiveAndEnabled);
 		var args = words.Skip(1).ToArray();
+		// a touch on the toggle wired to it (the one of that name, when a name is given)
+		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => t.isActiveAndEnabled && target != null &&
+			t.onChange.Any(d => d.target == target && d.methodName == methodName) && (args.Length == 0 || t.name == args[0]));
+		if (toggle != null)
+		{
+			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();
+			if (button != null) button.Click(); else toggle.SendMessage("OnClick");
+			return;
+		}
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
 		if (method == null) { output.WriteLine("no method {0}.{1} with {2} arguments", typeName, methodName, args.Length); return; }
