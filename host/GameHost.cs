@@ -55,7 +55,14 @@ public static class GameHost
 				Asset(parts[0], true);
 				Wire(((UIStoneInvenSlot)parts[0]).toggle, (UIStoneInvenSlot)parts[0], "OnToggle", 3);
 			}) },
-		// the options' parts that their buttons show, and the language list: an item a language, named after it
+		// the options, their parts that their buttons show, and the language list: an item a language, named after it
+		{ "UIMainPopup.optionsPrefab", (new[] { typeof(UIGameOptions) }, parts =>
+			{
+				var options = (UIGameOptions)parts[0];
+				Asset(options);
+				Hide(options.newsList, options.newsList.newsContents);
+				options.newsList.newsContents.transform.parent = options.transform;	// shown when the list closes
+			}) },
 		{ "UIGameOptions.gameSettings", (new[] { typeof(UISettingGameOption) }, parts => Hide(parts[0], ((UISettingGameOption)parts[0]).musicDownload)) },
 		{ "UIGameOptions.redeemObject", (new[] { typeof(UISettingRedeem) }, parts => Hide(parts[0])) },
 		{ "UIGameOptions.languagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
@@ -123,7 +130,9 @@ public static class GameHost
 		list.parent = panel.transform;
 		foreach (var language in new[] { "English", "Russian" })
 		{
-			NewToggle(panel, language, list, 5).gameObject.AddComponent<UIButton>();
+			var item = NewToggle(panel, language, list, 5).gameObject;
+			item.AddComponent<UIButton>();
+			item.AddComponent<UILabel>().text = language;
 		}
 		panel.languageList = new[] { list };
 	}
@@ -173,8 +182,9 @@ public static class GameHost
 		case "wait":
 			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);
 			break;
-		case "type":	// the player types into the text field that has the focus, and presses Enter
-			var input = UnityEngine.Object.FindObjectsOfType<UIInput>().FirstOrDefault(i => i.gameObject.activeInHierarchy);
+		case "type":	// the player types into the text field that has the focus (else the first empty one), and presses Enter
+			var inputs = UnityEngine.Object.FindObjectsOfType<UIInput>().Where(i => i.gameObject.activeInHierarchy).ToList();
+			var input = inputs.FirstOrDefault(i => i.isSelected) ?? inputs.FirstOrDefault(i => i.value == "") ?? inputs.FirstOrDefault();
 			if (input == null) { output.WriteLine("no active input"); break; }
 			input.value = line.Trim().Substring(4).Trim();
 			UIInput.current = input;
@@ -229,6 +239,7 @@ public static class GameHost
 	static object Convert(string value, Type type)
 	{
 		if (type.IsEnum) return Enum.Parse(type, value, true);
+		if (type == typeof(Vector2)) { var xy = value.Split(','); return new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)); }	// a drag: x,y
 		return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
 	}
 }

@@ -196,9 +196,6 @@ public class ShopTests
 	public void StonesFilterEquipShowDiscardRefineAndReset()
 	{
 		var popup = EnterMain();
-		// the inventory prefab's content: five slots a line
-		popup.inventoryPrefab.SetActive(false);
-		popup.inventoryPrefab.GetComponent<UIStoneInven>().itemGrid.maxPerLine = 5;
 		popup.OpenInventory();
 		var inven = Shown<UIStoneInven>().Single();
 		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
