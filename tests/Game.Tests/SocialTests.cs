@@ -436,4 +436,91 @@ public class SocialTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
 		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
 	}
+
+	// The language list offers the languages that have text; choosing one reloads the texts and is kept.
+	[Fact]
+	public void LanguageChoiceReloadsTheTextsAndLanguagesWithoutTextAreOff()
+	{
+		Enter(NewAccount(Unique("Polyglot")));
+		try
+		{
+			Localization.Set("Other", new System.Collections.Generic.Dictionary<string, string> { { "label_contest_ranking_1", "1." } });
+			UISceneManager.popMgr.OpenOption();
+			TestGame.Do("call UIGameOptions.OnButtonLanguage");
+			TestGame.StepUntil(() => false, 0.2f);
+			var items = Find<UISettingLanguage>().languageList[0];
+			Assert.False(items.Find("English").GetComponent<UIToggle>().value);
+			Assert.False(items.Find("Russian").GetComponent<UIButton>().isEnabled);	// no text for it
+
+			TestGame.Do("call UISettingLanguage.OnToggleLanguage Russian");
+			Assert.Equal("1.", Localization.Get("label_contest_ranking_1"));
+			TestGame.Do("call UISettingLanguage.OnToggleLanguage English");
+			Assert.Equal("English", Localization.language);
+			Assert.Equal("1st", Localization.Get("label_contest_ranking_1"));
+			Assert.Equal("English", GamePrefs.GetString("app_language", null));
+		}
+		finally
+		{
+			GameApp.ChangeLanguage(GameApp.DefaultLanguage);
+		}
+	}
+
+	// The visualizer screen: a preset and the glow shader, kept when accepted, then back to the options.
+	[Fact]
+	public void VisualizerPresetAndGlowAreKept()
+	{
+		Enter(NewAccount(Unique("Viewer")));
+		UISceneManager.popMgr.OpenOption();
+		TestGame.Do("call UIGameOptions.OnButtonGameSettings", "call UISettingGameOption.OnButtonVisualization");
+		var panel = Find<UISettingVisualizer>();
+		TestGame.StepUntil(() => false, 0.2f);
+		Assert.True(panel.toggleSet1.value);
+		Assert.False(panel.toggleGlow.value);
+
+		TestGame.Do("call UISettingVisualizer.OnToggleSet3", "call UISettingVisualizer.OnToggleGlowShader", "call UISettingVisualizer.OnButtonAccept");
+		Assert.False(panel.toggleSet1.value);
+		Assert.Equal(1.53f, Me.gameOption.glow, 3);
+		Assert.Equal(6, Me.gameOption.blur);
+		Assert.True(Me.gameOption.glowShader);
+		Assert.True(Me.gameOption.visuailizer);
+		Assert.NotNull(Find<UIGameOptions>());
+	}
+
+	// Download all: every chart bundle into the cache, counted on the settings screen when it closes.
+	[Fact]
+	public void DownloadPutsEveryChartBundleInTheCache()
+	{
+		Enter(NewAccount(Unique("Saver")));
+		UISceneManager.popMgr.OpenOption();
+		TestGame.Do("call UIGameOptions.OnButtonGameSettings");
+		var settings = Find<UISettingGameOption>();
+		TestGame.StepUntil(() => false, 0.2f);
+		int total = Music.TotalCount;
+		Assert.NotEqual("MUSIC " + total + "/" + total, settings.labelMusicCount.text);
+
+		TestGame.Do("call UISettingGameOption.OnButtonDownload");
+		var download = Find<UISettingDownload>();
+		Assert.True(TestGame.StepUntil(() => download.labelMusicCount.text == "Music " + total + "/" + total, 10));
+		for (var music = Music.GetEnumerator(); music.MoveNext(); )
+			Assert.True(Caching.IsVersionCached(music.Current.Value.assetURL, 1));
+		TestGame.Do("call UISettingDownload.OnButtonClose");
+		Assert.True(TestGame.StepUntil(() => settings.labelMusicCount.text == "MUSIC " + total + "/" + total, 5));
+	}
+
+	// The news list from the options: an item opens its text and counts as read; closing it goes back to the list.
+	[Fact]
+	public void NewsListOpensAnItemAndGoesBack()
+	{
+		Enter(NewAccount(Unique("Reader")));
+		UISceneManager.popMgr.OpenOption();
+		int unread = GameApp.gameNews.newNoticeCount;
+		TestGame.Do("call UIGameOptions.OnButtonNews");
+		Assert.True(TestGame.StepUntil(() => GameApp.gameNews.items.All(n => Shows(n.title)), 5));
+
+		TestGame.Do("call UIGameNewsItem.OnButtonView");
+		Assert.True(TestGame.StepUntil(() => GameApp.gameNews.items.Any(n => Shows(n.notice)) && Find<UIGameNewsList>() == null, 5));
+		Assert.Equal(unread - 1, GameApp.gameNews.newNoticeCount);
+		TestGame.Do("call UIGameNewsContents.OnButtonClose");
+		Assert.True(TestGame.StepUntil(() => Find<UIGameNewsContents>() == null && Find<UIGameNewsList>() != null, 5));
+	}
 }
