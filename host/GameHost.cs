@@ -106,7 +106,9 @@ public static class GameHost
 		crystal.transform.parent = shop.transform;
 		crystal.AddComponent<UILabel>();
 		shop.userCrystal = crystal.AddComponent<UIIntEffect>();
-		ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
+		var crystals = ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
+		var confirm = UnityEngine.Object.Instantiate(crystals.purchaseBox.msgbox.gameObject, crystals.transform);	// a box of its own: the store answers at once
+		crystals.purchaseBox.msgbox = confirm.GetComponent<UIMessageBox>();
 		ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
 		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
 		NewToggle(stone, "OnToggleAll", stone.transform, 4).startsActive = true;
