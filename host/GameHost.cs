@@ -48,11 +48,11 @@ public static class GameHost
 				var inven = (UIStoneInven)parts[0];
 				Asset(inven);
 				inven.itemGrid.maxPerLine = 5;
-				foreach (var filter in new[] { "OnToggleAll", "OnToggleSelf", "OnToggleDamage", "OnToggleDisturb" }) NewToggle(inven, filter, inven.transform, 2);
+				foreach (var filter in new[] { "OnToggleAll", "OnToggleSelf", "OnToggleDamage", "OnToggleDisturb" }) NewToggle(filter, inven.transform, inven, filter, 2);
 			}) },
 		{ "UIStoneInven.itemPrefab", (new[] { typeof(UIStoneInvenSlot) }, parts =>
 			{
-				Asset(parts[0], true);
+				Asset(parts[0], true);	// active, as the slots made from it are
 				Wire(((UIStoneInvenSlot)parts[0]).toggle, (UIStoneInvenSlot)parts[0], "OnToggle", 3);
 			}) },
 		// the options, their parts that their buttons show, and the language list: an item a language, named after it
@@ -92,11 +92,11 @@ public static class GameHost
 		return toggle;
 	}
 
-	static UIToggle NewToggle(MonoBehaviour owner, string name, Transform parent, int group)
+	static UIToggle NewToggle(string name, Transform parent, MonoBehaviour owner, string handler, int group)
 	{
 		var item = new GameObject(name);
 		item.transform.parent = parent;
-		return Wire(item.AddComponent<UIToggle>(), owner, name.StartsWith("On") ? name : "OnToggleLanguage", group);
+		return Wire(item.AddComponent<UIToggle>(), owner, handler, group);
 	}
 
 	static void Shop(UIShopPanel shop)
@@ -111,7 +111,7 @@ public static class GameHost
 		crystals.purchaseBox.msgbox = confirm.GetComponent<UIMessageBox>();
 		ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
 		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
-		NewToggle(stone, "OnToggleAll", stone.transform, 4).startsActive = true;
+		NewToggle("all", stone.transform, stone, "OnToggleAll", 4).startsActive = true;
 		ShopTab<UIShopCoupon>(shop, shop.couponList, shop.toggleCoupon, "OnToggleCoupon", (tab, view) => tab.scrollView = view);
 	}
 
@@ -130,9 +130,9 @@ public static class GameHost
 		Asset(panel);
 		var list = new GameObject("languageList").transform;
 		list.parent = panel.transform;
-		foreach (var language in new[] { "English", "Russian" })
+		foreach (var language in new[] { "English", "Russian" })	// the languages the code names (Russian layouts); one without text is off
 		{
-			var item = NewToggle(panel, language, list, 5).gameObject;
+			var item = NewToggle(language, list, panel, "OnToggleLanguage", 5).gameObject;
 			item.AddComponent<UIButton>();
 			item.AddComponent<UILabel>().text = language;
 		}

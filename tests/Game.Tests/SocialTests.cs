@@ -415,9 +415,9 @@ public class SocialTests : IDisposable
 
 		UISceneManager.popMgr.OpenSoundSync();
 		var sync = Find<UISoundSync>();
-		sync.syncThumb.syncTime = -0.05f;	// where the player dragged the thumb
+		TestGame.Do("call UISoundSync.OnDrag 20,0");	// the player drags the thumb 40 of its 500 wide
 		sync.OnButtonClose();
-		Assert.Equal(-0.05f, NoteSettings.SoundSyncTime);
+		Assert.Equal(-0.08f, NoteSettings.SoundSyncTime, 3);
 
 		options.OnButtonCredits();
 		Assert.NotNull(Find<UICredit>());
@@ -469,7 +469,8 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void VisualizerPresetAndGlowAreKept()
 	{
-		Enter(NewAccount(Unique("Viewer")));
+		string data = NewAccount(Unique("Viewer"));
+		Enter(data);
 		UISceneManager.popMgr.OpenOption();
 		TestGame.Do("call UIGameOptions.OnButtonGameSettings", "call UISettingGameOption.OnButtonVisualization");
 		var panel = Find<UISettingVisualizer>();
@@ -484,6 +485,9 @@ public class SocialTests : IDisposable
 		Assert.True(Me.gameOption.glowShader);
 		Assert.True(Me.gameOption.visuailizer);
 		Assert.NotNull(Find<UIGameOptions>());
+		Enter(data);	// the server kept them
+		Assert.True(Me.gameOption.glowShader);
+		Assert.Equal(6, Me.gameOption.blur);
 	}
 
 	// Download all: every chart bundle into the cache, counted on the settings screen when it closes.
