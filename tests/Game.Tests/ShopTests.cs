@@ -38,24 +38,12 @@ public class ShopTests
 		return panel;
 	}
 
-	// A tab of the shop: the component of its list object, shown; the other tabs' components are off (their blank
-	// lists share one scroll view, so the list objects stay).
+	// A tab of the shop, shown by its toggle (UIShopGold: OnToggleGold).
 	static T Tab<T>(GameObject list) where T : MonoBehaviour
 	{
-		foreach (var other in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(c => c is UIShopGold || c is UIShopCoupon || c is UIShopStone || c is UIShopCrystal))
-			if (other is T == false) other.enabled = false;
-		list.SetActive(true);
-		var tab = list.GetComponent<T>();
-		tab.enabled = true;
+		TestGame.Do("call UIShopPanel.OnToggle" + typeof(T).Name.Substring("UIShop".Length));
 		Frames(0.3f);
-		return tab;
-	}
-
-	static void Toggle(UIToggle toggle, Action onChange)
-	{
-		toggle.value = true;
-		UIToggle.current = toggle;
-		onChange();
+		return list.GetComponent<T>();
 	}
 
 	static string Price(UIShopGoldItem row) { return row.itemPrice.labelPrice.text; }
@@ -113,9 +101,7 @@ public class ShopTests
 		Assert.Equal(crystal - 5 - 10 - 40, Me.crystal);
 
 		// a stone for gold, through the stone's info box
-		var stoneTab = Tab<UIShopStone>(panel.stoneList);
-		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), stoneTab.OnToggleAll);
-		Frames(0.3f);
+		Tab<UIShopStone>(panel.stoneList);
 		var heal = GameApp.stoneTable.Find(10001);
 		Shown<UIShopStoneItem>().First(r => r.itemName.text == heal.name).SendMessage("OnClick");
 		Shown<UIStoneInfo>().Single().OnButtonBuy();
@@ -135,9 +121,7 @@ public class ShopTests
 	{
 		var panel = OpenShop(EnterMain());
 		int gold = Me.gold;
-		var stoneTab = Tab<UIShopStone>(panel.stoneList);
-		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), stoneTab.OnToggleAll);
-		Frames(0.3f);
+		Tab<UIShopStone>(panel.stoneList);
 		var speed = GameApp.stoneTable.Find(10007);		// 3000 gold, more than the account has
 		Shown<UIShopStoneItem>().First(r => r.itemName.text == speed.name).SendMessage("OnClick");
 		Shown<UIStoneInfo>().Single().OnButtonBuy();
@@ -189,7 +173,7 @@ public class ShopTests
 	static void Select(Stone stone)
 	{
 		var slot = Shown<UIStoneInvenSlot>().First(x => x.stone != null && x.stone.uid == stone.uid);
-		Toggle(slot.toggle, slot.OnToggle);
+		slot.toggle.value = true;	// a touch on the slot
 	}
 
 	[Fact]
@@ -201,9 +185,9 @@ public class ShopTests
 		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
 
 		// filter: damage stones only
-		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), inven.OnToggleDamage);
+		TestGame.Do("call UIStoneInven.OnToggleDamage");
 		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count(x => x.attribute.IsDamage()), 5));
-		Toggle(UnityEngine.Object.FindObjectOfType<UIToggle>(), inven.OnToggleAll);
+		TestGame.Do("call UIStoneInven.OnToggleAll");
 		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
 
 		// info, then discard for a refine point
