@@ -52,8 +52,14 @@ public static class GameHost
 			}) },
 		{ "UIStoneInven.itemPrefab", (new[] { typeof(UIStoneInvenSlot) }, parts =>
 			{
-				Asset(parts[0], true);	// active, as the slots made from it are
+				Asset(parts[0]);
 				Wire(((UIStoneInvenSlot)parts[0]).toggle, (UIStoneInvenSlot)parts[0], "OnToggle", 3);
+			}) },
+		// the daily reward's five steps
+		{ "UIMainPopup.dailyPrefab", (new[] { typeof(UIDailyReward) }.Concat(Enumerable.Repeat(typeof(UIDailyRewardItem), 5)).ToArray(), parts =>
+			{
+				Asset(parts[0]);
+				for (int i = 1; i < parts.Length; i++) ((UIDailyRewardItem)parts[i]).dailyStep = i;
 			}) },
 		// the options, their parts that their buttons show, and the language list: an item a language, named after it
 		{ "UIMainPopup.optionsPrefab", (new[] { typeof(UIGameOptions) }, parts =>
@@ -70,12 +76,17 @@ public static class GameHost
 		{ "UIMainPopup.visOptionPrefab", (new[] { typeof(UISettingVisualizer) }, parts => Visualizer((UISettingVisualizer)parts[0])) },
 	};
 
-	// A prefab is no part of the scene's screens: an object of its own, cloned where the code opens it (inactive where
-	// the code shows the clone itself).
-	static void Asset(Component prefab, bool active = false)
+	// A prefab is no part of the scene: it waits as it is under an inactive holder, and is cloned where the code opens it.
+	static Transform s_prefabs;
+
+	static void Asset(Component prefab)
 	{
-		prefab.gameObject.SetActive(active);
-		prefab.transform.parent = null;
+		if (s_prefabs == null)
+		{
+			s_prefabs = new GameObject("prefabs").transform;
+			s_prefabs.gameObject.SetActive(false);
+		}
+		prefab.transform.parent = s_prefabs;
 	}
 
 	// Parts of a screen that are hidden until the code shows them.
@@ -107,8 +118,10 @@ public static class GameHost
 		crystal.AddComponent<UILabel>();
 		shop.userCrystal = crystal.AddComponent<UIIntEffect>();
 		var crystals = ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
-		var confirm = UnityEngine.Object.Instantiate(crystals.purchaseBox.msgbox.gameObject, crystals.transform);	// a box of its own: the store answers at once
-		crystals.purchaseBox.msgbox = confirm.GetComponent<UIMessageBox>();
+		// the answer's box, apart from the confirm box that is still closing when the answer comes
+		var answer = UnityEngine.Object.Instantiate(shop.msgboxPurchaseComplete.gameObject, shop.transform).GetComponent<UIMessageBox>();
+		shop.msgboxPurchaseComplete = shop.msgboxPurchaseError = answer;
+		crystals.msgboxPurchaseComplete = crystals.msgboxPurchaseError = crystals.msgboxPurchaseCanceled = answer;
 		ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
 		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
 		NewToggle("all", stone.transform, stone, "OnToggleAll", 4).startsActive = true;

@@ -233,12 +233,9 @@ public class ShopTests
 	public void DailyRewardStepsGetReadyAsServerTimePassesAndTakingOnePays()
 	{
 		var popup = EnterMain();
-		// the panel prefab's content: the second step's item
-		popup.dailyPrefab.SetActive(false);
-		popup.dailyPrefab.GetComponent<UIDailyRewardItem>().dailyStep = 2;
 		popup.OpenDailyReward();
 		var panel = Shown<UIDailyReward>().Single();
-		var second = Shown<UIDailyRewardItem>().Single();
+		var second = Shown<UIDailyRewardItem>().Single(x => x.dailyStep == 2);
 		Assert.Equal(UserDailyReward.Step.Step1Ready, Me.dailyReward.step);		// the first step has no wait
 
 		int gold = Me.gold;
