@@ -347,6 +347,13 @@ namespace UnityEngine
 
 		private static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
 		{
+			Type valueType = value == null ? null : value.GetType();
+			if (valueType != null && valueType.IsValueType && valueType.IsSerializable && !valueType.IsPrimitive && !valueType.IsEnum &&
+				valueType.Assembly != typeof(Object).Assembly && valueType.Assembly != typeof(object).Assembly && depth < k_MaxCopyDepth)
+			{
+				CopyFields(value, value, valueType, map, depth + 1);	// a [Serializable] struct of the game: its references too
+				return value;
+			}
 			if (value == null || value is string || value.GetType().IsValueType || value is Delegate)
 			{
 				return value;
