@@ -46,6 +46,7 @@ namespace UnityEngine
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
 		private static readonly Dictionary<string, Prefab> s_Prefabs = new Dictionary<string, Prefab>();
 		private static readonly Dictionary<Type, Type> s_Kinds = new Dictionary<Type, Type>();
+		private static (Component owner, string field) s_FillClass;	// the [Serializable] class field being filled
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -54,9 +55,10 @@ namespace UnityEngine
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
 
-		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
-		// prefab carrying these components (found by a base class), an array field one component of each type; setup
-		// gives them the values the prefab would (keys, kinds).
+		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" (in a [Serializable] class
+		// field: "Owner.classField.field") of a GameObject holds a prefab carrying these components (found by a base class),
+		// an array field one component of each type; setup gives them the values the prefab would (keys, kinds). Such a
+		// prefab is an asset: inactive, out of play, while its clones are active.
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -968,8 +970,11 @@ namespace UnityEngine
 				}
 				GameObject go = NewChild(owner, fieldName);
 				Prefab prefab;
-				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
+				if ((s_FillClass.owner == owner && s_Prefabs.TryGetValue(owner.GetType().Name + "." + s_FillClass.field + "." + fieldName, out prefab)) ||
+					s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
 				{
+					go.m_ActiveSelf = false;
+					go.m_IsPrefabAsset = true;
 					Component[] parts = prefab.types.Select(t => AddPrefabPart(go, t)).ToArray();
 					prefab.setup?.Invoke(parts);
 				}
@@ -1072,7 +1077,10 @@ namespace UnityEngine
 				type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				object instance = Activator.CreateInstance(type, true);
+				var outer = s_FillClass;
+				s_FillClass = (owner, fieldName);
 				FillFields(instance, type, owner, depth + 1);
+				s_FillClass = outer;
 				return instance;
 			}
 			return null;
@@ -1158,7 +1166,18 @@ namespace UnityEngine
 		// A scene root's parts are its own: another root (a screen of its own) gets parts of its own.
 		private static bool SameRoot(Component a, Component b)
 		{
-			return a.m_GameObject.m_Transform.root == b.m_GameObject.m_Transform.root;
+			return Root(a) == Root(b);
+		}
+
+		// The scene root above it, or the registered prefab that holds it (a prefab's parts are its own).
+		private static Transform Root(Component c)
+		{
+			Transform t = c.m_GameObject.m_Transform;
+			while (t.parent != null && !t.m_GameObject.m_IsPrefabAsset)
+			{
+				t = t.parent;
+			}
+			return t;
 		}
 
 		private static GameObject NewChild(Component owner, string name)

@@ -12,6 +12,7 @@ namespace UnityEngine
 		internal Transform m_Transform;
 		internal bool m_ActiveSelf = true;
 		internal bool m_IsPlaceholder;
+		internal bool m_IsPrefabAsset;	// a registered prefab: kept inactive, not in play; its clones are active
 		internal bool m_WasActive;	// active in the hierarchy once (a placeholder's later-made component has had Awake)
 		internal bool m_DontDestroyOnLoad;
 		private string m_Tag = "Untagged";

@@ -253,6 +253,7 @@ namespace UnityEngine
 			try
 			{
 				cloneRoot = CloneTree(sourceRoot, map);
+				cloneRoot.m_ActiveSelf |= sourceRoot.m_IsPrefabAsset;
 				foreach (KeyValuePair<Object, Object> pair in map)
 				{
 					if (pair.Key is Component)

@@ -297,6 +297,7 @@ public class PlayTests
 			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isPlaying));
 			Assert.Equal(GameMode.TOOL, PlayInfo.gameMode);
 			Assert.NotNull(PlayInfo.curMusic.noteTrack.mainSoundClip);
+			EngineLoop.Step();	// the tool panel, made from its prefab as the play starts, starts the next frame
 			UIToggle.current = new GameObject("auto").AddComponent<UIToggle>();
 			UIToggle.current.value = true;
 			UnityEngine.Object.FindObjectOfType<UIPlayTool>().OnToggleAuto();
