@@ -37,6 +37,7 @@ public static class GameHost
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
 		{ "UIPlayStatus.battleUser.prefab", (new[] { typeof(UIPlayBattleUser) }, null) },
 		{ "UIPlayStatus.aiUser.prefab", (new[] { typeof(UIPlayAIUser) }, null) },
+		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6

@@ -1,9 +1,9 @@
 /*
  * The play scene. On start it builds the HUD for the game mode, loads the chart through the mode's
  * loading screen, and starts the song (a battle starts when both players are ready). When the
- * song ends it opens the mode's result screen; the result screens' buttons come back here to watch
- * the replay, play again or leave. Leaving clears the play info and returns to the main menu (the
- * chart tool to its own scene).
+ * song ends (a battle also when the other player leaves) it opens the mode's result screen; the
+ * result screens' buttons come back here to watch the replay, play again or leave. Leaving clears
+ * the play info and returns to the main menu (the chart tool to its own scene).
  */
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -77,6 +77,7 @@ public class UIPlaySceneManager : UISceneManager
 		BattleNet.onStart += OnBattleStart;
 		BattleNet.onStop += OnBattleStop;
 		BattleNet.onResult += OnBattleResult;
+		BattleNet.onOtherTimeOut += OnBattleOtherLeave;
 	}
 
 	void OnDisable()
@@ -85,6 +86,7 @@ public class UIPlaySceneManager : UISceneManager
 		BattleNet.onStart -= OnBattleStart;
 		BattleNet.onStop -= OnBattleStop;
 		BattleNet.onResult -= OnBattleResult;
+		BattleNet.onOtherTimeOut -= OnBattleOtherLeave;
 	}
 
 	void Update()
@@ -145,6 +147,20 @@ public class UIPlaySceneManager : UISceneManager
 	{
 		if (PlayInfo.gameMode == GameMode.BATTLE)
 		{
+			OpenResult(noteManager.playScore);
+		}
+	}
+
+	/// <summary>
+	/// The other player left the battle (no connection past the time-out): the battle ends here,
+	/// the song stops and the result opens with this player's play as it stands.
+	/// </summary>
+	private void OnBattleOtherLeave()
+	{
+		if (PlayInfo.gameMode == GameMode.BATTLE)
+		{
+			noteManager.Stop();
+			BattleNet.SendResult(noteManager.playScore);
 			OpenResult(noteManager.playScore);
 		}
 	}

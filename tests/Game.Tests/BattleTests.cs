@@ -15,13 +15,17 @@ public class BattleTests
 	// the game's BattleNet speaks (sync method numbers of BattleNet.SyncMethod). Its callbacks run in the engine's frames.
 	sealed class Rival
 	{
-		public const int ReqConnect = 0, AckConnect = 1, LoadComplete = 4, Ready = 6, Score = 7, PlayComplete = 14, PlayLeave = 16, Result = 17, AckResult = 18;
+		public const int ReqConnect = 0, AckConnect = 1, Loading = 2, LoadComplete = 4, Ready = 6, Score = 7, UseStone = 8, Miss = 10,
+			ActivePassive = 11, PlayEnd = 13, PlayComplete = 14, PlayFailed = 15, PlayLeave = 16, Result = 17, AckResult = 18;
 
 		public int uid;
 		public Dictionary<string, object> match;
 		public Dictionary<string, object> challenge;
 		public int refused = -1;
+		public bool cancelled;
 		public readonly List<int> syncs = new List<int>();
+		public readonly List<List<object>> values = new List<List<object>>();	// the values of each score-carrying sync
+		public PlayResult result = new PlayResult { finish = true };	// sent when the game sends its own
 		SocketManager m_game, m_battle;
 
 		public Rival(string name)
@@ -39,6 +43,7 @@ public class BattleTests
 			m_game.Socket.On("event_match", (s, p, a) => match = (Dictionary<string, object>)a[0]);
 			m_game.Socket.On("event_requestChallenge", (s, p, a) => challenge = (Dictionary<string, object>)a[0]);
 			m_game.Socket.On("event_refuseChallenge", (s, p, a) => refused = Convert.ToInt32(((Dictionary<string, object>)a[0])["status"]));
+			m_game.Socket.On("event_cancelChallenge", (s, p, a) => cancelled = true);
 			m_game.Open();
 			Assert.True(TestGame.StepUntil(() => uid != 0), "the rival logs in");
 		}
@@ -57,7 +62,8 @@ public class BattleTests
 			return result;
 		}
 
-		// Joins the battle room of its event_match and answers the game's connection requests.
+		// Joins the battle room of its event_match and goes along with the game: connected, loaded and ready when it is,
+		// its result for the game's.
 		public void EnterBattle()
 		{
 			m_battle = Open((string)match["addr"], new ObservableDictionary<string, string> { { "roomid", (string)match["roomid"] }, { "uid", uid.ToString() } });
@@ -65,10 +71,26 @@ public class BattleTests
 			{
 				int method = Convert.ToInt32(a[0]);
 				syncs.Add(method);
+				values.Add(a.Length > 1 ? a[1] as List<object> : null);
 				if (method == ReqConnect) Sync(AckConnect);
-				if (method == Result) Sync(AckResult);
+				if (method == LoadComplete) { Sync(Loading, 100); Sync(LoadComplete); }
+				if (method == Ready) Sync(Ready);
+				if (method == Result) { Sync(AckResult); Sync(Result, result.ToBytes()); }
 			});
 			m_battle.Open();
+		}
+
+		// Its play as the game hears it: score, HP, MP and what goes with them.
+		public void Play(int method, params object[] values)
+		{
+			Sync(method, new List<object>(values));
+		}
+
+		// Leaves the battle (its connection closed).
+		public void LeaveBattle()
+		{
+			m_battle.Close();
+			m_battle = null;
 		}
 
 		public void Sync(params object[] args)
@@ -138,6 +160,20 @@ public class BattleTests
 		TestGame.StepUntil(() => false, 0.3f);	// the battle screen's opening tween
 	}
 
+	// The player and the rival (with these stones of its own, by uid) ask for a match in the easy arena; both join the room.
+	static void MatchRival(Rival rival, List<object> stones)
+	{
+		TestGame.Do("call UIBattleMode.OnButtonAutoMatch", "call UIBattleArena.OnButtonEasy");
+		Assert.True(TestGame.StepUntil(() => Me.status == UserStatus.Busy, 5f));
+		TestGame.StepUntil(() => false, 0.5f);
+		Assert.Equal(0, rival.Request("match", new Dictionary<string, object> { { "noteid", 0 }, { "stoneslot", stones } }));
+		Assert.True(TestGame.StepUntil(() => rival.match != null && BattleNet.isConnect), "both get event_match, the game joins the room");
+		rival.EnterBattle();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene"), "the battle's play scene loads");
+	}
+
+	static UINoteManager notes { get { return UIPlaySceneManager.instance.noteManager; } }
+
 	[Fact]
 	public void TwoPlayersMatchInAnArenaAndConnectToTheBattleRoom()
 	{
@@ -145,13 +181,7 @@ public class BattleTests
 		var rival = new Rival(Unique("Rival"));
 		try
 		{
-			TestGame.Do("call UIBattleMode.OnButtonAutoMatch", "call UIBattleArena.OnButtonEasy");
-			Assert.True(TestGame.StepUntil(() => Me.status == UserStatus.Busy, 5f));
-			TestGame.StepUntil(() => false, 0.5f);
-			Assert.Equal(0, rival.Request("match", new Dictionary<string, object> { { "noteid", 0 }, { "stoneslot", new List<object>() } }));
-			Assert.True(TestGame.StepUntil(() => rival.match != null && BattleNet.isConnect), "both get event_match, the game joins the room");
-			rival.EnterBattle();
-			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene"), "the battle's play scene loads");
+			MatchRival(rival, new List<object>());
 			Assert.Equal(GameMode.BATTLE, PlayInfo.gameMode);
 			Assert.Equal(rival.uid, PlayInfo.matchUser.uid);
 		}
@@ -159,6 +189,144 @@ public class BattleTests
 		{
 			rival.Close();
 			LeavePlay();
+		}
+	}
+
+	[Fact]
+	public void TwoPlayersPlayTheChartInSyncAndTheWinnerGetsBattlePointsGoldAndANewGrade()
+	{
+		TestServer.Restart(new Dictionary<string, string> { { "START_BP", "95" } });	// a new player 5 BP short of Bronze 2
+		EnterBattleMode();
+		var rival = new Rival(Unique("Rival"));
+		var received = new List<Stone>();
+		Action<Stone> onReceive = stone => received.Add(stone);
+		try
+		{
+			MatchRival(rival, new List<object> { 2 });	// its second starter stone, a meteor
+			Assert.True(TestGame.StepUntil(() => notes.isPlaying), "both loaded and got ready, the song starts");
+			int bp = Me.battlePoint, gold = Me.gold;
+
+			// the rival's score, HP and MP, its stone and its passive reach the game and its HUD of the other player
+			PlayScore.onReceiveStoneEvent += onReceive;
+			rival.Play(Rival.Score, 1000, 40f, 10f);
+			rival.Play(Rival.UseStone, 1000, 40f, 0f, 0);
+			rival.Play(Rival.ActivePassive, 1000, 40f, 0f, (int)SecondaryAttribute.PassiveCapsule, 3);
+			var other = Active<UIPlayBattleUser2P>();
+			Assert.True(TestGame.StepUntil(() => PlayInfo.matchUser.battleResult.score == 1000 && received.Count == 1 && other.userBuff.passiveCapsule.Count == 3));
+			Assert.True(other.Score >= 1000);
+			Assert.Same(PlayInfo.matchUser.stones[0], received[0]);
+
+			// the player plays the song through; the game's score goes to the rival as it plays, the final one at its end
+			rival.result = new PlayResult { finish = true, score = 1000 };
+			PlayTests.TouchOnTime();
+			rival.Sync(Rival.PlayComplete);
+			Assert.Contains(Rival.Score, rival.syncs);
+			Assert.True(TestGame.StepUntil(() => rival.syncs.Contains(Rival.PlayEnd)));
+			Assert.Equal(notes.playScore.nScore, Convert.ToInt32(rival.values[rival.syncs.LastIndexOf(Rival.PlayEnd)][0]));
+
+			// both results exchanged, UIResultBattleComplete saves the win (saveMatch): arena reward, one grade up
+			Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false), "the result screen saves the match");
+			Assert.Equal(1, Me.battleRecord.win);
+			var complete = Active<UIResultBattleComplete>();
+			Assert.True(TestGame.StepUntil(() => complete.user1P.winObject.activeSelf && complete.user2P.loseObject.activeSelf));
+			Assert.Equal(bp + 10, Me.battlePoint);
+			Assert.Equal(gold + 100, Me.gold);
+			Assert.Equal(BattleGrade.Type.Bronze, new BattleGrade(Me.battlePoint).type);
+			Assert.Equal(2, new BattleGrade(Me.battlePoint).level);
+		}
+		finally
+		{
+			PlayScore.onReceiveStoneEvent -= onReceive;
+			rival.Close();
+			LeavePlay();
+			TestServer.Restart();
+		}
+	}
+
+	[Fact]
+	public void WhenTheOtherPlayerLeavesMidPlayTheBattleEndsInAWin()
+	{
+		EnterBattleMode();
+		var rival = new Rival(Unique("Rival"));
+		try
+		{
+			MatchRival(rival, new List<object>());
+			Assert.True(TestGame.StepUntil(() => notes.isPlaying));
+			rival.LeaveBattle();
+			Assert.True(TestGame.StepUntil(() => PlayInfo.matchUser.isBattleOnline == false), "event_disconnect: the other is offline");
+			Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false, 30f), "past the time-out the battle ends and is saved");
+			Assert.False(notes.isPlaying);
+			Assert.True(Active<UIResultBattleStop>().user1P.winObject.activeSelf);
+		}
+		finally
+		{
+			rival.Close();
+			LeavePlay();
+		}
+	}
+
+	[Fact]
+	public void TheHistoryListsThePastMatchesAndTheBattleRankingCountsTheWin()
+	{
+		EnterBattleMode();
+		string name = Unique("Rival");
+		var rival = new Rival(name);
+		try
+		{
+			// the rival fails at once: the game's UIResultBattleStop saves a win
+			MatchRival(rival, new List<object>());
+			Assert.True(TestGame.StepUntil(() => notes.isPlaying));
+			rival.result = new PlayResult { finish = false, score = 1234 };
+			rival.Sync(Rival.PlayFailed);
+			Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false), "saved");
+			Assert.True(Active<UIResultBattleStop>().user1P.winObject.activeSelf);
+			TestGame.Do("call UIPlaySceneManager.OnButtonExit");
+			Assert.True(TestGame.StepUntil(() => Active<UIBattleMode>() != null), "back on the battle screen");
+			TestGame.StepUntil(() => false, 0.6f);
+
+			TestGame.Do("call UIBattleMode.OnButtonHistory");
+			var labels = new System.IO.StringWriter();
+			Assert.True(TestGame.StepUntil(() =>
+			{
+				labels.GetStringBuilder().Clear();
+				GameHost.Execute("labels", labels);
+				return labels.ToString().Contains("[name] " + name);
+			}), "getMatchLog lists the match");
+			Assert.Contains("[score] 1,234", labels.ToString());
+			TestGame.Do("call UIBattleHistory.OnButtonClose");
+
+			TestGame.Do("call UIBattleMode.OnButtonRanking");
+			var panel = Active<UIRankingPanel>();
+			UIToggle.current = panel.toggleBattle;	// the battle tab's toggle, on
+			panel.OnToggleBattleAll();
+			var ranking = panel.battleAll;
+			Assert.True(TestGame.StepUntil(() => ranking.labelRanking.text.StartsWith("[i]")), "getBattleRanking ranks the player");
+			Assert.Equal(string.Format("[i]{0:N0}", Me.battlePoint), ranking.labelBP.text);
+		}
+		finally
+		{
+			rival.Close();
+			LeavePlay();
+		}
+	}
+
+	[Fact]
+	public void AChallengeNobodyAnswersLapsesForTheSender()
+	{
+		EnterBattleMode();
+		var rival = new Rival(Unique("Friend"));
+		try
+		{
+			SendChallenge(rival);
+			var request = Active<UIChallengeRequest>();
+			Assert.True(request.waitingObject.activeSelf);
+			Assert.True(TestGame.StepUntil(() => rival.cancelled, 40f), "the request lapses: cancelChallenge");
+			PressOK(request);
+			Assert.True(TestGame.StepUntil(() => request.gameObject.activeSelf == false && Me.status == UserStatus.StandBy), "the sender is told and free again");
+		}
+		finally
+		{
+			rival.Close();
 		}
 	}
 
@@ -233,7 +401,7 @@ public class BattleTests
 		var labels = new System.IO.StringWriter();
 		GameHost.Execute("labels", labels);
 		Assert.Contains("[userArena] EASY", labels.ToString());
-		Assert.Contains("[userWins] 0", labels.ToString());
+		Assert.Contains("[userWins] " + Me.battleRecord.win, labels.ToString());
 
 		UISceneManager.popMgr.OpenGradeInfo();
 		var info = Active<UIBattleGradeInfo>();
@@ -243,14 +411,50 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void WithNobodyWaitingAnAIMatchIsPlayed()
+	public void WithNobodyWaitingAnAIMatchIsPlayedToTheResult()
 	{
 		EnterBattleMode();
 		TestGame.Do("call UIBattleMode.OnButtonAutoMatch", "call UIBattleArena.OnButtonEasy");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 20f), "after the wait an AI match starts");
 		Assert.Equal(GameMode.AI, PlayInfo.gameMode);
 		Assert.Equal(0, PlayInfo.matchUser.uid);
+		// the computer (UIPlayAIUser2P with its AIPlayer) plays the other side; the player touches nothing and loses
+		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isPlaying));
+		var ai = Active<UIPlayAIUser2P>();
+		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false, 60f), "the result saves the match");
+		Assert.True(PlayInfo.matchUser.battleResult.score > 0);
+		Assert.InRange(ai.Score - PlayInfo.matchUser.battleResult.score, 0, 1);
+		Assert.True(Active<UIResultBattleComplete>().user1P.loseObject.activeSelf || Active<UIResultBattleStop>().user1P.loseObject.activeSelf);
 		LeavePlay();
+	}
+
+	// UIResultBattleStop's decision: a player who died or left loses to one who did not (both: a draw); two who
+	// finished are decided by score.
+	[Theory]
+	[InlineData(true, false, true, false, 0, 0, WinnerType.Draw)]
+	[InlineData(false, true, true, false, 0, 0, WinnerType.Draw)]
+	[InlineData(false, false, true, false, 100, 0, WinnerType.WinnerUser)]
+	[InlineData(false, false, false, true, 100, 0, WinnerType.WinnerUser)]
+	[InlineData(true, false, false, false, 500, 0, WinnerType.WinnerMatch)]
+	[InlineData(false, true, false, false, 500, 0, WinnerType.WinnerMatch)]
+	[InlineData(false, false, false, false, 500, 500, WinnerType.Draw)]
+	[InlineData(false, false, false, false, 501, 500, WinnerType.WinnerUser)]
+	[InlineData(false, false, false, false, 499, 500, WinnerType.WinnerMatch)]
+	public void TheStoppedBattleIsWonByWhoStayedAliveOrScoredMore(bool userDie, bool userLeave, bool otherDie, bool otherLeave, int userScore, int otherScore, WinnerType winner)
+	{
+		var user = new BattleNet.UserStatus { isDie = userDie, isLeave = userLeave };
+		var other = new BattleNet.UserStatus { isDie = otherDie, isLeave = otherLeave };
+		user.result = new PlayResult { finish = !userDie && !userLeave, score = userScore };
+		other.result = new PlayResult { finish = !otherDie && !otherLeave, score = otherScore };
+		var playInfo = typeof(PlayInfo);
+		var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+		playInfo.GetField("m_playUser", flags).SetValue(null, new PlayUser(1, "A", "KR", 0, 0, ""));
+		playInfo.GetField("m_matchUser", flags).SetValue(null, new PlayUser(2, "B", "US", 0, 0, ""));
+		PlayInfo.playUser.SetBattleUser(user);
+		PlayInfo.matchUser.SetBattleUser(other);
+		var check = typeof(UIResultBattleStop).GetMethod("CheckResultStatus", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		var stop = (UIResultBattleStop)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(UIResultBattleStop));
+		Assert.Equal((int)winner, (int)check.Invoke(stop, null));
 	}
 
 	[Theory]

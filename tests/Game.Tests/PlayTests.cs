@@ -46,7 +46,7 @@ public class PlayTests
 
 	// The player's finger on the decide ring (NGUI's messages to the touch buttons), on time for every note of the chart:
 	// a short note tapped, a long note held to its end, a link slid to its tail's key; runs until the play stops.
-	static void TouchOnTime(Func<int, float> late = null)
+	internal static void TouchOnTime(Func<int, float> late = null)
 	{
 		int n = 0;
 		UIDecideTouch[] keys = notes.decideRing.decideTouches;
