@@ -105,11 +105,26 @@ namespace UnityEngine
 		{
 		}
 
+		private static string s_LastText;
+		private static bool s_Repeating;
+
+		// A line logged again at once (a warning each frame) is shown once.
 		private static void Write(string prefix, object message)
 		{
 			string text = prefix + (message == null ? "Null" : message.ToString());
 			lock (typeof(Debug))
 			{
+				if (text == s_LastText)
+				{
+					if (!s_Repeating)
+					{
+						Console.Out.WriteLine("(the line above repeats; the repeats are not shown)");
+						s_Repeating = true;
+					}
+					return;
+				}
+				s_LastText = text;
+				s_Repeating = false;
 				Console.Out.WriteLine(text);
 				Console.Out.Flush();
 			}
