@@ -156,6 +156,34 @@ public class LoginTests
 		}
 	}
 
+	[Fact]
+	public void DeviceTurnedAwayInTheMainMenuStaysOut()
+	{
+		TestGame.CreateAccount("Pair" + Environment.TickCount % 1000);
+		Relaunch(Application.persistentDataPath);
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIMainMode>() != null && GameNet.IsLoggedIn));
+
+		var query = new PlatformSupport.Collections.ObjectModel.ObservableDictionary<string, string>();
+		query.Add("linkcode", GameApp.localUser.linkCode.ToString());
+		query.Add("linkid", GameApp.localUser.linkID);
+		var other = new SocketManager(new Uri(TestServer.url + "/socket.io/"), new SocketOptions { AutoConnect = false, AdditionalQueryParams = query });
+		bool otherTurnedAway = false;
+		other.Socket.On("event_overlap", (socket, packet, args) => otherTurnedAway = true);
+		other.Open();
+		try
+		{
+			Assert.True(TestGame.StepUntil(() => BoxOpen("msgboxOverlapError"), 10f));
+			TestGame.StepUntil(() => otherTurnedAway, 3f);
+			Assert.False(otherTurnedAway);	// this device did not log in again
+			Assert.Equal("MainScene", EngineLoop.activeScene);
+			Assert.True(BoxOpen("msgboxOverlapError"));
+		}
+		finally
+		{
+			other.Close();
+		}
+	}
+
 	// The game's connection drops under it (its socket.io client closes), as when the network goes away.
 	static void DropConnection()
 	{

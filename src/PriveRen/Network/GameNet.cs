@@ -237,7 +237,7 @@ namespace PriveRen.Network
 
             if (IsLoggedIn)
                 onDisconnect.fire();
-            else
+            else if (s_bOverlap == false)
                 onConnectFailed.fire(0);
         }
 
