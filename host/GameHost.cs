@@ -21,6 +21,9 @@ public static class GameHost
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
+	// a message box of a screen: one of its own, hidden until the code opens it
+	static readonly (Type[], Action<Component[]>) s_box = (new[] { typeof(UIMessageBox) }, parts => parts[0].gameObject.SetActive(false));
+
 	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
 	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
@@ -40,6 +43,15 @@ public static class GameHost
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
+		// the account binding boxes of the options (one each for Google Play, Game Center and Facebook) and of the switch
+		{ "UIGameOptions.msgboxTutorial", s_box },
+		{ "UIGameOptions.msgboxAlreadyBind", s_box },
+		{ "UIUserAccount.msgboxBind", s_box },
+		{ "UIUserAccount.msgboxAccount", s_box },
+		{ "UIUserAccount.msgboxNoAccount", s_box },
+		{ "UIUserAccount.msgboxCurAccount", s_box },
+		{ "UISelectAccount.msgboxRelogin", s_box },
+		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
 	};
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.

@@ -55,8 +55,9 @@ namespace UnityEngine
 		public static Exception lastException { get; set; }
 
 		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
-		// prefab carrying these components (found by a base class), an array field one component of each type; setup
-		// gives them the values the prefab would (keys, kinds).
+		// prefab carrying these components (found by a base class), an array field one component of each type, a
+		// component field a part of its own (not shared with the other fields of its type); setup gives them the values
+		// the prefab would (keys, kinds, hidden).
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -993,12 +994,14 @@ namespace UnityEngine
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
+				Prefab apart;	// a registered "Owner.field" of a component: a part of its own (several boxes of a screen)
+				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out apart);
 				Component made;
-				if (ownType && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
+				if (ownType && apart == null && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
 				{
 					return made;
 				}
-				if (ownType)
+				if (ownType && apart == null)
 				{
 					foreach (Component c in s_SceneMade.Values)
 					{
@@ -1012,8 +1015,12 @@ namespace UnityEngine
 				made = child.AddComponent(type);
 				if (ownType)
 				{
-					s_SceneMade[type] = made;
+					if (apart == null)
+					{
+						s_SceneMade[type] = made;
+					}
 					FillFields(made, type, made, 0);
+					apart?.setup?.Invoke(new[] { made });
 				}
 				else
 				{

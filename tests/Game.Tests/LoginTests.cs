@@ -224,6 +224,7 @@ public class LoginTests
 		UISceneManager.popMgr.OpenOption();
 		TestGame.Do("call UIGameOptions.OnButtonFacebook");
 		var account = UnityEngine.Object.FindObjectOfType<UIUserAccount>();
+		Assert.Equal(new[] { account.facebook.msgboxBind }, UnityEngine.Object.FindObjectsOfType<UIMessageBox>());	// the one box up
 		Assert.True(account.facebook.msgboxBind.isOpened);
 		account.facebook.msgboxBind.OnButtonOK();
 		return account;
