@@ -28,6 +28,30 @@ public static class GameHost
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
 	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
 	{
+		// the account binding boxes of the options (one each for Google Play, Game Center and Facebook) and of the switch
+		{ "UIGameOptions.msgboxTutorial", s_box },
+		{ "UIGameOptions.msgboxAlreadyBind", s_box },
+		{ "UIUserAccount.msgboxBind", s_box },
+		{ "UIUserAccount.msgboxAccount", s_box },
+		{ "UIUserAccount.msgboxNoAccount", s_box },
+		{ "UIUserAccount.msgboxCurAccount", s_box },
+		{ "UISelectAccount.msgboxRelogin", s_box },
+		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
+		// the friends: a tab a list (following first), each list with a scroll view of its own, shown by its toggle
+		{ "UIMainPopup.friendsPrefab", (new[] { typeof(UIFriendsPanel) }, parts => Friends((UIFriendsPanel)parts[0])) },
+		{ "UIFriendFollowingList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFollowerList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFacebookList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFindList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFacebookStamp.msgbox", s_box },
+		// a profile: the view fades in as a whole (its widget is its own); the editor's message preview is its own
+		{ "UIMainPopup.profilePrefab", (new[] { typeof(UIUserInfoPanel) }, parts =>
+			{
+				var profile = ((UIUserInfoPanel)parts[0]).userProfile;
+				PrefabOf(parts[0]);
+				profile.widget = profile.GetComponent<UIWidget>();
+			}) },
+		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
 		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
 		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
 		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
@@ -43,15 +67,6 @@ public static class GameHost
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
-		// the account binding boxes of the options (one each for Google Play, Game Center and Facebook) and of the switch
-		{ "UIGameOptions.msgboxTutorial", s_box },
-		{ "UIGameOptions.msgboxAlreadyBind", s_box },
-		{ "UIUserAccount.msgboxBind", s_box },
-		{ "UIUserAccount.msgboxAccount", s_box },
-		{ "UIUserAccount.msgboxNoAccount", s_box },
-		{ "UIUserAccount.msgboxCurAccount", s_box },
-		{ "UISelectAccount.msgboxRelogin", s_box },
-		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
 	};
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
@@ -122,6 +137,15 @@ public static class GameHost
 		if (type == null) { output.WriteLine("no type " + typeName); return; }
 		var target = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().FirstOrDefault(b => b.isActiveAndEnabled);
 		var args = words.Skip(1).ToArray();
+		// a touch on the toggle wired to it (the one of that name, when a name is given)
+		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => t.isActiveAndEnabled && target != null &&
+			t.onChange.Any(d => d.target == target && d.methodName == methodName) && (args.Length == 0 || t.name == args[0]));
+		if (toggle != null)
+		{
+			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();
+			if (button != null) button.Click(); else toggle.SendMessage("OnClick");
+			return;
+		}
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
 		if (method == null) { output.WriteLine("no method {0}.{1} with {2} arguments", typeName, methodName, args.Length); return; }
@@ -136,5 +160,34 @@ public static class GameHost
 	{
 		if (type.IsEnum) return Enum.Parse(type, value, true);
 		return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	// A popup's prefab: no part of the scene, cloned where the code opens it.
+	static void PrefabOf(Component panel)
+	{
+		panel.gameObject.SetActive(false);
+		panel.transform.parent = null;
+	}
+
+	// A tab: its toggle (of the group) calls the owner's handler, which shows the list; the first tab is on.
+	static void Tabs(MonoBehaviour owner, int group, params (Component list, string handler)[] tabs)
+	{
+		foreach (var (list, handler) in tabs)
+		{
+			var toggle = new GameObject(handler).AddComponent<UIToggle>();
+			toggle.transform.parent = owner.transform;
+			toggle.group = group;
+			toggle.startsActive = list == tabs[0].list;
+			toggle.onChange.Add(new EventDelegate(owner, handler));
+			list.gameObject.SetActive(toggle.startsActive);
+		}
+	}
+
+	static void Friends(UIFriendsPanel panel)
+	{
+		PrefabOf(panel);
+		Tabs(panel, 7, (panel.followingList, "OnToggleFollowing"), (panel.followerList, "OnToggleFollowers"),
+			(panel.facebookList, "OnToggleFacebook"), (panel.findList, "OnToggleFind"));
+		panel.facebookList.GetComponent<UIFriendFacebookStamp>();	// the stamps beside the Facebook friends
 	}
 }

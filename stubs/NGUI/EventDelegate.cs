@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
@@ -10,6 +11,9 @@ public class EventDelegate
 	private readonly Callback m_callback;
 	private readonly MonoBehaviour m_target;
 	private readonly string m_methodName;
+
+	public MonoBehaviour target { get { return m_target; } }
+	public string methodName { get { return m_methodName; } }
 
 	public EventDelegate(Callback call)
 	{

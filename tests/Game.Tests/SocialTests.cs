@@ -57,29 +57,36 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void FriendsFindFollowUnfollowAndProfile()
 	{
-		string other = Unique("Pal");
-		NewAccount(other);
+		string other = Unique("Pal"), me = Unique("Me");
+		string otherData = NewAccount(other);
 		int otherUid = Me.uid;
-		Enter(NewAccount(Unique("Me")));
+		string myData = NewAccount(me);
+		Enter(myData);
 
-		UISceneManager.popMgr.OpenFriends();
-		var panel = Find<UIFriendsPanel>();
-		panel.findList.gameObject.SetActive(true);
-		panel.findList.inputName.value = other;
-		panel.findList.OnButtonFind();
+		// the friends' tabs as a player touches them: find, follow, the following list, a profile, unfollow
+		TestGame.Do("call UIMainPopup.OpenFriends", "call UIFriendsPanel.OnToggleFind", "type " + other, "call UIFriendFindList.OnButtonFind");
 		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid, 5));
-
-		Find<UIFriendListItem>().OnButtonFollow();
+		TestGame.Do("call UIFriendListItem.OnButtonFollow");
 		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid), 5));
 
-		panel.findList.gameObject.SetActive(false);
-		panel.followingList.gameObject.SetActive(true);
+		TestGame.Do("call UIFriendsPanel.OnToggleFollowing");
+		Assert.False(Find<UIFriendsPanel>().findList.gameObject.activeSelf);
 		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid && Shows(other), 5));
 
-		Find<UIFriendListItem>().SendMessage("OnClick");
-		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null && Shows(other), 5));
+		TestGame.Do("call UIFriendListItem.OnClick");
+		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>()?.userProfile.userInfo.userName.gameObject.activeInHierarchy == true &&
+			Find<UIUserInfoPanel>().userProfile.userInfo.userName.text == other, 5));
+		TestGame.Do("call UIUserInfoPanel.OnButtonClose");
 
-		Find<UIFriendListItem>().OnButtonUnfollow();
+		// the one followed sees the follower in the followers' tab
+		Enter(otherData);
+		TestGame.Do("call UIMainPopup.OpenFriends", "call UIFriendsPanel.OnToggleFollowers");
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.name == me && Shows(me), 5));
+
+		Enter(myData);
+		TestGame.Do("call UIMainPopup.OpenFriends");	// the following tab first
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid, 5));
+		TestGame.Do("call UIFriendListItem.OnButtonUnfollow");
 		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid) == false, 5));
 	}
 
