@@ -52,6 +52,17 @@ public static class GameHost
 				profile.widget = profile.GetComponent<UIWidget>();
 			}) },
 		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
+		// the rankings: a tab a list, each list with a scroll view of its own; the region lists are their own
+		{ "UIMainPopup.rankingPrefab", (new[] { typeof(UIRankingPanel) }, parts => Ranking((UIRankingPanel)parts[0])) },
+		{ "UIRankingPanel.singleRegion", (new[] { typeof(UIRankingSingle) }, parts => ((UIRankingSingle)parts[0]).singleMode = UIRankingSingle.SingleMode.REGION) },
+		{ "UIRankingPanel.battleRegion", (new[] { typeof(UIRankingBattle) }, parts => ((UIRankingBattle)parts[0]).battleMode = UIRankingBattle.BattleMode.REGION) },
+		{ "UIRankingSingle.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIRankingBattle.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIRankingNation.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		// a song's ranking: a tab a difficulty (its toggle named after it), each with a ranking list of its own
+		{ "UIMainPopup.musicRankingPrefab", (new[] { typeof(UIMusicRanking) }, parts => MusicRanking((UIMusicRanking)parts[0])) },
+		{ "UIMusicRanking.rankList", (new[] { typeof(UIRankingMusic) }, null) },
+		{ "UIRankingMusic.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
 		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
 		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
@@ -169,25 +180,53 @@ public static class GameHost
 		panel.transform.parent = null;
 	}
 
-	// A tab: its toggle (of the group) calls the owner's handler, which shows the list; the first tab is on.
-	static void Tabs(MonoBehaviour owner, int group, params (Component list, string handler)[] tabs)
+	// A tab: its toggle (a new one unless given) of the group calls the owner's handler, which shows the list (hidden
+	// until then); the toggle that starts on shows its list first.
+	static UIToggle Tab(MonoBehaviour owner, int group, GameObject list, string handler, UIToggle toggle = null)
 	{
-		foreach (var (list, handler) in tabs)
+		if (toggle == null)
 		{
-			var toggle = new GameObject(handler).AddComponent<UIToggle>();
+			toggle = new GameObject(handler).AddComponent<UIToggle>();
 			toggle.transform.parent = owner.transform;
-			toggle.group = group;
-			toggle.startsActive = list == tabs[0].list;
-			toggle.onChange.Add(new EventDelegate(owner, handler));
-			list.gameObject.SetActive(toggle.startsActive);
 		}
+		toggle.group = group;
+		toggle.onChange.Add(new EventDelegate(owner, handler));
+		list.SetActive(false);
+		return toggle;
 	}
 
 	static void Friends(UIFriendsPanel panel)
 	{
 		PrefabOf(panel);
-		Tabs(panel, 7, (panel.followingList, "OnToggleFollowing"), (panel.followerList, "OnToggleFollowers"),
-			(panel.facebookList, "OnToggleFacebook"), (panel.findList, "OnToggleFind"));
+		Tab(panel, 7, panel.followingList.gameObject, "OnToggleFollowing").startsActive = true;
+		Tab(panel, 7, panel.followerList.gameObject, "OnToggleFollowers");
+		Tab(panel, 7, panel.facebookList.gameObject, "OnToggleFacebook");
+		Tab(panel, 7, panel.findList.gameObject, "OnToggleFind");
 		panel.facebookList.GetComponent<UIFriendFacebookStamp>();	// the stamps beside the Facebook friends
+	}
+
+	// The rankings: single and battle, each of all players and of the region, and the countries; the single and battle
+	// toggles are the tabs of all players.
+	static void Ranking(UIRankingPanel panel)
+	{
+		PrefabOf(panel);
+		Tab(panel, 8, panel.singleAll.gameObject, "OnToggleSingleAll", panel.toggleSingle).startsActive = true;
+		Tab(panel, 8, panel.singleRegion.gameObject, "OnToggleSingleRegion");
+		Tab(panel, 8, panel.battleAll.gameObject, "OnToggleBattleAll", panel.toggleBattle);
+		Tab(panel, 8, panel.battleRegion.gameObject, "OnToggleBattleRegion");
+		Tab(panel, 8, panel.country, "OnToggleCountry");
+		panel.nationRank.transform.parent = panel.country.transform;
+	}
+
+	static void MusicRanking(UIMusicRanking panel)
+	{
+		PrefabOf(panel);
+		var buttons = new[] { panel.easyButton, panel.normalButton, panel.hardButton, panel.extremeButton, panel.anotherButton };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			buttons[i].toggle.name = ((PriveRen.MusicMode)i).ToString();
+			buttons[i].rankList.musicMode = (PriveRen.MusicMode)i;
+			Tab(panel, 9, buttons[i].rankList.gameObject, "OnToggleButton", buttons[i].toggle);
+		}
 	}
 }

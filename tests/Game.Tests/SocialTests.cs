@@ -195,43 +195,29 @@ public class SocialTests : IDisposable
 		var music = RecordScore(900000);
 		Enter(NewAccount(Unique("Fan")));
 
-		UISceneManager.popMgr.OpenRanking();
+		// the rankings' tabs as a player touches them: single of all players (first) and of the region, battle, countries
+		TestGame.Do("call UIMainPopup.OpenRanking");
 		var panel = Find<UIRankingPanel>();
-		panel.singleAll.gameObject.SetActive(true);
 		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Shows(top), 5));
 		Row(topUid).SendMessage("OnClick");
 		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null, 5));
-
-		panel.singleAll.gameObject.SetActive(false);
-		panel.singleRegion.singleMode = UIRankingSingle.SingleMode.REGION;
-		panel.singleRegion.ClearRanking();
-		panel.singleRegion.gameObject.SetActive(true);
+		TestGame.Do("call UIUserInfoPanel.OnButtonClose", "call UIRankingPanel.OnToggleSingleRegion");
+		Assert.False(panel.singleAll.gameObject.activeSelf);
 		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Row(Me.uid) != null, 5));
-		panel.singleRegion.gameObject.SetActive(false);
 
-		// the scene's placeholders share one scroll view (one per type, under singleAll): the battle lists show in their labels
-		UISceneManager.popMgr.OpenBattleRanking();
+		TestGame.Do("call UIMainPopup.OpenBattleRanking");
 		Assert.True(panel.toggleBattle.value);
-		panel.battleAll.gameObject.SetActive(true);	// as the toggle's OnToggleBattleAll does
-		Assert.True(TestGame.StepUntil(() => panel.battleAll.labelRanking.text.StartsWith("[i]"), 5));
-		panel.battleAll.gameObject.SetActive(false);
-		panel.battleRegion.battleMode = UIRankingBattle.BattleMode.REGION;
-		panel.battleRegion.ClearRanking();
-		panel.battleRegion.gameObject.SetActive(true);
-		Assert.True(TestGame.StepUntil(() => panel.battleRegion.labelRanking.text.StartsWith("[i]"), 5));
-
-		panel.country.SetActive(true);
-		panel.nationRank.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => panel.battleAll.labelRanking.text.StartsWith("[i]") && Row(topUid) != null, 5));
+		TestGame.Do("call UIRankingPanel.OnToggleBattleRegion");
+		Assert.True(TestGame.StepUntil(() => panel.battleRegion.labelRanking.text.StartsWith("[i]") && Row(Me.uid) != null, 5));
+		TestGame.Do("call UIRankingPanel.OnToggleCountry");
 		Assert.True(TestGame.StepUntil(() => panel.nationRank.myRanking.text.StartsWith("[i]"), 5));
 
-		panel.singleAll.gameObject.SetActive(true);	// where the shared scroll view hangs
-		UISceneManager.popMgr.OpenMusicRanking(music, 0);
+		UISceneManager.popMgr.OpenMusicRanking(music, 0);	// the single mode's ranking button, its song chosen
 		var musicRanking = Find<UIMusicRanking>();
 		Assert.True(musicRanking.easyButton.toggle.value);
-		UIToggle.current = musicRanking.easyButton.toggle;	// as the toggle's onChange does
-		musicRanking.OnToggleButton();
 		UIMusicRankingItem row = null;
-		Assert.True(TestGame.StepUntil(() => (row = UnityEngine.Object.FindObjectsOfType<UIMusicRankingItem>().FirstOrDefault(r => r.iteminfo?.uid == topUid)) != null, 5));
+		Assert.True(TestGame.StepUntil(() => (row = UnityEngine.Object.FindObjectsOfType<UIMusicRankingItem>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.iteminfo?.uid == topUid)) != null, 5));
 		row.OnButtonReplay();
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
 		Assert.Equal(GameMode.REPLAY, PlayInfo.gameMode);
