@@ -37,6 +37,12 @@ public static class GameHost
 		{ "UIUserAccount.msgboxCurAccount", s_box },
 		{ "UISelectAccount.msgboxRelogin", s_box },
 		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
+		// the main menu's chat ticker and its button with the badge
+		{ "UIMainSceneManager.chatNotice", (new[] { typeof(UIChatNotice), typeof(UIChatButton) }, parts =>
+			{
+				var button = (UIChatButton)parts[1];
+				button.noticeCount.transform.parent = button.noticeObject.transform;	// the badge's count
+			}) },
 		// the friends: a tab a list (following first), each list with a scroll view of its own, shown by its toggle
 		{ "UIMainPopup.friendsPrefab", (new[] { typeof(UIFriendsPanel) }, parts => Friends((UIFriendsPanel)parts[0])) },
 		{ "UIFriendFollowingList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
@@ -44,14 +50,25 @@ public static class GameHost
 		{ "UIFriendFacebookList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIFriendFindList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIFriendFacebookStamp.msgbox", s_box },
-		// a profile: the view fades in as a whole (its widget is its own); the editor's message preview is its own
+		// a profile: the view and its editor fade in as a whole (their widget is their own); the editor's message preview
+		// is its own, the message typed goes to it; the editor's name, country and photo screens
 		{ "UIMainPopup.profilePrefab", (new[] { typeof(UIUserInfoPanel) }, parts =>
 			{
 				var profile = ((UIUserInfoPanel)parts[0]).userProfile;
 				PrefabOf(parts[0]);
 				profile.widget = profile.GetComponent<UIWidget>();
 			}) },
+		{ "UIUserInfoPanel.editProfilePrefab", (new[] { typeof(UIUserEditProfile) }, parts =>
+			{
+				var edit = (UIUserEditProfile)parts[0];
+				PrefabOf(edit);
+				edit.widget = edit.GetComponent<UIWidget>();
+				edit.inputMessage.onSubmit.Add(new EventDelegate(edit, "OnInputMessage"));
+			}) },
 		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
+		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changePhotoPrefab", (new[] { typeof(UIUserChangePhoto) }, parts => parts[0].gameObject.SetActive(false)) },
 		// the rankings: a tab a list, each list with a scroll view of its own; the region lists are their own
 		{ "UIMainPopup.rankingPrefab", (new[] { typeof(UIRankingPanel) }, parts => Ranking((UIRankingPanel)parts[0])) },
 		{ "UIRankingPanel.singleRegion", (new[] { typeof(UIRankingSingle) }, parts => ((UIRankingSingle)parts[0]).singleMode = UIRankingSingle.SingleMode.REGION) },

@@ -292,68 +292,52 @@ public class SocialTests : IDisposable
 		}
 	}
 
-	// What a button of the edit view opened: its newest child, with the prefab's component.
-	static T Opened<T>(Component parent) where T : Component
-	{
-		var t = parent.transform;
-		T opened = t.GetChild(t.childCount - 1).gameObject.GetComponent<T>();
-		EngineLoop.Step();	// its Start
-		return opened;
-	}
-
 	[Fact]
 	public void ProfileEditNameCountryPhotoAndMessage()
 	{
 		string name = Unique("Editor");
 		Enter(NewAccount(name));
-		UISceneManager.popMgr.OpenProfile(Me.uid);
+		Assert.True(TestGame.StepUntil(() => Find<UIMainMode>() != null, 5));
+		TestGame.Do("call UIMainMode.OnButtonProfile");
 		var info = Find<UIUserInfoPanel>();
 		Assert.True(TestGame.StepUntil(() => info.userProfile.userName == name && info.userProfile.widget.alpha >= 1f, 5));
-		info.OnButtonEdit();
+		TestGame.Do("call UIUserInfoPanel.OnButtonEdit");
 		var edit = Find<UIUserEditProfile>();
-		Assert.True(TestGame.StepUntil(() => edit.widget.alpha >= 1f, 5));
+		Assert.True(TestGame.StepUntil(() => edit.widget.alpha >= 1f && Shows(name), 5));
 
-		edit.OnButtonUsername();
-		var rename = Opened<UIUserChangeName>(edit);
-		rename.inputName.value = "X";	// 2 to 16 characters
-		rename.OnButtonAccept();
-		rename.inputName.value = "Seventeen_letters";
-		rename.OnButtonAccept();
+		// a name of 2 to 16 characters, changed once
+		TestGame.Do("call UIUserEditProfile.OnButtonUsername");
+		foreach (var bad in new[] { "X", "Seventeen_letters" })
+		{
+			TestGame.Do("type " + bad, "call UIUserChangeName.OnButtonAccept", "call UIMessageBox.OnButtonOK");
+			TestGame.StepUntil(() => false, 0.2f);	// the box closes
+		}
 		Assert.Equal(name, Me.name);
 		string newName = Unique("Renamed");
-		rename.inputName.value = newName;
-		rename.OnButtonAccept();
-		Opened<UIMessageBox>(rename).OnButtonOK();
+		TestGame.Do("type " + newName, "call UIUserChangeName.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.name == newName && Me.isNameChanged, 5));
-		Assert.False(edit.buttonChangeUsername.isEnabled);	// once
+		Assert.False(edit.buttonChangeUsername.isEnabled);
 
-		edit.OnButtonNation();
-		Opened<UIUserChangeCountry>(edit);
-		TestGame.Do("call UIUserChangeCountry.OnCountrySelected Country US");
-		TestGame.Do("call UIUserChangeCountry.OnButtonAccept");
-		Opened<UIMessageBox>(Find<UIUserChangeCountry>()).OnButtonOK();
+		TestGame.StepUntil(() => false, 0.5f);
+		TestGame.Do("call UIUserEditProfile.OnButtonNation", "call UIUserChangeCountry.OnCountrySelected Country US", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.nation == "US" && Me.isCountryChanged, 5));
 		Assert.False(edit.buttonChangeCountry.isEnabled);
 
-		edit.OnButtonPhoto();
-		var photo = Opened<UIUserChangePhoto>(edit);
+		TestGame.StepUntil(() => false, 0.5f);
+		TestGame.Do("call UIUserEditProfile.OnButtonPhoto");
 		TestGame.StepUntil(() => false, 0.5f);	// its items come after the open tween
-		photo.OnButtonColor3();
-		photo.OnButtonClose();
+		TestGame.Do("call UIUserChangePhoto.OnButtonColor3", "call UIUserChangePhoto.OnButtonClose");
 		Assert.True(TestGame.StepUntil(() => Me.image == "color3", 5));
 
-		edit.userMessage = edit.widget.gameObject.GetComponent<UIUserMessage>();	// its own (the placeholders share one a type)
-		info.OnButtonEdit();
-		edit.OnButttonMessage();
-		edit.inputMessage.value = new string('a', 151);
-		UIInput.current = edit.inputMessage;
-		edit.OnInputMessage();
+		// a message of up to 150 characters, typed and kept when the editor closes
+		TestGame.StepUntil(() => false, 0.5f);
+		TestGame.Do("call UIUserEditProfile.OnButttonMessage", "type " + new string('a', 151));
 		Assert.Equal("", edit.userMessage.Text);
-		edit.inputMessage.value = "Hello there";
-		edit.OnInputMessage();
-		info.OnButtonClose();	// the editor saves on close
+		TestGame.Do("call UIMessageBox.OnButtonOK", "type Hello there");
+		Assert.Equal("Hello there", edit.userMessage.Text);
+		TestGame.Do("call UIUserInfoPanel.OnButtonClose");	// the editor saves on close
+		Assert.True(TestGame.StepUntil(() => edit.widget.alpha < 1f && Shows("Hello there"), 5));
 		string saved = null;
-		Assert.True(TestGame.StepUntil(() => edit.widget.alpha < 1f, 5));
 		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetProfile>("getProfile", new PriveRen.Network.NetGetProfile.Param { uid = Me.uid }, (e, d) => saved = d.message.text);
 		Assert.True(TestGame.StepUntil(() => saved == "Hello there", 5));
 	}
