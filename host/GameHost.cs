@@ -119,7 +119,8 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>.<Method> [args], type <text>, labels, wait <seconds>, quit. Returns false on quit.
+	// One command a line: call <Type>.<Method> [args], type <text>, labels, wait <seconds>, pause, resume, quit. Returns false
+	// on quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -128,6 +129,14 @@ public static class GameHost
 		{
 		case "quit":
 			return false;
+		case "pause":	// the player leaves the app (home button) and looks at the phone's notifications
+			EngineLoop.SendApplicationPause(true);
+			foreach (var note in Prime31.EtceteraAndroid.scheduledNotifications)
+				output.WriteLine("[notification in {0} s] {1}: {2}", note.secondsFromNow, note.title, note.subtitle);
+			break;
+		case "resume":	// and comes back
+			EngineLoop.SendApplicationPause(false);
+			break;
 		case "wait":
 			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);
 			break;
