@@ -28,7 +28,7 @@ public static class GameHost
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
 	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
 	{
-		// the account binding boxes of the options (one each for Google Play, Game Center and Facebook) and of the switch
+		// the options' boxes, the account binding's (one each for Google Play, Game Center and Facebook) and the switch's
 		{ "UIGameOptions.msgboxTutorial", s_box },
 		{ "UIGameOptions.msgboxAlreadyBind", s_box },
 		{ "UIUserAccount.msgboxBind", s_box },
