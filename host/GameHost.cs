@@ -228,7 +228,9 @@ public static class GameHost
 		Tab(panel, 7, panel.followerList.gameObject, "OnToggleFollowers");
 		Tab(panel, 7, panel.facebookList.gameObject, "OnToggleFacebook");
 		Tab(panel, 7, panel.findList.gameObject, "OnToggleFind");
-		panel.facebookList.GetComponent<UIFriendFacebookStamp>();	// the stamps beside the Facebook friends
+		var stamps = panel.facebookList.GetComponent<UIFriendFacebookStamp>();	// the stamps beside the Facebook friends
+		stamps.labelProgress.transform.parent = stamps.progressObject.transform;	// shown until the stamps are enough
+		stamps.rewardRefine.labelCount.transform.parent = stamps.rewardRefine.gameObject.transform;
 	}
 
 	// The rankings: single and battle, each of all players and of the region, and the countries; the single and battle
