@@ -21,10 +21,65 @@ public static class GameHost
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
+	// a message box of a screen: one of its own, hidden until the code opens it
+	static readonly (Type[], Action<Component[]>) s_box = (new[] { typeof(UIMessageBox) }, parts => parts[0].gameObject.SetActive(false));
+
 	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
 	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
 	{
+		// the options' boxes, the account binding's (one each for Google Play, Game Center and Facebook) and the switch's
+		{ "UIGameOptions.msgboxTutorial", s_box },
+		{ "UIGameOptions.msgboxAlreadyBind", s_box },
+		{ "UIUserAccount.msgboxBind", s_box },
+		{ "UIUserAccount.msgboxAccount", s_box },
+		{ "UIUserAccount.msgboxNoAccount", s_box },
+		{ "UIUserAccount.msgboxCurAccount", s_box },
+		{ "UISelectAccount.msgboxRelogin", s_box },
+		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
+		// the main menu's chat ticker and its button with the badge
+		{ "UIMainSceneManager.chatNotice", (new[] { typeof(UIChatNotice), typeof(UIChatButton) }, parts =>
+			{
+				var button = (UIChatButton)parts[1];
+				button.noticeCount.transform.parent = button.noticeObject.transform;	// the badge's count
+			}) },
+		// the friends: a tab a list (following first), each list with a scroll view of its own, shown by its toggle
+		{ "UIMainPopup.friendsPrefab", (new[] { typeof(UIFriendsPanel) }, parts => Friends((UIFriendsPanel)parts[0])) },
+		{ "UIFriendFollowingList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFollowerList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFacebookList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFindList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFacebookStamp.msgbox", s_box },
+		// a profile: the view and its editor fade in as a whole (their widget is their own); the editor's message preview
+		// is its own, the message typed goes to it; the editor's name, country and photo screens
+		{ "UIMainPopup.profilePrefab", (new[] { typeof(UIUserInfoPanel) }, parts =>
+			{
+				var profile = ((UIUserInfoPanel)parts[0]).userProfile;
+				Asset(parts[0]);
+				profile.widget = profile.GetComponent<UIWidget>();
+			}) },
+		{ "UIUserInfoPanel.editProfilePrefab", (new[] { typeof(UIUserEditProfile) }, parts =>
+			{
+				var edit = (UIUserEditProfile)parts[0];
+				Asset(edit);
+				edit.widget = edit.GetComponent<UIWidget>();
+				edit.inputMessage.onSubmit.Add(new EventDelegate(edit, "OnInputMessage"));
+			}) },
+		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
+		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changePhotoPrefab", (new[] { typeof(UIUserChangePhoto) }, parts => parts[0].gameObject.SetActive(false)) },
+		// the rankings: a tab a list, each list with a scroll view of its own; the region lists are their own
+		{ "UIMainPopup.rankingPrefab", (new[] { typeof(UIRankingPanel) }, parts => Ranking((UIRankingPanel)parts[0])) },
+		{ "UIRankingPanel.singleRegion", (new[] { typeof(UIRankingSingle) }, parts => ((UIRankingSingle)parts[0]).singleMode = UIRankingSingle.SingleMode.REGION) },
+		{ "UIRankingPanel.battleRegion", (new[] { typeof(UIRankingBattle) }, parts => ((UIRankingBattle)parts[0]).battleMode = UIRankingBattle.BattleMode.REGION) },
+		{ "UIRankingSingle.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIRankingBattle.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIRankingNation.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		// a song's ranking: a tab a difficulty (its toggle named after it), each with a ranking list of its own
+		{ "UIMainPopup.musicRankingPrefab", (new[] { typeof(UIMusicRanking) }, parts => MusicRanking((UIMusicRanking)parts[0])) },
+		{ "UIMusicRanking.rankList", (new[] { typeof(UIRankingMusic) }, null) },
+		{ "UIRankingMusic.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
 		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
 		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
@@ -133,8 +188,7 @@ public static class GameHost
 
 	static T ShopTab<T>(UIShopPanel shop, GameObject list, UIToggle toggle, string handler, Action<T, UIScrollView2> setView) where T : Component
 	{
-		list.SetActive(false);
-		Wire(toggle, shop, handler, 1);
+		Tab(shop, 1, list, handler, toggle);
 		var view = list.GetComponent<UIScrollView2>();
 		var tab = list.GetComponent<T>();
 		setView(tab, view);
@@ -188,7 +242,8 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>.<Method> [args], type <text>, labels, wait <seconds>, quit. Returns false on quit.
+	// One command a line: call <Type>.<Method> [args], type <text>, labels, wait <seconds>, pause, resume, quit. Returns false
+	// on quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -197,6 +252,14 @@ public static class GameHost
 		{
 		case "quit":
 			return false;
+		case "pause":	// the player leaves the app (home button) and looks at the phone's notifications
+			EngineLoop.SendApplicationPause(true);
+			foreach (var note in Prime31.EtceteraAndroid.scheduledNotifications)
+				output.WriteLine("[notification in {0} s] {1}: {2}", note.secondsFromNow, note.title, note.subtitle);
+			break;
+		case "resume":	// and comes back
+			EngineLoop.SendApplicationPause(false);
+			break;
 		case "wait":
 			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);
 			break;
@@ -259,5 +322,50 @@ public static class GameHost
 		if (type.IsEnum) return Enum.Parse(type, value, true);
 		if (type == typeof(Vector2)) { var xy = value.Split(','); return new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)); }	// a drag: x,y
 		return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	// A tab: its toggle (a new one unless given) of the group calls the owner's handler, which shows the list (hidden
+	// until then); the toggle that starts on shows its list first.
+	static UIToggle Tab(MonoBehaviour owner, int group, GameObject list, string handler, UIToggle toggle = null)
+	{
+		list.SetActive(false);
+		return toggle == null ? NewToggle(handler, owner.transform, owner, handler, group) : Wire(toggle, owner, handler, group);
+	}
+
+	static void Friends(UIFriendsPanel panel)
+	{
+		Asset(panel);
+		Tab(panel, 7, panel.followingList.gameObject, "OnToggleFollowing").startsActive = true;
+		Tab(panel, 7, panel.followerList.gameObject, "OnToggleFollowers");
+		Tab(panel, 7, panel.facebookList.gameObject, "OnToggleFacebook");
+		Tab(panel, 7, panel.findList.gameObject, "OnToggleFind");
+		var stamps = panel.facebookList.GetComponent<UIFriendFacebookStamp>();	// the stamps beside the Facebook friends
+		stamps.labelProgress.transform.parent = stamps.progressObject.transform;	// shown until the stamps are enough
+		stamps.rewardRefine.labelCount.transform.parent = stamps.rewardRefine.gameObject.transform;
+	}
+
+	// The rankings: single and battle, each of all players and of the region, and the countries; the single and battle
+	// toggles are the tabs of all players.
+	static void Ranking(UIRankingPanel panel)
+	{
+		Asset(panel);
+		Tab(panel, 8, panel.singleAll.gameObject, "OnToggleSingleAll", panel.toggleSingle).startsActive = true;
+		Tab(panel, 8, panel.singleRegion.gameObject, "OnToggleSingleRegion");
+		Tab(panel, 8, panel.battleAll.gameObject, "OnToggleBattleAll", panel.toggleBattle);
+		Tab(panel, 8, panel.battleRegion.gameObject, "OnToggleBattleRegion");
+		Tab(panel, 8, panel.country, "OnToggleCountry");
+		panel.nationRank.transform.parent = panel.country.transform;
+	}
+
+	static void MusicRanking(UIMusicRanking panel)
+	{
+		Asset(panel);
+		var buttons = new[] { panel.easyButton, panel.normalButton, panel.hardButton, panel.extremeButton, panel.anotherButton };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			buttons[i].toggle.name = ((PriveRen.MusicMode)i).ToString();
+			buttons[i].rankList.musicMode = (PriveRen.MusicMode)i;
+			Tab(panel, 9, buttons[i].rankList.gameObject, "OnToggleButton", buttons[i].toggle);
+		}
 	}
 }

@@ -57,8 +57,9 @@ namespace UnityEngine
 
 		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" (in a [Serializable] class
 		// field: "Owner.classField.field") of a GameObject holds a prefab carrying these components (found by a base class),
-		// an array field one component of each type; setup gives them the values the prefab would (keys, kinds). Such a
-		// prefab is an asset: inactive, out of play, while its clones are active.
+		// an array field one component of each type, a component field a part of its own (not shared with the other fields
+		// of its type); setup gives them the values the prefab would (keys, kinds, hidden). A GameObject field named a prefab
+		// holds an asset: inactive, out of play, while its clones are active.
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -973,8 +974,8 @@ namespace UnityEngine
 				if ((s_FillClass.owner == owner && s_Prefabs.TryGetValue(owner.GetType().Name + "." + s_FillClass.field + "." + fieldName, out prefab)) ||
 					s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
 				{
-					go.m_ActiveSelf = false;
-					go.m_IsPrefabAsset = true;
+					go.m_IsPrefabAsset = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase);	// else a part of the scene
+					go.m_ActiveSelf = !go.m_IsPrefabAsset;
 					Component[] parts = prefab.types.Select(t => AddPrefabPart(go, t)).ToArray();
 					prefab.setup?.Invoke(parts);
 				}
@@ -998,12 +999,14 @@ namespace UnityEngine
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
+				Prefab apart;	// a registered "Owner.field" of a component: a part of its own (several boxes of a screen)
+				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out apart);
 				Component made;
-				if (ownType && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
+				if (ownType && apart == null && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
 				{
 					return made;
 				}
-				if (ownType)
+				if (ownType && apart == null)
 				{
 					foreach (Component c in s_SceneMade.Values)
 					{
@@ -1017,8 +1020,12 @@ namespace UnityEngine
 				made = child.AddComponent(type);
 				if (ownType)
 				{
-					s_SceneMade[type] = made;
+					if (apart == null)
+					{
+						s_SceneMade[type] = made;
+					}
 					FillFields(made, type, made, 0);
+					apart?.setup?.Invoke(new[] { made });
 				}
 				else
 				{

@@ -57,29 +57,36 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void FriendsFindFollowUnfollowAndProfile()
 	{
-		string other = Unique("Pal");
-		NewAccount(other);
+		string other = Unique("Pal"), me = Unique("Me");
+		string otherData = NewAccount(other);
 		int otherUid = Me.uid;
-		Enter(NewAccount(Unique("Me")));
+		string myData = NewAccount(me);
+		Enter(myData);
 
-		UISceneManager.popMgr.OpenFriends();
-		var panel = Find<UIFriendsPanel>();
-		panel.findList.gameObject.SetActive(true);
-		panel.findList.inputName.value = other;
-		panel.findList.OnButtonFind();
+		// the friends' tabs as a player touches them: find, follow, the following list, a profile, unfollow
+		TestGame.Do("call UIMainPopup.OpenFriends", "call UIFriendsPanel.OnToggleFind", "type " + other, "call UIFriendFindList.OnButtonFind");
 		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid, 5));
-
-		Find<UIFriendListItem>().OnButtonFollow();
+		TestGame.Do("call UIFriendListItem.OnButtonFollow");
 		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid), 5));
 
-		panel.findList.gameObject.SetActive(false);
-		panel.followingList.gameObject.SetActive(true);
+		TestGame.Do("call UIFriendsPanel.OnToggleFollowing");
+		Assert.False(Find<UIFriendsPanel>().findList.gameObject.activeSelf);
 		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid && Shows(other), 5));
 
-		Find<UIFriendListItem>().SendMessage("OnClick");
-		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null && Shows(other), 5));
+		TestGame.Do("call UIFriendListItem.OnClick");
+		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>()?.userProfile.userInfo.userName.gameObject.activeInHierarchy == true &&
+			Find<UIUserInfoPanel>().userProfile.userInfo.userName.text == other, 5));
+		TestGame.Do("call UIUserInfoPanel.OnButtonClose");
 
-		Find<UIFriendListItem>().OnButtonUnfollow();
+		// the one followed sees the follower in the followers' tab
+		Enter(otherData);
+		TestGame.Do("call UIMainPopup.OpenFriends", "call UIFriendsPanel.OnToggleFollowers");
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.name == me && Shows(me), 5));
+
+		Enter(myData);
+		TestGame.Do("call UIMainPopup.OpenFriends");	// the following tab first
+		Assert.True(TestGame.StepUntil(() => Find<UIFriendListItem>()?.itemData?.uid == otherUid, 5));
+		TestGame.Do("call UIFriendListItem.OnButtonUnfollow");
 		Assert.True(TestGame.StepUntil(() => Me.community.isFollowing(otherUid) == false, 5));
 	}
 
@@ -188,43 +195,29 @@ public class SocialTests : IDisposable
 		var music = RecordScore(900000);
 		Enter(NewAccount(Unique("Fan")));
 
-		UISceneManager.popMgr.OpenRanking();
+		// the rankings' tabs as a player touches them: single of all players (first) and of the region, battle, countries
+		TestGame.Do("call UIMainPopup.OpenRanking");
 		var panel = Find<UIRankingPanel>();
-		panel.singleAll.gameObject.SetActive(true);
 		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Shows(top), 5));
 		Row(topUid).SendMessage("OnClick");
 		Assert.True(TestGame.StepUntil(() => Find<UIUserInfoPanel>() != null, 5));
-
-		panel.singleAll.gameObject.SetActive(false);
-		panel.singleRegion.singleMode = UIRankingSingle.SingleMode.REGION;
-		panel.singleRegion.ClearRanking();
-		panel.singleRegion.gameObject.SetActive(true);
+		TestGame.Do("call UIUserInfoPanel.OnButtonClose", "call UIRankingPanel.OnToggleSingleRegion");
+		Assert.False(panel.singleAll.gameObject.activeSelf);
 		Assert.True(TestGame.StepUntil(() => Row(topUid) != null && Row(Me.uid) != null, 5));
-		panel.singleRegion.gameObject.SetActive(false);
 
-		// the scene's placeholders share one scroll view (one per type, under singleAll): the battle lists show in their labels
-		UISceneManager.popMgr.OpenBattleRanking();
+		TestGame.Do("call UIMainPopup.OpenBattleRanking");
 		Assert.True(panel.toggleBattle.value);
-		panel.battleAll.gameObject.SetActive(true);	// as the toggle's OnToggleBattleAll does
-		Assert.True(TestGame.StepUntil(() => panel.battleAll.labelRanking.text.StartsWith("[i]"), 5));
-		panel.battleAll.gameObject.SetActive(false);
-		panel.battleRegion.battleMode = UIRankingBattle.BattleMode.REGION;
-		panel.battleRegion.ClearRanking();
-		panel.battleRegion.gameObject.SetActive(true);
-		Assert.True(TestGame.StepUntil(() => panel.battleRegion.labelRanking.text.StartsWith("[i]"), 5));
-
-		panel.country.SetActive(true);
-		panel.nationRank.gameObject.SetActive(true);
+		Assert.True(TestGame.StepUntil(() => panel.battleAll.labelRanking.text.StartsWith("[i]") && Row(topUid) != null, 5));
+		TestGame.Do("call UIRankingPanel.OnToggleBattleRegion");
+		Assert.True(TestGame.StepUntil(() => panel.battleRegion.labelRanking.text.StartsWith("[i]") && Row(Me.uid) != null, 5));
+		TestGame.Do("call UIRankingPanel.OnToggleCountry");
 		Assert.True(TestGame.StepUntil(() => panel.nationRank.myRanking.text.StartsWith("[i]"), 5));
 
-		panel.singleAll.gameObject.SetActive(true);	// where the shared scroll view hangs
-		UISceneManager.popMgr.OpenMusicRanking(music, 0);
+		UISceneManager.popMgr.OpenMusicRanking(music, 0);	// the single mode's ranking button, its song chosen
 		var musicRanking = Find<UIMusicRanking>();
 		Assert.True(musicRanking.easyButton.toggle.value);
-		UIToggle.current = musicRanking.easyButton.toggle;	// as the toggle's onChange does
-		musicRanking.OnToggleButton();
 		UIMusicRankingItem row = null;
-		Assert.True(TestGame.StepUntil(() => (row = UnityEngine.Object.FindObjectsOfType<UIMusicRankingItem>().FirstOrDefault(r => r.iteminfo?.uid == topUid)) != null, 5));
+		Assert.True(TestGame.StepUntil(() => (row = UnityEngine.Object.FindObjectsOfType<UIMusicRankingItem>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.iteminfo?.uid == topUid)) != null, 5));
 		row.OnButtonReplay();
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene", 10));
 		Assert.Equal(GameMode.REPLAY, PlayInfo.gameMode);
@@ -299,68 +292,52 @@ public class SocialTests : IDisposable
 		}
 	}
 
-	// What a button of the edit view opened: its newest child, with the prefab's component.
-	static T Opened<T>(Component parent) where T : Component
-	{
-		var t = parent.transform;
-		T opened = t.GetChild(t.childCount - 1).gameObject.GetComponent<T>();
-		EngineLoop.Step();	// its Start
-		return opened;
-	}
-
 	[Fact]
 	public void ProfileEditNameCountryPhotoAndMessage()
 	{
 		string name = Unique("Editor");
 		Enter(NewAccount(name));
-		UISceneManager.popMgr.OpenProfile(Me.uid);
+		Assert.True(TestGame.StepUntil(() => Find<UIMainMode>() != null, 5));
+		TestGame.Do("call UIMainMode.OnButtonProfile");
 		var info = Find<UIUserInfoPanel>();
 		Assert.True(TestGame.StepUntil(() => info.userProfile.userName == name && info.userProfile.widget.alpha >= 1f, 5));
-		info.OnButtonEdit();
+		TestGame.Do("call UIUserInfoPanel.OnButtonEdit");
 		var edit = Find<UIUserEditProfile>();
-		Assert.True(TestGame.StepUntil(() => edit.widget.alpha >= 1f, 5));
+		Assert.True(TestGame.StepUntil(() => edit.widget.alpha >= 1f && Shows(name), 5));
 
-		edit.OnButtonUsername();
-		var rename = Opened<UIUserChangeName>(edit);
-		rename.inputName.value = "X";	// 2 to 16 characters
-		rename.OnButtonAccept();
-		rename.inputName.value = "Seventeen_letters";
-		rename.OnButtonAccept();
+		// a name of 2 to 16 characters, changed once
+		TestGame.Do("call UIUserEditProfile.OnButtonUsername");
+		foreach (var bad in new[] { "X", "Seventeen_letters" })
+		{
+			TestGame.Do("type " + bad, "call UIUserChangeName.OnButtonAccept", "call UIMessageBox.OnButtonOK");
+			TestGame.StepUntil(() => false, 0.2f);	// the box closes
+		}
 		Assert.Equal(name, Me.name);
 		string newName = Unique("Renamed");
-		rename.inputName.value = newName;
-		rename.OnButtonAccept();
-		Opened<UIMessageBox>(rename).OnButtonOK();
+		TestGame.Do("type " + newName, "call UIUserChangeName.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.name == newName && Me.isNameChanged, 5));
-		Assert.False(edit.buttonChangeUsername.isEnabled);	// once
+		Assert.False(edit.buttonChangeUsername.isEnabled);
 
-		edit.OnButtonNation();
-		Opened<UIUserChangeCountry>(edit);
-		TestGame.Do("call UIUserChangeCountry.OnCountrySelected Country US");
-		TestGame.Do("call UIUserChangeCountry.OnButtonAccept");
-		Opened<UIMessageBox>(Find<UIUserChangeCountry>()).OnButtonOK();
+		TestGame.StepUntil(() => false, 0.5f);
+		TestGame.Do("call UIUserEditProfile.OnButtonNation", "call UIUserChangeCountry.OnCountrySelected Country US", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.nation == "US" && Me.isCountryChanged, 5));
 		Assert.False(edit.buttonChangeCountry.isEnabled);
 
-		edit.OnButtonPhoto();
-		var photo = Opened<UIUserChangePhoto>(edit);
+		TestGame.StepUntil(() => false, 0.5f);
+		TestGame.Do("call UIUserEditProfile.OnButtonPhoto");
 		TestGame.StepUntil(() => false, 0.5f);	// its items come after the open tween
-		photo.OnButtonColor3();
-		photo.OnButtonClose();
+		TestGame.Do("call UIUserChangePhoto.OnButtonColor3", "call UIUserChangePhoto.OnButtonClose");
 		Assert.True(TestGame.StepUntil(() => Me.image == "color3", 5));
 
-		edit.userMessage = edit.widget.gameObject.GetComponent<UIUserMessage>();	// its own (the placeholders share one a type)
-		info.OnButtonEdit();
-		edit.OnButttonMessage();
-		edit.inputMessage.value = new string('a', 151);
-		UIInput.current = edit.inputMessage;
-		edit.OnInputMessage();
+		// a message of up to 150 characters, typed and kept when the editor closes
+		TestGame.StepUntil(() => false, 0.5f);
+		TestGame.Do("call UIUserEditProfile.OnButttonMessage", "type " + new string('a', 151));
 		Assert.Equal("", edit.userMessage.Text);
-		edit.inputMessage.value = "Hello there";
-		edit.OnInputMessage();
-		info.OnButtonClose();	// the editor saves on close
+		TestGame.Do("call UIMessageBox.OnButtonOK", "type Hello there");
+		Assert.Equal("Hello there", edit.userMessage.Text);
+		TestGame.Do("call UIUserInfoPanel.OnButtonClose");	// the editor saves on close
+		Assert.True(TestGame.StepUntil(() => edit.widget.alpha < 1f && Shows("Hello there"), 5));
 		string saved = null;
-		Assert.True(TestGame.StepUntil(() => edit.widget.alpha < 1f, 5));
 		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetProfile>("getProfile", new PriveRen.Network.NetGetProfile.Param { uid = Me.uid }, (e, d) => saved = d.message.text);
 		Assert.True(TestGame.StepUntil(() => saved == "Hello there", 5));
 	}
