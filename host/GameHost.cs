@@ -15,7 +15,7 @@ public static class GameHost
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
 		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
-		{ "PlayScene", new[] { typeof(UIPlaySceneManager) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
@@ -35,12 +35,31 @@ public static class GameHost
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
+		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
+		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => OutOfScene(stone[0].gameObject)) },
+		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), buttons => { foreach (var b in buttons) b.gameObject.SetActive(false); }) },
+		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
+			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
+			typeof(UISkillFXCloud), typeof(UISkillFXFlash), typeof(UISkillFXSpeed), typeof(UISkillFXSilence), typeof(UISkillFXFriendly) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().primaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).primaryAttr; f.gameObject.SetActive(false); } }) },
+		{ "UISkillFX.secondaryFX", (new[] { typeof(UISkillFXDisease), typeof(UISkillFXFast), typeof(UISkillFXManaBurn), typeof(UISkillFXPassiveBarrier),
+			typeof(UISkillFXPassiveCapsule), typeof(UISkillFXRegenHP), typeof(UISkillFXRegenMP), typeof(UISkillFXSlow), typeof(UISkillFXVampire) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().secondaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).secondaryAttr; f.gameObject.SetActive(false); } }) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
 	};
+
+	// A prefab is not in the scene: its part waits under an inactive holder, so that only its copies take part in play.
+	static void OutOfScene(GameObject prefab)
+	{
+		var holder = new GameObject(prefab.name);
+		holder.transform.parent = prefab.transform.parent;
+		holder.SetActive(false);
+		prefab.transform.parent = holder.transform;
+	}
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
 	public static void Start(string dataPath, string serverURL)

@@ -945,6 +945,23 @@ namespace UnityEngine
 						FillEmptySlots(value as Array, field.Name, owner, depth);
 						continue;
 					}
+					Prefab named;
+					Type entryType = ft.IsArray ? ft.GetElementType() : ft;
+					if (Object.IsSerializableClass(entryType) && !typeof(Object).IsAssignableFrom(entryType) && s_Prefabs.TryGetValue(owner.GetType().Name + "." + field.Name, out named))
+					{
+						// settings that name a prefab in their field "prefab" (a list of them: one entry a part), set up once in place
+						Array entries = Array.CreateInstance(entryType, ft.IsArray ? named.types.Length : 1);
+						List<Component> parts = new List<Component>();
+						for (int i = 0; i < entries.Length; i++)
+						{
+							entries.SetValue(MakeFieldValue(entryType, field.Name, owner, depth), i);
+							GameObject go = (GameObject)entryType.GetField("prefab").GetValue(entries.GetValue(i));
+							parts.AddRange((ft.IsArray ? new[] { named.types[i] } : named.types).Select(t => AddPrefabPart(go, t)));
+						}
+						field.SetValue(target, ft.IsArray ? entries : entries.GetValue(0));
+						named.setup?.Invoke(parts.ToArray());
+						continue;
+					}
 					object made = MakeFieldValue(field.FieldType, field.Name, owner, depth);
 					if (made != null)
 					{

@@ -44,6 +44,23 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
 	}
 
+	// A new account with these stones (stone table ids) plays mission 1-1 as UIMissionPlay starts it: the stones equipped
+	// in the mission's slots (GamePrefs, as the stone inventory keeps them), playMission, PlayInfo.InitMission, PlayScene.
+	static void StartMission(string stones)
+	{
+		TestServer.Restart(new Dictionary<string, string> { { "START_STONES", stones } });
+		TestGame.CreateAccount("Stoner" + Environment.TickCount % 100000);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		for (int i = 0; i < Me.stones.Count; i++) Me.SetStoneSlot("mission", i, Me.stones[i]);
+		NetPlayMission data = null;
+		GameNet.Request<NetPlayMission>("playMission", new NetPlayMission.Param { chapter = 1, stage = 1 }, (error, reply) => data = reply, true);
+		Assert.True(TestGame.StepUntil(() => data != null));
+		var equipped = Enumerable.Range(0, 3).Select(i => Me.GetStoneSlot("mission", i)).Where(x => x != null).ToList();
+		PlayInfo.InitMission(data.playkey, GameApp.missionTable.Find(1, 1), false, equipped);
+		UISceneManager.LoadLevel("PlayScene", true);
+		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
+	}
+
 	// The player's finger on the decide ring (NGUI's messages to the touch buttons), on time for every note of the chart:
 	// a short note tapped, a long note held to its end, a link slid to its tail's key; runs until the play stops.
 	static void TouchOnTime(Func<int, float> late = null)
@@ -138,6 +155,35 @@ public class PlayTests
 		Assert.Equal(played.nMaxCombo, replay.maxcombo);	// the replay's result shows the recorded combo
 		Assert.True(TestGame.StepUntil(() => scene.result.gameObject.activeSelf, 5f));
 		Assert.NotNull(scene.result.GetComponentInChildren<UIResultReplay>());
+	}
+
+	// A heal stone pressed in play takes its mana, heals a tenth of max HP and cools down; an item stone is used up
+	// on the server (consumeStone).
+	[Fact]
+	public void StonesInPlayTakeManaApplyTheirEffectAndCoolDown()
+	{
+		StartMission("10001,10009");	// a heal stone, three heal items
+		UIPlayStone hud = notes.playStatus.stoneInfo.gameObject.GetComponent<UIPlayStone>();
+		UIPlayStoneButton heal = hud.skillButton[0], item = hud.skillButton[1];
+		Assert.True(heal.gameObject.activeSelf && item.gameObject.activeSelf && hud.skillButton[2].gameObject.activeSelf == false);
+		PlayScore score = notes.playScore;
+		Stone stone = PlayInfo.playUser.stones[0];
+		Assert.True(TestGame.StepUntil(() => score.curHP < score.maxHP - score.maxHP * 0.1f, 30f));	// notes missed
+		float hp = score.curHP, mp = score.curMP;
+		Assert.Equal(score.maxMP, mp);
+
+		heal.SendMessage("OnPress", true);
+		Assert.Equal(mp - stone.manaCost, score.curMP, 3);
+		Assert.Equal(hp + score.maxHP * stone.primaryValue * 0.01f, score.curHP, 3);
+		float used = Time.time;
+		EngineLoop.Step();
+		Assert.False(heal.GetComponent<Collider>().enabled);	// cooling down: a touch does not reach it
+
+		int count = PlayInfo.playUser.stones[1].amount;
+		item.SendMessage("OnPress", true);
+		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == PlayInfo.playUser.stones[1].uid).amount == count - 1, 5f));
+		Assert.True(TestGame.StepUntil(() => heal.GetComponent<Collider>().enabled, stone.coolDown + 5f));
+		Assert.InRange(Time.time - used, stone.coolDown, stone.coolDown + 1f);
 	}
 
 	[Fact]
