@@ -35,6 +35,11 @@ public class PlayTests
 	{
 		NewAccount("Player");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		PlaySingle(musicid, noteid);
+	}
+
+	static void PlaySingle(int musicid = 1, int noteid = 0)
+	{
 		NetPlaySingle data = null;
 		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid }, (error, reply) => data = reply, true);
 		Assert.True(TestGame.StepUntil(() => data != null));
@@ -217,6 +222,64 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene"));
 		Assert.Equal(GameMode.NONE, PlayInfo.gameMode);
 		Assert.Equal(UserStatus.StandBy, Me.status);
+	}
+
+	// The play options panel of the main menu (UIPlayMode): mirror, speed, show rankers, saved on the server (setOption)
+	// and read back at the next login; a play takes the chart mirrored at that speed.
+	[Fact]
+	public void PlayOptionsAreKeptOnTheServerAndShapeThePlay()
+	{
+		NewAccount("Optioner");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		Assert.Equal((MirrorMode.None, SpeedMode.SPEED_30, true), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
+		TestGame.Do("call UIMainPopup.OpenPlayMode", "call UIPlayMode.OnButtonMirrorNext", "call UIPlayMode.OnButtonSpeedNext");
+		UIPlayMode panel = UnityEngine.Object.FindObjectsOfType<UIPlayMode>().Single(p => p.isActiveAndEnabled);
+		UIToggle.current = panel.toggleShowRanker;
+		panel.toggleShowRanker.value = false;
+		TestGame.Do("call UIPlayMode.OnToggleShowRanker", "call UIPlayMode.OnButtonClose");
+		Assert.Equal((MirrorMode.RightLeft, SpeedMode.SPEED_35, false), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
+
+		EngineLoop.Reset();	// the game started again on this phone: the options come with the login
+		GameHost.Start(Application.persistentDataPath, TestServer.url);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		Assert.Equal((MirrorMode.RightLeft, SpeedMode.SPEED_35, false), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
+
+		PlaySingle();
+		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
+		var plain = NoteTrack.Create(AssetBundle.LoadFromFile(System.IO.Path.Combine(GameHost.FindAssets(), "note_1", "song001_1.unity3d")), PlayInfo.curMusic.note.fileName);
+		int[] rightLeft = { 0, 6, 5, 4, 3, 2, 1 };
+		Assert.Equal(plain.noteList.Where(n => n.isNote).Select(n => (NoteKeyType)rightLeft[(int)n.key]), PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote).Select(n => n.key));
+	}
+
+	// A drag up on the speed display (UIPlaySpeed) speeds the notes up by a step, kept as the option when the play
+	// stops; with the speed locked a drag does nothing.
+	[Fact]
+	public void SpeedChangesInPlayByADragUnlessLocked()
+	{
+		StartSingle();
+		UIPlaySpeed speed = notes.playStatus.playSpeed;
+		Action dragUp = () =>
+		{
+			UICamera.currentTouch = new UICamera.MouseOrTouch();
+			UICamera.Notify(speed.gameObject, "OnPress", true);
+			UICamera.currentTouch.pos = new Vector2(0f, speed.dragDistance * 3f);
+			UICamera.Notify(speed.gameObject, "OnPress", false);
+			EngineLoop.Run(speed.duration + 0.1f);
+		};
+		dragUp();
+		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
+		scene.OnButtonPause();
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+		Assert.Equal(SpeedMode.SPEED_35, Me.gameOption.speed);
+
+		GameOption locked = Me.gameOption;
+		locked.speedLock = true;
+		Me.gameOption = locked;
+		PlaySingle();
+		speed = notes.playStatus.playSpeed;
+		dragUp();
+		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
 	}
 
 	[Fact]
