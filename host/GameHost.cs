@@ -37,6 +37,9 @@ public static class GameHost
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
 		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
 		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => OutOfScene(stone[0].gameObject)) },
+		// the song's rankers beside the player: the player and up to three rankers
+		{ "UIPlayStatus.rankerInfo", (new[] { typeof(UIPlayRanker) }, ranker => OutOfScene(ranker[0].gameObject)) },
+		{ "UIPlayRanker.userList", (Enumerable.Repeat(typeof(UIPlayRankerUser), 4).ToArray(), users => { foreach (UIPlayRankerUser u in users) RankerParts(u); }) },
 		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), buttons => { foreach (var b in buttons) b.gameObject.SetActive(false); }) },
 		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
 			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
@@ -59,6 +62,15 @@ public static class GameHost
 		holder.transform.parent = prefab.transform.parent;
 		holder.SetActive(false);
 		prefab.transform.parent = holder.transform;
+	}
+
+	// A ranker's own score, ranking and miss mark (a miss shows the mark, its tween's end the score again).
+	static void RankerParts(UIPlayRankerUser user)
+	{
+		user.userScore = UnityEngine.Object.Instantiate(user.userScore.gameObject, user.transform).GetComponent<UISpriteScore>();
+		user.userRanking = UnityEngine.Object.Instantiate(user.userRanking.gameObject, user.transform).GetComponent<UISpriteNumber>();
+		user.missTweener = UnityEngine.Object.Instantiate(user.missTweener.gameObject, user.transform).GetComponent<UITweener>();
+		user.missTweener.onFinished.Add(new EventDelegate(user, "OnMissTweenComplete"));
 	}
 
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.

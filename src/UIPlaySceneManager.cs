@@ -68,6 +68,7 @@ public class UIPlaySceneManager : UISceneManager
 		}
 
 		backEffect.SetOption(noteManager.audioSource, Me.gameOption);
+		noteManager.playStatus.CreateObject();
 		gameLoading.Load(OnLoadComplete);
 	}
 
@@ -99,7 +100,7 @@ public class UIPlaySceneManager : UISceneManager
 	// Play flow
 
 	/// <summary>
-	/// The chart is loaded: the HUD for the mode, the note manager, then the song (a battle waits
+	/// The chart is loaded: the note manager, then the song (a battle waits
 	/// for the other player). A failed load leaves the scene.
 	/// </summary>
 	private void OnLoadComplete(bool success)
@@ -112,7 +113,6 @@ public class UIPlaySceneManager : UISceneManager
 		}
 
 		m_bLoaded = true;
-		noteManager.playStatus.CreateObject();
 		noteManager.Init();
 
 		if (PlayInfo.gameMode == GameMode.BATTLE)

@@ -41,7 +41,7 @@ public class PlayTests
 	static void PlaySingle(int musicid = 1, int noteid = 0)
 	{
 		NetPlaySingle data = null;
-		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid }, (error, reply) => data = reply, true);
+		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid, ranker = Me.gameOption.singleRanker }, (error, reply) => data = reply, true);
 		Assert.True(TestGame.StepUntil(() => data != null));
 		Music music = Music.Find(musicid);
 		PlayInfo.InitSingle(data.playkey, data.rankers, music, music.GetNote(noteid), false);
@@ -189,6 +189,34 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == PlayInfo.playUser.stones[1].uid).amount == count - 1, 5f));
 		Assert.True(TestGame.StepUntil(() => heal.GetComponent<Collider>().enabled, stone.coolDown + 5f));
 		Assert.InRange(Time.time - used, stone.coolDown, stone.coolDown + 1f);
+	}
+
+	// A song's rankers (playSingle) are loaded with their replays (UIRankerLoader) and play beside the player: each
+	// ranker's score rises as its replay's judgements come, up to its saved score.
+	[Fact]
+	public void RankersReplaysPlayBesideThePlayer()
+	{
+		StartSingle();	// the ranker: a play saved with its replay
+		string ranker = Me.name;
+		TouchOnTime(n => n % 3 == 1 ? 0.11f : 0f);
+		int saved = notes.playScore.nScore;
+		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false));
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+
+		TestGame.CreateAccount("Chaser" + Environment.TickCount % 100000);	// another phone, the same server
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		PlaySingle();
+		Assert.Equal(ranker, PlayInfo.replayRanker.Single().nickname);
+		Assert.NotNull(PlayInfo.replayRanker[0].replayData);
+		UIPlayRanker board = notes.playStatus.rankerInfo.gameObject.GetComponent<UIPlayRanker>();
+		Assert.Equal((Me.name, ranker), (board.userList[0].textName.text, board.userList[1].textName.text));
+		Assert.True(board.userList.Skip(2).All(u => u.gameObject.activeSelf == false));
+		UIPlayRankerUser ghost = board.userList[1];
+		EngineLoop.Run(5f);	// the player misses the first notes, the ranker's replay scores
+		Assert.InRange(ghost.userScore.value, 1, saved - 1);
+		TouchOnTime();
+		Assert.True(TestGame.StepUntil(() => ghost.userScore.value == saved && board.userList[0].userScore.value == notes.playScore.nScore, 3f));
 	}
 
 	[Fact]
