@@ -48,6 +48,18 @@ public static class GameHost
 		{ "UISkillFX.secondaryFX", (new[] { typeof(UISkillFXDisease), typeof(UISkillFXFast), typeof(UISkillFXManaBurn), typeof(UISkillFXPassiveBarrier),
 			typeof(UISkillFXPassiveCapsule), typeof(UISkillFXRegenHP), typeof(UISkillFXRegenMP), typeof(UISkillFXSlow), typeof(UISkillFXVampire) },
 			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().secondaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).secondaryAttr; f.gameObject.SetActive(false); } }) },
+		// the tutorial's texts over its song (time and seconds shown, a localized label each), each shown when its time comes
+		{ "UITutorialManager.tutorialItems", (Enumerable.Repeat(typeof(UITutorialItem), 5).ToArray(), items =>
+			{
+				float[] times = { 0.5f, 2f, 3.5f, 5.5f, 8f }, durations = { 1.5f, 1.5f, 2f, 2.5f, 3f };
+				for (int i = 0; i < items.Length; i++)
+				{
+					var item = (UITutorialItem)items[i];
+					(item.showTime, item.duration) = (times[i], durations[i]);
+					item.labelText.gameObject.AddComponent<UILocalize>().key = "tutorial_" + (i + 1);
+					item.gameObject.SetActive(false);
+				}
+			}) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6

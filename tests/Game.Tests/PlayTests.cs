@@ -386,7 +386,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void TutorialPlaysItselfWithHandsThenGoesToTheMainMenu()
+	public void TutorialPlaysItselfWithHandsAndTextsThenGoesToTheMainMenu()
 	{
 		NewAccount("Learner");
 		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
@@ -397,14 +397,18 @@ public class PlayTests
 		float shown = 0f;
 		int greats = 0;
 		bool auto = false;
+		var texts = new List<string>();
 		while (EngineLoop.activeScene == "PlayScene" && notes.isPlaying)
 		{
 			EngineLoop.Step();
 			shown = Math.Max(shown, Math.Max(tutorial.leftHand.spriteNormal.alpha, tutorial.rightHand.spriteNormal.alpha));
+			texts.AddRange(tutorial.tutorialItems.Where(i => i.gameObject.activeInHierarchy && i.labelText.enabled && texts.Contains(i.labelText.text) == false).Select(i => i.labelText.text));
 			auto |= notes.isAuto;
 			greats = notes.playScore.nGreat + notes.playScore.nCool + notes.playScore.nGood + notes.playScore.nBad;
 		}
 		Assert.True(shown > 0f);
+		Assert.Equal(Enumerable.Range(1, tutorial.tutorialItems.Length).Select(n => Localization.Get("tutorial_" + n)), texts);	// each text in turn, in English
+		Assert.DoesNotContain(texts, t => t.StartsWith("tutorial_"));
 		Assert.True(auto);
 		Assert.Equal(count, greats);
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
