@@ -50,8 +50,9 @@ public class PlayTests
 	}
 
 	// A new account with these stones (stone table ids) plays mission 1-1 as UIMissionPlay starts it: the stones equipped
-	// in the mission's slots (GamePrefs, as the stone inventory keeps them), playMission, PlayInfo.InitMission, PlayScene.
-	static void StartMission(string stones)
+	// in the mission's slots (GamePrefs, as the stone inventory keeps them) and any made here from their data (uid, skill,
+	// then attribute, value, fixed), playMission, PlayInfo.InitMission, PlayScene.
+	static void StartMission(string stones, params int[][] made)
 	{
 		TestServer.Restart(new Dictionary<string, string> { { "START_STONES", stones } });
 		TestGame.CreateAccount("Stoner" + Environment.TickCount % 100000);
@@ -60,7 +61,7 @@ public class PlayTests
 		NetPlayMission data = null;
 		GameNet.Request<NetPlayMission>("playMission", new NetPlayMission.Param { chapter = 1, stage = 1 }, (error, reply) => data = reply, true);
 		Assert.True(TestGame.StepUntil(() => data != null));
-		var equipped = Enumerable.Range(0, 3).Select(i => Me.GetStoneSlot("mission", i)).Where(x => x != null).ToList();
+		var equipped = Enumerable.Range(0, 3).Select(i => Me.GetStoneSlot("mission", i)).Where(x => x != null).Concat(made.Select(d => new Stone(d))).ToList();
 		PlayInfo.InitMission(data.playkey, GameApp.missionTable.Find(1, 1), false, equipped);
 		UISceneManager.LoadLevel("PlayScene", true);
 		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
@@ -219,6 +220,69 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => ghost.userScore.value == saved && board.userList[0].userScore.value == notes.playScore.nScore, 3f));
 	}
 
+	// A stone's passive capsules turn misses into greats, one each, and its barrier holds HP at a tenth of max once, for
+	// its seconds taking no damage; both spent through their skill effects.
+	[Fact]
+	public void CapsulesSaveMissesAndTheBarrierHoldsHpForItsTime()
+	{
+		StartMission("10001", new[] { 900, 101, (int)SecondaryAttribute.PassiveCapsule, 2, 0, (int)SecondaryAttribute.PassiveBarrier, 3, 0 });
+		PlayScore score = notes.playScore;
+		Assert.True(notes.currentTime < 1.5f);	// before the first note
+		Assert.Equal(new[] { NoteDecision.GREAT, NoteDecision.GREAT, NoteDecision.MISS }, Enumerable.Range(0, 3).Select(i => score.Decide(NoteDecision.MISS, true)));
+
+		score.SetDamage(score.maxHP);
+		Assert.Equal(score.maxHP * 0.1f, score.curHP, 3);
+		score.SetDamage(score.maxHP);
+		EngineLoop.Run(2.5f);
+		score.SetDamage(score.maxHP);
+		Assert.Equal(score.maxHP * 0.1f, score.curHP, 3);
+		EngineLoop.Run(1f);	// three seconds: the barrier is gone
+		score.SetDamage(score.maxHP);
+		EngineLoop.Step();
+		Assert.True(score.failed);
+	}
+
+	// A record's bytes (CLZF2 behind a header) read back as a replay: the header, each note's judgement, the actions.
+	[Fact]
+	public void ReplayBytesKeepTheRecordThroughCLZF2()
+	{
+		var noise = new byte[3000];
+		new System.Random(5).NextBytes(noise);
+		byte[] runs = Enumerable.Range(0, 3000).Select(i => (byte)(i / 100)).ToArray();
+		foreach (var data in new[] { noise, runs }) Assert.Equal(data, PriveRen.Compression.CLZF2.Decompress(PriveRen.Compression.CLZF2.Compress(data)));
+		Assert.True(PriveRen.Compression.CLZF2.Compress(runs).Length < runs.Length / 4);
+
+		NewAccount("Recorder");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		Music music = Music.Find(1);
+		var record = new RecordData(GameMode.SINGLE, music, music.GetNote(0));
+		record.AddDecide(0, 2.01f, 2.02f, NoteDecision.GREAT, 12000);
+		record.AddChangeSpeed(2.3f, SpeedMode.SPEED_40);
+		record.AddDecide(1, 2.55f, 2.56f, NoteDecision.COOL, 23000);
+		record.AddExtraScore(2.9f, 70000);
+		record.AddDecide(2, 0f, 3.2f, NoteDecision.MISS, 23000);
+		record.AddFailed(3.5f);
+		byte[] bytes = record.ToBytes();
+
+		ReplayData replay = ReplayData.FromBytes(bytes);
+		Assert.Equal((GameMode.SINGLE, Me.gameOption.speed, 1, 0, Me.uid), (replay.gameMode, replay.speed, replay.musicID, replay.noteID, replay.uid));
+		var judged = new List<(double, NoteDecision)>();	// times to the millisecond
+		for (replay.iNotes.First(); replay.iNotes.Count > 0 && judged.Count < 3; replay.iNotes.Next()) judged.Add((Math.Round(replay.iNotes.Time, 3), replay.iNotes.Decision));
+		Assert.Equal(new[] { (2.02, NoteDecision.GREAT), (2.56, NoteDecision.COOL), (3.2, NoteDecision.MISS) }, judged);
+		var acts = new List<(double, string)>();
+		IReplayAction actions = replay.iActions;
+		Action<string> fired = what => acts.Add((Math.Round(actions.Time, 3), what));
+		actions.onSpeed = v => fired("speed " + v);
+		actions.onAddScore = v => fired("extra " + v);
+		actions.onScore = v => fired("score " + v);
+		actions.onFailed = () => fired("failed");
+		for (actions.First(); actions.Count > 0;) actions.Fire();
+		Assert.Equal(new[] { (2.3, "speed SPEED_40"), (2.9, "extra 70000"), (3.2, "score 23000"), (3.5, "failed") }, acts.OrderBy(a => a.Item1));
+
+		bytes[0] ^= 1;	// not a replay's header
+		Assert.Null(ReplayData.FromBytes(bytes));
+	}
+
 	[Fact]
 	public void PauseResumeRetryAndExit()
 	{
@@ -323,6 +387,18 @@ public class PlayTests
 		Func<int, int> count = k => Enumerable.Range(0, chart.Length).Count(n => lateness(n) == late[k]);
 		Assert.Equal((count(0) + chart.Count(n => n.type != NoteType.SHORT), count(1), count(2), count(3), 0), (score.nGreat, score.nCool, score.nGood, score.nBad, score.nMiss));
 		Assert.True(score.accuracy < 100f && score.accuracy > 30f);
+	}
+
+	// The combo bonus: a step for each note of the combo before this one, at most ten; a break (combo 0) starts it again.
+	[Fact]
+	public void ComboBonusGrowsToTenStepsAndABreakStartsItAgain()
+	{
+		var rate = new ScoreRate(100, 0);
+		double[] bonus = Enumerable.Range(0, 14).Select(combo => rate.DecideScore(NoteDecision.GREAT, combo) - rate.greatScore).ToArray();
+		Assert.Equal(Enumerable.Range(0, 14).Select(combo => Math.Round(rate.comboScore * Math.Min(combo, 10), 6)), bonus.Select(b => Math.Round(b, 6)));
+		Assert.Equal(rate.goodScore, rate.DecideScore(NoteDecision.GOOD, 0), 6);
+		Assert.Equal(rate.coolScore + rate.comboScore, rate.DecideScore(NoteDecision.COOL, 1), 6);
+		Assert.Equal(rate.comboScore * 2, rate.ComboScore(2), 6);	// a note not scored (bUpdateScore false) still counts
 	}
 
 	[Fact]
