@@ -37,9 +37,6 @@ public static class GameHost
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
 		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
 		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => OutOfScene(stone[0].gameObject)) },
-		// the song's rankers beside the player: the player and up to three rankers
-		{ "UIPlayStatus.rankerInfo", (new[] { typeof(UIPlayRanker) }, ranker => OutOfScene(ranker[0].gameObject)) },
-		{ "UIPlayRanker.userList", (Enumerable.Repeat(typeof(UIPlayRankerUser), 4).ToArray(), users => { foreach (UIPlayRankerUser u in users) RankerParts(u); }) },
 		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), buttons => { foreach (var b in buttons) b.gameObject.SetActive(false); }) },
 		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
 			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
@@ -48,6 +45,9 @@ public static class GameHost
 		{ "UISkillFX.secondaryFX", (new[] { typeof(UISkillFXDisease), typeof(UISkillFXFast), typeof(UISkillFXManaBurn), typeof(UISkillFXPassiveBarrier),
 			typeof(UISkillFXPassiveCapsule), typeof(UISkillFXRegenHP), typeof(UISkillFXRegenMP), typeof(UISkillFXSlow), typeof(UISkillFXVampire) },
 			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().secondaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).secondaryAttr; f.gameObject.SetActive(false); } }) },
+		// the song's rankers beside the player: the player and up to three rankers
+		{ "UIPlayStatus.rankerInfo", (new[] { typeof(UIPlayRanker) }, ranker => OutOfScene(ranker[0].gameObject)) },
+		{ "UIPlayRanker.userList", (Enumerable.Repeat(typeof(UIPlayRankerUser), 4).ToArray(), users => { foreach (UIPlayRankerUser u in users) RankerParts(u); }) },
 		// the tutorial's texts over its song (time and seconds shown, a localized label each), each shown when its time comes
 		{ "UITutorialManager.tutorialItems", (Enumerable.Repeat(typeof(UITutorialItem), 5).ToArray(), items =>
 			{

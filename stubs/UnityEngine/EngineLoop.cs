@@ -55,8 +55,9 @@ namespace UnityEngine
 		public static Exception lastException { get; set; }
 
 		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
-		// prefab carrying these components (found by a base class), an array field one component of each type; setup
-		// gives them the values the prefab would (keys, kinds).
+		// prefab carrying these components (found by a base class), an array field one component of each type, a field of
+		// settings (or a list of them) naming a prefab in their field "prefab" these parts there; setup gives them the
+		// values the prefab would (keys, kinds).
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
