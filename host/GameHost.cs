@@ -15,7 +15,7 @@ public static class GameHost
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
 		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
-		{ "PlayScene", new[] { typeof(UIPlaySceneManager) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX), typeof(UICamera) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
@@ -93,6 +93,31 @@ public static class GameHost
 		{ "UIPlayStatus.battleUser.prefab", (new[] { typeof(UIPlayBattleUser) }, null) },
 		{ "UIPlayStatus.aiUser.prefab", (new[] { typeof(UIPlayAIUser) }, null) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
+		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
+		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => Asset(stone[0])) },
+		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), buttons => { foreach (var b in buttons) b.gameObject.SetActive(false); }) },
+		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
+			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
+			typeof(UISkillFXCloud), typeof(UISkillFXFlash), typeof(UISkillFXSpeed), typeof(UISkillFXSilence), typeof(UISkillFXFriendly) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().primaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).primaryAttr; f.gameObject.SetActive(false); } }) },
+		{ "UISkillFX.secondaryFX", (new[] { typeof(UISkillFXDisease), typeof(UISkillFXFast), typeof(UISkillFXManaBurn), typeof(UISkillFXPassiveBarrier),
+			typeof(UISkillFXPassiveCapsule), typeof(UISkillFXRegenHP), typeof(UISkillFXRegenMP), typeof(UISkillFXSlow), typeof(UISkillFXVampire) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().secondaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).secondaryAttr; f.gameObject.SetActive(false); } }) },
+		// the song's rankers beside the player: the player and up to three rankers
+		{ "UIPlayStatus.rankerInfo", (new[] { typeof(UIPlayRanker) }, ranker => Asset(ranker[0])) },
+		{ "UIPlayRanker.userList", (Enumerable.Repeat(typeof(UIPlayRankerUser), 4).ToArray(), users => { foreach (UIPlayRankerUser u in users) RankerParts(u); }) },
+		// the tutorial's texts over its song (time and seconds shown, a localized label each), each shown when its time comes
+		{ "UITutorialManager.tutorialItems", (Enumerable.Repeat(typeof(UITutorialItem), 5).ToArray(), items =>
+			{
+				float[] times = { 0.5f, 2f, 3.5f, 5.5f, 8f }, durations = { 1.5f, 1.5f, 2f, 2.5f, 3f };
+				for (int i = 0; i < items.Length; i++)
+				{
+					var item = (UITutorialItem)items[i];
+					(item.showTime, item.duration) = (times[i], durations[i]);
+					item.labelText.gameObject.AddComponent<UILocalize>().key = "tutorial_" + (i + 1);
+					item.gameObject.SetActive(false);
+				}
+			}) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
@@ -220,6 +245,15 @@ public static class GameHost
 		Wire(panel.toggleGlow, panel, "OnToggleGlowShader", 0);
 	}
 
+	// A ranker's own score, ranking and miss mark (a miss shows the mark, its tween's end the score again).
+	static void RankerParts(UIPlayRankerUser user)
+	{
+		user.userScore = UnityEngine.Object.Instantiate(user.userScore.gameObject, user.transform).GetComponent<UISpriteScore>();
+		user.userRanking = UnityEngine.Object.Instantiate(user.userRanking.gameObject, user.transform).GetComponent<UISpriteNumber>();
+		user.missTweener = UnityEngine.Object.Instantiate(user.missTweener.gameObject, user.transform).GetComponent<UITweener>();
+		user.missTweener.onFinished.Add(new EventDelegate(user, "OnMissTweenComplete"));
+	}
+
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
 	public static void Start(string dataPath, string serverURL)
 	{
@@ -228,8 +262,25 @@ public static class GameHost
 		Application.Configure(dataPath, FindAssets());
 		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
 		foreach (var prefab in prefabs) EngineLoop.RegisterPrefab(prefab.Key, prefab.Value.parts, prefab.Value.setup);
+		SpriteFonts();
 		SceneManager.LoadScene("LogoScene");
 		EngineLoop.Step();
+	}
+
+	// The sprite fonts of the score and number displays (a font a style, its digits blank sprites), kept for the whole run.
+	static void SpriteFonts()
+	{
+		var fonts = new GameObject("GameObject - SpriteFont");
+		fonts.SetActive(false);
+		foreach (UISpriteFont.FontStyle style in Enum.GetValues(typeof(UISpriteFont.FontStyle)))
+		{
+			var font = fonts.AddComponent<UISpriteFont>();
+			font.fontStyle = style;
+			typeof(UISpriteFont).GetField("numFonts", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(font,
+				Enumerable.Range(0, 10).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f))).ToArray());
+		}
+		UnityEngine.Object.DontDestroyOnLoad(fonts);
+		fonts.SetActive(true);
 	}
 
 	public static string FindAssets()

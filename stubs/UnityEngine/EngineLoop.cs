@@ -58,8 +58,9 @@ namespace UnityEngine
 		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" (in a [Serializable] class
 		// field: "Owner.classField.field") of a GameObject holds a prefab carrying these components (found by a base class),
 		// an array field one component of each type, a component field a part of its own (not shared with the other fields
-		// of its type); setup gives them the values the prefab would (keys, kinds, hidden). A GameObject field named a prefab
-		// holds an asset: inactive, out of play, while its clones are active.
+		// of its type), a field of settings (or a list of them) naming a prefab in their field "prefab" these parts there;
+		// setup gives them the values the prefab would (keys, kinds, hidden). A GameObject field named a prefab holds an
+		// asset: inactive, out of play, while its clones are active.
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -948,6 +949,23 @@ namespace UnityEngine
 						FillEmptySlots(value as Array, field.Name, owner, depth);
 						continue;
 					}
+					Prefab named;
+					Type entryType = ft.IsArray ? ft.GetElementType() : ft;
+					if (Object.IsSerializableClass(entryType) && !typeof(Object).IsAssignableFrom(entryType) && s_Prefabs.TryGetValue(owner.GetType().Name + "." + field.Name, out named))
+					{
+						// settings that name a prefab in their field "prefab" (a list of them: one entry a part), set up once in place
+						Array entries = Array.CreateInstance(entryType, ft.IsArray ? named.types.Length : 1);
+						List<Component> parts = new List<Component>();
+						for (int i = 0; i < entries.Length; i++)
+						{
+							entries.SetValue(MakeFieldValue(entryType, field.Name, owner, depth), i);
+							GameObject go = (GameObject)entryType.GetField("prefab").GetValue(entries.GetValue(i));
+							parts.AddRange((ft.IsArray ? new[] { named.types[i] } : named.types).Select(t => AddPrefabPart(go, t)));
+						}
+						field.SetValue(target, ft.IsArray ? entries : entries.GetValue(0));
+						named.setup?.Invoke(parts.ToArray());
+						continue;
+					}
 					object made = MakeFieldValue(field.FieldType, field.Name, owner, depth);
 					if (made != null)
 					{
@@ -1041,6 +1059,10 @@ namespace UnityEngine
 			if (type == typeof(AnimationCurve))
 			{
 				return new AnimationCurve();
+			}
+			if (type == typeof(Sprite))
+			{
+				return Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));	// missing art: blank
 			}
 			if (type == typeof(AudioClip))
 			{

@@ -35,11 +35,34 @@ public class PlayTests
 	{
 		NewAccount("Player");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		PlaySingle(musicid, noteid);
+	}
+
+	static void PlaySingle(int musicid = 1, int noteid = 0)
+	{
 		NetPlaySingle data = null;
-		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid }, (error, reply) => data = reply, true);
+		GameNet.Request<NetPlaySingle>("playSingle", new NetPlaySingle.Param { musicid = musicid, noteid = noteid, ranker = Me.gameOption.singleRanker }, (error, reply) => data = reply, true);
 		Assert.True(TestGame.StepUntil(() => data != null));
 		Music music = Music.Find(musicid);
 		PlayInfo.InitSingle(data.playkey, data.rankers, music, music.GetNote(noteid), false);
+		UISceneManager.LoadLevel("PlayScene", true);
+		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
+	}
+
+	// A new account with these stones (stone table ids) plays mission 1-1 as UIMissionPlay starts it: the stones equipped
+	// in the mission's slots (GamePrefs, as the stone inventory keeps them) and any made here from their data (uid, skill,
+	// then attribute, value, fixed), playMission, PlayInfo.InitMission, PlayScene.
+	static void StartMission(string stones, params int[][] made)
+	{
+		TestServer.Restart(new Dictionary<string, string> { { "START_STONES", stones } });
+		TestGame.CreateAccount("Stoner" + Environment.TickCount % 100000);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		for (int i = 0; i < Me.stones.Count; i++) Me.SetStoneSlot("mission", i, Me.stones[i]);
+		NetPlayMission data = null;
+		GameNet.Request<NetPlayMission>("playMission", new NetPlayMission.Param { chapter = 1, stage = 1 }, (error, reply) => data = reply, true);
+		Assert.True(TestGame.StepUntil(() => data != null));
+		var equipped = Enumerable.Range(0, 3).Select(i => Me.GetStoneSlot("mission", i)).Where(x => x != null).Concat(made.Select(d => new Stone(d))).ToList();
+		PlayInfo.InitMission(data.playkey, GameApp.missionTable.Find(1, 1), false, equipped);
 		UISceneManager.LoadLevel("PlayScene", true);
 		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
 	}
@@ -140,6 +163,126 @@ public class PlayTests
 		Assert.NotNull(scene.result.GetComponentInChildren<UIResultReplay>());
 	}
 
+	// A heal stone pressed in play takes its mana, heals a tenth of max HP and cools down; an item stone is used up
+	// on the server (consumeStone).
+	[Fact]
+	public void StonesInPlayTakeManaApplyTheirEffectAndCoolDown()
+	{
+		StartMission("10001,10009");	// a heal stone, three heal items
+		UIPlayStone hud = notes.playStatus.stoneInfo.gameObject.GetComponent<UIPlayStone>();
+		UIPlayStoneButton heal = hud.skillButton[0], item = hud.skillButton[1];
+		Assert.True(heal.gameObject.activeSelf && item.gameObject.activeSelf && hud.skillButton[2].gameObject.activeSelf == false);
+		PlayScore score = notes.playScore;
+		Stone stone = PlayInfo.playUser.stones[0];
+		Assert.True(TestGame.StepUntil(() => score.curHP < score.maxHP - score.maxHP * 0.1f, 30f));	// notes missed
+		float hp = score.curHP, mp = score.curMP;
+		Assert.Equal(score.maxMP, mp);
+
+		heal.SendMessage("OnPress", true);
+		Assert.Equal(mp - stone.manaCost, score.curMP, 3);
+		Assert.Equal(hp + score.maxHP * stone.primaryValue * 0.01f, score.curHP, 3);
+		float used = Time.time;
+		EngineLoop.Step();
+		Assert.False(heal.GetComponent<Collider>().enabled);	// cooling down: a touch does not reach it
+
+		int count = PlayInfo.playUser.stones[1].amount;
+		item.SendMessage("OnPress", true);
+		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == PlayInfo.playUser.stones[1].uid).amount == count - 1, 5f));
+		Assert.True(TestGame.StepUntil(() => heal.GetComponent<Collider>().enabled, stone.coolDown + 5f));
+		Assert.InRange(Time.time - used, stone.coolDown, stone.coolDown + 1f);
+	}
+
+	// A song's rankers (playSingle) are loaded with their replays (UIRankerLoader) and play beside the player: each
+	// ranker's score rises as its replay's judgements come, up to its saved score.
+	[Fact]
+	public void RankersReplaysPlayBesideThePlayer()
+	{
+		StartSingle();	// the ranker: a play saved with its replay
+		string ranker = Me.name;
+		TouchOnTime(n => n % 3 == 1 ? 0.11f : 0f);
+		int saved = notes.playScore.nScore;
+		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false));
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+
+		TestGame.CreateAccount("Chaser" + Environment.TickCount % 100000);	// another phone, the same server
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		PlaySingle();
+		Assert.Equal(ranker, PlayInfo.replayRanker.Single().nickname);
+		Assert.NotNull(PlayInfo.replayRanker[0].replayData);
+		UIPlayRanker board = notes.playStatus.rankerInfo.gameObject.GetComponent<UIPlayRanker>();
+		Assert.Equal((Me.name, ranker), (board.userList[0].textName.text, board.userList[1].textName.text));
+		Assert.True(board.userList.Skip(2).All(u => u.gameObject.activeSelf == false));
+		UIPlayRankerUser ghost = board.userList[1];
+		EngineLoop.Run(5f);	// the player misses the first notes, the ranker's replay scores
+		Assert.InRange(ghost.userScore.value, 1, saved - 1);
+		TouchOnTime();
+		Assert.True(TestGame.StepUntil(() => ghost.userScore.value == saved && board.userList[0].userScore.value == notes.playScore.nScore, 3f));
+	}
+
+	// A stone's passive capsules turn misses into greats, one each, and its barrier holds HP at a tenth of max once, for
+	// its seconds taking no damage; both spent through their skill effects.
+	[Fact]
+	public void CapsulesSaveMissesAndTheBarrierHoldsHpForItsTime()
+	{
+		StartMission("10001", new[] { 900, 101, (int)SecondaryAttribute.PassiveCapsule, 2, 0, (int)SecondaryAttribute.PassiveBarrier, 3, 0 });
+		PlayScore score = notes.playScore;
+		Assert.True(notes.currentTime < 1.5f);	// before the first note
+		Assert.Equal(new[] { NoteDecision.GREAT, NoteDecision.GREAT, NoteDecision.MISS }, Enumerable.Range(0, 3).Select(i => score.Decide(NoteDecision.MISS, true)));
+
+		score.SetDamage(score.maxHP);
+		Assert.Equal(score.maxHP * 0.1f, score.curHP, 3);
+		score.SetDamage(score.maxHP);
+		EngineLoop.Run(2.5f);
+		score.SetDamage(score.maxHP);
+		Assert.Equal(score.maxHP * 0.1f, score.curHP, 3);
+		EngineLoop.Run(1f);	// three seconds: the barrier is gone
+		score.SetDamage(score.maxHP);
+		EngineLoop.Step();
+		Assert.True(score.failed);
+	}
+
+	// A record's bytes (CLZF2 behind a header) read back as a replay: the header, each note's judgement, the actions.
+	[Fact]
+	public void ReplayBytesKeepTheRecordThroughCLZF2()
+	{
+		var noise = new byte[3000];
+		new System.Random(5).NextBytes(noise);
+		byte[] runs = Enumerable.Range(0, 3000).Select(i => (byte)(i / 100)).ToArray();
+		foreach (var data in new[] { noise, runs }) Assert.Equal(data, PriveRen.Compression.CLZF2.Decompress(PriveRen.Compression.CLZF2.Compress(data)));
+		Assert.True(PriveRen.Compression.CLZF2.Compress(runs).Length < runs.Length / 4);
+
+		NewAccount("Recorder");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		Music music = Music.Find(1);
+		var record = new RecordData(GameMode.SINGLE, music, music.GetNote(0));
+		record.AddDecide(0, 2.01f, 2.02f, NoteDecision.GREAT, 12000);
+		record.AddChangeSpeed(2.3f, SpeedMode.SPEED_40);
+		record.AddDecide(1, 2.55f, 2.56f, NoteDecision.COOL, 23000);
+		record.AddExtraScore(2.9f, 70000);
+		record.AddDecide(2, 0f, 3.2f, NoteDecision.MISS, 23000);
+		record.AddFailed(3.5f);
+		byte[] bytes = record.ToBytes();
+
+		ReplayData replay = ReplayData.FromBytes(bytes);
+		Assert.Equal((GameMode.SINGLE, Me.gameOption.speed, 1, 0, Me.uid), (replay.gameMode, replay.speed, replay.musicID, replay.noteID, replay.uid));
+		var judged = new List<(double, NoteDecision)>();	// times to the millisecond
+		for (replay.iNotes.First(); replay.iNotes.Count > 0 && judged.Count < 3; replay.iNotes.Next()) judged.Add((Math.Round(replay.iNotes.Time, 3), replay.iNotes.Decision));
+		Assert.Equal(new[] { (2.02, NoteDecision.GREAT), (2.56, NoteDecision.COOL), (3.2, NoteDecision.MISS) }, judged);
+		var acts = new List<(double, string)>();
+		IReplayAction actions = replay.iActions;
+		Action<string> fired = what => acts.Add((Math.Round(actions.Time, 3), what));
+		actions.onSpeed = v => fired("speed " + v);
+		actions.onAddScore = v => fired("extra " + v);
+		actions.onScore = v => fired("score " + v);
+		actions.onFailed = () => fired("failed");
+		for (actions.First(); actions.Count > 0;) actions.Fire();
+		Assert.Equal(new[] { (2.3, "speed SPEED_40"), (2.9, "extra 70000"), (3.2, "score 23000"), (3.5, "failed") }, acts.OrderBy(a => a.Item1));
+
+		bytes[0] ^= 1;	// not a replay's header
+		Assert.Null(ReplayData.FromBytes(bytes));
+	}
+
 	[Fact]
 	public void PauseResumeRetryAndExit()
 	{
@@ -173,6 +316,64 @@ public class PlayTests
 		Assert.Equal(UserStatus.StandBy, Me.status);
 	}
 
+	// The play options panel of the main menu (UIPlayMode): mirror, speed, show rankers, saved on the server (setOption)
+	// and read back at the next login; a play takes the chart mirrored at that speed.
+	[Fact]
+	public void PlayOptionsAreKeptOnTheServerAndShapeThePlay()
+	{
+		NewAccount("Optioner");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		Assert.Equal((MirrorMode.None, SpeedMode.SPEED_30, true), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
+		TestGame.Do("call UIMainPopup.OpenPlayMode", "call UIPlayMode.OnButtonMirrorNext", "call UIPlayMode.OnButtonSpeedNext");
+		UIPlayMode panel = UnityEngine.Object.FindObjectsOfType<UIPlayMode>().Single(p => p.isActiveAndEnabled);
+		UIToggle.current = panel.toggleShowRanker;
+		panel.toggleShowRanker.value = false;
+		TestGame.Do("call UIPlayMode.OnToggleShowRanker", "call UIPlayMode.OnButtonClose");
+		Assert.Equal((MirrorMode.RightLeft, SpeedMode.SPEED_35, false), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
+
+		EngineLoop.Reset();	// the game started again on this phone: the options come with the login
+		GameHost.Start(Application.persistentDataPath, TestServer.url);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		Assert.Equal((MirrorMode.RightLeft, SpeedMode.SPEED_35, false), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
+
+		PlaySingle();
+		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
+		var plain = NoteTrack.Create(AssetBundle.LoadFromFile(System.IO.Path.Combine(GameHost.FindAssets(), "note_1", "song001_1.unity3d")), PlayInfo.curMusic.note.fileName);
+		int[] rightLeft = { 0, 6, 5, 4, 3, 2, 1 };
+		Assert.Equal(plain.noteList.Where(n => n.isNote).Select(n => (NoteKeyType)rightLeft[(int)n.key]), PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote).Select(n => n.key));
+	}
+
+	// A drag up on the speed display (UIPlaySpeed) speeds the notes up by a step, kept as the option when the play
+	// stops; with the speed locked a drag does nothing.
+	[Fact]
+	public void SpeedChangesInPlayByADragUnlessLocked()
+	{
+		StartSingle();
+		UIPlaySpeed speed = notes.playStatus.playSpeed;
+		Action dragUp = () =>
+		{
+			UICamera.currentTouch = new UICamera.MouseOrTouch();
+			UICamera.Notify(speed.gameObject, "OnPress", true);
+			UICamera.currentTouch.pos = new Vector2(0f, speed.dragDistance * 3f);
+			UICamera.Notify(speed.gameObject, "OnPress", false);
+			EngineLoop.Run(speed.duration + 0.1f);
+		};
+		dragUp();
+		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
+		scene.OnButtonPause();
+		scene.OnButtonExit();
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+		Assert.Equal(SpeedMode.SPEED_35, Me.gameOption.speed);
+
+		GameOption locked = Me.gameOption;
+		locked.speedLock = true;
+		Me.gameOption = locked;
+		PlaySingle();
+		speed = notes.playStatus.playSpeed;
+		dragUp();
+		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
+	}
+
 	[Fact]
 	public void JudgementWindowsAfterTheNoteTime()
 	{
@@ -186,6 +387,18 @@ public class PlayTests
 		Func<int, int> count = k => Enumerable.Range(0, chart.Length).Count(n => lateness(n) == late[k]);
 		Assert.Equal((count(0) + chart.Count(n => n.type != NoteType.SHORT), count(1), count(2), count(3), 0), (score.nGreat, score.nCool, score.nGood, score.nBad, score.nMiss));
 		Assert.True(score.accuracy < 100f && score.accuracy > 30f);
+	}
+
+	// The combo bonus: a step for each note of the combo before this one, at most ten; a break (combo 0) starts it again.
+	[Fact]
+	public void ComboBonusGrowsToTenStepsAndABreakStartsItAgain()
+	{
+		var rate = new ScoreRate(100, 0);
+		double[] bonus = Enumerable.Range(0, 14).Select(combo => rate.DecideScore(NoteDecision.GREAT, combo) - rate.greatScore).ToArray();
+		Assert.Equal(Enumerable.Range(0, 14).Select(combo => Math.Round(rate.comboScore * Math.Min(combo, 10), 6)), bonus.Select(b => Math.Round(b, 6)));
+		Assert.Equal(rate.goodScore, rate.DecideScore(NoteDecision.GOOD, 0), 6);
+		Assert.Equal(rate.coolScore + rate.comboScore, rate.DecideScore(NoteDecision.COOL, 1), 6);
+		Assert.Equal(rate.comboScore * 2, rate.ComboScore(2), 6);	// a note not scored (bUpdateScore false) still counts
 	}
 
 	[Fact]
@@ -249,7 +462,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void TutorialPlaysItselfWithHandsThenGoesToTheMainMenu()
+	public void TutorialPlaysItselfWithHandsAndTextsThenGoesToTheMainMenu()
 	{
 		NewAccount("Learner");
 		Assert.Equal(GameMode.TUTORIAL, PlayInfo.gameMode);
@@ -260,14 +473,18 @@ public class PlayTests
 		float shown = 0f;
 		int greats = 0;
 		bool auto = false;
+		var texts = new List<string>();
 		while (EngineLoop.activeScene == "PlayScene" && notes.isPlaying)
 		{
 			EngineLoop.Step();
 			shown = Math.Max(shown, Math.Max(tutorial.leftHand.spriteNormal.alpha, tutorial.rightHand.spriteNormal.alpha));
+			texts.AddRange(tutorial.tutorialItems.Where(i => i.gameObject.activeInHierarchy && i.labelText.enabled && texts.Contains(i.labelText.text) == false).Select(i => i.labelText.text));
 			auto |= notes.isAuto;
 			greats = notes.playScore.nGreat + notes.playScore.nCool + notes.playScore.nGood + notes.playScore.nBad;
 		}
 		Assert.True(shown > 0f);
+		Assert.Equal(Enumerable.Range(1, tutorial.tutorialItems.Length).Select(n => Localization.Get("tutorial_" + n)), texts);	// each text in turn, in English
+		Assert.DoesNotContain(texts, t => t.StartsWith("tutorial_"));
 		Assert.True(auto);
 		Assert.Equal(count, greats);
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
