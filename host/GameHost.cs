@@ -15,16 +15,71 @@ public static class GameHost
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
 		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
-		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UIPlayMission) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX), typeof(UICamera), typeof(UIPlayMission) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
+	// a message box of a screen: one of its own, hidden until the code opens it
+	static readonly (Type[], Action<Component[]>) s_box = (new[] { typeof(UIMessageBox) }, parts => parts[0].gameObject.SetActive(false));
+
 	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
 	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
 	{
+		// the options' boxes, the account binding's (one each for Google Play, Game Center and Facebook) and the switch's
+		{ "UIGameOptions.msgboxTutorial", s_box },
+		{ "UIGameOptions.msgboxAlreadyBind", s_box },
+		{ "UIUserAccount.msgboxBind", s_box },
+		{ "UIUserAccount.msgboxAccount", s_box },
+		{ "UIUserAccount.msgboxNoAccount", s_box },
+		{ "UIUserAccount.msgboxCurAccount", s_box },
+		{ "UISelectAccount.msgboxRelogin", s_box },
+		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
+		// the main menu's chat ticker and its button with the badge
+		{ "UIMainSceneManager.chatNotice", (new[] { typeof(UIChatNotice), typeof(UIChatButton) }, parts =>
+			{
+				var button = (UIChatButton)parts[1];
+				button.noticeCount.transform.parent = button.noticeObject.transform;	// the badge's count
+			}) },
+		// the friends: a tab a list (following first), each list with a scroll view of its own, shown by its toggle
+		{ "UIMainPopup.friendsPrefab", (new[] { typeof(UIFriendsPanel) }, parts => Friends((UIFriendsPanel)parts[0])) },
+		{ "UIFriendFollowingList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFollowerList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFacebookList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFindList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIFriendFacebookStamp.msgbox", s_box },
+		// a profile: the view and its editor fade in as a whole (their widget is their own); the editor's message preview
+		// is its own, the message typed goes to it; the editor's name, country and photo screens
+		{ "UIMainPopup.profilePrefab", (new[] { typeof(UIUserInfoPanel) }, parts =>
+			{
+				var profile = ((UIUserInfoPanel)parts[0]).userProfile;
+				Asset(parts[0]);
+				profile.widget = profile.GetComponent<UIWidget>();
+			}) },
+		{ "UIUserInfoPanel.editProfilePrefab", (new[] { typeof(UIUserEditProfile) }, parts =>
+			{
+				var edit = (UIUserEditProfile)parts[0];
+				Asset(edit);
+				edit.widget = edit.GetComponent<UIWidget>();
+				edit.inputMessage.onSubmit.Add(new EventDelegate(edit, "OnInputMessage"));
+			}) },
+		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
+		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changePhotoPrefab", (new[] { typeof(UIUserChangePhoto) }, parts => parts[0].gameObject.SetActive(false)) },
+		// the rankings: a tab a list, each list with a scroll view of its own; the region lists are their own
+		{ "UIMainPopup.rankingPrefab", (new[] { typeof(UIRankingPanel) }, parts => Ranking((UIRankingPanel)parts[0])) },
+		{ "UIRankingPanel.singleRegion", (new[] { typeof(UIRankingSingle) }, parts => ((UIRankingSingle)parts[0]).singleMode = UIRankingSingle.SingleMode.REGION) },
+		{ "UIRankingPanel.battleRegion", (new[] { typeof(UIRankingBattle) }, parts => ((UIRankingBattle)parts[0]).battleMode = UIRankingBattle.BattleMode.REGION) },
+		{ "UIRankingSingle.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIRankingBattle.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		{ "UIRankingNation.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		// a song's ranking: a tab a difficulty (its toggle named after it), each with a ranking list of its own
+		{ "UIMainPopup.musicRankingPrefab", (new[] { typeof(UIMusicRanking) }, parts => MusicRanking((UIMusicRanking)parts[0])) },
+		{ "UIMusicRanking.rankList", (new[] { typeof(UIRankingMusic) }, null) },
+		{ "UIRankingMusic.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
 		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
 		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
@@ -35,11 +90,73 @@ public static class GameHost
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
+		{ "UIPlayStatus.battleUser.prefab", (new[] { typeof(UIPlayBattleUser) }, null) },
+		{ "UIPlayStatus.aiUser.prefab", (new[] { typeof(UIPlayAIUser) }, null) },
+		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
+		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
+		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => Asset(stone[0])) },
+		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), buttons => { foreach (var b in buttons) b.gameObject.SetActive(false); }) },
+		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
+			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
+			typeof(UISkillFXCloud), typeof(UISkillFXFlash), typeof(UISkillFXSpeed), typeof(UISkillFXSilence), typeof(UISkillFXFriendly) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().primaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).primaryAttr; f.gameObject.SetActive(false); } }) },
+		{ "UISkillFX.secondaryFX", (new[] { typeof(UISkillFXDisease), typeof(UISkillFXFast), typeof(UISkillFXManaBurn), typeof(UISkillFXPassiveBarrier),
+			typeof(UISkillFXPassiveCapsule), typeof(UISkillFXRegenHP), typeof(UISkillFXRegenMP), typeof(UISkillFXSlow), typeof(UISkillFXVampire) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().secondaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).secondaryAttr; f.gameObject.SetActive(false); } }) },
+		// the song's rankers beside the player: the player and up to three rankers
+		{ "UIPlayStatus.rankerInfo", (new[] { typeof(UIPlayRanker) }, ranker => Asset(ranker[0])) },
+		{ "UIPlayRanker.userList", (Enumerable.Repeat(typeof(UIPlayRankerUser), 4).ToArray(), users => { foreach (UIPlayRankerUser u in users) RankerParts(u); }) },
+		// the tutorial's texts over its song (time and seconds shown, a localized label each), each shown when its time comes
+		{ "UITutorialManager.tutorialItems", (Enumerable.Repeat(typeof(UITutorialItem), 5).ToArray(), items =>
+			{
+				float[] times = { 0.5f, 2f, 3.5f, 5.5f, 8f }, durations = { 1.5f, 1.5f, 2f, 2.5f, 3f };
+				for (int i = 0; i < items.Length; i++)
+				{
+					var item = (UITutorialItem)items[i];
+					(item.showTime, item.duration) = (times[i], durations[i]);
+					item.labelText.gameObject.AddComponent<UILocalize>().key = "tutorial_" + (i + 1);
+					item.gameObject.SetActive(false);
+				}
+			}) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
+		// the shop: a tab a list, each with its scroll view, shown by its toggle; the stone tab lists all stones first
+		{ "UIMainPopup.shopPrefab", (new[] { typeof(UIShopPanel) }, parts => Shop((UIShopPanel)parts[0])) },
+		// the stone inventory: five slots a line, filtered by four toggles; a slot is picked by its toggle
+		{ "UIMainPopup.inventoryPrefab", (new[] { typeof(UIStoneInven) }, parts =>
+			{
+				var inven = (UIStoneInven)parts[0];
+				Asset(inven);
+				inven.itemGrid.maxPerLine = 5;
+				foreach (var filter in new[] { "OnToggleAll", "OnToggleSelf", "OnToggleDamage", "OnToggleDisturb" }) NewToggle(filter, inven.transform, inven, filter, 2);
+			}) },
+		{ "UIStoneInven.itemPrefab", (new[] { typeof(UIStoneInvenSlot) }, parts =>
+			{
+				Asset(parts[0]);
+				Wire(((UIStoneInvenSlot)parts[0]).toggle, (UIStoneInvenSlot)parts[0], "OnToggle", 3);
+			}) },
+		// the daily reward's five steps
+		{ "UIMainPopup.dailyPrefab", (new[] { typeof(UIDailyReward) }.Concat(Enumerable.Repeat(typeof(UIDailyRewardItem), 5)).ToArray(), parts =>
+			{
+				Asset(parts[0]);
+				for (int i = 1; i < parts.Length; i++) ((UIDailyRewardItem)parts[i]).dailyStep = i;
+			}) },
+		// the options, their parts that their buttons show, and the language list: an item a language, named after it
+		{ "UIMainPopup.optionsPrefab", (new[] { typeof(UIGameOptions) }, parts =>
+			{
+				var options = (UIGameOptions)parts[0];
+				Asset(options);
+				Hide(options.newsList, options.newsList.newsContents);
+				options.newsList.newsContents.transform.parent = options.transform;	// shown when the list closes
+			}) },
+		{ "UIGameOptions.gameSettings", (new[] { typeof(UISettingGameOption) }, parts => Hide(parts[0], ((UISettingGameOption)parts[0]).musicDownload)) },
+		{ "UIGameOptions.redeemObject", (new[] { typeof(UISettingRedeem) }, parts => Hide(parts[0])) },
+		{ "UIGameOptions.languagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
+		{ "UICreateAccount.selectLanguagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
+		{ "UIMainPopup.visOptionPrefab", (new[] { typeof(UISettingVisualizer) }, parts => Visualizer((UISettingVisualizer)parts[0])) },
 		// the song lists centre the item tapped: NGUI's UICenterOnChild on the grid of their scroll view (the single mode's
 		// list runs top to bottom; the campaign's row is its mode's grid); the mission's chapters and stages each scroll
 		{ "UIMainSceneManager.singleModePrefab", (new[] { typeof(UISingleMode) }, parts =>
@@ -78,6 +195,101 @@ public static class GameHost
 			}) },
 	};
 
+	// A prefab is no part of the scene: it waits as it is under an inactive holder, and is cloned where the code opens it.
+	static Transform s_prefabs;
+
+	static void Asset(Component prefab)
+	{
+		if (s_prefabs == null)
+		{
+			s_prefabs = new GameObject("prefabs").transform;
+			s_prefabs.gameObject.SetActive(false);
+		}
+		prefab.transform.parent = s_prefabs;
+	}
+
+	// Parts of a screen that are hidden until the code shows them.
+	static void Hide(params Component[] parts)
+	{
+		foreach (var part in parts) part.gameObject.SetActive(false);
+	}
+
+	// The toggle calls the handler of its owner when it changes; toggles of one group (not 0) turn each other off.
+	static UIToggle Wire(UIToggle toggle, MonoBehaviour owner, string handler, int group)
+	{
+		toggle.group = group;
+		toggle.onChange.Add(new EventDelegate(owner, handler));
+		return toggle;
+	}
+
+	static UIToggle NewToggle(string name, Transform parent, MonoBehaviour owner, string handler, int group)
+	{
+		var item = new GameObject(name);
+		item.transform.parent = parent;
+		return Wire(item.AddComponent<UIToggle>(), owner, handler, group);
+	}
+
+	static void Shop(UIShopPanel shop)
+	{
+		Asset(shop);
+		var crystal = new GameObject("userCrystal");	// a label of its own beside the gold's
+		crystal.transform.parent = shop.transform;
+		crystal.AddComponent<UILabel>();
+		shop.userCrystal = crystal.AddComponent<UIIntEffect>();
+		var crystals = ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
+		// the answer's box, apart from the confirm box that is still closing when the answer comes
+		var answer = UnityEngine.Object.Instantiate(shop.msgboxPurchaseComplete.gameObject, shop.transform).GetComponent<UIMessageBox>();
+		shop.msgboxPurchaseComplete = shop.msgboxPurchaseError = answer;
+		crystals.msgboxPurchaseComplete = crystals.msgboxPurchaseError = crystals.msgboxPurchaseCanceled = answer;
+		ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
+		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
+		NewToggle("all", stone.transform, stone, "OnToggleAll", 4).startsActive = true;
+		ShopTab<UIShopCoupon>(shop, shop.couponList, shop.toggleCoupon, "OnToggleCoupon", (tab, view) => tab.scrollView = view);
+	}
+
+	static T ShopTab<T>(UIShopPanel shop, GameObject list, UIToggle toggle, string handler, Action<T, UIScrollView2> setView) where T : Component
+	{
+		Tab(shop, 1, list, handler, toggle);
+		var view = list.GetComponent<UIScrollView2>();
+		var tab = list.GetComponent<T>();
+		setView(tab, view);
+		return tab;
+	}
+
+	static void Languages(UISettingLanguage panel)
+	{
+		Asset(panel);
+		var list = new GameObject("languageList").transform;
+		list.parent = panel.transform;
+		foreach (var language in new[] { "English", "Russian" })	// the languages the code names (Russian layouts); one without text is off
+		{
+			var item = NewToggle(language, list, panel, "OnToggleLanguage", 5).gameObject;
+			item.AddComponent<UIButton>();
+			item.AddComponent<UILabel>().text = language;
+		}
+		panel.languageList = new[] { list };
+	}
+
+	static void Visualizer(UISettingVisualizer panel)
+	{
+		Asset(panel);
+		Wire(panel.toggleSet1, panel, "OnToggleSet1", 6);
+		Wire(panel.toggleSet2, panel, "OnToggleSet2", 6);
+		Wire(panel.toggleSet3, panel, "OnToggleSet3", 6);
+		Wire(panel.toggleUser, panel, "OnToggleSet4", 6);
+		Wire(panel.toggleVis, panel, "OnToggleVisualization", 0);
+		Wire(panel.toggleGlow, panel, "OnToggleGlowShader", 0);
+	}
+
+	// A ranker's own score, ranking and miss mark (a miss shows the mark, its tween's end the score again).
+	static void RankerParts(UIPlayRankerUser user)
+	{
+		user.userScore = UnityEngine.Object.Instantiate(user.userScore.gameObject, user.transform).GetComponent<UISpriteScore>();
+		user.userRanking = UnityEngine.Object.Instantiate(user.userRanking.gameObject, user.transform).GetComponent<UISpriteNumber>();
+		user.missTweener = UnityEngine.Object.Instantiate(user.missTweener.gameObject, user.transform).GetComponent<UITweener>();
+		user.missTweener.onFinished.Add(new EventDelegate(user, "OnMissTweenComplete"));
+	}
+
 	// Starts the engine stand-in with its data folder and the server's address, registers the scenes, loads LogoScene.
 	public static void Start(string dataPath, string serverURL)
 	{
@@ -86,8 +298,25 @@ public static class GameHost
 		Application.Configure(dataPath, FindAssets());
 		foreach (var scene in scenes) EngineLoop.RegisterScene(scene.Key, scene.Value);
 		foreach (var prefab in prefabs) EngineLoop.RegisterPrefab(prefab.Key, prefab.Value.parts, prefab.Value.setup);
+		SpriteFonts();
 		SceneManager.LoadScene("LogoScene");
 		EngineLoop.Step();
+	}
+
+	// The sprite fonts of the score and number displays (a font a style, its digits blank sprites), kept for the whole run.
+	static void SpriteFonts()
+	{
+		var fonts = new GameObject("GameObject - SpriteFont");
+		fonts.SetActive(false);
+		foreach (UISpriteFont.FontStyle style in Enum.GetValues(typeof(UISpriteFont.FontStyle)))
+		{
+			var font = fonts.AddComponent<UISpriteFont>();
+			font.fontStyle = style;
+			typeof(UISpriteFont).GetField("numFonts", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(font,
+				Enumerable.Range(0, 10).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f))).ToArray());
+		}
+		UnityEngine.Object.DontDestroyOnLoad(fonts);
+		fonts.SetActive(true);
 	}
 
 	public static string FindAssets()
@@ -100,7 +329,8 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>[#n].<Method> [args], type <text>, labels, wait <seconds>, quit. Returns false on quit.
+	// One command a line: call <Type>[#n].<Method> [args], type <text>, labels, wait <seconds>, pause, resume, quit. Returns false
+	// on quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -109,11 +339,20 @@ public static class GameHost
 		{
 		case "quit":
 			return false;
+		case "pause":	// the player leaves the app (home button) and looks at the phone's notifications
+			EngineLoop.SendApplicationPause(true);
+			foreach (var note in Prime31.EtceteraAndroid.scheduledNotifications)
+				output.WriteLine("[notification in {0} s] {1}: {2}", note.secondsFromNow, note.title, note.subtitle);
+			break;
+		case "resume":	// and comes back
+			EngineLoop.SendApplicationPause(false);
+			break;
 		case "wait":
 			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);
 			break;
-		case "type":	// the player types into the text field that has the focus, and presses Enter
-			var input = UnityEngine.Object.FindObjectsOfType<UIInput>().FirstOrDefault(i => i.gameObject.activeInHierarchy);
+		case "type":	// the player types into the text field that has the focus (else the first empty one), and presses Enter
+			var inputs = UnityEngine.Object.FindObjectsOfType<UIInput>().Where(i => i.gameObject.activeInHierarchy).ToList();
+			var input = inputs.FirstOrDefault(i => i.isSelected) ?? inputs.FirstOrDefault(i => i.value == "") ?? inputs.FirstOrDefault();
 			if (input == null) { output.WriteLine("no active input"); break; }
 			input.value = line.Trim().Substring(4).Trim();
 			UIInput.current = input;
@@ -150,6 +389,15 @@ public static class GameHost
 		var target = pick.Length == 1 ? shown.FirstOrDefault() :
 			shown.OrderBy(b => -b.transform.position.y).ThenBy(b => b.transform.position.x).ElementAtOrDefault(int.Parse(pick[1]) - 1);
 		var args = words.Skip(1).ToArray();
+		// a touch on the toggle wired to it (the one of that name, when a name is given)
+		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => t.isActiveAndEnabled && target != null &&
+			t.onChange.Any(d => d.target == target && d.methodName == methodName) && (args.Length == 0 || t.name == args[0]));
+		if (toggle != null)
+		{
+			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();
+			if (button != null) button.Click(); else toggle.SendMessage("OnClick");
+			return;
+		}
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
 		if (method == null) { output.WriteLine("no method {0}.{1} with {2} arguments", typeName, methodName, args.Length); return; }
@@ -163,6 +411,52 @@ public static class GameHost
 	static object Convert(string value, Type type)
 	{
 		if (type.IsEnum) return Enum.Parse(type, value, true);
+		if (type == typeof(Vector2)) { var xy = value.Split(','); return new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)); }	// a drag: x,y
 		return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	// A tab: its toggle (a new one unless given) of the group calls the owner's handler, which shows the list (hidden
+	// until then); the toggle that starts on shows its list first.
+	static UIToggle Tab(MonoBehaviour owner, int group, GameObject list, string handler, UIToggle toggle = null)
+	{
+		list.SetActive(false);
+		return toggle == null ? NewToggle(handler, owner.transform, owner, handler, group) : Wire(toggle, owner, handler, group);
+	}
+
+	static void Friends(UIFriendsPanel panel)
+	{
+		Asset(panel);
+		Tab(panel, 7, panel.followingList.gameObject, "OnToggleFollowing").startsActive = true;
+		Tab(panel, 7, panel.followerList.gameObject, "OnToggleFollowers");
+		Tab(panel, 7, panel.facebookList.gameObject, "OnToggleFacebook");
+		Tab(panel, 7, panel.findList.gameObject, "OnToggleFind");
+		var stamps = panel.facebookList.GetComponent<UIFriendFacebookStamp>();	// the stamps beside the Facebook friends
+		stamps.labelProgress.transform.parent = stamps.progressObject.transform;	// shown until the stamps are enough
+		stamps.rewardRefine.labelCount.transform.parent = stamps.rewardRefine.gameObject.transform;
+	}
+
+	// The rankings: single and battle, each of all players and of the region, and the countries; the single and battle
+	// toggles are the tabs of all players.
+	static void Ranking(UIRankingPanel panel)
+	{
+		Asset(panel);
+		Tab(panel, 8, panel.singleAll.gameObject, "OnToggleSingleAll", panel.toggleSingle).startsActive = true;
+		Tab(panel, 8, panel.singleRegion.gameObject, "OnToggleSingleRegion");
+		Tab(panel, 8, panel.battleAll.gameObject, "OnToggleBattleAll", panel.toggleBattle);
+		Tab(panel, 8, panel.battleRegion.gameObject, "OnToggleBattleRegion");
+		Tab(panel, 8, panel.country, "OnToggleCountry");
+		panel.nationRank.transform.parent = panel.country.transform;
+	}
+
+	static void MusicRanking(UIMusicRanking panel)
+	{
+		Asset(panel);
+		var buttons = new[] { panel.easyButton, panel.normalButton, panel.hardButton, panel.extremeButton, panel.anotherButton };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			buttons[i].toggle.name = ((PriveRen.MusicMode)i).ToString();
+			buttons[i].rankList.musicMode = (PriveRen.MusicMode)i;
+			Tab(panel, 9, buttons[i].rankList.gameObject, "OnToggleButton", buttons[i].toggle);
+		}
 	}
 }

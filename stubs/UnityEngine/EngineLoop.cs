@@ -46,6 +46,7 @@ namespace UnityEngine
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
 		private static readonly Dictionary<string, Prefab> s_Prefabs = new Dictionary<string, Prefab>();
 		private static readonly Dictionary<Type, Type> s_Kinds = new Dictionary<Type, Type>();
+		private static (Component owner, string field) s_FillClass;	// the [Serializable] class field being filled
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -54,9 +55,12 @@ namespace UnityEngine
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
 
-		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
-		// prefab carrying these components (found by a base class), an array field one component of each type; setup
-		// gives them the values the prefab would (keys, kinds).
+		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" (in a [Serializable] class
+		// field: "Owner.classField.field") of a GameObject holds a prefab carrying these components (found by a base class),
+		// an array field one component of each type, a component field a part of its own (not shared with the other fields
+		// of its type), a field of settings (or a list of them) naming a prefab in their field "prefab" these parts there;
+		// setup gives them the values the prefab would (keys, kinds, hidden). A GameObject field named a prefab holds an
+		// asset: inactive, out of play, while its clones are active.
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -945,6 +949,23 @@ namespace UnityEngine
 						FillEmptySlots(value as Array, field.Name, owner, depth);
 						continue;
 					}
+					Prefab named;
+					Type entryType = ft.IsArray ? ft.GetElementType() : ft;
+					if (Object.IsSerializableClass(entryType) && !typeof(Object).IsAssignableFrom(entryType) && s_Prefabs.TryGetValue(owner.GetType().Name + "." + field.Name, out named))
+					{
+						// settings that name a prefab in their field "prefab" (a list of them: one entry a part), set up once in place
+						Array entries = Array.CreateInstance(entryType, ft.IsArray ? named.types.Length : 1);
+						List<Component> parts = new List<Component>();
+						for (int i = 0; i < entries.Length; i++)
+						{
+							entries.SetValue(MakeFieldValue(entryType, field.Name, owner, depth), i);
+							GameObject go = (GameObject)entryType.GetField("prefab").GetValue(entries.GetValue(i));
+							parts.AddRange((ft.IsArray ? new[] { named.types[i] } : named.types).Select(t => AddPrefabPart(go, t)));
+						}
+						field.SetValue(target, ft.IsArray ? entries : entries.GetValue(0));
+						named.setup?.Invoke(parts.ToArray());
+						continue;
+					}
 					object made = MakeFieldValue(field.FieldType, field.Name, owner, depth);
 					if (made != null)
 					{
@@ -968,8 +989,11 @@ namespace UnityEngine
 				}
 				GameObject go = NewChild(owner, fieldName);
 				Prefab prefab;
-				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
+				if ((s_FillClass.owner == owner && s_Prefabs.TryGetValue(owner.GetType().Name + "." + s_FillClass.field + "." + fieldName, out prefab)) ||
+					s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
 				{
+					go.m_IsPrefabAsset = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase);	// else a part of the scene
+					go.m_ActiveSelf = !go.m_IsPrefabAsset;
 					Component[] parts = prefab.types.Select(t => AddPrefabPart(go, t)).ToArray();
 					prefab.setup?.Invoke(parts);
 				}
@@ -993,12 +1017,14 @@ namespace UnityEngine
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
+				Prefab apart;	// a registered "Owner.field" of a component: a part of its own (several boxes of a screen)
+				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out apart);
 				Component made;
-				if (ownType && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
+				if (ownType && apart == null && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
 				{
 					return made;
 				}
-				if (ownType)
+				if (ownType && apart == null)
 				{
 					foreach (Component c in s_SceneMade.Values)
 					{
@@ -1012,8 +1038,12 @@ namespace UnityEngine
 				made = child.AddComponent(type);
 				if (ownType)
 				{
-					s_SceneMade[type] = made;
+					if (apart == null)
+					{
+						s_SceneMade[type] = made;
+					}
 					FillFields(made, type, made, 0);
+					apart?.setup?.Invoke(new[] { made });
 				}
 				else
 				{
@@ -1029,6 +1059,10 @@ namespace UnityEngine
 			if (type == typeof(AnimationCurve))
 			{
 				return new AnimationCurve();
+			}
+			if (type == typeof(Sprite))
+			{
+				return Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));	// missing art: blank
 			}
 			if (type == typeof(AudioClip))
 			{
@@ -1072,7 +1106,10 @@ namespace UnityEngine
 				type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				object instance = Activator.CreateInstance(type, true);
+				var outer = s_FillClass;
+				s_FillClass = (owner, fieldName);
 				FillFields(instance, type, owner, depth + 1);
+				s_FillClass = outer;
 				return instance;
 			}
 			return null;
@@ -1158,7 +1195,18 @@ namespace UnityEngine
 		// A scene root's parts are its own: another root (a screen of its own) gets parts of its own.
 		private static bool SameRoot(Component a, Component b)
 		{
-			return a.m_GameObject.m_Transform.root == b.m_GameObject.m_Transform.root;
+			return Root(a) == Root(b);
+		}
+
+		// The scene root above it, or the registered prefab that holds it (a prefab's parts are its own).
+		private static Transform Root(Component c)
+		{
+			Transform t = c.m_GameObject.m_Transform;
+			while (t.parent != null && !t.m_GameObject.m_IsPrefabAsset)
+			{
+				t = t.parent;
+			}
+			return t;
 		}
 
 		private static GameObject NewChild(Component owner, string name)
