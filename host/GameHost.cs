@@ -166,14 +166,9 @@ public static class GameHost
 				list.itemGrid.arrangement = UIGrid.Arrangement.Vertical;
 				list.itemGrid.transform.localPosition = new Vector3(0f, 2 * list.itemGrid.cellHeight, 0f);	// two songs above the centre
 				list.itemGrid.gameObject.AddComponent<UICenterOnChild>();
-				parts[0].gameObject.SetActive(false);
-				parts[0].transform.parent = null;
+				Asset(parts[0]);
 			}) },
-		{ "UICurveScrollView.itemPrefab", (new[] { typeof(UISingleMusicListItem) }, parts =>
-			{
-				parts[0].gameObject.SetActive(false);
-				parts[0].transform.parent = null;
-			}) },
+		{ "UICurveScrollView.itemPrefab", (new[] { typeof(UISingleMusicListItem) }, parts => Asset(parts[0])) },
 		{ "UIMainSceneManager.campaignModePrefab", (new[] { typeof(UICampaignMode) }, parts =>
 			{
 				var mode = (UICampaignMode)parts[0];
@@ -181,8 +176,7 @@ public static class GameHost
 				mode.scrollView.itemGrid = mode.itemGrid;
 				mode.centerOnChild = mode.itemGrid.gameObject.AddComponent<UICenterOnChild>();
 				mode.levelPanel.gameObject.SetActive(false);	// the level list, opened by its button
-				parts[0].gameObject.SetActive(false);
-				parts[0].transform.parent = null;
+				Asset(parts[0]);
 			}) },
 		// a concours day page: its six stages
 		{ "UIConcoursStep.stage", (Enumerable.Repeat(typeof(UIConcoursStage), 6).ToArray(), null) },
@@ -190,8 +184,7 @@ public static class GameHost
 			{
 				var list = ((UIMissionPanel)parts[0]).missionList;
 				list.scrollView = NGUITools.AddChild(list.gameObject, list.scrollView.itemPrefab).GetComponent<UIScrollView2>();
-				parts[0].gameObject.SetActive(false);
-				parts[0].transform.parent = null;
+				Asset(parts[0]);
 			}) },
 	};
 
