@@ -178,6 +178,17 @@ public static class GameHost
 				mode.levelPanel.gameObject.SetActive(false);	// the level list, opened by its button
 				Asset(parts[0]);
 			}) },
+		// the festival's lobby and survival map each open and close by a tween player of their own
+		{ "UIFestivalLobby.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
+		{ "UISurvivalMode.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
+		// the survival map: its path's points from the top (a start and a point a stage), and the play panel's three stone slots
+		{ "UISurvivalMode.stageList", (new[] { typeof(UISurvivalStageList) }, parts =>
+			{
+				var list = (UISurvivalStageList)parts[0];
+				list.pointTR = Enumerable.Range(0, 11).Select(i => new GameObject("point" + i).transform).ToArray();
+				for (int i = 0; i < list.pointTR.Length; i++) (list.pointTR[i].parent, list.pointTR[i].localPosition) = (list.transform, new Vector3(0f, -100f * i, 0f));	// stage 1 on top
+			}) },
+		{ "UISurvivalPlay.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// a concours day page: its six stages
 		{ "UIConcoursStep.stage", (Enumerable.Repeat(typeof(UIConcoursStage), 6).ToArray(), null) },
 		{ "UIMainPopup.missionPrefab", (new[] { typeof(UIMissionPanel) }, parts =>

@@ -59,45 +59,20 @@ public class FestivalTests : IDisposable
 		return score;
 	}
 
-	// The blank scene shares one tween player among the panels (its host may be hidden): the panel gets its own.
-	static void OwnTween(MonoBehaviour panel)
-	{
-		var player = panel.gameObject.AddComponent<STweenPlayer>();
-		player.tweeners = new STween[0];
-		panel.GetType().GetField("tweenPlayer").SetValue(panel, player);
-	}
-
-	// The survival map's path points (scene content): filled as the map is made, before the stages come.
-	static void MapPoints()
-	{
-		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UISurvivalStageList>() != null, 10));
-		UnityEngine.Object.FindObjectOfType<UISurvivalStageList>().pointTR = Enumerable.Range(0, 8).Select(i => new GameObject("point" + i).transform).ToArray();
-	}
-
-	// The play panel's three stone slots (prefab content).
-	static UISurvivalPlay Slots(UISurvivalPlay panel)
-	{
-		if (panel.stoneSlot[0] == null)
-			panel.stoneSlot = Enumerable.Range(0, 3).Select(i => new GameObject("slot" + i).AddComponent<UIStone>()).ToArray();
-		return panel;
-	}
-
 	// From the lobby into the survival map; a tap on that stage opens its play panel.
 	static UISurvivalPlay OpenSurvivalStage(int stageid)
 	{
 		if (Active<UISurvivalMode>() == null)
 		{
-			OwnTween(Active<UIFestivalLobby>());
 			TestGame.Do("call UIFestivalLobby.OnButtonContest");
-			MapPoints();
 			Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 5), string.Join(",", UnityEngine.Object.FindObjectsOfType<UIContestMode>().Select(c => c.GetType().Name + c.name + c.gameObject.activeInHierarchy)) + " lobby " + (Active<UIFestivalLobby>() != null));
 		}
 		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().Any(s => s.stageID == stageid), 5), FestivalManager.stage.Count + " " + UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().Length);
-		var stage = UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().First(s => s.stageID == stageid);
-		stage.SendMessage("OnClick");
+		var shown = UnityEngine.Object.FindObjectsOfType<UISurvivalStage>().Where(s => s.isActiveAndEnabled).OrderBy(s => -s.transform.position.y).ThenBy(s => s.transform.position.x).ToList();
+		TestGame.Do("call UISurvivalStage#" + (shown.FindIndex(s => s.stageID == stageid) + 1) + ".OnClick");
 		Assert.True(TestGame.StepUntil(() => Active<UISurvivalPlay>() != null, 5));
 		Frames(0.3f);
-		return Slots(Active<UISurvivalPlay>());
+		return Active<UISurvivalPlay>();
 	}
 
 	// The play panel's play button: playContest, then PlayScene with the contest's stage.
@@ -169,7 +144,6 @@ public class FestivalTests : IDisposable
 		Assert.Equal(new List<int> { 2, 3, 4, 5 }, PlayInfo.contest.nextStage);
 		TestGame.Do("call UIPlaySceneManager.OnButtonExit");	// died and left: no result saved
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene", 10));
-		MapPoints();	// back to the map
 		Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 10));
 		Frames(0.5f);
 		Assert.Equal(Stage.Status.Failed, FestivalManager.stage.Find(1).status);
@@ -186,7 +160,6 @@ public class FestivalTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => Active<UISurvivalPlay>() != null && (int)Field(Active<UISurvivalPlay>(), "m_stageID") == 2, 5));
 		Assert.Equal(Stage.Status.Success, FestivalManager.stage.Find(1).status);
 		Assert.Equal(300000, FestivalManager.stage.Find(1).score);
-		Slots(Active<UISurvivalPlay>());
 		PlayStage("UISurvivalPlay");
 		Assert.Equal(2, PlayInfo.contest.stage.id);
 		Assert.Equal(new List<int> { 3, 4, 5 }, PlayInfo.contest.nextStage);
@@ -199,7 +172,6 @@ public class FestivalTests : IDisposable
 	public void ConcoursStagePlaysFromItsDayPageAndARetryCostsGold()
 	{
 		EnterFestival("concours", "playing");
-		OwnTween(Active<UIFestivalLobby>());
 		TestGame.Do("call UIFestivalLobby.OnButtonContest");
 		Assert.True(TestGame.StepUntil(() => Active<UIConcoursMode>() != null && UnityEngine.Object.FindObjectsOfType<UIConcoursStage>().Count(s => s.isActiveAndEnabled) == 18, 5));
 		var days = UnityEngine.Object.FindObjectsOfType<UIConcoursStep>().Where(d => d.isActiveAndEnabled).ToList();
@@ -255,9 +227,7 @@ public class FestivalTests : IDisposable
 
 		TestGame.Do("call UIResultContest.OnButtonExit");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene", 10));
-		MapPoints();	// the festival opens on the contest it came from
 		Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() != null, 10));
-		OwnTween(Active<UISurvivalMode>());
 		TestGame.Do("call UISurvivalMode.OnButtonBack");
 		Assert.True(TestGame.StepUntil(() => Active<UISurvivalMode>() == null && Active<UIFestivalLobby>() != null && Active<UIFestivalLobby>().missionRewardNotice.gameObject.activeSelf, 5));
 		Assert.Equal("1", Active<UIFestivalLobby>().missionRewardNotice.noticeCount.text);
