@@ -157,6 +157,9 @@ public static class GameHost
 		{ "UIGameOptions.languagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
 		{ "UICreateAccount.selectLanguagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
 		{ "UIMainPopup.visOptionPrefab", (new[] { typeof(UISettingVisualizer) }, parts => Visualizer((UISettingVisualizer)parts[0])) },
+		{ "UISettingVisualizer.sliderGlow", (new[] { typeof(UISlider) }, null) },
+		{ "UISettingVisualizer.sliderBlur", (new[] { typeof(UISlider) }, null) },
+		{ "UISettingVisualizer.sliderBrightness", (new[] { typeof(UISlider) }, null) },
 		// the song lists centre the item tapped: NGUI's UICenterOnChild on the grid of their scroll view (the single mode's
 		// list runs top to bottom; the campaign's row is its mode's grid); the mission's chapters and stages each scroll
 		{ "UIMainSceneManager.singleModePrefab", (new[] { typeof(UISingleMode) }, parts =>
@@ -283,6 +286,9 @@ public static class GameHost
 		Wire(panel.toggleUser, panel, "OnToggleSet4", 6);
 		Wire(panel.toggleVis, panel, "OnToggleVisualization", 0);
 		Wire(panel.toggleGlow, panel, "OnToggleGlowShader", 0);
+		panel.sliderGlow.onChange.Add(new EventDelegate(panel, "OnSliderGlow"));
+		panel.sliderBlur.onChange.Add(new EventDelegate(panel, "OnSliderBlur"));
+		panel.sliderBrightness.onChange.Add(new EventDelegate(panel, "OnSliderBrightness"));
 	}
 
 	// A ranker's own score, ranking and miss mark (a miss shows the mark, its tween's end the score again).
@@ -400,6 +406,15 @@ public static class GameHost
 		{
 			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();
 			if (button != null) button.Click(); else toggle.SendMessage("OnClick");
+			return;
+		}
+		// a drag of the slider wired to it, to that value (0 to 1): the slider follows the finger until it rests there
+		var slider = UnityEngine.Object.FindObjectsOfType<UISlider>().FirstOrDefault(t => t.isActiveAndEnabled && target != null &&
+			t.onChange.Any(d => d.target == target && d.methodName == methodName));
+		if (slider != null && args.Length == 1)
+		{
+			float value = float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture);
+			for (int i = 0; i < 3 && slider.value != value; i++) slider.value = value;
 			return;
 		}
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)

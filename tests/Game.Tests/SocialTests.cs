@@ -442,7 +442,7 @@ public class SocialTests : IDisposable
 		}
 	}
 
-	// The visualizer screen: a preset and the glow shader, kept when accepted, then back to the options.
+	// The visualizer screen: a preset, its glow dragged and the glow shader, kept when accepted, then back to the options.
 	[Fact]
 	public void VisualizerPresetAndGlowAreKept()
 	{
@@ -455,9 +455,11 @@ public class SocialTests : IDisposable
 		Assert.True(panel.toggleSet1.value);
 		Assert.False(panel.toggleGlow.value);
 
-		TestGame.Do("call UISettingVisualizer.OnToggleSet3", "call UISettingVisualizer.OnToggleGlowShader", "call UISettingVisualizer.OnButtonAccept");
+		TestGame.Do("call UISettingVisualizer.OnToggleSet3", "call UISettingVisualizer.OnToggleGlowShader", "call UISettingVisualizer.OnSliderGlow 1",
+			"call UISettingVisualizer.OnButtonAccept");
 		Assert.False(panel.toggleSet1.value);
-		Assert.Equal(1.53f, Me.gameOption.glow, 3);
+		Assert.True(panel.toggleUser.value);	// a slider moved: the player's own set, from set 3
+		Assert.Equal(4f, Me.gameOption.glow, 3);
 		Assert.Equal(6, Me.gameOption.blur);
 		Assert.True(Me.gameOption.glowShader);
 		Assert.True(Me.gameOption.visuailizer);
