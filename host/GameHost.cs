@@ -22,7 +22,7 @@ public static class GameHost
 	};
 
 	// a message box of a screen: one of its own, hidden until the code opens it
-	static readonly (Type[], Action<Component[]>) s_box = (new[] { typeof(UIMessageBox) }, parts => parts[0].gameObject.SetActive(false));
+	static readonly (Type[], Action<Component[]>) s_box = (new[] { typeof(UIMessageBox) }, Hide);
 
 	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
@@ -36,7 +36,7 @@ public static class GameHost
 		{ "UIUserAccount.msgboxNoAccount", s_box },
 		{ "UIUserAccount.msgboxCurAccount", s_box },
 		{ "UISelectAccount.msgboxRelogin", s_box },
-		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, Hide) },
 		// the main menu's chat ticker and its button with the badge
 		{ "UIMainSceneManager.chatNotice", (new[] { typeof(UIChatNotice), typeof(UIChatButton) }, parts =>
 			{
@@ -66,9 +66,9 @@ public static class GameHost
 				edit.inputMessage.onSubmit.Add(new EventDelegate(edit, "OnInputMessage"));
 			}) },
 		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
-		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, parts => parts[0].gameObject.SetActive(false)) },
-		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, parts => parts[0].gameObject.SetActive(false)) },
-		{ "UIUserEditProfile.changePhotoPrefab", (new[] { typeof(UIUserChangePhoto) }, parts => parts[0].gameObject.SetActive(false)) },
+		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, Hide) },
+		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, Hide) },
+		{ "UIUserEditProfile.changePhotoPrefab", (new[] { typeof(UIUserChangePhoto) }, Hide) },
 		// the rankings: a tab a list, each list with a scroll view of its own; the region lists are their own
 		{ "UIMainPopup.rankingPrefab", (new[] { typeof(UIRankingPanel) }, parts => Ranking((UIRankingPanel)parts[0])) },
 		{ "UIRankingPanel.singleRegion", (new[] { typeof(UIRankingSingle) }, parts => ((UIRankingSingle)parts[0]).singleMode = UIRankingSingle.SingleMode.REGION) },
@@ -90,12 +90,12 @@ public static class GameHost
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
-		{ "UIPlayStatus.battleUser.prefab", (new[] { typeof(UIPlayBattleUser) }, null) },
-		{ "UIPlayStatus.aiUser.prefab", (new[] { typeof(UIPlayAIUser) }, null) },
+		{ "UIPlayStatus.battleUser", (new[] { typeof(UIPlayBattleUser) }, hud => Asset(hud[0])) },
+		{ "UIPlayStatus.aiUser", (new[] { typeof(UIPlayAIUser) }, hud => Asset(hud[0])) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
 		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
 		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => Asset(stone[0])) },
-		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), buttons => { foreach (var b in buttons) b.gameObject.SetActive(false); }) },
+		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), Hide) },
 		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
 			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
 			typeof(UISkillFXCloud), typeof(UISkillFXFlash), typeof(UISkillFXSpeed), typeof(UISkillFXSilence), typeof(UISkillFXFriendly) },
@@ -399,22 +399,22 @@ public static class GameHost
 		var target = pick.Length == 1 ? shown.FirstOrDefault() :
 			shown.OrderBy(b => -b.transform.position.y).ThenBy(b => b.transform.position.x).ElementAtOrDefault(int.Parse(pick[1]) - 1);
 		var args = words.Skip(1).ToArray();
+		bool Wired(Behaviour control, List<EventDelegate> onChange) =>
+			control.isActiveAndEnabled && target != null && onChange.Any(d => d.target == target && d.methodName == methodName);
 		// a touch on the toggle wired to it (the one of that name, when a name is given)
-		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => t.isActiveAndEnabled && target != null &&
-			t.onChange.Any(d => d.target == target && d.methodName == methodName) && (args.Length == 0 || t.name == args[0]));
+		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => Wired(t, t.onChange) && (args.Length == 0 || t.name == args[0]));
 		if (toggle != null)
 		{
 			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();
 			if (button != null) button.Click(); else toggle.SendMessage("OnClick");
 			return;
 		}
-		// a drag of the slider wired to it, to that value (0 to 1): the slider follows the finger until it rests there
-		var slider = UnityEngine.Object.FindObjectsOfType<UISlider>().FirstOrDefault(t => t.isActiveAndEnabled && target != null &&
-			t.onChange.Any(d => d.target == target && d.methodName == methodName));
+		// a drag of the slider wired to it, to that value (0 to 1): the thumb follows the finger in ten moves
+		var slider = UnityEngine.Object.FindObjectsOfType<UISlider>().FirstOrDefault(t => Wired(t, t.onChange));
 		if (slider != null && args.Length == 1)
 		{
-			float value = float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture);
-			for (int i = 0; i < 3 && slider.value != value; i++) slider.value = value;
+			float from = slider.value, to = float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture);
+			for (int i = 1; i <= 10; i++) slider.value = Mathf.Lerp(from, to, i / 10f);
 			return;
 		}
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)

@@ -46,7 +46,6 @@ namespace UnityEngine
 		private static readonly Dictionary<Type, Component> s_SceneMade = new Dictionary<Type, Component>();
 		private static readonly Dictionary<string, Prefab> s_Prefabs = new Dictionary<string, Prefab>();
 		private static readonly Dictionary<Type, Type> s_Kinds = new Dictionary<Type, Type>();
-		private static (Component owner, string field) s_FillClass;	// the [Serializable] class field being filled
 		private static readonly Dictionary<string, int> s_Reported = new Dictionary<string, int>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -55,12 +54,11 @@ namespace UnityEngine
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
 
-		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" (in a [Serializable] class
-		// field: "Owner.classField.field") of a GameObject holds a prefab carrying these components (found by a base class),
-		// an array field one component of each type, a component field a part of its own (not shared with the other fields
-		// of its type), a field of settings (or a list of them) naming a prefab in their field "prefab" these parts there;
-		// setup gives them the values the prefab would (keys, kinds, hidden). A GameObject field named a prefab holds an
-		// asset: inactive, out of play, while its clones are active.
+		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
+		// prefab carrying these components (found by a base class), an array field one component of each type, a component
+		// field a part of its own (not shared with the other fields of its type), a field of settings (or a list of them)
+		// naming a prefab in their field "prefab" these parts there; setup gives them the values the prefab would (keys,
+		// kinds, hidden). A GameObject field named a prefab holds an asset: inactive, out of play, while its clones are active.
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -989,8 +987,7 @@ namespace UnityEngine
 				}
 				GameObject go = NewChild(owner, fieldName);
 				Prefab prefab;
-				if ((s_FillClass.owner == owner && s_Prefabs.TryGetValue(owner.GetType().Name + "." + s_FillClass.field + "." + fieldName, out prefab)) ||
-					s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
+				if (s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out prefab))
 				{
 					go.m_IsPrefabAsset = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase);	// else a part of the scene
 					go.m_ActiveSelf = !go.m_IsPrefabAsset;
@@ -1106,10 +1103,7 @@ namespace UnityEngine
 				type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				object instance = Activator.CreateInstance(type, true);
-				var outer = s_FillClass;
-				s_FillClass = (owner, fieldName);
 				FillFields(instance, type, owner, depth + 1);
-				s_FillClass = outer;
 				return instance;
 			}
 			return null;
