@@ -964,7 +964,9 @@ namespace UnityEngine
 						named.setup?.Invoke(parts.ToArray());
 						continue;
 					}
-					object made = MakeFieldValue(field.FieldType, field.Name, owner, depth);
+					// a field of settings, or one of several fields of its type, is a part of its own (a screen's numbers, its boxes)
+					bool apart = !(target is Component) || t.GetFields(k_Declared).Count(f => f.FieldType == ft && IsSerialized(f)) > 1;
+					object made = MakeFieldValue(field.FieldType, field.Name, owner, depth, apart);
 					if (made != null)
 					{
 						field.SetValue(target, made);
@@ -973,7 +975,7 @@ namespace UnityEngine
 			}
 		}
 
-		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth)
+		private static object MakeFieldValue(Type type, string fieldName, Component owner, int depth, bool apart = false)
 		{
 			if (type == typeof(GameObject))
 			{
@@ -1014,14 +1016,15 @@ namespace UnityEngine
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
-				Prefab apart;	// a registered "Owner.field" of a component: a part of its own (several boxes of a screen)
-				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out apart);
+				Prefab registered;	// a registered "Owner.field" of a component: a part of its own (several boxes of a screen)
+				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out registered);
+				apart |= registered != null;
 				Component made;
-				if (ownType && apart == null && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
+				if (ownType && !apart && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
 				{
 					return made;
 				}
-				if (ownType && apart == null)
+				if (ownType && !apart)
 				{
 					foreach (Component c in s_SceneMade.Values)
 					{
@@ -1035,12 +1038,12 @@ namespace UnityEngine
 				made = child.AddComponent(type);
 				if (ownType)
 				{
-					if (apart == null)
+					if (!apart)
 					{
 						s_SceneMade[type] = made;
 					}
 					FillFields(made, type, made, 0);
-					apart?.setup?.Invoke(new[] { made });
+					registered?.setup?.Invoke(new[] { made });
 				}
 				else
 				{
@@ -1083,9 +1086,12 @@ namespace UnityEngine
 			if (type.IsArray && type.GetArrayRank() == 1)
 			{
 				// a blank prefab's list of engine parts (renderers, effects, colliders: one a key) holds eight blank
-				// entries, a list of settings one
+				// entries (so does a list of settings that hold a transform and its renderer: a number's digits), a list
+				// of other settings one
 				Type element = type.GetElementType();
-				bool part = IsPlaceholderType(element) && element.Assembly == typeof(Object).Assembly;
+				bool part = IsPlaceholderType(element) && element.Assembly == typeof(Object).Assembly ||
+					!element.IsValueType && element.GetFields(k_Declared).Where(IsSerialized).Select(f => f.FieldType).DefaultIfEmpty(typeof(string))
+						.All(f => f == typeof(Transform) || typeof(Renderer).IsAssignableFrom(f));
 				bool setting = !typeof(Object).IsAssignableFrom(element) && !element.IsValueType && element != typeof(string);
 				object entry = part || setting ? MakeFieldValue(element, fieldName, owner, depth + 1) : null;
 				Array array = Array.CreateInstance(element, entry == null ? 0 : part ? 8 : 1);

@@ -424,7 +424,7 @@ public class BattleTests
 		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false, 60f), "the result saves the match");
 		Assert.True(PlayInfo.matchUser.battleResult.score > 0);
 		Assert.InRange(ai.Score - PlayInfo.matchUser.battleResult.score, 0, 1);
-		Assert.True(Active<UIResultBattleComplete>().user1P.loseObject.activeSelf || Active<UIResultBattleStop>().user1P.loseObject.activeSelf);
+		Assert.True(TestGame.StepUntil(() => Active<UIResultBattleComplete>()?.user1P.loseObject.activeSelf == true || Active<UIResultBattleStop>()?.user1P.loseObject.activeSelf == true));	// when the score has counted up
 		LeavePlay();
 	}
 
