@@ -475,7 +475,7 @@ H.setProfile = (c, p) =>
             acc.changename = true;
             break;
         case 'nation':
-            if (acc.changenation || !p.value) return [E.FAIL];
+            if (acc.changenation || !p.value || String(p.value) === acc.nation) return [E.FAIL];
             acc.nation = String(p.value);
             acc.changenation = true;
             break;
@@ -837,9 +837,12 @@ H.changeStamp = (c, p) =>
     if (!prod || acc.stamp < prod.stamp || acc.stampstone !== prod.needStone) return [E.FAIL];
     acc.stamp -= prod.stamp;
     let stone = null;
-    if (prod.stone > 0) stone = newStone(acc, [prod.stone]);
+    if (prod.stone > 0)
+    {
+        stone = newStone(acc, [prod.stone]);
+        acc.stampstone = prod.id;   // as the client takes it: with a stone only
+    }
     else acc.refine += prod.refine;
-    acc.stampstone = prod.id;
     return [0, { stone: stone, stampstone: acc.stampstone, refine: acc.refine, stamp: acc.stamp }];
 };
 
