@@ -43,6 +43,13 @@ public static class GameHost
 				var button = (UIChatButton)parts[1];
 				button.noticeCount.transform.parent = button.noticeObject.transform;	// the badge's count
 			}) },
+		// the chat box: Enter in its input sends, as its send button does
+		{ "UIMainPopup.chattingPrefab", (new[] { typeof(UIChatting) }, parts =>
+			{
+				var chat = (UIChatting)parts[0];
+				Asset(chat);
+				chat.input.onSubmit.Add(new EventDelegate(chat, "OnButtonSend"));
+			}) },
 		// the friends: a tab a list (following first), each list with a scroll view of its own, shown by its toggle
 		{ "UIMainPopup.friendsPrefab", (new[] { typeof(UIFriendsPanel) }, parts => Friends((UIFriendsPanel)parts[0])) },
 		{ "UIFriendFollowingList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
@@ -152,7 +159,14 @@ public static class GameHost
 				Hide(options.newsList, options.newsList.newsContents);
 				options.newsList.newsContents.transform.parent = options.transform;	// shown when the list closes
 			}) },
-		{ "UIGameOptions.gameSettings", (new[] { typeof(UISettingGameOption) }, parts => Hide(parts[0], ((UISettingGameOption)parts[0]).musicDownload)) },
+		// the game settings: vibration and push alerts, each a pair of on and off toggles, the one on marked
+		{ "UIGameOptions.gameSettings", (new[] { typeof(UISettingGameOption) }, parts =>
+			{
+				var settings = (UISettingGameOption)parts[0];
+				Hide(settings, settings.musicDownload);
+				OnOff(settings.Vibration, "Vibration", 10);
+				OnOff(settings.PushAlram, "PushAlram", 11);
+			}) },
 		{ "UIGameOptions.redeemObject", (new[] { typeof(UISettingRedeem) }, parts => Hide(parts[0])) },
 		{ "UIGameOptions.languagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
 		{ "UICreateAccount.selectLanguagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
@@ -227,6 +241,17 @@ public static class GameHost
 		toggle.group = group;
 		toggle.onChange.Add(new EventDelegate(owner, handler));
 		return toggle;
+	}
+
+	// An on and an off toggle of one group, each marked by a label of the option's name that shows while it is on.
+	static void OnOff(UISettingGameOption.ToggleOption option, string name, int group)
+	{
+		foreach (var (toggle, text) in new[] { (option.toggleOn, "ON"), (option.toggleOff, "OFF") })
+		{
+			var mark = new GameObject(name).AddComponent<UILabel>();
+			(mark.text, mark.transform.parent) = (text, toggle.transform);
+			(toggle.group, toggle.activeSprite) = (group, mark);
+		}
 	}
 
 	static UIToggle NewToggle(string name, Transform parent, MonoBehaviour owner, string handler, int group)
@@ -371,7 +396,7 @@ public static class GameHost
 		case "labels":
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
 			{
-				if (label.gameObject.activeInHierarchy && string.IsNullOrEmpty(label.text) == false)
+				if (label.gameObject.activeInHierarchy && label.alpha > 0f && string.IsNullOrEmpty(label.text) == false)
 					output.WriteLine("[{0}] {1}", label.name, label.text);
 			}
 			break;
@@ -401,8 +426,12 @@ public static class GameHost
 		var args = words.Skip(1).ToArray();
 		bool Wired(Behaviour control, List<EventDelegate> onChange) =>
 			control.isActiveAndEnabled && target != null && onChange.Any(d => d.target == target && d.methodName == methodName);
-		// a touch on the toggle wired to it (the one of that name, when a name is given)
-		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => Wired(t, t.onChange) && (args.Length == 0 || t.name == args[0]));
+		// a touch on the toggle wired to it or held by its field of that name (an on/off pair), the one of that name when a
+		// name is given
+		object held = target == null ? null : type.GetField(methodName)?.GetValue(target);
+		bool Held(UIToggle t) => held != null && (held == (object)t || held.GetType().GetFields().Any(f => f.GetValue(held) == (object)t));
+		var toggle = UnityEngine.Object.FindObjectsOfType<UIToggle>().FirstOrDefault(t => (Wired(t, t.onChange) || (t.isActiveAndEnabled && Held(t))) &&
+			(args.Length == 0 || t.name == args[0]));
 		if (toggle != null)
 		{
 			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();

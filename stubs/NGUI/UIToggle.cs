@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UIToggle (NGUI not available here): an on/off state in an optional group of which one is on; onChange runs with current set.
+// Stand-in for NGUI's UIToggle (NGUI not available here): an on/off state in an optional group of which one is on, shown by its
+// mark; onChange runs with current set.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,6 +15,10 @@ public class UIToggle : MonoBehaviour
 	public int group = 0;
 	public bool startsActive = false;
 	public bool instantTween = false;
+	/// <summary>
+	/// Its mark: seen (alpha 1) while it is on, not seen (alpha 0) while off.
+	/// </summary>
+	public UIWidget activeSprite;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	private bool m_isActive;
@@ -56,6 +61,10 @@ public class UIToggle : MonoBehaviour
 		}
 		m_started = true;
 		m_isActive = false;
+		if (activeSprite != null)
+		{
+			activeSprite.alpha = 0f;
+		}
 		if (startsActive)
 		{
 			Set(true, true);
@@ -96,6 +105,10 @@ public class UIToggle : MonoBehaviour
 			}
 		}
 		m_isActive = state;
+		if (activeSprite != null)
+		{
+			activeSprite.alpha = state ? 1f : 0f;
+		}
 		if (notify)
 		{
 			UIToggle before = current;

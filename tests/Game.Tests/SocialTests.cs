@@ -113,7 +113,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void FacebookFriendsSendReceiveAndTradeStamps()
 	{
-		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "START_STAMP", "4" } });
+		TestServer.Restart(new System.Collections.Generic.Dictionary<string, string> { { "START_STAMP", "9" } });
 		try
 		{
 			string idA = Unique("fbA"), idB = Unique("fbB");
@@ -148,13 +148,17 @@ public class SocialTests : IDisposable
 			var list = OpenFacebookFriends();
 			Assert.True(TestGame.StepUntil(() => Find<UIFriendFacebookItem>()?.itemData?.hasGift == true, 5));
 			Find<UIFriendFacebookItem>().OnButtonReceiveGift();
-			Assert.True(TestGame.StepUntil(() => Me.stamp == 5, 5));
+			Assert.True(TestGame.StepUntil(() => Me.stamp == 10, 5));
 
+			// product 1 pays refine points and is offered again (the next product needs a stone from the stamps)
 			int refine = Me.refine;
 			var stamp = list.gameObject.GetComponent<UIFriendFacebookStamp>();
-			Assert.True(TestGame.StepUntil(() => stamp.buttonObject.activeSelf, 5));
-			stamp.OnButtonReceive();
-			Assert.True(TestGame.StepUntil(() => Me.stamp == 0 && Me.refine == refine + 1, 5));
+			for (int paid = 1; paid <= 2; paid++)
+			{
+				Assert.True(TestGame.StepUntil(() => stamp.buttonObject.activeSelf, 5));
+				TestGame.Do("call UIFriendFacebookStamp.OnButtonReceive");
+				Assert.True(TestGame.StepUntil(() => Me.stamp == 10 - 5 * paid && Me.refine == refine + paid, 5));
+			}
 		}
 		finally
 		{
@@ -274,15 +278,13 @@ public class SocialTests : IDisposable
 			Assert.Contains("Hello all", box.labelMessages.text);
 			Assert.Contains("psst", box.labelMessages.text);
 			Assert.Contains("700,000 #1", box.labelMessages.text);
-			box.input.value = "Hi back";
-			box.OnButtonSend();
+			TestGame.Do("type Hi back");	// Enter sends
 			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + "[ffffff]: Hi back"), 5));
 
 			string whispered = null;
 			pal.On("event_whisper", response => { whispered = response.GetValue<System.Text.Json.JsonElement>(0).GetProperty("message").GetString(); return System.Threading.Tasks.Task.CompletedTask; });
 			UISceneManager.popMgr.OpenChatWhisper(palUid, palName);
-			box.input.value = "just you";
-			box.OnButtonSend();
+			TestGame.Do("type just you");
 			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + " > " + palName) && whispered == "just you", 5));
 		}
 		finally
@@ -318,8 +320,12 @@ public class SocialTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => Me.name == newName && Me.isNameChanged, 5));
 		Assert.False(edit.buttonChangeUsername.isEnabled);
 
+		// the one country change is not used up by the country the account has
 		TestGame.StepUntil(() => false, 0.5f);
-		TestGame.Do("call UIUserEditProfile.OnButtonNation", "call UIUserChangeCountry.OnCountrySelected Country US", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
+		TestGame.Do("call UIUserEditProfile.OnButtonNation", "call UIUserChangeCountry.OnCountrySelected Country KR", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
+		Assert.True(TestGame.StepUntil(() => Find<UIMessageBox>() != null, 5));	// the error
+		Assert.False(Me.isCountryChanged);
+		TestGame.Do("call UIMessageBox.OnButtonOK", "call UIUserChangeCountry.OnCountrySelected Country US", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.nation == "US" && Me.isCountryChanged, 5));
 		Assert.False(edit.buttonChangeCountry.isEnabled);
 
@@ -359,12 +365,7 @@ public class SocialTests : IDisposable
 			Assert.Empty(scheduled);
 
 			UISceneManager.popMgr.OpenOption();
-			var options = Find<UIGameOptions>();
-			options.OnButtonGameSettings();
-			var settings = options.gameSettings.GetComponent<UISettingGameOption>();	// what the object holds
-			settings.PushAlram.toggleOn.Set(false, true);
-			settings.PushAlram.toggleOff.Set(true, true);
-			settings.OnButtonClose();
+			TestGame.Do("call UIGameOptions.OnButtonGameSettings", "wait 0.2", "call UISettingGameOption.PushAlram toggleOff", "call UISettingGameOption.OnButtonClose");
 			Assert.True(TestGame.StepUntil(() => Me.gameOption.pushAlram == false, 5));
 			EngineLoop.SendApplicationPause(true);
 			Assert.Empty(scheduled);
@@ -383,12 +384,9 @@ public class SocialTests : IDisposable
 		Enter(data);
 		UISceneManager.popMgr.OpenOption();
 		var options = Find<UIGameOptions>();
-		options.OnButtonGameSettings();
-		var settings = options.gameSettings.GetComponent<UISettingGameOption>();
-		settings.Vibration.toggleOn.Set(false, true);
-		settings.Vibration.toggleOff.Set(true, true);
-		settings.OnButtonClose();
-		Assert.True(TestGame.StepUntil(() => Me.gameOption.vibration == false, 5));
+		TestGame.Do("call UIGameOptions.OnButtonGameSettings", "wait 0.2", "call UISettingGameOption.Vibration toggleOff", "call UISettingGameOption.PushAlram toggleOff",
+			"call UISettingGameOption.OnButtonClose");
+		Assert.True(TestGame.StepUntil(() => Me.gameOption.vibration == false && Me.gameOption.pushAlram == false, 5));
 
 		UISceneManager.popMgr.OpenSoundSync();
 		var sync = Find<UISoundSync>();
@@ -399,12 +397,13 @@ public class SocialTests : IDisposable
 		options.OnButtonCredits();
 		Assert.NotNull(Find<UICredit>());
 
-		Enter(data);	// the options came back from the server
-		Assert.False(Me.gameOption.vibration);
-		Assert.True(Me.gameOption.pushAlram);
-
+		Enter(data);	// the options came back from the server, and the settings show them off
 		UISceneManager.popMgr.OpenOption();
 		options = Find<UIGameOptions>();
+		TestGame.Do("call UIGameOptions.OnButtonGameSettings", "wait 0.2");
+		var settings = Find<UISettingGameOption>();
+		Assert.Equal((false, true, false, true), (settings.Vibration.toggleOn.value, settings.Vibration.toggleOff.value, settings.PushAlram.toggleOn.value, settings.PushAlram.toggleOff.value));
+		TestGame.Do("call UISettingGameOption.OnButtonClose");
 		options.OnButtonExit();
 		Assert.True(Application.quitRequested);
 		typeof(Application).GetProperty("quitRequested").SetValue(null, false);	// the tests' process goes on
