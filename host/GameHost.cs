@@ -89,7 +89,7 @@ public static class GameHost
 		{ "UINoteManager.LinkNotePrefab", (new[] { typeof(UILinkNote) }, null) },
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
-		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, null) },
+		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, parts => PlayTool((UIPlayTool)parts[0])) },
 		{ "UIPlayStatus.battleUser", (new[] { typeof(UIPlayBattleUser) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.aiUser", (new[] { typeof(UIPlayAIUser) }, hud => Asset(hud[0])) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
@@ -291,6 +291,26 @@ public static class GameHost
 		panel.sliderBrightness.onChange.Add(new EventDelegate(panel, "OnSliderBrightness"));
 	}
 
+	// The chart tool's panel: a toggle for auto beside the one that shows its contents, the play's time and speed and the
+	// sync's and the visualizer's parts, each shown by a toggle of its own; each toggle and slider calls its handler
+	static void PlayTool(UIPlayTool tool)
+	{
+		Transform contents = tool.contents.transform, vis = tool.visObject.transform, sync = tool.syncObject.transform;
+		foreach (var part in new Component[] { tool.uiTimeLabel, tool.uiSpeedLabel, tool.uiTimeSlider, tool.uiSpeedSlider, tool.uiPlayButton,
+			tool.uiStopButton, vis, sync }) part.transform.parent = contents;
+		foreach (var part in new Component[] { tool.uiSyncLabel, tool.uiSyncSlider1, tool.uiSyncSlider2, tool.uiSyncSlider3 }) part.transform.parent = sync;
+		foreach (var part in new Component[] { tool.visGlow, tool.visBlur, tool.visBrightness, tool.visToggle }) part.transform.parent = vis;
+		Hide(vis, sync);
+		Wire(tool.uiToggleShow, tool, "OnEnableToggle", 0);
+		Wire(tool.visToggle, tool, "OnToggleVisualizer", 0);
+		NewToggle("auto", tool.transform, tool, "OnToggleAuto", 0);
+		foreach (var handler in new[] { "OnToggleVis", "OnToggleSync" }) NewToggle(handler, contents, tool, handler, 0);
+		foreach (var (slider, handler) in new[] { (tool.uiTimeSlider, "OnSliderTimeChange"), (tool.uiSpeedSlider, "OnSliderSpeedChange"),
+			(tool.uiSyncSlider1, "OnSliderSyncChange"), (tool.uiSyncSlider2, "OnSliderSyncChange"), (tool.uiSyncSlider3, "OnSliderSyncChange"),
+			(tool.visGlow, "OnSliderGlow"), (tool.visBlur, "OnSliderBlur"), (tool.visBrightness, "OnSliderBrightness") })
+			slider.onChange.Add(new EventDelegate(tool, handler));
+	}
+
 	// A ranker's own score, ranking and miss mark (a miss shows the mark, its tween's end the score again).
 	static void RankerParts(UIPlayRankerUser user)
 	{
@@ -339,8 +359,8 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>[#n].<Method> [args], type <text>, labels, wait <seconds>, pause, resume, quit. Returns false
-	// on quit.
+	// One command a line: call <Type>[#n].<Method> [args], cc <line>, type <text>, labels, wait <seconds>, pause, resume,
+	// quit. Returns false on quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -377,6 +397,10 @@ public static class GameHost
 			break;
 		case "call":
 			Call(words.Skip(1).ToArray(), output);
+			EngineLoop.Step();
+			break;
+		case "cc":	// a line typed into the game's developer console; its handler's output (also a later one) is printed
+			PriveRen.CC.Execute(line.Trim().Substring(2).Trim(), output.WriteLine);
 			EngineLoop.Step();
 			break;
 		default:

@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UIProgressBar (NGUI not available here): a 0..1 value, optionally in steps, that runs onChange when it changes.
+// Stand-in for NGUI's UIProgressBar (NGUI not available here): a 0..1 value, optionally in steps, that runs onChange when it changes
+// while the bar is shown.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,7 +25,7 @@ public class UIProgressBar : MonoBehaviour
 		{
 			float before = mValue;
 			mValue = Mathf.Clamp01(value);
-			if (before != mValue && current == null)
+			if (before != mValue && current == null && isActiveAndEnabled)
 			{
 				current = this;
 				EventDelegate.Execute(onChange);

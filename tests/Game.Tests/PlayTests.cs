@@ -495,38 +495,30 @@ public class PlayTests
 	{
 		NewAccount("Charter");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		int heals = Me.stones.Count(s => s.id == 102);
+		TestGame.Do("cc stone 102");	// the developer console on the main menu: a stone of skill 102 (createStone)
+		Assert.True(TestGame.StepUntil(() => Me.stones.Count(s => s.id == 102) == heals + 1));
 		// the tool's Notes folder (beside the data folder on Android) holds a song folder: a chart and its sounds
-		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample-" + Guid.NewGuid().ToString("N"));
+		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample");
 		System.IO.Directory.CreateDirectory(song);
 		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
 		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
 		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
-		try
-		{
-			UnityEngine.SceneManagement.SceneManager.LoadScene("ToolScene");
-			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
-			UIToolMusicItem item = UnityEngine.Object.FindObjectsOfType<UIToolMusicItem>().Single(i => i.ToString() == song);
-			item.SendMessage("OnClick");
-			UIToolNoteItem note = UnityEngine.Object.FindObjectsOfType<UIToolNoteItem>().Single(n => n.gameObject.activeInHierarchy);
-			note.SendMessage("OnClick");
-			UnityEngine.Object.FindObjectOfType<UIToolMenu>().OnCircleButton();
+		TestGame.Do("cc tool");
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+		TestGame.Do("call UIToolMusicItem.OnClick", "call UIToolNoteItem.OnClick", "call UIToolMenu.OnCircleButton");
 
-			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isPlaying));
-			Assert.Equal(GameMode.TOOL, PlayInfo.gameMode);
-			Assert.NotNull(PlayInfo.curMusic.noteTrack.mainSoundClip);
-			EngineLoop.Step();	// the tool panel, made from its prefab as the play starts, starts the next frame
-			UIToggle.current = new GameObject("auto").AddComponent<UIToggle>();
-			UIToggle.current.value = true;
-			UnityEngine.Object.FindObjectOfType<UIPlayTool>().OnToggleAuto();
-			PlayScore score = notes.playScore;
-			PlayOut();
-			Assert.Equal(0, score.nMiss);
-			Assert.Equal(score.nNoteCount, score.decideCount);
-		}
-		finally
-		{
-			System.IO.Directory.Delete(song, true);
-		}
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isPlaying));
+		Assert.Equal(GameMode.TOOL, PlayInfo.gameMode);
+		Assert.NotNull(PlayInfo.curMusic.noteTrack.mainSoundClip);
+		EngineLoop.Step();	// the tool panel, made from its prefab as the play starts, starts the next frame
+		TestGame.Do("call UIPlayTool.OnToggleAuto");
+		PlayScore score = notes.playScore;
+		PlayOut();
+		Assert.Equal(0, score.nMiss);
+		Assert.Equal(score.nNoteCount, score.decideCount);
+		TestGame.Do("call UIPlayTool.OnButtonExit");	// back to the tool's menu
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "ToolScene" && UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
 	}
 
 	[Fact]

@@ -13,7 +13,7 @@ static class TestGame
 	public static string Start()
 	{
 		EngineLoop.Reset();
-		string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"), "data");	// the chart tool's Notes beside it
 		typeof(PriveRen.GamePrefs).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// a new install's prefs
 		GameHost.Start(dataPath, TestServer.url);
 		return dataPath;
