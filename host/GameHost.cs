@@ -132,14 +132,28 @@ public static class GameHost
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
 		// the shop: a tab a list, each with its scroll view, shown by its toggle; the stone tab lists all stones first
 		{ "UIMainPopup.shopPrefab", (new[] { typeof(UIShopPanel) }, parts => Shop((UIShopPanel)parts[0])) },
-		// the stone inventory: five slots a line, filtered by four toggles; a slot is picked by its toggle
+		// a package's goods named by their kind (UIShopPackageItem.Goods)
+		{ "UIShopPackageItem.labels", (new[] { typeof(UILocalizeLabels) }, parts => ((UILocalizeLabels)parts[0]).keys =
+			new[] { "label_goods_crystal", "label_goods_gold", "label_goods_diamond", "label_goods_easy", "label_goods_normal", "label_goods_hard", "label_goods_extreme" }) },
+		// the stone inventory: five slots a line, filtered by four toggles; a slot is picked by its toggle; the refine panel,
+		// its progress and the boxes hidden until opened
 		{ "UIMainPopup.inventoryPrefab", (new[] { typeof(UIStoneInven) }, parts =>
 			{
 				var inven = (UIStoneInven)parts[0];
 				Asset(inven);
+				var refine = inven.stoneRefine;
+				Hide(inven.GetComponentsInChildren<UIMessageBox>(true));
+				Hide(refine);
+				refine.refineProgress.gameObject.SetActive(false);
+				foreach (var (box, key) in new[] { (inven.msgboxRequestStoneDestroy, "msg_stone_destroy"), (inven.msgboxRequestItemDestroy, "msg_stone_destroy"),
+					(refine.msgboxRefineComplete, "msg_stone_refined"), (refine.msgboxRefineError, "msg_stone_refine_error"), (refine.msgboxNotEnoughGold, "msg_not_enough_gold"),
+					(refine.msgboxRequestReset, "msg_stone_reset"), (refine.msgboxRequestRefine, "msg_stone_refine_gold") }) Say(box, key);
 				inven.itemGrid.maxPerLine = 5;
 				foreach (var filter in new[] { "OnToggleAll", "OnToggleSelf", "OnToggleDamage", "OnToggleDisturb" }) NewToggle(filter, inven.transform, inven, filter, 2);
 			}) },
+		// a stone's info, in the inventory and alone
+		{ "UIStoneInvenInfo.attrInfo", (new[] { typeof(UIStoneInfoAttribute) }, StoneAttributes) },
+		{ "UIStoneInfo.attrInfo", (new[] { typeof(UIStoneInfoAttribute) }, StoneAttributes) },
 		{ "UIStoneInven.itemPrefab", (new[] { typeof(UIStoneInvenSlot) }, parts =>
 			{
 				Asset(parts[0]);
@@ -264,19 +278,53 @@ public static class GameHost
 	static void Shop(UIShopPanel shop)
 	{
 		Asset(shop);
-		var crystal = new GameObject("userCrystal");	// a label of its own beside the gold's
-		crystal.transform.parent = shop.transform;
-		crystal.AddComponent<UILabel>();
-		shop.userCrystal = crystal.AddComponent<UIIntEffect>();
 		var crystals = ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
 		// the answer's box, apart from the confirm box that is still closing when the answer comes
 		var answer = UnityEngine.Object.Instantiate(shop.msgboxPurchaseComplete.gameObject, shop.transform).GetComponent<UIMessageBox>();
 		shop.msgboxPurchaseComplete = shop.msgboxPurchaseError = answer;
 		crystals.msgboxPurchaseComplete = crystals.msgboxPurchaseError = crystals.msgboxPurchaseCanceled = answer;
-		ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
+		var gold = ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
 		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
 		NewToggle("all", stone.transform, stone, "OnToggleAll", 4).startsActive = true;
-		ShopTab<UIShopCoupon>(shop, shop.couponList, shop.toggleCoupon, "OnToggleCoupon", (tab, view) => tab.scrollView = view);
+		var coupons = ShopTab<UIShopCoupon>(shop, shop.couponList, shop.toggleCoupon, "OnToggleCoupon", (tab, view) => tab.scrollView = view);
+		InBox(crystals.purchaseBox, crystals.purchaseBox.msgbox);
+		InBox(gold.purchaseBox, gold.purchaseBox.msgbox);
+		InBox(coupons.purchaseBox, coupons.purchaseBox.msgbox);
+		crystals.packagePurchase.transform.parent = shop.transform;	// the tabs' one package box, over the lists
+		Hide(crystals.packagePurchase);
+		Hide(shop.GetComponentsInChildren<UIMessageBox>(true));	// each box hidden until opened
+		Say(shop.msgboxNotEnoughCrystal, "msg_not_enough_crystal");
+		Say(shop.msgboxNotEnoughGold, "msg_not_enough_gold");
+	}
+
+	// A stone's attributes: the refine count, mana cost and cooldown named (labels 5, 1, 2); an attribute's icon and text
+	// shown with its row.
+	static void StoneAttributes(Component[] parts)
+	{
+		var info = (UIStoneInfoAttribute)parts[0];
+		info.localLabels.keys = new[] { null, "label_stone_mana", "label_stone_cooldown", null, null, "label_stone_refine" };
+		foreach (var row in info.activeInfo.Concat(info.passiveInfo))
+		{
+			foreach (var name in new[] { "sprite", "label" })
+				((Component)typeof(UIStoneInfoAttribute.AttributeInfo).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row)).transform.parent = row.gameObject.transform;
+		}
+	}
+
+	// A confirm box's parts (the settings beside its box: what is bought, its price) inside the box.
+	static void InBox(object settings, UIMessageBox box)
+	{
+		foreach (var field in settings.GetType().GetFields())
+		{
+			object part = field.GetValue(settings);
+			if (part is Component c && c != box) c.transform.parent = box.transform;
+			else if (field.FieldType.IsValueType) InBox(part, box);	// a struct of parts (a coupon's icon, count, table)
+		}
+	}
+
+	// A box's text: its message label localized.
+	static void Say(UIMessageBox box, string key)
+	{
+		box.labelMessage.gameObject.AddComponent<UILocalize>().key = key;
 	}
 
 	static T ShopTab<T>(UIShopPanel shop, GameObject list, UIToggle toggle, string handler, Action<T, UIScrollView2> setView) where T : Component

@@ -880,13 +880,17 @@ H.refineStone = (c, p) =>
     const stone = findStone(acc, p.stoneid);
     if (!stone) return [E.FAIL];
     const { attrs, count } = stoneAttrs(stone);
-    if (count !== null || attrs.length >= 4) return [E.FAIL];
+    // AttributeTable: 0 attribute, 1 primary attributes it goes on ("0": all), 3 least, 4-10 most by the skill's grade
+    const skill = (T.rows('SkillTable') || []).find((r) => num(r[0]) === stone[1]) || [0, 0, 1];
+    const free = (T.rows('AttributeTable') || []).filter((r) => (r[1] === '0' || r[1].split(',').map(num).includes(num(skill[1]))) &&
+        !attrs.some((x) => x[0] === num(r[0])));
+    if (count !== null || attrs.length >= 4 || free.length === 0) return [E.FAIL];
     if (acc.refine > 0) acc.refine--;
     else if (acc.gold >= T.common('ID_STONE_REFINE_COST')) acc.gold -= T.common('ID_STONE_REFINE_COST');
     else return [E.FAIL];
-    const free = [1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14].filter((a) => !attrs.some((x) => x[0] === a));
-    const attr = free[crypto.randomInt(Math.min(free.length, attrs.length < 3 ? 3 : free.length))];
-    attrs.push([attr, 5 + crypto.randomInt(16), 0]);
+    const row = free[crypto.randomInt(free.length)];
+    const least = num(row[3]), most = num(skill[2]) <= 7 ? num(row[3 + num(skill[2])]) : least;
+    attrs.push([num(row[0]), least + crypto.randomInt(most - least + 1), 0]);
     setStoneAttrs(stone, attrs, null);
     return [0, { refine: acc.refine, gold: acc.gold, stone: stone }];
 };

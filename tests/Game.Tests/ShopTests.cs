@@ -95,7 +95,8 @@ public class ShopTests
 		Assert.True(TestGame.StepUntil(() => Me.GetCoupons(MusicMode.EASY) == easy + 5, 5));
 		Frames(0.3f);
 		Shown<UIShopCouponItem>().First(r => r.itemPrice.labelPrice.text == "40").SendMessage("OnClick");
-		couponTab.packagePurchase.OnButtonPurchase();
+		Assert.Contains(Shown<UIShopPackageItem>(), x => x.labelName.text.StartsWith("Extreme Coupons 2 "));
+		TestGame.Do("call UIShopPackagePurcase.OnButtonPurchase");
 		Assert.True(TestGame.StepUntil(() => Me.GetCoupons(MusicMode.EXTREME) == 3 + 2, 5));
 		Assert.Equal(easy + 10, Me.GetCoupons(MusicMode.EASY));
 		Assert.Equal(crystal - 5 - 10 - 40, Me.crystal);
@@ -132,6 +133,16 @@ public class ShopTests
 		Assert.Equal(gold, Me.gold);
 		Assert.Equal(UserStatus.Busy, Me.status);
 		panel.msgboxNotEnoughGold.OnButtonOK();
+		Assert.Equal(UserStatus.StandBy, Me.status);
+
+		// through a confirm box, which closes itself after OK: the not-enough box stays until its own OK
+		Me.crystal = 5;
+		Tab<UIShopCoupon>(panel.couponList);
+		Shown<UIShopCouponItem>().First(r => r.itemPrice.labelPrice.text == "10").SendMessage("OnClick");
+		TestGame.Do("call UIMessageBox.OnButtonOK");
+		Frames(0.5f);
+		Assert.Equal("Not enough crystals.", Shown<UIMessageBox>().Single().labelMessage.text);
+		TestGame.Do("call UIMessageBox.OnButtonOK");
 		Assert.Equal(UserStatus.StandBy, Me.status);
 	}
 
@@ -190,30 +201,38 @@ public class ShopTests
 		TestGame.Do("call UIStoneInven.OnToggleAll");
 		Assert.True(TestGame.StepUntil(() => SlotStones().Count == Me.stones.Count, 5));
 
-		// info, then discard for a refine point
-		var meteor = Me.stones.First(x => x.attribute == PrimaryAttribute.Meteor && x.type != StoneType.Item);
-		Select(meteor);
-		Assert.Equal(meteor.name, inven.stoneInfo.stoneName.text);
-		int refine = Me.refine;
-		inven.stoneInfo.OnButtonDestroy();
-		inven.msgboxRequestStoneDestroy.OnButtonOK();
-		Assert.True(TestGame.StepUntil(() => Me.refine == refine + 1, 5));
-		Assert.DoesNotContain(Me.stones, x => x.uid == meteor.uid);
-
-		// refine with a refine point: a new attribute, shown; then reset
+		// info, its refine count, mana cost and cooldown named; the refine panel is closed until opened
 		var heal = Me.stones.First(x => x.attribute == PrimaryAttribute.Heal && x.type != StoneType.Item);
-		Assert.True(TestGame.StepUntil(() => SlotStones().Any(x => x.uid == heal.uid), 5));
+		Assert.False(inven.stoneRefine.gameObject.activeSelf);
 		Select(heal);
-		int attrs = heal.secondary != null ? heal.secondary.Count : 0;
+		Assert.Equal(heal.name, inven.stoneInfo.stoneName.text);
+		Assert.Contains("Refined : [ffffff]0[-] / [ffffff]2[-]\nMana cost : [ffffff]30[-]\nCooldown : [ffffff]20 sec", inven.stoneInfo.attrInfo.mainAtrribute.text.Replace("\r", ""));
+
+		// refine with a refine point: a new attribute that the table allows on the stone's skill, in its range, shown; then reset
+		int refine = Me.refine;
 		inven.stoneInfo.OnButtonRefine();
 		inven.stoneRefine.OnButtonRefine();
-		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == heal.uid).secondary?.Count == attrs + 1, 5));
-		Assert.Equal(refine, Me.refine);
+		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == heal.uid).secondary?.Count == 1, 5));
+		Assert.Equal(refine - 1, Me.refine);
+		var added = Me.stones.Single(x => x.uid == heal.uid).secondary.Single();
+		var row = System.IO.File.ReadAllLines(System.IO.Path.Combine(GameHost.FindAssets(), "tables", "AttributeTable.csv")).Select(l => l.Split(',')).Single(r => r[0] == ((int)added.Key).ToString());
+		Assert.Contains(added.Key, GameApp.skillTable.GetAttachableAttributs(heal).Select(x => x.attr));
+		Assert.InRange(added.Value.value, int.Parse(row[row.Length - 8]), int.Parse(row[row.Length - 8 + heal.grade]));
 		Assert.True(TestGame.StepUntil(() => inven.stoneRefine.refineComplete.labelDesc.text != "", 5));
+		TestGame.Do("call UIMessageBox.OnButtonOK");
+		Frames(0.3f);
 		inven.stoneRefine.OnButtonReset();
-		inven.stoneRefine.msgboxRequestReset.OnButtonOK();
+		TestGame.Do("call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => (Me.stones.Single(x => x.uid == heal.uid).secondary?.Count ?? 0) == 0, 5));
-		inven.stoneRefine.OnButtonCancel();
+
+		// the refine panel closed, a stone discarded for a refine point
+		TestGame.Do("call UIStoneInvenRefine.OnButtonCancel");
+		var meteor = Me.stones.First(x => x.attribute == PrimaryAttribute.Meteor && x.type != StoneType.Item);
+		Select(meteor);
+		inven.stoneInfo.OnButtonDestroy();
+		TestGame.Do("call UIMessageBox.OnButtonOK");
+		Assert.True(TestGame.StepUntil(() => Me.refine == refine, 5));
+		Assert.DoesNotContain(Me.stones, x => x.uid == meteor.uid);
 		inven.OnButtonClose();
 		Frames(0.5f);
 
