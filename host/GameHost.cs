@@ -195,6 +195,16 @@ public static class GameHost
 				mode.levelPanel.gameObject.SetActive(false);	// the level list, opened by its button
 				Asset(parts[0]);
 			}) },
+		// the festival: its screens and popups hidden until the code opens one; each screen's diamond count its own
+		{ "UIMainSceneManager.festivalModePrefab", (new[] { typeof(UIFestivalMode) }, parts =>
+			{
+				var mode = (UIFestivalMode)parts[0];
+				Hide(mode.festivalComing, mode.festivalLobby, mode.festivalResult, mode.contestRewardList, mode.festivalRanking, mode.festivalMission, mode.festivalShop);
+				Asset(mode);
+			}) },
+		{ "UIFestivalComing.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
+		{ "UIFestivalLobby.labelPoint", (new[] { typeof(UIIntEffect) }, null) },
+		{ "UIFestivalResult.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
 		// the festival's lobby and survival map each open and close by a tween player of their own
 		{ "UIFestivalLobby.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
 		{ "UISurvivalMode.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
@@ -206,7 +216,14 @@ public static class GameHost
 				for (int i = 0; i < list.pointTR.Length; i++) (list.pointTR[i].parent, list.pointTR[i].localPosition) = (list.transform, new Vector3(0f, -100f * i, 0f));	// stage 1 on top
 			}) },
 		{ "UISurvivalPlay.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
-		// a concours day page: its six stages
+		// the concours days: pages on the grid of its scroll view, centred as the campaign's list; a page holds six stages
+		{ "UIFestivalMode.concoursPrefab", (new[] { typeof(UIConcoursMode) }, parts =>
+			{
+				var mode = (UIConcoursMode)parts[0];
+				mode.itemGrid.transform.parent = mode.scrollView.transform;
+				mode.centerOnChild = mode.itemGrid.gameObject.AddComponent<UIConcoursOnCenter>();
+				Asset(mode);
+			}) },
 		{ "UIConcoursStep.stage", (Enumerable.Repeat(typeof(UIConcoursStage), 6).ToArray(), null) },
 		{ "UIMainPopup.missionPrefab", (new[] { typeof(UIMissionPanel) }, parts =>
 			{

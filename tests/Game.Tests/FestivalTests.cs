@@ -47,6 +47,16 @@ public class FestivalTests : IDisposable
 		Frames(0.5f);
 	}
 
+	// The festival mode shows that screen alone (none of its other screens and popups), with the diamonds held.
+	static void Shows(Behaviour screen, UIIntEffect diamonds)
+	{
+		var mode = Active<UIFestivalMode>();
+		Assert.Equal(new[] { screen }, new Behaviour[] { mode.festivalComing, mode.festivalLobby, mode.festivalResult, mode.contestRewardList,
+			mode.festivalRanking, mode.festivalMission, mode.festivalShop }.Where(b => b.isActiveAndEnabled));
+		Assert.True(diamonds.gameObject.activeInHierarchy);
+		Assert.Equal(Me.diamond.ToString(), diamonds.GetComponent<UILabel>().text);
+	}
+
 	// What the play scene hands to the result: a finished play of that many notes, all judged as given.
 	static PlayScore Score(int notes, NoteDecision decision)
 	{
@@ -95,13 +105,15 @@ public class FestivalTests : IDisposable
 		return Active<UIResultContest>();
 	}
 
-	// Job 22: before the start the hub counts down, while it runs the lobby shows the days and today's quests,
-	// after the end the result screen shows the top 3 and the next festival's countdown.
+	// Job 22: the hub shows one screen at a time, with the diamonds held: before the start it counts down, while it runs
+	// the lobby shows the days and today's quests, after the end the result screen shows the top 3 and the next
+	// festival's countdown.
 	[Fact]
 	public void FestivalHubCountsDownShowsTheLobbyAndTheResult()
 	{
 		EnterFestival("survival", "coming");
 		var coming = Active<UIFestivalComing>();
+		Shows(coming, coming.labelDiamond);
 		Assert.Equal(FestivalManager.Status.Coming, FestivalManager.status);
 		Assert.True(coming.nextFestival.gameObject.activeInHierarchy);
 		Assert.Equal("00", coming.nextFestival.timeComp.hours.text);
@@ -111,6 +123,7 @@ public class FestivalTests : IDisposable
 
 		EnterFestival("survival", "playing");
 		var lobby = Active<UIFestivalLobby>();
+		Shows(lobby, lobby.labelPoint);
 		Assert.Equal(new[] { "DAY 1", "DAY 2", "DAY 3", "THE END" },
 			UnityEngine.Object.FindObjectsOfType<UIFestivalDayItem>().Where(d => d.isActiveAndEnabled).Select(d => d.labelDate.text));
 		Assert.Equal("02", lobby.endTimeLeft.days.text);
@@ -119,6 +132,7 @@ public class FestivalTests : IDisposable
 
 		EnterFestival("concours", "ended");
 		var result = Active<UIFestivalResult>();
+		Shows(result, result.labelDiamond);
 		Assert.Equal(FestivalManager.Status.Ended, FestivalManager.status);
 		Assert.True(result.nextFestival.gameObject.activeSelf);
 		Assert.Equal("23", result.nextFestival.timeComp.hours.text);
@@ -165,9 +179,9 @@ public class FestivalTests : IDisposable
 		Assert.Equal(new List<int> { 3, 4, 5 }, PlayInfo.contest.nextStage);
 	}
 
-	// Job 24: the concours days are pages of six stages; a tapped stage shows its top 3 (getContestStageTop3) and plays
-	// (playContest, its sample chart in PlayScene, here played by the auto player); the result saves it (saveContest);
-	// playing it again costs the retry gold.
+	// Job 24: the concours days are pages of six stages, paged by Next under their day's header; a tapped stage shows its
+	// top 3 (getContestStageTop3) and plays (playContest, its sample chart in PlayScene, here played by the auto player);
+	// the result saves it (saveContest); playing it again costs the retry gold.
 	[Fact]
 	public void ConcoursStagePlaysFromItsDayPageAndARetryCostsGold()
 	{
@@ -178,9 +192,12 @@ public class FestivalTests : IDisposable
 		Assert.Equal(3, days.Count);
 		Assert.Equal(Enumerable.Range(1, 6), days[0].stage.Select(s => s.stageData.id));
 		Assert.Equal(Enumerable.Range(13, 6), days[2].stage.Select(s => s.stageData.id));
+		var mode = Active<UIConcoursMode>();
+		Assert.True(TestGame.StepUntil(() => mode.dateStep.labelStep.text.StartsWith("Day 1 ("), 3));	// today's page, once it has opened
+		TestGame.Do("call UIConcoursMode.OnButtonNext");
+		Assert.StartsWith("Day 2 (", mode.dateStep.labelStep.text);
 
 		TestGame.Do("call UIConcoursStage#1.OnClick");	// the first day's first stage
-		var mode = Active<UIConcoursMode>();
 		Assert.Equal(1, ((UIConcoursStage)Field(mode, "m_seletedStage")).stageData.id);
 		Assert.True(TestGame.StepUntil(() => ((System.Collections.IDictionary)Field(mode.stageInfo, "m_ranker")).Contains(1), 5));	// its top 3 (nobody yet)
 		TestGame.Do("call UIConcoursMode.OnButtonPlay");
@@ -257,7 +274,7 @@ public class FestivalTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().Count(i => i.shopItem != null) == 4, 5));
 		var shop = Active<UIFestivalShop>();
 		UIFestivalShopItem Item(int id) => UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().First(i => i.productID == id);
-		Assert.Equal(10, Me.diamond);
+		Assert.Equal((10, "10", "1,000"), (Me.diamond, shop.labelPoint.GetComponent<UILabel>().text, shop.labelGold.GetComponent<UILabel>().text));
 		int easy = Me.GetCoupons(MusicMode.EASY), normal = Me.GetCoupons(MusicMode.NORMAL);
 
 		Item(1).SendMessage("OnClick");	// 1 easy coupon for 5 diamonds
@@ -356,7 +373,6 @@ public class FestivalTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => said != null, 5));
 		Assert.Equal("success !", said);
 
-		UnityEngine.Object.FindObjectOfType<UIFestivalRanking>().gameObject.SetActive(false);	// a popup is hidden until opened
 		TestGame.Do("call UISurvivalMode.OnButtonRanking");
 		var ranking = Active<UIFestivalRanking>();
 		Assert.True(TestGame.StepUntil(() => ranking.labelRanking.text != "-", 5));
