@@ -205,8 +205,10 @@ public static class GameHost
 		{ "UIFestivalComing.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
 		{ "UIFestivalLobby.labelPoint", (new[] { typeof(UIIntEffect) }, null) },
 		{ "UIFestivalResult.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
-		// the festival's lobby and survival map each open and close by a tween player of their own
+		// the festival's screens and survival map each open and close by a tween player of their own
+		{ "UIFestivalComing.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
 		{ "UIFestivalLobby.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
+		{ "UIFestivalResult.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
 		{ "UISurvivalMode.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },
 		// the survival map: its path's points from the top (a start and a point a stage), and the play panel's three stone slots
 		{ "UISurvivalMode.stageList", (new[] { typeof(UISurvivalStageList) }, parts =>

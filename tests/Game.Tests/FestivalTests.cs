@@ -139,6 +139,8 @@ public class FestivalTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => result.top3User.All(u => u.gameObject.activeSelf), 3));	// nobody played: three empty places
 		Assert.All(result.top3User, u => Assert.Equal(0, u.uid));
 		Assert.False(result.rewardNotice.gameObject.activeSelf);
+		TestGame.Do("call UIFestivalResult.OnButtonBack");	// back to the main menu
+		Assert.True(TestGame.StepUntil(() => Active<UIFestivalMode>() == null && Active<UIMainMode>() != null, 3));
 	}
 
 	// Job 23: the stage map and lives; a play that dies counts as failed, a life revives the stage, a completed play is
@@ -193,7 +195,7 @@ public class FestivalTests : IDisposable
 		Assert.Equal(Enumerable.Range(1, 6), days[0].stage.Select(s => s.stageData.id));
 		Assert.Equal(Enumerable.Range(13, 6), days[2].stage.Select(s => s.stageData.id));
 		var mode = Active<UIConcoursMode>();
-		Assert.True(TestGame.StepUntil(() => mode.dateStep.labelStep.text.StartsWith("Day 1 ("), 3));	// today's page, once it has opened
+		Assert.True(TestGame.StepUntil(() => !mode.tweenPlayer.enabled && mode.dateStep.labelStep.text.StartsWith("Day 1 ("), 3));	// opened on today's page
 		TestGame.Do("call UIConcoursMode.OnButtonNext");
 		Assert.StartsWith("Day 2 (", mode.dateStep.labelStep.text);
 
@@ -215,7 +217,7 @@ public class FestivalTests : IDisposable
 		Assert.True(notes.playScore.finished && score > 250000);
 
 		TestGame.Do("call UIResultContest.OnButtonExit");	// back to the concours, its stages updated (getContestUpdate)
-		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && Active<UIConcoursMode>() != null && FestivalManager.stage.Find(1).status == Stage.Status.Success, 10));
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && Active<UIConcoursMode>()?.tweenPlayer.enabled == false && FestivalManager.stage.Find(1).status == Stage.Status.Success, 10));
 		Assert.Equal(score, FestivalManager.stage.Find(1).score);
 		Frames(0.5f);
 		TestGame.Do("call UIConcoursStage#1.OnClick", "call UIConcoursMode.OnButtonRetry");
