@@ -385,7 +385,7 @@ public static class GameHost
 	}
 
 	// One command a line: call <Type>[#n].<Method> [args], cc <line>, type <text>, labels, wait <seconds>, pause, resume,
-	// quit. Returns false on quit.
+	// quit. Returns false at the app's end: quit, or the game's Application.Quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -393,11 +393,10 @@ public static class GameHost
 		switch (words[0])
 		{
 		case "quit":
-			return false;
+			break;
 		case "pause":	// the player leaves the app (home button) and looks at the phone's notifications
 			EngineLoop.SendApplicationPause(true);
-			foreach (var note in Prime31.EtceteraAndroid.scheduledNotifications)
-				output.WriteLine("[notification in {0} s] {1}: {2}", note.secondsFromNow, note.title, note.subtitle);
+			Notifications(output);
 			break;
 		case "resume":	// and comes back
 			EngineLoop.SendApplicationPause(false);
@@ -432,7 +431,18 @@ public static class GameHost
 			output.WriteLine("unknown command: " + words[0]);
 			break;
 		}
-		return true;
+		if (words[0] != "quit" && Application.quitRequested == false) return true;
+		// the app's end (quit, or the game's Application.Quit): OnApplicationQuit as Unity sends it; the local notifications
+		// it schedules are printed
+		EngineLoop.SendApplicationQuit();
+		Notifications(output);
+		return false;
+	}
+
+	static void Notifications(TextWriter output)
+	{
+		foreach (var note in Prime31.EtceteraAndroid.scheduledNotifications)
+			output.WriteLine("[notification in {0} s] {1}: {2}", note.secondsFromNow, note.title, note.subtitle);
 	}
 
 	static void Call(string[] words, TextWriter output)
@@ -475,7 +485,16 @@ public static class GameHost
 		if (method == null) { output.WriteLine("no method {0}.{1} with {2} arguments", typeName, methodName, args.Length); return; }
 		if (target == null && method.IsStatic == false) { output.WriteLine("no active " + typeName); return; }
 		var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
-		var result = method.Invoke(method.IsStatic ? null : target, values);
+		object result;
+		try
+		{
+			result = method.Invoke(method.IsStatic ? null : target, values);
+		}
+		catch (TargetInvocationException e)	// Unity logs a handler's exception and the frame loop goes on
+		{
+			Debug.LogException(e.InnerException);
+			return;
+		}
 		if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour) behaviour.StartCoroutine(routine);
 		else if (result != null) output.WriteLine(result);
 	}

@@ -26,8 +26,9 @@ public static class Program
 		while ((line = Console.ReadLine()) != null)
 		{
 			Console.WriteLine("> " + line);
-			if (GameHost.Execute(line, Console.Out) == false) break;
+			if (GameHost.Execute(line, Console.Out) == false) return 0;
 		}
+		GameHost.Execute("quit", Console.Out);	// the end of the commands ends the app
 		return 0;
 	}
 }

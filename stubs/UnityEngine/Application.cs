@@ -26,8 +26,8 @@ namespace UnityEngine
 		// The last address given to OpenURL (nothing is opened here).
 		public static string lastOpenedURL { get; private set; }
 
-		// Set by Quit; the host watches it (and the quitting event) to end the program.
-		public static bool quitRequested { get; private set; }
+		// Set by Quit; the host watches it to end the program (EngineLoop.Reset, a new start, clears it).
+		public static bool quitRequested { get; internal set; }
 
 		public static event Action quitting;
 

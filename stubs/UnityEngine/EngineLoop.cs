@@ -88,7 +88,7 @@ namespace UnityEngine
 		{
 			int frames = Math.Max(1, (int)Math.Ceiling(seconds / dt - 1e-4));
 			DateTime start = DateTime.UtcNow;
-			for (int i = 1; i <= frames; i++)
+			for (int i = 1; i <= frames && !Application.quitRequested; i++)	// the app has quit: no more frames
 			{
 				Step(dt);
 				if (realTime)
@@ -192,6 +192,7 @@ namespace UnityEngine
 			s_Suspend = 0;
 			activeScene = null;
 			lastException = null;
+			Application.quitRequested = false;
 			Time.frameCount = 0;
 			Time.time = 0f;
 			Time.unscaledTime = 0f;

@@ -125,6 +125,9 @@ public class FestivalTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => result.top3User.All(u => u.gameObject.activeSelf), 3));	// nobody played: three empty places
 		Assert.All(result.top3User, u => Assert.Equal(0, u.uid));
 		Assert.False(result.rewardNotice.gameObject.activeSelf);
+		var output = new System.IO.StringWriter();
+		Assert.False(GameHost.Execute("quit", output));	// the app's end schedules the next festival's notifications
+		Assert.Contains(Localization.Get("msg_notification_festival_start"), output.ToString());
 	}
 
 	// Job 23: the stage map and lives; a play that dies counts as failed, a life revives the stage, a completed play is

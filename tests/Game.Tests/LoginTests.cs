@@ -129,6 +129,7 @@ public class LoginTests
 	public void NoServerGivesTheNetworkError()
 	{
 		Assert.True(NewGuestSees(new Dictionary<string, string> { { "PORT", "0" } }, () => BoxOpen("msgboxNetworkError")));
+		Assert.False(GameHost.Execute("call UIMessageBox.OnButtonOK", System.IO.TextWriter.Null));	// its OK quits the app
 	}
 
 	[Fact]
