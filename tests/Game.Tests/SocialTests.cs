@@ -227,10 +227,11 @@ public class SocialTests : IDisposable
 		Assert.Equal(GameMode.REPLAY, PlayInfo.gameMode);
 	}
 
-	// Another player's phone, online at the same time: a bare socket.io client logged in with that account's id.
+	// Another player's phone, online at the same time: a bare socket.io client logged in with that account's id, over
+	// WebSocket as the game connects (a polling client's first emit was at times lost).
 	static SocketIOClient.SocketIO OtherPhone(string uuid)
 	{
-		var options = new SocketIOClient.SocketIOOptions { Path = "/socket.io", Reconnection = false, Transport = SocketIOClient.Common.TransportProtocol.Polling };
+		var options = new SocketIOClient.SocketIOOptions { Path = "/socket.io", Reconnection = false, Transport = SocketIOClient.Common.TransportProtocol.WebSocket };
 		options.Query = new System.Collections.Specialized.NameValueCollection { { "linkcode", "NO" }, { "linkid", uuid }, { "uuid", uuid } };
 		var client = new SocketIOClient.SocketIO(new Uri(TestServer.url), options);
 		Assert.True(client.ConnectAsync().Wait(5000));
@@ -259,17 +260,16 @@ public class SocialTests : IDisposable
 			// the main menu's ticker and chat button (scene content)
 			var ticker = UIMainSceneManager.instance.chatNotice.GetComponent<UIChatNotice>();
 			var badge = UIMainSceneManager.instance.chatNotice.GetComponent<UIChatButton>();
-			TestGame.StepUntil(() => Time.time > 3f, 5);	// the ticker holds back what comes within 3 s of the last
+			EngineLoop.Run(3.1f);	// the ticker holds back what comes within 3 s of game time of the last
 			pal = OtherPhone(palId);
 			Emit(pal, "chat", new { channel = GameChat.Channel, message = "Hello all" });
-			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("Hello all") && badge.noticeCount.text == "1", 5), ticker.chatText.text + "|" + badge.noticeCount.text + "|" + GameChat.messages.Count);
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("Hello all") && badge.noticeCount.text == "1"), ticker.chatText.text + "|" + badge.noticeCount.text + "|" + GameChat.messages.Count);
 			Emit(pal, "whisper", new { uid = Me.uid, message = "psst" });
-			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("from [90ff00]" + palName) && badge.noticeCount.text == "2", 5));
-			float shown = Time.time;
-			TestGame.StepUntil(() => Time.time - shown > 3f, 5);
+			Assert.True(TestGame.StepUntil(() => ticker.chatText.text.Contains("from [90ff00]" + palName) && badge.noticeCount.text == "2"));
+			EngineLoop.Run(3.1f);
 			string whisperShown = ticker.chatText.text;
 			RecordScore(700000);	// the ticker's text comes from its label key, scene content not here
-			Assert.True(TestGame.StepUntil(() => GameChat.messages.Any(m => m.type == ChatEventType.MusicRecord) && ticker.chatText.text != whisperShown, 5));
+			Assert.True(TestGame.StepUntil(() => GameChat.messages.Any(m => m.type == ChatEventType.MusicRecord) && ticker.chatText.text != whisperShown));
 
 			badge.SendMessage("OnClick");
 			var box = Find<UIChatting>();
@@ -279,13 +279,13 @@ public class SocialTests : IDisposable
 			Assert.Contains("psst", box.labelMessages.text);
 			Assert.Contains("700,000 #1", box.labelMessages.text);
 			TestGame.Do("type Hi back");	// Enter sends
-			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + "[ffffff]: Hi back"), 5));
+			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + "[ffffff]: Hi back")));
 
 			string whispered = null;
 			pal.On("event_whisper", response => { whispered = response.GetValue<System.Text.Json.JsonElement>(0).GetProperty("message").GetString(); return System.Threading.Tasks.Task.CompletedTask; });
 			UISceneManager.popMgr.OpenChatWhisper(palUid, palName);
 			TestGame.Do("type just you");
-			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + " > " + palName) && whispered == "just you", 5));
+			Assert.True(TestGame.StepUntil(() => box.labelMessages.text.Contains(Me.name + " > " + palName) && whispered == "just you"));
 		}
 		finally
 		{
