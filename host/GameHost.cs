@@ -28,6 +28,19 @@ public static class GameHost
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
 	public static readonly Dictionary<string, (Type[] parts, Action<Component[]> setup)> prefabs = new Dictionary<string, (Type[], Action<Component[]>)>
 	{
+		// the logo fades in; its tween's end goes on to the login
+		{ "UILogoSceneManager.spriteLogo", (new[] { typeof(UISprite) }, parts =>
+			{
+				var tween = parts[0].gameObject.AddComponent<TweenAlpha>();
+				(tween.from, tween.to, tween.enabled) = (0f, 1f, false);
+				tween.onFinished.Add(new EventDelegate(parts[0].transform.parent.GetComponent<UILogoSceneManager>(), "OnTweenComplete"));
+			}) },
+		// Enter in the new account's name field
+		{ "UILoginSceneManager.createAccount", (new[] { typeof(UICreateAccount) }, parts =>
+			{
+				var create = (UICreateAccount)parts[0];
+				create.userInfo.inputName.onSubmit.Add(new EventDelegate(create, "OnInputSubmit"));
+			}) },
 		// the options' boxes, the account binding's (one each for Google Play, Game Center and Facebook) and the switch's
 		{ "UIGameOptions.msgboxTutorial", s_box },
 		{ "UIGameOptions.msgboxAlreadyBind", s_box },
@@ -36,12 +49,26 @@ public static class GameHost
 		{ "UIUserAccount.msgboxNoAccount", s_box },
 		{ "UIUserAccount.msgboxCurAccount", s_box },
 		{ "UISelectAccount.msgboxRelogin", s_box },
-		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, Hide) },
+		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts =>
+			{
+				var warning = (UISwitchWarning)parts[0];
+				warning.input.onSubmit.Add(new EventDelegate(warning, "OnInputSubmit"));	// Enter after the confirm word
+				warning.acceptButton.onClick.Add(new EventDelegate(warning, "OnButtonAccept"));
+				Hide(warning);
+			}) },
 		// the main menu's chat ticker and its button with the badge
 		{ "UIMainSceneManager.chatNotice", (new[] { typeof(UIChatNotice), typeof(UIChatButton) }, parts =>
 			{
 				var button = (UIChatButton)parts[1];
 				button.noticeCount.transform.parent = button.noticeObject.transform;	// the badge's count
+			}) },
+		// the main menu's festival poster: its countdown's digits and its badge's count shown with them
+		{ "UIMainMode.festivalObject", (new[] { typeof(UIMainFestival) }, parts =>
+			{
+				var poster = (UIMainFestival)parts[0];
+				var time = poster.timeCount;
+				foreach (var digits in new[] { time.days, time.hours, time.minutes, time.seconds }) digits.transform.parent = time.gameObject.transform;
+				poster.rewardNotice.noticeCount.transform.parent = poster.rewardNotice.gameObject.transform;
 			}) },
 		// the chat box: Enter in its input sends, as its send button does
 		{ "UIMainPopup.chattingPrefab", (new[] { typeof(UIChatting) }, parts =>
@@ -470,6 +497,13 @@ public static class GameHost
 		{
 			var button = toggle.gameObject.GetComponents<UIButton>().FirstOrDefault();
 			if (button != null) button.Click(); else toggle.SendMessage("OnClick");
+			return;
+		}
+		// a touch on the button wired to it: a disabled one takes none
+		var pressed = UnityEngine.Object.FindObjectsOfType<UIButton>().FirstOrDefault(b => Wired(b, b.onClick));
+		if (pressed != null && args.Length == 0)
+		{
+			if (pressed.isEnabled) pressed.Click(); else output.WriteLine(pressed.name + " is disabled");
 			return;
 		}
 		// a drag of the slider wired to it, to that value (0 to 1): the thumb follows the finger in ten moves

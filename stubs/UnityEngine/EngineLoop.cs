@@ -1044,13 +1044,13 @@ namespace UnityEngine
 						s_SceneMade[type] = made;
 					}
 					FillFields(made, type, made, 0);
-					registered?.setup?.Invoke(new[] { made });
 				}
 				else
 				{
 					FillFields(made, type, made, depth + 1);	// NGUI widgets' own parts (scroll bars, labels)
 					BlankSprite(made);
 				}
+				registered?.setup?.Invoke(new[] { made });
 				return made;
 			}
 			if (type == typeof(string))

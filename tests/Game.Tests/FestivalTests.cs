@@ -41,6 +41,7 @@ public class FestivalTests : IDisposable
 		EngineLoop.Reset();
 		GameHost.Start(data, TestServer.url);
 		Assert.True(TestGame.StepUntil(() => Active<UIMainMode>() != null && FestivalManager.status != FestivalManager.Status.None, 20));
+		Assert.True(TestGame.StepUntil(() => Active<UIMainFestival>()?.texPoster.gameObject.activeInHierarchy == true, 5));	// the menu's festival poster
 		Frames(0.5f);
 		TestGame.Do("call UIMainMode.OnButtonFestival");
 		Assert.True(TestGame.StepUntil(() => Active<UIFestivalMode>() != null, 5), FestivalManager.status + " " + EngineLoop.activeScene + " " + (Active<UIMainMode>() != null));

@@ -87,10 +87,14 @@ public class LoginTests
 		string taken = Me.name;
 		TestGame.Start();
 		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UICreateAccount>()?.gameObject.activeInHierarchy == true));
+		UIInput.current = null;	// a new program: nothing typed yet
+		Assert.True(GameHost.Execute("call UICreateAccount.OnInputSubmit", System.IO.TextWriter.Null));	// its error is logged, the program goes on
 
 		foreach (var name in new[] { "A", "ABCDEFGHIJKLMNOPQ" })
 		{
-			TestGame.Do("type " + name, "call UICreateAccount.OnButtonRegister");
+			TestGame.Do("type " + name);	// Enter: the photo shows the name's initial
+			Assert.Equal("[b]" + name[0], UnityEngine.Object.FindObjectOfType<UICreateAccount>().userInfo.userPhoto.symbol.label.text);
+			TestGame.Do("call UICreateAccount.OnButtonRegister");
 			Assert.True(BoxOpen("msgboxInvalidUsernamePrefab"), name);
 			TestGame.Do("call UIMessageBox.OnButtonOK");
 			Assert.False(BoxOpen("msgboxInvalidUsernamePrefab"));
@@ -271,15 +275,13 @@ public class LoginTests
 			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UISelectAccount>()?.otherChar.userName.text == owner));
 			var select = UnityEngine.Object.FindObjectOfType<UISelectAccount>();
 			Assert.Equal("Guest", select.currentChar.linkName.text);
-			select.OnButtonAccept();
+			Assert.Equal(("[b]V", "[b]O"), (select.currentChar.userPhoto.symbol.label.text, select.otherChar.userPhoto.symbol.label.text));
+			TestGame.Do("call UISelectAccount.OnButtonAccept");
 			var warning = select.warningBox;
 			Assert.True(warning.gameObject.activeInHierarchy);
-			Assert.False(warning.acceptButton.isEnabled);
-			UIInput.current = warning.input;
-			warning.input.value = "confirm";
-			warning.OnInputSubmit();
-			Assert.True(warning.acceptButton.isEnabled);
-			warning.OnButtonAccept();
+			TestGame.Do("call UISwitchWarning.OnButtonAccept");	// disabled until the confirm word is typed
+			Assert.False(select.msgboxRelogin.isOpened);
+			TestGame.Do("type confirm", "call UISwitchWarning.OnButtonAccept");
 			Assert.True(select.msgboxRelogin.isOpened);
 			select.msgboxRelogin.OnButtonOK();
 

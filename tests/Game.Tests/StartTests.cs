@@ -9,6 +9,10 @@ public class StartTests
 	public void LogoSceneLeadsToLoginScene()
 	{
 		TestGame.Start();
+		var logo = Object.FindObjectOfType<UILogoSceneManager>().spriteLogo;
+		EngineLoop.Run(0.5f);
+		Assert.Equal("LogoScene", EngineLoop.activeScene);	// the logo fades in first
+		Assert.InRange(logo.alpha, 0.1f, 0.9f);
 
 		for (int i = 0; i < 600 && EngineLoop.activeScene != "LoginScene"; ++i) EngineLoop.Step();
 
