@@ -41,6 +41,7 @@ public class FestivalTests : IDisposable
 		EngineLoop.Reset();
 		GameHost.Start(data, TestServer.url);
 		Assert.True(TestGame.StepUntil(() => Active<UIMainMode>() != null && FestivalManager.status != FestivalManager.Status.None, 20));
+		Assert.True(TestGame.StepUntil(() => Active<UIMainFestival>()?.texPoster.gameObject.activeInHierarchy == true, 5));	// the menu's festival poster
 		Frames(0.5f);
 		TestGame.Do("call UIMainMode.OnButtonFestival");
 		Assert.True(TestGame.StepUntil(() => Active<UIFestivalMode>() != null, 5), FestivalManager.status + " " + EngineLoop.activeScene + " " + (Active<UIMainMode>() != null));
@@ -141,6 +142,9 @@ public class FestivalTests : IDisposable
 		Assert.False(result.rewardNotice.gameObject.activeSelf);
 		TestGame.Do("call UIFestivalResult.OnButtonBack");	// back to the main menu
 		Assert.True(TestGame.StepUntil(() => Active<UIFestivalMode>() == null && Active<UIMainMode>() != null, 3));
+		var output = new System.IO.StringWriter();
+		Assert.False(GameHost.Execute("quit", output));	// the app's end schedules the next festival's notifications
+		Assert.Contains(Localization.Get("msg_notification_festival_start"), output.ToString());
 	}
 
 	// Job 23: the stage map and lives; a play that dies counts as failed, a life revives the stage, a completed play is
