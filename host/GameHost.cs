@@ -15,7 +15,7 @@ public static class GameHost
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
 		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
-		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX), typeof(UICamera), typeof(UIPlayMission) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX), typeof(UICamera) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
@@ -97,7 +97,13 @@ public static class GameHost
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, parts => PlayTool((UIPlayTool)parts[0])) },
+		// the play HUD's panels, each made from its prefab for the modes that show it
+		{ "UIPlayStatus.singleUser", (new[] { typeof(UIPlaySingleUser) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.battleUser", (new[] { typeof(UIPlayBattleUser) }, hud => Asset(hud[0])) },
+		{ "UIPlayStatus.missionInfo", (new[] { typeof(UIPlayMission) }, hud => Asset(hud[0])) },
+		{ "UIPlayStatus.contestInfo", (new[] { typeof(UIPlayContest) }, hud => Asset(hud[0])) },
+		{ "UIPlayStatus.replayInfo", (new[] { typeof(UIPlayReplayInfo) }, hud => Asset(hud[0])) },
+		{ "UIPlayStatus.previewInfo", (new[] { typeof(UIPlayPreviewTime) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.aiUser", (new[] { typeof(UIPlayAIUser) }, hud => Asset(hud[0])) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
 		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
