@@ -91,14 +91,22 @@ public static class GameHost
 		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
 		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
 		{ "UIGameLoading.aiPrefab", (new[] { typeof(UIAILoading) }, null) },
-		{ "UINoteManager.ShortNotePrefab", (new[] { typeof(UIShortNote) }, null) },
+		{ "UINoteManager.ShortNotePrefab", (new[] { typeof(UIShortNote) }, note => NoteFlight(note[0].transform.parent.GetComponent<UINoteManager>())) },
 		{ "UINoteManager.LongNotePrefab", (new[] { typeof(UILongNote) }, null) },
 		{ "UINoteManager.LinkNotePrefab", (new[] { typeof(UILinkNote) }, null) },
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, parts => PlayTool((UIPlayTool)parts[0])) },
 		// the play HUD's panels, each made from its prefab for the modes that show it
-		{ "UIPlayStatus.singleUser", (new[] { typeof(UIPlaySingleUser) }, hud => Asset(hud[0])) },
+		{ "UIPlayStatus.singleUser", (new[] { typeof(UIPlaySingleUser) }, hud =>
+			{
+				var user = (UIPlaySingleUser)hud[0];
+				Asset(user);
+				foreach (var part in new Component[] { user.hpMode.sliderHP, user.hpMode.labelHP }) part.transform.parent = user.hpMode.gameObject.transform;	// the bars of the mode shown
+				foreach (var part in new Component[] { user.mpMode.sliderHP, user.mpMode.sliderMP, user.mpMode.labelHP }) part.transform.parent = user.mpMode.gameObject.transform;
+				foreach (var slider in new[] { user.mpMode.sliderHP, user.mpMode.sliderMP })	// each bar its own
+					slider.progessHP = UnityEngine.Object.Instantiate(slider.progessHP.gameObject, slider.transform).GetComponent<SpriteProgress>();
+			}) },
 		{ "UIPlayStatus.battleUser", (new[] { typeof(UIPlayBattleUser) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.missionInfo", (new[] { typeof(UIPlayMission) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.contestInfo", (new[] { typeof(UIPlayContest) }, hud => Asset(hud[0])) },
@@ -107,12 +115,13 @@ public static class GameHost
 		{ "UIPlayStatus.aiUser", (new[] { typeof(UIPlayAIUser) }, hud => Asset(hud[0])) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
 		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
+		// (an active skill's particles play as it is shown)
 		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => Asset(stone[0])) },
 		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), Hide) },
 		{ "UISkillFX.primaryFX", (new[] { typeof(UISkillFXHeal), typeof(UISkillFXShield), typeof(UISkillFXDispel), typeof(UISkillFXMeteor),
 			typeof(UISkillFXBlizzard), typeof(UISkillFXBomb), typeof(UISkillFXThunder), typeof(UISkillFXPoison), typeof(UISkillFXQuake),
 			typeof(UISkillFXCloud), typeof(UISkillFXFlash), typeof(UISkillFXSpeed), typeof(UISkillFXSilence), typeof(UISkillFXFriendly) },
-			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().primaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).primaryAttr; f.gameObject.SetActive(false); } }) },
+			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().primaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).primaryAttr; PlayOnAwake(f); f.gameObject.SetActive(false); } }) },
 		{ "UISkillFX.secondaryFX", (new[] { typeof(UISkillFXDisease), typeof(UISkillFXFast), typeof(UISkillFXManaBurn), typeof(UISkillFXPassiveBarrier),
 			typeof(UISkillFXPassiveCapsule), typeof(UISkillFXRegenHP), typeof(UISkillFXRegenMP), typeof(UISkillFXSlow), typeof(UISkillFXVampire) },
 			fx => { foreach (var f in fx) { f.transform.parent.GetComponent<UISkillFX>().secondaryFX.First(r => r.prefab == f.gameObject).attr = ((UISkillFXBase)f).secondaryAttr; f.gameObject.SetActive(false); } }) },
@@ -340,6 +349,30 @@ public static class GameHost
 			(tool.uiSyncSlider1, "OnSliderSyncChange"), (tool.uiSyncSlider2, "OnSliderSyncChange"), (tool.uiSyncSlider3, "OnSliderSyncChange"),
 			(tool.visGlow, "OnSliderGlow"), (tool.visBlur, "OnSliderBlur"), (tool.visBrightness, "OnSliderBrightness") })
 			slider.onChange.Add(new EventDelegate(tool, handler));
+	}
+
+	// The notes fly from the ring's start to its keys (z 0) evenly in time, z counting down the flight; a touch before a
+	// note's time is judged by the note's z: the ring lays its decide distances (ExecutePosition) at the ratios of the
+	// flight where a note is each judgement's time window before its time at the first speed.
+	static void NoteFlight(UINoteManager notes)
+	{
+		UIDecideRing ring = notes.decideRing;
+		notes.noteOption.animationCurve = ring.decideDistance.noteCurve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+		ring.startObject.localPosition = new Vector3(0f, 0f, ring.noteDistance);
+		float flight = PriveRen.SpeedModeExtensions.ToFloat(PriveRen.GameOption.Default.speed);
+		var decide = ring.decideDistance;
+		foreach (var (at, window) in new[] { (decide.great, PriveRen.NoteSettings.DecideTime.great), (decide.cool, PriveRen.NoteSettings.DecideTime.cool),
+			(decide.good, PriveRen.NoteSettings.DecideTime.good), (decide.bad, PriveRen.NoteSettings.DecideTime.bad) }) at.ratio = 1f - window / flight;
+		ring.ExecutePosition();
+	}
+
+	static void PlayOnAwake(Component fx)
+	{
+		foreach (var system in fx.GetComponentsInChildren<ParticleSystem>(true))
+		{
+			var main = system.main;
+			main.playOnAwake = true;
+		}
 	}
 
 	// A ranker's own score, ranking and miss mark (a miss shows the mark, its tween's end the score again).

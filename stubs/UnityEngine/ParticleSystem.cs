@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.ParticleSystem (engine not available here): keeps its settings and play state, draws nothing.
-// Placeholder systems don't loop and last main.duration (1 s) after Play, so code waiting for the end goes on.
+// Placeholder systems don't loop and last main.duration (1 s) after Play, so code waiting for the end goes on; one set to
+// play on awake (main.playOnAwake, off for a blank one unless its content sets it) plays as its object is shown.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -9,6 +10,7 @@ namespace UnityEngine
 		private float m_startTime;
 		private float m_duration = 1f;
 		private bool m_loop;
+		private bool m_playOnAwake;
 		private MinMaxCurve m_startDelay;
 		private MinMaxCurve m_startSize = 1f;
 		private MinMaxCurve m_startLifetime = 1f;
@@ -43,6 +45,14 @@ namespace UnityEngine
 		public int particleCount
 		{
 			get { return 0; }
+		}
+
+		private void OnEnable()
+		{
+			if (m_playOnAwake)
+			{
+				Play();
+			}
 		}
 
 		public void Play()
@@ -131,6 +141,12 @@ namespace UnityEngine
 			{
 				get { return m_system.m_loop; }
 				set { m_system.m_loop = value; }
+			}
+
+			public bool playOnAwake
+			{
+				get { return m_system.m_playOnAwake; }
+				set { m_system.m_playOnAwake = value; }
 			}
 
 			public MinMaxCurve startDelay

@@ -374,17 +374,20 @@ public class PlayTests
 		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
 	}
 
+	// After a note's time a touch is judged by its lateness, before it by the note's distance from its key (at the first
+	// speed the same windows).
 	[Fact]
-	public void JudgementWindowsAfterTheNoteTime()
+	public void JudgementWindowsBeforeAndAfterTheNoteTime()
 	{
 		StartSingle();
 		float[] late = { 0.03f, 0.07f, 0.11f, 0.16f };	// a touch arrives up to a frame later still
 		INote[] chart = PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote).ToArray();
-		Func<int, float> lateness = n => chart[n].type == NoteType.SHORT ? late[n % 4] : 0f;	// long and link notes on time
+		Func<int, float> lateness = n => chart[n].type == NoteType.SHORT ? (n % 8 < 4 ? 1 : -1) * late[n % 4] : 0f;	// long and link notes on time
+		Assert.Contains(Enumerable.Range(0, chart.Length), n => lateness(n) < 0f);
 		TouchOnTime(lateness);
 
 		PlayScore score = notes.playScore;
-		Func<int, int> count = k => Enumerable.Range(0, chart.Length).Count(n => lateness(n) == late[k]);
+		Func<int, int> count = k => Enumerable.Range(0, chart.Length).Count(n => Math.Abs(lateness(n)) == late[k]);
 		Assert.Equal((count(0) + chart.Count(n => n.type != NoteType.SHORT), count(1), count(2), count(3), 0), (score.nGreat, score.nCool, score.nGood, score.nBad, score.nMiss));
 		Assert.True(score.accuracy < 100f && score.accuracy > 30f);
 	}
