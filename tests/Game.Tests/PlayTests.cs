@@ -26,6 +26,9 @@ public class PlayTests
 		TestGame.CreateAccount(name + Environment.TickCount % 100000);
 	}
 
+	static T Shown<T>() where T : Behaviour => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(b => b.isActiveAndEnabled);
+	static string Labels() { var w = new System.IO.StringWriter(); GameHost.Execute("labels", w); return w.ToString(); }
+
 	static UIPlaySceneManager scene { get { return UIPlaySceneManager.instance; } }
 	static UINoteManager notes { get { return UIPlaySceneManager.instance.noteManager; } }
 
@@ -123,8 +126,13 @@ public class PlayTests
 		Assert.Equal(100f, score.accuracy);
 		Assert.Equal(ScoreRate.MAX_SCORE, score.nScore);
 		Assert.True(score.isAllCombo);
+		Assert.True(TestGame.StepUntil(() => Shown<UIPlaySingleUser>().spriteScore.value == ScoreRate.MAX_SCORE, 3f));	// the HUD's score (sprites)
 		TestGame.StepUntil(() => scene.result.gameObject.activeSelf, 5f);
 		Assert.True(scene.result.gameObject.activeSelf);
+		Assert.True(TestGame.StepUntil(() => Labels().Contains("[score] 300,000"), 10f));	// the result's counters, each its own
+		Assert.Contains("[great] " + score.nGreat + "\n", Labels());
+		Assert.Contains("[miss] 0\n", Labels());
+		Assert.Contains("[maxCombo] " + score.nMaxCombo + "\n", Labels());
 	}
 
 	[Fact]
@@ -153,6 +161,7 @@ public class PlayTests
 		PlayInfo.InitReplay(new PlayUser(Me.uid, Me.name, Me.nation, Me.singlePoint, Me.battlePoint, Me.image), replay);
 		UISceneManager.LoadLevel("PlayScene", true);
 		Assert.True(TestGame.StepUntil(() => UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
+		Assert.NotNull(Shown<UIPlayReplayInfo>());	// the replay's panel
 		PlayOut();
 
 		PlayScore watched = notes.playScore;
@@ -163,12 +172,30 @@ public class PlayTests
 		Assert.NotNull(scene.result.GetComponentInChildren<UIResultReplay>());
 	}
 
-	// A heal stone pressed in play takes its mana, heals a tenth of max HP and cools down; an item stone is used up
-	// on the server (consumeStone).
+	// A heal stone and an item (not of one attribute) chosen for a mission on its screen, each a button in play: the heal
+	// pressed takes its mana, heals a tenth of max HP with its effect shown and cools down; the item is used up on the
+	// server (consumeStone).
 	[Fact]
 	public void StonesInPlayTakeManaApplyTheirEffectAndCoolDown()
 	{
-		StartMission("10001,10009");	// a heal stone, three heal items
+		TestServer.Restart(new Dictionary<string, string> { { "START_STONES", "10001,10010" }, { "START_STAR", "1" } });	// a heal stone, three meteor items
+		TestGame.CreateAccount("Stoner" + Environment.TickCount % 100000);
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		TestGame.Do("call UIMainPopup.OpenMission");
+		Assert.True(TestGame.StepUntil(() => Shown<UIMissionChapterItem>() != null));
+		TestGame.Do("call UIMissionChapterItem#1.OnClick");
+		Assert.True(TestGame.StepUntil(() => Shown<UIMissionItem>() != null));
+		TestGame.Do("call UIMissionItem#1.OnClick", "call UIMissionPlay.OnButtonUnlock");
+		Assert.True(TestGame.StepUntil(() => Shown<UIMissionPlay>().playObject.gameObject.activeSelf));
+		for (int n = 1; n <= 2; n++)	// the inventory's n-th slot for the n-th stone
+		{
+			TestGame.Do("call UIMissionPlay.OnSelectStone" + n);
+			Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UIStoneInvenSlot>().Count(s => s.isActiveAndEnabled && s.stone != null) == 2));
+			TestGame.Do("call UIStoneInvenSlot#" + n + ".OnDoubleClick");
+			Assert.True(TestGame.StepUntil(() => Shown<UIStoneInven>() == null));
+		}
+		TestGame.Do("call UIMissionPlay.OnButtonPlay");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isInit && notes.isPlaying));
 		UIPlayStone hud = notes.playStatus.stoneInfo.gameObject.GetComponent<UIPlayStone>();
 		UIPlayStoneButton heal = hud.skillButton[0], item = hud.skillButton[1];
 		Assert.True(heal.gameObject.activeSelf && item.gameObject.activeSelf && hud.skillButton[2].gameObject.activeSelf == false);
@@ -184,6 +211,7 @@ public class PlayTests
 		float used = Time.time;
 		EngineLoop.Step();
 		Assert.False(heal.GetComponent<Collider>().enabled);	// cooling down: a touch does not reach it
+		Assert.NotNull(Shown<UISkillFXHeal>());
 
 		int count = PlayInfo.playUser.stones[1].amount;
 		item.SendMessage("OnPress", true);
@@ -409,7 +437,10 @@ public class PlayTests
 	{
 		StartSingle(1, 3);	// song001 extreme: a miss costs 60 HP
 		PlayScore score = notes.playScore;
+		SpriteProgress bar = Shown<UIPlaySingleUser>().hpMode.sliderHP.progessHP;	// the HUD's HP bar
+		Assert.Equal(1f, bar.value);
 		PlayOut();
+		Assert.True(TestGame.StepUntil(() => bar.value == 0f, 3f));
 		Assert.True(score.failed);
 		Assert.True(score.curHP <= 0f);
 		Assert.True(score.nMiss < score.nNoteCount);
