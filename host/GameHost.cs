@@ -15,7 +15,7 @@ public static class GameHost
 		{ "LogoScene", new[] { typeof(UILogoSceneManager) } },
 		{ "LoginScene", new[] { typeof(UILoginSceneManager) } },
 		{ "MainScene", new[] { typeof(UIMainSceneManager), typeof(UIMainPopup), typeof(UIMainMode) } },
-		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX), typeof(UICamera), typeof(UIPlayMission) } },
+		{ "PlayScene", new[] { typeof(UIPlaySceneManager), typeof(UISkillFX), typeof(UICamera), typeof(UIPlayMission), typeof(UIPlayPopup) } },
 		{ "ChallengeScene", new[] { typeof(UIChallengeScene) } },
 		{ "ToolScene", new[] { typeof(UIToolMenu) } },
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
@@ -87,6 +87,8 @@ public static class GameHost
 		{ "UIMainPopup.musicRankingPrefab", (new[] { typeof(UIMusicRanking) }, parts => MusicRanking((UIMusicRanking)parts[0])) },
 		{ "UIMusicRanking.rankList", (new[] { typeof(UIRankingMusic) }, null) },
 		{ "UIRankingMusic.scrollView", (new[] { typeof(UIScrollView2) }, null) },
+		// the result screen holds its popup manager (a blank placeholder adds a filled one), the play's own from its first showing
+		{ "UIPlaySceneManager.result", (new[] { typeof(UIResult) }, parts => parts[0].GetComponent<UIResultPopup>()) },
 		{ "UIGameLoading.singlePrefab", (new[] { typeof(UISingleLoading) }, null) },
 		{ "UIGameLoading.battlePrefab", (new[] { typeof(UIBattleLoading) }, null) },
 		{ "UIGameLoading.missionPrefab", (new[] { typeof(UIMissionLoading) }, null) },
@@ -100,6 +102,32 @@ public static class GameHost
 		{ "UIPlayStatus.battleUser", (new[] { typeof(UIPlayBattleUser) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.aiUser", (new[] { typeof(UIPlayAIUser) }, hud => Asset(hud[0])) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
+		// the battle screen: its grade opens the grade info, the friendly battle lists the followers; a locked arena's box
+		// holds its conditions and tells them
+		{ "UIMainSceneManager.battleModePrefab", (new[] { typeof(UIBattleMode) }, parts =>
+			{
+				var mode = (UIBattleMode)parts[0];
+				Asset(mode);
+				mode.userInfo.userGrade.gameObject.AddComponent<UIBattleGradeButton>();
+				var box = mode.battleArena.lockMsgBox;
+				foreach (var part in new Component[] { box.labelArena, box.arenaPass.transform, box.arenaNoPass.transform, box.labelClear, box.clearPass.transform,
+					box.clearNoPass.transform }) part.transform.parent = box.msgbox.transform;
+				Hide(box.msgbox);
+			}) },
+		{ "UIBattleMode.friendListObject", (new[] { typeof(UIBattleFriendList) }, null) },
+		// the keys of the texts that screens format (UILocalizeLabels, by index): the campaign's coupon reward, the locked
+		// arena's message
+		{ "UIResultCampaignReward.labels", (new[] { typeof(UILocalizeLabels) }, parts => ((UILocalizeLabels)parts[0]).keys = new[] { "fmt_campaign_reward" }) },
+		{ "UIBattleArena.labels", (new[] { typeof(UILocalizeLabels) }, parts => ((UILocalizeLabels)parts[0]).keys = new[] { "fmt_arena_lock" }) },
+		// a mission stage's panel: each objective's text shown with its part, the texts' keys by condition
+		{ "UIMissionList.missionPlay", (new[] { typeof(UIMissionPlay) }, parts =>
+			{
+				var c = ((UIMissionPlay)parts[0]).condition;
+				foreach (var (text, part) in new[] { (c.score, c.scoreObject), (c.maxCombo, c.maxComboObject), (c.allCombo, c.allComboObject), (c.missCount, c.missObject),
+					(c.speed, c.speedObject), (c.health, c.healthObject), (c.justGreat, c.justGreatObject), (c.survival, c.npcObject) }) text.transform.parent = part.transform;
+				c.labels.keys = new[] { "fmt_mission_score", "fmt_mission_max_combo", "label_mission_all_combo", "fmt_mission_miss_count", "fmt_mission_speed",
+					"fmt_mission_health", "label_mission_just_great", "label_mission_survival" };
+			}) },
 		// the player's stone buttons (each shown when a stone is set on it) and the skill effects, one for each attribute
 		{ "UIPlayStatus.stoneInfo", (new[] { typeof(UIPlayStone) }, stone => Asset(stone[0])) },
 		{ "UIPlayStone.skillButton", (Enumerable.Repeat(typeof(UIPlayStoneButton), 3).ToArray(), Hide) },
@@ -127,6 +155,9 @@ public static class GameHost
 			}) },
 		// the battle screen's three stone slots
 		{ "UIBattleMode.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
+		// a battle result's stones of each player, a tap shows a stone's info
+		{ "UIResultBattleComplete.stones", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
+		{ "UIResultBattleStop.stones", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },
@@ -183,9 +214,27 @@ public static class GameHost
 				list.itemGrid.arrangement = UIGrid.Arrangement.Vertical;
 				list.itemGrid.transform.localPosition = new Vector3(0f, 2 * list.itemGrid.cellHeight, 0f);	// two songs above the centre
 				list.itemGrid.gameObject.AddComponent<UICenterOnChild>();
+				Wire(((UISingleMode)parts[0]).musicInfo.toggleMusicLike, (UISingleMode)parts[0], "OnToggleFavorite", 0);
 				Asset(parts[0]);
 			}) },
-		{ "UICurveScrollView.itemPrefab", (new[] { typeof(UISingleMusicListItem) }, parts => Asset(parts[0])) },
+		// a song of the list, picked for unlocking by its toggle; the unlock mode's toggle picks them all
+		{ "UICurveScrollView.itemPrefab", (new[] { typeof(UISingleMusicListItem) }, parts =>
+			{
+				Asset(parts[0]);
+				Wire(((UISingleMusicListItem)parts[0]).buySelectToggle, (UISingleMusicListItem)parts[0], "OnToggleUnlockSelect", 0);
+			}) },
+		{ "UISingleMusicList.unlockModePrefab", (new[] { typeof(UISingleUnlockMode) }, parts =>
+			{
+				var mode = (UISingleUnlockMode)parts[0];
+				Asset(mode);
+				Wire(mode.toggleAll, mode, "OnToggleAll", 0);
+				foreach (var part in new Component[] { mode.unlockMsgBox.labelCoupon, mode.unlockMsgBox.spriteCoupon, mode.unlockMsgBox.labelCouponCount })
+					part.transform.parent = mode.unlockMsgBox.msgbox.transform;	// the confirm box's coupon and cost
+			}) },
+		{ "UISingleMode.msgboxLockAnother", s_box },
+		{ "UISingleUnlockMode.msgbox", s_box },
+		{ "UISingleUnlockMode.msgboxUnlockCompete", s_box },
+		{ "UISingleUnlockMode.msgboxUnlockError", s_box },
 		{ "UIMainSceneManager.campaignModePrefab", (new[] { typeof(UICampaignMode) }, parts =>
 			{
 				var mode = (UICampaignMode)parts[0];
@@ -194,6 +243,14 @@ public static class GameHost
 				mode.centerOnChild = mode.itemGrid.gameObject.AddComponent<UICenterOnChild>();
 				mode.levelPanel.gameObject.SetActive(false);	// the level list, opened by its button
 				Asset(parts[0]);
+			}) },
+		// the challenge's song choice, opened by its button: a toggle a difficulty lists its songs
+		{ "UIChallengeRequest.selectMusic", (new[] { typeof(UIChallengeSelectMusic) }, parts =>
+			{
+				var select = (UIChallengeSelectMusic)parts[0];
+				Hide(select);
+				select.toggleMode = new[] { "EASY", "NORMAL", "HARD", "EXTREME", "ANOTHER" }.Zip(new[] { "OnToggleEasy", "OnToggleNormal", "OnToggleHard",
+					"OnToggleExtra", "OnToggleAnother" }, (mode, handler) => NewToggle(mode, select.transform, select, handler, 15)).ToArray();
 			}) },
 		// the festival's lobby and survival map each open and close by a tween player of their own
 		{ "UIFestivalLobby.tweenPlayer", (new[] { typeof(STweenPlayer) }, null) },

@@ -330,11 +330,15 @@ public class BattleTests
 		}
 	}
 
-	// The friend list's challenge button (UIMainPopup.OpenChallengeRequest) on the rival, then "challenge" with no stones.
+	// The battle screen's friendly battle: the rival, a follower, tapped in its list (getFollowers); then "challenge" with a
+	// NORMAL song of the player's choice and no stones.
 	static void SendChallenge(Rival rival)
 	{
-		UISceneManager.popMgr.OpenChallengeRequest(rival.uid, "Rival", "US", 0, 0, "");
-		TestGame.Do("call UIChallengeRequest.OnButtonChallenge");
+		Assert.Equal(0, rival.Request("following", new Dictionary<string, object> { { "uid", Me.uid } }));
+		TestGame.Do("call UIBattleMode.OnButtonFriendlyOpen");
+		Assert.True(TestGame.StepUntil(() => Active<UIBattleFriendListItem>() != null), "the rival is listed");
+		TestGame.Do("call UIBattleFriendListItem.OnClick", "call UIChallengeRequest.OnButtonSelectMusic", "call UIChallengeSelectMusic.OnToggleNormal", "wait 0.3",
+			"call UIChallengeMusicItem#1.OnClick", "call UIChallengeSelectMusic.OnButtonSelect", "call UIChallengeRequest.OnButtonChallenge");
 		PressOK(Active<UIChallengeRequest>());
 		Assert.True(TestGame.StepUntil(() => rival.challenge != null), "the friend gets event_requestChallenge");
 	}
@@ -347,7 +351,9 @@ public class BattleTests
 		try
 		{
 			SendChallenge(rival);
-			Assert.Equal(Me.uid, Convert.ToInt32(((Dictionary<string, object>)rival.challenge["user"])["uid"]));
+			var challenger = (Dictionary<string, object>)rival.challenge["user"];
+			Assert.Equal(Me.uid, Convert.ToInt32(challenger["uid"]));
+			Assert.Equal((1, (int)MusicMode.NORMAL), (Convert.ToInt32(challenger["musicid"]), Convert.ToInt32(challenger["noteid"])));	// the song chosen
 			Assert.Equal(0, rival.Request("refuseChallenge", new Dictionary<string, object> { { "status", (int)UserStatus.Refuse } }));
 			var request = Active<UIChallengeRequest>();
 			Assert.True(TestGame.StepUntil(() => request.challengeButtonObject.activeSelf), "the sender sees the refusal");
@@ -394,6 +400,36 @@ public class BattleTests
 		}
 	}
 
+	// A challenge that comes during a play that takes one (the tutorial again, from the options) shows over it (UIPlayPopup);
+	// accepted, the play ends for the challenge scene, which joins the battle room.
+	[Fact]
+	public void AChallengeAcceptedDuringATutorialLeadsThroughTheChallengeSceneToTheBattle()
+	{
+		EnterBattleMode();
+		var rival = new Rival(Unique("Friend"));
+		try
+		{
+			TestGame.Do("call UIMainPopup.OpenOption", "call UIGameOptions.OnButtonTutorial");
+			Active<UIGameOptions>().msgboxTutorial.OnButtonOK();
+			Assert.True(TestGame.StepUntil(() => Active<UIPlaySceneManager>() != null && PlayInfo.gameMode == GameMode.TUTORIAL), "the tutorial plays");
+			Assert.Equal(0, rival.Request("requestChallenge", new Dictionary<string, object> { { "uid", Me.uid }, { "musicid", 0 }, { "noteid", 0 }, { "stoneslot", new List<object>() } }));
+			Assert.True(TestGame.StepUntil(() => Active<UIChallengeNew>() != null), "the challenge shows");
+			var challenge = Active<UIChallengeNew>();
+			TestGame.Do("call UIChallengeNew.OnButtonAccept");
+			UnityEngine.Object.FindObjectsOfType<UIMessageBox>().Last(b => b.isActiveAndEnabled && b.transform.parent == challenge.transform).OnButtonOK();	// no stones
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "ChallengeScene"), "the play ends for the challenge scene");
+			Assert.True(TestGame.StepUntil(() => rival.match != null), "both get event_match");
+			rival.EnterBattle();
+			Assert.True(TestGame.StepUntil(() => Active<UIPlaySceneManager>() != null && PlayInfo.gameMode == GameMode.BATTLE), "the battle's play scene loads");
+			Assert.True(PlayInfo.isChallenge);
+		}
+		finally
+		{
+			rival.Close();
+			LeavePlay();
+		}
+	}
+
 	[Fact]
 	public void TheBattleScreenShowsTheRecordAndTheGradeInfoTheBattlePointsOfEachGrade()
 	{
@@ -403,11 +439,16 @@ public class BattleTests
 		Assert.Contains("[userArena] EASY", labels.ToString());
 		Assert.Contains("[userWins] " + Me.battleRecord.win, labels.ToString());
 
-		UISceneManager.popMgr.OpenGradeInfo();
+		TestGame.Do("call UIBattleGradeButton.OnClick");	// a tap on the player's grade
 		var info = Active<UIBattleGradeInfo>();
 		Assert.NotNull(info);
 		for (int grade = 1; grade <= 7; grade++)
 			Assert.Equal(GameApp.gradeTable.GetPoint(grade, 1).ToString("N0"), info.labelPoint[grade - 1].text);
+
+		TestGame.Do("call UIBattleGradeInfo.OnButtonClose", "call UIBattleMode.OnButtonAutoMatch", "call UIBattleArena.OnButtonNormal");	// a locked arena
+		labels.GetStringBuilder().Clear();
+		GameHost.Execute("labels", labels);
+		Assert.Contains("[labelMessage] The NORMAL arena opens when the EASY arena is open and", labels.ToString());
 	}
 
 	[Fact]

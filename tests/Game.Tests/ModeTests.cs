@@ -114,12 +114,13 @@ public class ModeTests : IDisposable
 		Assert.Contains("[musicPlayTime] 01:35", Labels());
 		Assert.Contains(0, (System.Collections.Generic.HashSet<int>)typeof(MusicTop3).GetField("s_loaded", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
 
-		var like = mode.musicInfo.toggleMusicLike;
-		like.value = true;
-		UIToggle.current = like;
-		mode.OnToggleFavorite();
+		TestGame.Do("call UISingleMode.OnToggleFavorite");	// a touch on the song's like toggle: setLikeMusic
 		Assert.True(TestGame.StepUntil(() => Me.IsLikeMusic(1), 3));
 		Assert.Equal(1, Music.Find(1).likeCount);
+		TestGame.Do("call UISingleMusicCategory.OnButtonALL", "call UISingleMusicCategory.OnButtonHot", "call UISingleMusicCategory.OnButtonNew");	// FAVORITE
+		TestGame.StepUntil(() => false, 0.3f);
+		Assert.Equal(new[] { 1 }, UnityEngine.Object.FindObjectsOfType<UISingleMusicListItem>().Where(i => i.isActiveAndEnabled).Select(i => i.itemData.music.id));
+		TestGame.Do("call UISingleMusicCategory.OnButtonFavorite");
 
 		PlaySingle(1, Notes(24, NoteDecision.GREAT));
 
@@ -134,6 +135,9 @@ public class ModeTests : IDisposable
 		Center(1);
 		TestGame.StepUntil(() => false, 0.3f);
 		Assert.Contains("[myBestScore] 300,000", Labels());
+		TestGame.Do("call UISingleMusicCategory.OnButtonALL");	// HOT: the liked songs of all players (getLikeMusic, loaded as the mode opened again)
+		TestGame.StepUntil(() => false, 0.3f);
+		Assert.Contains(1, UnityEngine.Object.FindObjectsOfType<UISingleMusicListItem>().Where(i => i.isActiveAndEnabled).Select(i => i.itemData.music.id));
 	}
 
 	// Unlock: a locked chart with a coupon, then one with none left (the shop's coupon page), then several at once.
@@ -171,13 +175,14 @@ public class ModeTests : IDisposable
 			Assert.True(TestGame.StepUntil(() => Active<UISingleUnlockMode>() != null, 3));
 			var unlock = Active<UISingleUnlockMode>();
 			TestGame.StepUntil(() => unlock.frameTween.isPlaying == false, 3);
-			unlock.toggleAll.value = true;
-			UIToggle.current = unlock.toggleAll;
-			TestGame.Do("call UISingleUnlockMode.OnToggleAll", "wait 0.1");
+			TestGame.Do("call UISingleUnlockMode.OnToggleAll", "wait 0.1");	// all the locked songs, then one off and on again by its own toggle
+			Assert.Equal("2", unlock.labelSelected.text);
+			TestGame.Do("call UISingleMusicListItem#2.OnToggleUnlockSelect", "wait 0.1");
+			Assert.Equal("1", unlock.labelSelected.text);
+			TestGame.Do("call UISingleMusicListItem#2.OnToggleUnlockSelect", "wait 0.1");
 			Assert.Equal("2", unlock.labelSelected.text);
 			Assert.True(unlock.unlockButton.isEnabled);
-			TestGame.Do("call UISingleUnlockMode.OnButtonUnlock");
-			unlock.unlockMsgBox.msgbox.OnButtonOK();
+			TestGame.Do("call UISingleUnlockMode.OnButtonUnlock", "call UIMessageBox.OnButtonOK");
 			Assert.True(TestGame.StepUntil(() => Me.musicRecord.IsLock(2, 1) == false && Me.musicRecord.IsLock(3, 1) == false, 5));
 			Assert.Equal(0, Me.GetCoupons(MusicMode.NORMAL));
 		}
@@ -210,6 +215,7 @@ public class ModeTests : IDisposable
 		Assert.Equal(coupons + 1, Me.GetCoupons(MusicMode.EASY));
 		Assert.True(Me.campaign.Contains(1, 1));
 		Assert.True(TestGame.StepUntil(() => Active<UIResultCampaign>()?.nextButton.activeSelf == true, 3));	// the next level's song
+		Assert.True(TestGame.StepUntil(() => Labels().Contains("[labelDesc] You received EASY coupons."), 5));	// the coupon reward
 
 		TestGame.StepUntil(() => false, 3);
 		TestGame.Do("call UIResultCampaign.OnButtonExit");
@@ -244,6 +250,7 @@ public class ModeTests : IDisposable
 			var play = Active<UIMissionPlay>() ?? (UIMissionPlay)Field(Active<UIMissionList>(), "missionPlay");
 			TestGame.Do("call UIMissionItem#1.OnClick");
 			Assert.True(play.lockObject.gameObject.activeSelf);
+			Assert.Contains("[score] Score 150000 or more", Labels());	// the stage's objective
 			TestGame.Do("call UIMissionPlay.OnButtonUnlock");
 			Assert.True(TestGame.StepUntil(() => play.playObject.gameObject.activeSelf, 5));
 
@@ -273,6 +280,8 @@ public class ModeTests : IDisposable
 			play = Active<UIMissionPlay>();
 			Assert.Equal(2, ((UIMissionItem)Field(play, "m_item")).mission.stageID);
 			Assert.Equal("1", play.lockObject.labelCost.text);
+			Assert.Contains("[maxCombo] Max combo 20 or more", Labels());
+			Assert.DoesNotContain("[score] Score", Labels());
 			TestGame.Do("call UIMissionPlay.OnButtonUnlock");
 			Assert.True(TestGame.StepUntil(() => Me.star == 2, 5));
 		}
