@@ -200,6 +200,21 @@ public static class GameHost
 		// a battle result's stones of each player, a tap shows a stone's info
 		{ "UIResultBattleComplete.stones", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
 		{ "UIResultBattleStop.stones", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
+		// a battle result: the complete and the stopped one hidden until opened (a play ends in one); its rank and BP in their box
+		{ "UIResultBattle.resultComplete", (new[] { typeof(UIResultBattleComplete) }, parts =>
+			{
+				var status = ((UIResultBattleComplete)parts[0]).userStatus;
+				status.userRanking.transform.parent = status.gameObject.transform;
+				status.userPoint.transform.parent = status.gameObject.transform;
+				Hide(parts);
+			}) },
+		{ "UIResultBattle.resultStop", (new[] { typeof(UIResultBattleStop) }, parts =>
+			{
+				var status = ((UIResultBattleStop)parts[0]).userStatus;
+				status.userRanking.transform.parent = status.gameObject.transform;
+				status.userPoint.transform.parent = status.gameObject.transform;
+				Hide(parts);
+			}) },
 		// the six touch buttons of the decide ring, KEY_1 to KEY_6
 		{ "UIDecideRing.decideTouches", (Enumerable.Repeat(typeof(UIDecideTouch), 6).ToArray(),
 			touches => { for (int i = 0; i < touches.Length; i++) ((UIDecideTouch)touches[i]).noteKey = (PriveRen.NoteKeyType)(i + 1); }) },

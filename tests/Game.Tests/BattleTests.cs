@@ -376,6 +376,8 @@ public class BattleTests
 		}
 	}
 
+	// On a NORMAL chart a player who touches nothing runs out of HP at the 25th miss (40 HP each of 1,000): the battle stops
+	// and only the stopped result shows (no counters of a completed one, no rank or BP in a challenge).
 	[Fact]
 	public void AChallengedPlayerAcceptsAndTheBattleStarts()
 	{
@@ -383,7 +385,7 @@ public class BattleTests
 		var rival = new Rival(Unique("Friend"));
 		try
 		{
-			Assert.Equal(0, rival.Request("requestChallenge", new Dictionary<string, object> { { "uid", Me.uid }, { "musicid", 0 }, { "noteid", 0 }, { "stoneslot", new List<object>() } }));
+			Assert.Equal(0, rival.Request("requestChallenge", new Dictionary<string, object> { { "uid", Me.uid }, { "musicid", 1 }, { "noteid", (int)MusicMode.NORMAL }, { "stoneslot", new List<object>() } }));
 			Assert.True(TestGame.StepUntil(() => Active<UIChallengeNew>() != null), "the challenge shows");
 			TestGame.Do("call UIChallengeNew.OnButtonAccept");
 			PressOK(Active<UIChallengeNew>());
@@ -392,6 +394,17 @@ public class BattleTests
 			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene"), "the battle's play scene loads");
 			Assert.Equal(GameMode.BATTLE, PlayInfo.gameMode);
 			Assert.True(PlayInfo.isChallenge);
+
+			rival.result = new PlayResult { finish = false };
+			Assert.True(TestGame.StepUntil(() => rival.syncs.Contains(Rival.PlayFailed), 30f), "the player dies");
+			Assert.Equal(25, notes.playScore.nMiss);
+			rival.Sync(Rival.PlayFailed);
+			Assert.True(TestGame.StepUntil(() => Active<UIResultBattleStop>()?.user1P.drawObject.activeSelf == true), "both died: a draw");
+			var labels = new System.IO.StringWriter();
+			GameHost.Execute("labels", labels);
+			Assert.Contains("[difficulty] NORMAL Lv.4", labels.ToString());
+			Assert.DoesNotContain("[miss]", labels.ToString());
+			Assert.DoesNotContain("[userRanking]", labels.ToString());	// a challenge's result ranks nothing
 		}
 		finally
 		{
