@@ -412,10 +412,6 @@ public static class GameHost
 	{
 		Asset(shop);
 		var crystals = ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
-		// the answer's box, apart from the confirm box that is still closing when the answer comes
-		var answer = UnityEngine.Object.Instantiate(shop.msgboxPurchaseComplete.gameObject, shop.transform).GetComponent<UIMessageBox>();
-		shop.msgboxPurchaseComplete = shop.msgboxPurchaseError = answer;
-		crystals.msgboxPurchaseComplete = crystals.msgboxPurchaseError = crystals.msgboxPurchaseCanceled = answer;
 		var gold = ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
 		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
 		NewToggle("all", stone.transform, stone, "OnToggleAll", 4).startsActive = true;
