@@ -261,6 +261,14 @@ public static class GameHost
 				Hide(options.newsList, options.newsList.newsContents);
 				options.newsList.newsContents.transform.parent = options.transform;	// shown when the list closes
 			}) },
+		// the play options: show rankers and speed lock, a toggle each
+		{ "UIMainPopup.playModePrefab", (new[] { typeof(UIPlayMode) }, parts =>
+			{
+				var mode = (UIPlayMode)parts[0];
+				Asset(mode);
+				Wire(mode.toggleShowRanker, mode, "OnToggleShowRanker", 0);
+				Wire(mode.toggleSpeedLock, mode, "OnToggleSpeedLock", 0);
+			}) },
 		// the game settings: vibration and push alerts, each a pair of on and off toggles, the one on marked
 		{ "UIGameOptions.gameSettings", (new[] { typeof(UISettingGameOption) }, parts =>
 			{
@@ -585,7 +593,7 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>[#n].<Method> [args], cc <line>, type <text>, labels, wait <seconds>, pause, resume,
+	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, cc <line>, type <text>, labels, wait <seconds>, pause, resume,
 	// quit. Returns false at the app's end: quit, or the game's Application.Quit.
 	public static bool Execute(string line, TextWriter output)
 	{
@@ -622,6 +630,10 @@ public static class GameHost
 			break;
 		case "call":
 			Call(words.Skip(1).ToArray(), output);
+			EngineLoop.Step();
+			break;
+		case "drag":	// a finger pressed on it, moved by x,y and lifted
+			Drag(words.Skip(1).ToArray(), output);
 			EngineLoop.Step();
 			break;
 		case "cc":	// a line typed into the game's developer console; its handler's output (also a later one) is printed
@@ -705,6 +717,21 @@ public static class GameHost
 		}
 		if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour) behaviour.StartCoroutine(routine);
 		else if (result != null) output.WriteLine(result);
+	}
+
+	// A finger pressed on the shown object of that type (its script may be idle: the touch reaches its collider, unless
+	// that is off), moved by x,y in ten moves and lifted: NGUI's OnPress, OnDrag, OnPress.
+	static void Drag(string[] words, TextWriter output)
+	{
+		var type = words.Length == 2 ? typeof(UISceneManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == words[0]) : null;
+		var target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).OfType<Component>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+		if (target == null) { output.WriteLine("usage: drag <Type> <x,y>, on one shown"); return; }
+		if (target.gameObject.GetComponents<Collider>().Any(c => c.enabled == false)) { output.WriteLine("no touch reaches " + target.name); return; }
+		var move = (Vector2)Convert(words[1], typeof(Vector2)) / 10f;
+		UICamera.currentTouch = new UICamera.MouseOrTouch();
+		UICamera.Notify(target.gameObject, "OnPress", true);
+		for (int i = 0; i < 10; i++) UICamera.Notify(target.gameObject, "OnDrag", move);
+		UICamera.Notify(target.gameObject, "OnPress", false);
 	}
 
 	static object Convert(string value, Type type)

@@ -353,10 +353,7 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
 		Assert.Equal((MirrorMode.None, SpeedMode.SPEED_30, true), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
 		TestGame.Do("call UIMainPopup.OpenPlayMode", "call UIPlayMode.OnButtonMirrorNext", "call UIPlayMode.OnButtonSpeedNext");
-		UIPlayMode panel = UnityEngine.Object.FindObjectsOfType<UIPlayMode>().Single(p => p.isActiveAndEnabled);
-		UIToggle.current = panel.toggleShowRanker;
-		panel.toggleShowRanker.value = false;
-		TestGame.Do("call UIPlayMode.OnToggleShowRanker", "call UIPlayMode.OnButtonClose");
+		TestGame.Do("call UIPlayMode.OnToggleShowRanker", "call UIPlayMode.OnButtonClose");	// its toggle turned off
 		Assert.Equal((MirrorMode.RightLeft, SpeedMode.SPEED_35, false), (Me.gameOption.mirror, Me.gameOption.speed, Me.gameOption.singleRanker));
 
 		EngineLoop.Reset();	// the game started again on this phone: the options come with the login
@@ -371,34 +368,31 @@ public class PlayTests
 		Assert.Equal(plain.noteList.Where(n => n.isNote).Select(n => (NoteKeyType)rightLeft[(int)n.key]), PlayInfo.curMusic.noteTrack.noteList.Where(n => n.isNote).Select(n => n.key));
 	}
 
-	// A drag up on the speed display (UIPlaySpeed) speeds the notes up by a step, kept as the option when the play
-	// stops; with the speed locked a drag does nothing.
+	// A drag on the speed display (UIPlaySpeed, the host's drag) moves the notes' speed a step down or up, kept as the
+	// option when the play stops; with the speed locked by the play options' toggle a drag does nothing.
 	[Fact]
 	public void SpeedChangesInPlayByADragUnlessLocked()
 	{
 		StartSingle();
-		UIPlaySpeed speed = notes.playStatus.playSpeed;
-		Action dragUp = () =>
+		Action<string> drag = move =>
 		{
-			UICamera.currentTouch = new UICamera.MouseOrTouch();
-			UICamera.Notify(speed.gameObject, "OnPress", true);
-			UICamera.currentTouch.pos = new Vector2(0f, speed.dragDistance * 3f);
-			UICamera.Notify(speed.gameObject, "OnPress", false);
-			EngineLoop.Run(speed.duration + 0.1f);
+			TestGame.Do("drag UIPlaySpeed " + move);
+			EngineLoop.Run(notes.playStatus.playSpeed.duration + 0.1f);
 		};
-		dragUp();
+		drag("0,-30");
+		Assert.Equal(SpeedMode.SPEED_25, notes.speedMode);
+		drag("0,30");
+		drag("0,30");
 		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
 		scene.OnButtonPause();
 		scene.OnButtonExit();
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
 		Assert.Equal(SpeedMode.SPEED_35, Me.gameOption.speed);
 
-		GameOption locked = Me.gameOption;
-		locked.speedLock = true;
-		Me.gameOption = locked;
+		TestGame.Do("call UIMainPopup.OpenPlayMode", "call UIPlayMode.OnToggleSpeedLock", "call UIPlayMode.OnButtonClose");
+		Assert.True(Me.gameOption.speedLock);
 		PlaySingle();
-		speed = notes.playStatus.playSpeed;
-		dragUp();
+		drag("0,30");
 		Assert.Equal(SpeedMode.SPEED_35, notes.speedMode);
 	}
 
