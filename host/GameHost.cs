@@ -21,8 +21,11 @@ public static class GameHost
 		{ "TopPlayScene", new[] { typeof(XPlayNoteTrack), typeof(XToolOption) } },
 	};
 
-	// a message box of a screen: one of its own, hidden until the code opens it
+	// a message box of a screen: one of its own, hidden until the code opens it; one the code opens with no text of its
+	// own says the text of that key
 	static readonly (Type[], Action<Component[]>) s_box = (new[] { typeof(UIMessageBox) }, Hide);
+
+	static (Type[], Action<Component[]>) Box(string key) => (s_box.Item1, parts => { Hide(parts); Say((UIMessageBox)parts[0], key); });
 
 	// prefab field -> the components its prefab holds where the code finds them by a base class or in a list (see
 	// EngineLoop.RegisterPrefab), and the values the prefab gives them
@@ -41,14 +44,8 @@ public static class GameHost
 				var create = (UICreateAccount)parts[0];
 				create.userInfo.inputName.onSubmit.Add(new EventDelegate(create, "OnInputSubmit"));
 			}) },
-		// the options' boxes, the account binding's (one each for Google Play, Game Center and Facebook) and the switch's
-		{ "UIGameOptions.msgboxTutorial", s_box },
-		{ "UIGameOptions.msgboxAlreadyBind", s_box },
-		{ "UIUserAccount.msgboxBind", s_box },
-		{ "UIUserAccount.msgboxAccount", s_box },
-		{ "UIUserAccount.msgboxNoAccount", s_box },
-		{ "UIUserAccount.msgboxCurAccount", s_box },
-		{ "UISelectAccount.msgboxRelogin", s_box },
+		// every message box; the switch's warning
+		{ "UIMessageBox", s_box },
 		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts =>
 			{
 				var warning = (UISwitchWarning)parts[0];
@@ -83,7 +80,6 @@ public static class GameHost
 		{ "UIFriendFollowerList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIFriendFacebookList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIFriendFindList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
-		{ "UIFriendFacebookStamp.msgbox", s_box },
 		// a profile: the view and its editor fade in as a whole (their widget is their own); the editor's message preview
 		// is its own, the message typed goes to it; the editor's name, country and photo screens
 		{ "UIMainPopup.profilePrefab", (new[] { typeof(UIUserInfoPanel) }, parts =>
@@ -153,7 +149,6 @@ public static class GameHost
 				var box = mode.battleArena.lockMsgBox;
 				foreach (var part in new Component[] { box.labelArena, box.arenaPass.transform, box.arenaNoPass.transform, box.labelClear, box.clearPass.transform,
 					box.clearNoPass.transform }) part.transform.parent = box.msgbox.transform;
-				Hide(box.msgbox);
 			}) },
 		{ "UIBattleMode.friendListObject", (new[] { typeof(UIBattleFriendList) }, null) },
 		// the keys of the texts that screens format (UILocalizeLabels, by index): the campaign's coupon reward, the locked
@@ -224,13 +219,12 @@ public static class GameHost
 		{ "UIShopPackageItem.labels", (new[] { typeof(UILocalizeLabels) }, parts => ((UILocalizeLabels)parts[0]).keys =
 			new[] { "label_goods_crystal", "label_goods_gold", "label_goods_diamond", "label_goods_easy", "label_goods_normal", "label_goods_hard", "label_goods_extreme" }) },
 		// the stone inventory: five slots a line, filtered by four toggles; a slot is picked by its toggle; the refine panel,
-		// its progress and the boxes hidden until opened
+		// its progress hidden until opened; the boxes' texts
 		{ "UIMainPopup.inventoryPrefab", (new[] { typeof(UIStoneInven) }, parts =>
 			{
 				var inven = (UIStoneInven)parts[0];
 				Asset(inven);
 				var refine = inven.stoneRefine;
-				Hide(inven.GetComponentsInChildren<UIMessageBox>(true));
 				Hide(refine);
 				refine.refineProgress.gameObject.SetActive(false);
 				foreach (var (box, key) in new[] { (inven.msgboxRequestStoneDestroy, "msg_stone_destroy"), (inven.msgboxRequestItemDestroy, "msg_stone_destroy"),
@@ -310,10 +304,6 @@ public static class GameHost
 				foreach (var part in new Component[] { mode.unlockMsgBox.labelCoupon, mode.unlockMsgBox.spriteCoupon, mode.unlockMsgBox.labelCouponCount })
 					part.transform.parent = mode.unlockMsgBox.msgbox.transform;	// the confirm box's coupon and cost
 			}) },
-		{ "UISingleMode.msgboxLockAnother", s_box },
-		{ "UISingleUnlockMode.msgbox", s_box },
-		{ "UISingleUnlockMode.msgboxUnlockCompete", s_box },
-		{ "UISingleUnlockMode.msgboxUnlockError", s_box },
 		{ "UIMainSceneManager.campaignModePrefab", (new[] { typeof(UICampaignMode) }, parts =>
 			{
 				var mode = (UICampaignMode)parts[0];
@@ -338,6 +328,26 @@ public static class GameHost
 				Hide(mode.festivalComing, mode.festivalLobby, mode.festivalResult, mode.contestRewardList, mode.festivalRanking, mode.festivalMission, mode.festivalShop);
 				Asset(mode);
 			}) },
+		// the festival shop: a tab a list (songs first), each list's grid and bar in it; the confirm boxes' parts in them, the
+		// other boxes' texts
+		{ "UIFestivalMode.festivalShop", (new[] { typeof(UIFestivalShop) }, parts =>
+			{
+				var shop = (UIFestivalShop)parts[0];
+				foreach (var list in new[] { shop.musicShop, shop.stoneShop, shop.couponShop })
+					(list.itemGrid.transform.parent, list.scrollBar.transform.parent) = (list.gameObject.transform, list.gameObject.transform);
+				Tab(shop, 16, shop.musicShop.gameObject, "OnToggleMusic").startsActive = true;
+				Tab(shop, 16, shop.stoneShop.gameObject, "OnToggleStone");
+				Tab(shop, 16, shop.couponShop.gameObject, "OnToggleCoupon");
+				Tab(shop, 16, shop.diamondShop, "OnToggleDiamond");
+				InBox(shop.musicInfo, shop.musicInfo.msgbox);
+				InBox(shop.msgboxPurchaseCoupon, shop.msgboxPurchaseCoupon.msgbox);
+				foreach (var (box, key) in new[] { (shop.msgboxPurchaseComplete, "msg_purchase_complete"), (shop.msgboxNotEnoughDiamond, "msg_not_enough_diamond"),
+					(shop.msgboxPurchaseError, "msg_purchase_error") }) Say(box, key);
+			}) },
+		// a contest's box when it closes
+		{ "UIConcoursMode.msgboxClosing", Box("msg_contest_closing") },
+		{ "UIConcoursPlay.closingBox", Box("msg_contest_closing") },
+		{ "UISurvivalPlay.closingBox", Box("msg_contest_closing") },
 		{ "UIFestivalComing.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
 		{ "UIFestivalLobby.labelPoint", (new[] { typeof(UIIntEffect) }, null) },
 		{ "UIFestivalResult.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
@@ -429,7 +439,6 @@ public static class GameHost
 		InBox(coupons.purchaseBox, coupons.purchaseBox.msgbox);
 		crystals.packagePurchase.transform.parent = shop.transform;	// the tabs' one package box, over the lists
 		Hide(crystals.packagePurchase);
-		Hide(shop.GetComponentsInChildren<UIMessageBox>(true));	// each box hidden until opened
 		Say(shop.msgboxNotEnoughCrystal, "msg_not_enough_crystal");
 		Say(shop.msgboxNotEnoughGold, "msg_not_enough_gold");
 	}

@@ -59,6 +59,7 @@ namespace UnityEngine
 		// field a part of its own (not shared with the other fields of its type), a field of settings (or a list of them)
 		// naming a prefab in their field "prefab" these parts there; setup gives them the values the prefab would (keys,
 		// kinds, hidden). A GameObject field named a prefab holds an asset: inactive, out of play, while its clones are active.
+		// A type's name alone: each component field of that type is a part of its own with this setup (every message box).
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
 		{
 			s_Prefabs[field] = new Prefab { types = componentTypes, setup = setup };
@@ -1017,8 +1018,8 @@ namespace UnityEngine
 			if (IsPlaceholderType(type))
 			{
 				bool ownType = type.Assembly != typeof(Object).Assembly;
-				Prefab registered;	// a registered "Owner.field" of a component: a part of its own (several boxes of a screen)
-				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out registered);
+				Prefab registered;	// a registered "Owner.field" of a component, or its type: a part of its own (several boxes of a screen)
+				if (!s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out registered)) s_Prefabs.TryGetValue(type.Name, out registered);
 				apart |= registered != null;
 				Component made;
 				if (ownType && !apart && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))

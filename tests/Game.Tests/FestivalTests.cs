@@ -209,6 +209,7 @@ public class FestivalTests : IDisposable
 		TestGame.Do("call UIConcoursMode.OnButtonPlay");
 		Assert.True(TestGame.StepUntil(() => Active<UIConcoursPlay>() != null, 3));
 		Frames(0.3f);
+		Assert.Null(Active<UIMessageBox>());	// no box until the code opens one
 		PlayStage("UIConcoursPlay");
 		Assert.Equal(1, PlayInfo.contest.stage.id);
 		Assert.Equal(new List<int> { 2, 3, 4, 5, 6 }, PlayInfo.contest.nextStage);
@@ -270,32 +271,33 @@ public class FestivalTests : IDisposable
 		Assert.Equal(diamond + 5, Me.diamond);
 	}
 
-	// Job 22, shop: a coupon bought with diamonds (purchaseFestival); one that costs more than the diamonds left is
-	// refused before any request.
+	// Job 22, shop: a tab a list, no box shown until opened; a coupon bought with diamonds in its box (purchaseFestival),
+	// then the purchase's box; one that costs more than the diamonds left is refused before any request, in its box.
 	[Fact]
 	public void FestivalShopSellsForDiamondsAndRefusesWithoutEnough()
 	{
 		EnterFestival("concours", "playing");
 		TestGame.Do("call UIFestivalLobby.OnButtonShop");
-		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().Count(i => i.shopItem != null) == 4, 5));
+		Assert.True(TestGame.StepUntil(() => Active<UIFestivalShopItem>()?.shopItem != null, 5));	// the songs' tab first
 		var shop = Active<UIFestivalShop>();
-		UIFestivalShopItem Item(int id) => UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().First(i => i.productID == id);
+		Func<string> labels = () => { var w = new System.IO.StringWriter(); GameHost.Execute("labels", w); return w.ToString(); };
 		Assert.Equal((10, "10", "1,000"), (Me.diamond, shop.labelPoint.GetComponent<UILabel>().text, shop.labelGold.GetComponent<UILabel>().text));
+		Assert.Null(Active<UIMessageBox>());
 		int easy = Me.GetCoupons(MusicMode.EASY), normal = Me.GetCoupons(MusicMode.NORMAL);
 
-		Item(1).SendMessage("OnClick");	// 1 easy coupon for 5 diamonds
-		Assert.Equal("1", shop.msgboxPurchaseCoupon.buyCoupon.labelCount.text);
-		shop.msgboxPurchaseCoupon.msgbox.OnButtonOK();
+		TestGame.Do("call UIFestivalShop.OnToggleCoupon");
+		Assert.Equal(new[] { 1, 2 }, UnityEngine.Object.FindObjectsOfType<UIFestivalShopItem>().Where(i => i.isActiveAndEnabled).Select(i => i.productID).OrderBy(i => i));
+		TestGame.Do("call UIFestivalShopItem#1.OnClick", "call UIMessageBox.OnButtonOK");	// 1 easy coupon for 5 diamonds
 		Assert.True(TestGame.StepUntil(() => Me.diamond == 5, 5));
-		Assert.Equal(easy + 1, Me.GetCoupons(MusicMode.EASY));
+		Frames(0.2f);	// the coupon's box closed
 		Assert.Equal((easy + 1).ToString(), shop.couponInfo.labelEasy.text);
-		Frames(0.3f);
+		Assert.Contains("[labelMessage] " + Localization.Get("msg_purchase_complete"), labels());
+		Assert.Equal(new[] { shop.msgboxPurchaseComplete }, UnityEngine.Object.FindObjectsOfType<UIMessageBox>().Where(b => b.isActiveAndEnabled));
 
-		Item(2).SendMessage("OnClick");	// 1 normal coupon for 10: not enough
-		shop.msgboxPurchaseCoupon.msgbox.OnButtonOK();
+		TestGame.Do("call UIMessageBox.OnButtonOK", "call UIFestivalShopItem#2.OnClick", "call UIMessageBox.OnButtonOK");	// 1 normal coupon for 10: not enough
 		Frames(0.5f);
-		Assert.Equal(5, Me.diamond);
-		Assert.Equal(normal, Me.GetCoupons(MusicMode.NORMAL));
+		Assert.Contains("[labelMessage] " + Localization.Get("msg_not_enough_diamond"), labels());
+		Assert.Equal((5, normal), (Me.diamond, Me.GetCoupons(MusicMode.NORMAL)));
 	}
 
 	static long At(double seconds) => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (long)(seconds * 1000);
@@ -374,6 +376,7 @@ public class FestivalTests : IDisposable
 		TestGame.Do("call UISurvivalPlay.OnButtonPlay");
 		Frames(0.3f);
 		Assert.True(Active<UISurvivalPlay>().closingBox.isOpened);
+		Assert.Equal(Localization.Get("msg_contest_closing"), Active<UISurvivalPlay>().closingBox.labelMessage.text);
 		string said = null;
 		Assert.True(CC.Execute("clear 1", text => said = text));	// the festival's developer command: playContest, saveContest
 		Assert.True(TestGame.StepUntil(() => said != null, 5));
