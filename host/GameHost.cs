@@ -81,7 +81,8 @@ public static class GameHost
 		{ "UIFriendFacebookList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		{ "UIFriendFindList.scrollView", (new[] { typeof(UIScrollView2) }, null) },
 		// a profile: the view and its editor fade in as a whole (their widget is their own); the editor's message preview
-		// is its own, the message typed goes to it; the editor's name, country and photo screens
+		// is its own, the message typed and its options (toggles and sliders of scroll, blink and colour) go to it; the
+		// editor's name, country and photo screens
 		{ "UIMainPopup.profilePrefab", (new[] { typeof(UIUserInfoPanel) }, parts =>
 			{
 				var profile = ((UIUserInfoPanel)parts[0]).userProfile;
@@ -94,6 +95,10 @@ public static class GameHost
 				Asset(edit);
 				edit.widget = edit.GetComponent<UIWidget>();
 				edit.inputMessage.onSubmit.Add(new EventDelegate(edit, "OnInputMessage"));
+				foreach (var (toggle, handler) in new[] { (edit.toggleScrolling, "OnToggleScrolling"), (edit.toggleBlink, "OnToggleBlink"), (edit.toggleRandomColor, "OnToggleRandomColor") })
+					Wire(toggle, edit, handler, 0);
+				foreach (var (slider, handler) in new[] { (edit.sliderScrolling, "OnSliderScrolling"), (edit.sliderBlink, "OnSliderBlink"), (edit.sliderColorR, "OnSliderColorR"),
+					(edit.sliderColorG, "OnSliderColorG"), (edit.sliderColorB, "OnSliderColorB") }) slider.onChange.Add(new EventDelegate(edit, handler));
 			}) },
 		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
 		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, Hide) },
@@ -432,7 +437,7 @@ public static class GameHost
 		var crystals = ShopTab<UIShopCrystal>(shop, shop.crystalList, shop.toggleCrystal, "OnToggleCrystal", (tab, view) => tab.scrollView = view);
 		var gold = ShopTab<UIShopGold>(shop, shop.goldList, shop.toggleGold, "OnToggleGold", (tab, view) => tab.scrollView = view);
 		var stone = ShopTab<UIShopStone>(shop, shop.stoneList, shop.toggleStone, "OnToggleStone", (tab, view) => tab.scrollView = view);
-		NewToggle("all", stone.transform, stone, "OnToggleAll", 4).startsActive = true;
+		foreach (var filter in new[] { "OnToggleAll", "OnToggleSelf", "OnToggleDamage", "OnToggleDisturb" }) NewToggle(filter, stone.transform, stone, filter, 4).startsActive = filter == "OnToggleAll";
 		var coupons = ShopTab<UIShopCoupon>(shop, shop.couponList, shop.toggleCoupon, "OnToggleCoupon", (tab, view) => tab.scrollView = view);
 		InBox(crystals.purchaseBox, crystals.purchaseBox.msgbox);
 		InBox(gold.purchaseBox, gold.purchaseBox.msgbox);

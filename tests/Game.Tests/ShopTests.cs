@@ -71,6 +71,15 @@ public class ShopTests
 		Assert.Contains("60", coupons.Select(r => r.itemPrice.labelOldPrice.text));
 		Assert.Contains("10", prices);			// coupon_easy_5 at its own price: its offer is over
 		Assert.DoesNotContain("5", prices);
+
+		Tab<UIShopStone>(panel.stoneList);	// all stones, then each filter its kind
+		Func<string, string> stones = filter =>
+		{
+			TestGame.Do("call UIShopStone.OnToggle" + filter);
+			return string.Join(",", Shown<UIShopStoneItem>().Select(r => r.itemName.text).OrderBy(n => n));
+		};
+		Assert.Equal(("Heal Stone,Heal Stone,Shield Stone", "Bomb Stone,Meteor Stone", "Speed Stone"), (stones("Self"), stones("Damage"), stones("Disturb")));
+		Assert.Equal(GameApp.shopTable.stoneItems.Count, stones("All").Split(',').Length);
 	}
 
 	[Fact]

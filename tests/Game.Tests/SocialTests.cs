@@ -341,11 +341,19 @@ public class SocialTests : IDisposable
 		Assert.Equal("", edit.userMessage.Text);
 		TestGame.Do("call UIMessageBox.OnButtonOK", "type Hello there");
 		Assert.Equal("Hello there", edit.userMessage.Text);
+		// its options by their toggles and sliders: scroll, blink, a colour (random colour on, then off again)
+		TestGame.Do("call UIUserEditProfile.OnToggleScrolling", "call UIUserEditProfile.OnToggleBlink", "call UIUserEditProfile.OnSliderScrolling 0.5",
+			"call UIUserEditProfile.OnSliderColorR 0.2", "call UIUserEditProfile.OnToggleRandomColor", "call UIUserEditProfile.OnSliderColorG 0.4");
+		Assert.True(edit.userMessage.Option.isRandomColor);
+		TestGame.Do("call UIUserEditProfile.OnToggleRandomColor");
+		var option = edit.userMessage.Option;
+		Assert.Equal((true, true, false, 0.2f, 1f), (option.isScroll, option.isBlink, option.isRandomColor, (float)Math.Round(option.R, 1), (float)Math.Round(option.G, 1)));
 		TestGame.Do("call UIUserInfoPanel.OnButtonClose");	// the editor saves on close
 		Assert.True(TestGame.StepUntil(() => edit.widget.alpha < 1f && Shows("Hello there"), 5));
-		string saved = null;
-		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetProfile>("getProfile", new PriveRen.Network.NetGetProfile.Param { uid = Me.uid }, (e, d) => saved = d.message.text);
-		Assert.True(TestGame.StepUntil(() => saved == "Hello there", 5));
+		PriveRen.Network.NetGetProfile saved = null;
+		PriveRen.Network.GameNet.Request<PriveRen.Network.NetGetProfile>("getProfile", new PriveRen.Network.NetGetProfile.Param { uid = Me.uid }, (e, d) => saved = d);
+		Assert.True(TestGame.StepUntil(() => saved != null, 5));
+		Assert.Equal(("Hello there", option), (saved.message.text, new MessageOption(saved.message.option)));
 	}
 
 	[Fact]
