@@ -54,7 +54,7 @@ namespace UnityEngine
 		// The last exception that a message, coroutine, Invoke or posted action threw (each is also logged).
 		public static Exception lastException { get; set; }
 
-		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject holds a
+		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject (or a Transform) holds a
 		// prefab carrying these components (found by a base class), an array field one component of each type, a component
 		// field a part of its own (not shared with the other fields of its type), a field of settings (or a list of them)
 		// naming a prefab in their field "prefab" these parts there; setup gives them the values the prefab would (keys,
@@ -1001,6 +1001,10 @@ namespace UnityEngine
 			}
 			if (type == typeof(Transform))
 			{
+				if (s_Prefabs.ContainsKey(owner.GetType().Name + "." + fieldName))
+				{
+					return ((GameObject)MakeFieldValue(typeof(GameObject), fieldName, owner, depth)).m_Transform;	// a prefab named by its transform
+				}
 				return NewChild(owner, fieldName).m_Transform;
 			}
 			if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
@@ -1021,7 +1025,8 @@ namespace UnityEngine
 				s_Prefabs.TryGetValue(owner.GetType().Name + "." + fieldName, out registered);
 				apart |= registered != null;
 				Component made;
-				if (ownType && !apart && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && SameRoot(made, owner))
+				// one of the scene's roots is the one the scene wires in another root's field (the tool option's track)
+				if (ownType && !apart && s_SceneMade.TryGetValue(type, out made) && !made.m_Destroyed && (SameRoot(made, owner) || made.m_GameObject.m_Transform.parent == null))
 				{
 					return made;
 				}
