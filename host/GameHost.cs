@@ -126,6 +126,25 @@ public static class GameHost
 		{ "UINoteManager.LinkTailNotePrefab", (new[] { typeof(UILinkTail) }, null) },
 		{ "UINoteManager.BombNotePrefab", (new[] { typeof(UIBombNote) }, null) },
 		{ "UIPlayStatus.playToolPrefab", (new[] { typeof(UIPlayTool) }, parts => PlayTool((UIPlayTool)parts[0])) },
+		// the chart tool's top-down player: a key layout a key count (their keys side by side, KeyLayout), the notes' and
+		// the measure lines' prefabs, the track's values with its display (TopPlay); its options' auto and play toggles and
+		// time slider (the play toggle's label its text)
+		{ "XPlayNoteTrack.interfaceKey4", (new[] { typeof(XPlayInterface) }, parts => KeyLayout((XPlayInterface)parts[0], 4)) },
+		{ "XPlayNoteTrack.interfaceKey5", (new[] { typeof(XPlayInterface) }, parts => KeyLayout((XPlayInterface)parts[0], 5)) },
+		{ "XPlayNoteTrack.interfaceKey6", (new[] { typeof(XPlayInterface) }, parts => KeyLayout((XPlayInterface)parts[0], 6)) },
+		{ "XPlayInterface.keys", (Enumerable.Repeat(typeof(XTouchKey), 6).ToArray(), null) },
+		{ "XPlayNoteTrack.notePrefab", (new[] { typeof(SpriteRenderer) }, null) },
+		{ "XPlayNoteTrack.longPrefab", (new[] { typeof(LineRenderer), typeof(XLineRenderer) }, null) },
+		{ "XPlayNoteTrack.slidePrefab", (new[] { typeof(LineRenderer), typeof(XLineRenderer), typeof(TSlideNote) }, parts => Hide(((TSlideNote)parts[2]).effect.transform)) },
+		{ "XPlayNoteTrack.tunePrefab", (new[] { typeof(LineRenderer) }, null) },
+		{ "XPlayNoteTrack.userInterface", (new[] { typeof(TUserInterface) }, parts => TopPlay(parts[0].transform.parent.GetComponent<XPlayNoteTrack>())) },
+		{ "XToolOption.toggleAuto", (new[] { typeof(UIToggle) }, parts =>
+			{
+				var option = parts[0].transform.parent.GetComponent<XToolOption>();
+				Wire(option.toggleAuto = (UIToggle)parts[0], option, "OnToggleAuto", 0);
+				option.labelToggle.transform.parent = NewToggle("play", option.transform, option, "OnTogglePlay", 0).transform;
+				option.sliderPlayTime.onChange.Add(new EventDelegate(option, "OnSlideChange"));
+			}) },
 		// the play HUD's panels, each made from its prefab for the modes that show it
 		{ "UIPlayStatus.singleUser", (new[] { typeof(UIPlaySingleUser) }, hud =>
 			{
@@ -519,6 +538,28 @@ public static class GameHost
 			(tool.uiSyncSlider1, "OnSliderSyncChange"), (tool.uiSyncSlider2, "OnSliderSyncChange"), (tool.uiSyncSlider3, "OnSliderSyncChange"),
 			(tool.visGlow, "OnSliderGlow"), (tool.visBlur, "OnSliderBlur"), (tool.visBrightness, "OnSliderBrightness") })
 			slider.onChange.Add(new EventDelegate(tool, handler));
+	}
+
+	// The top-down player's keys of a layout: the first count of the prefab's, a key wide each, centred at the track's foot,
+	// each its note key; a key's decide effect hidden until a note is judged on it.
+	static void KeyLayout(XPlayInterface layout, int count)
+	{
+		foreach (var key in layout.keys.Skip(count)) UnityEngine.Object.DestroyImmediate(key.gameObject);
+		layout.keys = layout.keys.Take(count).ToArray();
+		for (int i = 0; i < count; i++)
+		{
+			(layout.keys[i].noteKey, layout.keys[i].transform.localPosition) = (i, new Vector3(i - (count - 1) / 2f, 0f, 0f));
+			Hide(layout.keys[i].decideParticle.transform);
+		}
+	}
+
+	// The top-down track: ten units long at the first speed; a note is judged by its distance from the keys, within a
+	// judgement's time window at a song of 120 beats a minute (NoteSettings.DecideTime).
+	static void TopPlay(XPlayNoteTrack track)
+	{
+		(track.size, track.speed) = (10f, 1f);
+		var rate = track.decideRate;
+		(rate.great, rate.cool, rate.good, rate.bad) = (0.3f, 0.5f, 0.7f, 1f);
 	}
 
 	// The notes fly from the ring's start to its keys (z 0) evenly in time, z counting down the flight; a touch before a

@@ -550,6 +550,35 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void ChartToolTopDownPlayerJudgesKeysAndAutoStopsPlaysOnFromTheSliderAndExits()
+	{
+		NewAccount("TopDown");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample");
+		System.IO.Directory.CreateDirectory(song);
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
+		TestGame.Do("cc tool");
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+		TestGame.Do("call UIToolMusicItem.OnClick", "call UIToolNoteItem.OnClick", "call UIToolMenu.OnTopDownButton");
+		XPlayNoteTrack track = null;
+		Assert.True(TestGame.StepUntil(() => (track = Shown<XPlayNoteTrack>()) != null && track.currentTime >= ChartWriter.TuneTime));
+		TestGame.Do("call XTouchKey#1.OnTouchDown", "call XTouchKey#1.OnTouchUp");	// the first note, on the left key, at its time
+		TUserInterface display = track.userInterface;
+		Assert.Equal(("GREAT", "1"), (display.decideLabel.text, display.comboLabel.text));
+		TestGame.Do("call XToolOption.OnToggleAuto");	// the next notes, one a beat, pressed by auto
+		Assert.True(TestGame.StepUntil(() => track.currentTime >= ChartWriter.TuneTime + 2.1f * 60f / ChartWriter.Tempo));
+		Assert.Equal(("GREAT", "3"), (display.decideLabel.text, display.comboLabel.text));
+		TestGame.Do("call XToolOption.OnTogglePlay");	// stopped, then on from the slider's middle
+		Assert.False(track.isPlaying);
+		TestGame.Do("call XToolOption.OnSlideChange 0.5", "call XToolOption.OnTogglePlay");
+		Assert.True(track.isPlaying && Math.Abs(track.currentTime - track.endTime / 2) < 0.1f);
+		TestGame.Do("call XToolOption.OnButtonExit");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "ToolScene" && UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+	}
+
+	[Fact]
 	public void SinglePlayWithoutTouchesEndsAllMissOnTheResultScreen()
 	{
 		StartSingle();
