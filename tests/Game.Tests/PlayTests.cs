@@ -518,6 +518,19 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
 	}
 
+	// The chart tool opened from the main menu (cc tool); its Notes folder (beside the data folder on Android) holds a song
+	// folder: a chart and its sounds.
+	static void OpenChartTool()
+	{
+		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample");
+		System.IO.Directory.CreateDirectory(song);
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
+		TestGame.Do("cc tool");
+		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+	}
+
 	[Fact]
 	public void ChartToolListsTheNotesFolderAndPlaysAChartWithAuto()
 	{
@@ -526,14 +539,7 @@ public class PlayTests
 		int heals = Me.stones.Count(s => s.id == 102);
 		TestGame.Do("cc stone 102");	// the developer console on the main menu: a stone of skill 102 (createStone)
 		Assert.True(TestGame.StepUntil(() => Me.stones.Count(s => s.id == 102) == heals + 1));
-		// the tool's Notes folder (beside the data folder on Android) holds a song folder: a chart and its sounds
-		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample");
-		System.IO.Directory.CreateDirectory(song);
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
-		TestGame.Do("cc tool");
-		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+		OpenChartTool();
 		TestGame.Do("call UIToolMusicItem.OnClick", "call UIToolNoteItem.OnClick", "call UIToolMenu.OnCircleButton");
 
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "PlayScene" && UIPlaySceneManager.instance != null && notes.isPlaying));
@@ -554,13 +560,7 @@ public class PlayTests
 	{
 		NewAccount("TopDown");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
-		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample");
-		System.IO.Directory.CreateDirectory(song);
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
-		TestGame.Do("cc tool");
-		Assert.True(TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+		OpenChartTool();
 		TestGame.Do("call UIToolMusicItem.OnClick", "call UIToolNoteItem.OnClick", "call UIToolMenu.OnTopDownButton");
 		XPlayNoteTrack track = null;
 		Assert.True(TestGame.StepUntil(() => (track = Shown<XPlayNoteTrack>()) != null && track.currentTime >= ChartWriter.TuneTime));
