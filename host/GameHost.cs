@@ -648,8 +648,8 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, cc <line>, type <text>, labels, wait <seconds>, pause, resume,
-	// quit. Returns false at the app's end: quit, or the game's Application.Quit.
+	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, cc <line>, type <text>, labels,
+	// wait <seconds>, pause, resume, quit. Returns false at the app's end: quit, or the game's Application.Quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
