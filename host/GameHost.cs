@@ -46,6 +46,8 @@ public static class GameHost
 			}) },
 		// every message box; the switch's warning
 		{ "UIMessageBox", s_box },
+		// a scene's wait overlay, shown while the code waits (a request, a scene load), when the back key does nothing
+		{ "UIInputWait", (new[] { typeof(UIInputWait) }, Hide) },
 		{ "UISelectAccount.warningBox", (new[] { typeof(UISwitchWarning) }, parts =>
 			{
 				var warning = (UISwitchWarning)parts[0];
@@ -370,6 +372,9 @@ public static class GameHost
 			}) },
 		// a contest's box when it closes
 		{ "UIConcoursMode.msgboxClosing", Box("msg_contest_closing") },
+		// the exit box of the back key
+		{ "UILoginSceneManager.msgboxExit", Box("msg_exit") },
+		{ "UIMainSceneManager.msgboxExit", Box("msg_exit") },
 		{ "UIConcoursPlay.closingBox", Box("msg_contest_closing") },
 		{ "UISurvivalPlay.closingBox", Box("msg_contest_closing") },
 		{ "UIFestivalComing.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
@@ -649,7 +654,7 @@ public static class GameHost
 	}
 
 	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, cc <line>, type <text>, labels,
-	// wait <seconds>, pause, resume, quit. Returns false at the app's end: quit, or the game's Application.Quit.
+	// wait <seconds>, pause, resume, back, quit. Returns false at the app's end: quit, or the game's Application.Quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -664,6 +669,11 @@ public static class GameHost
 			break;
 		case "resume":	// and comes back
 			EngineLoop.SendApplicationPause(false);
+			break;
+		case "back":	// the phone's back key (Android's KeyCode.Escape): down in one frame, up in the next
+			Input.PressKey(KeyCode.Escape);
+			EngineLoop.Step();
+			EngineLoop.Step();
 			break;
 		case "wait":
 			EngineLoop.Run(words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f, true);

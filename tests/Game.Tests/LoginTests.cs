@@ -343,4 +343,28 @@ public class LoginTests
 		}
 		Assert.Empty(failed);
 	}
+
+	// The phone's back key in the main menu: the topmost popup closes first; with none open the exit box asks, its Cancel
+	// stays, its OK ends the app.
+	[Fact]
+	public void BackKeyClosesTheTopPopupThenAsksToQuit()
+	{
+		TestGame.CreateAccount("Back" + Environment.TickCount % 1000);
+		Relaunch(Application.persistentDataPath);
+		Assert.True(TestGame.StepUntil(() => GameNet.IsLoggedIn && UnityEngine.Object.FindObjectOfType<UIMainMode>() != null));
+		bool Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>().Any(c => c.gameObject.activeInHierarchy);
+		TestGame.Do("call UIMainPopup.OpenShop", "wait 1", "call UIMainPopup.OpenPlayMode", "wait 0.5", "back", "wait 0.5");
+		Assert.False(Shown<UIPlayMode>());
+		Assert.True(Shown<UIShopPanel>());
+		TestGame.Do("back", "wait 0.5");
+		Assert.False(Shown<UIShopPanel>());
+
+		var screen = new System.IO.StringWriter();
+		TestGame.Do("back");
+		GameHost.Execute("labels", screen);
+		Assert.Contains("[labelMessage] Quit the game?", screen.ToString());
+		Assert.True(GameHost.Execute("call UIMessageBox.OnButtonCancel", System.IO.TextWriter.Null));
+		TestGame.Do("wait 0.5", "back");
+		Assert.False(GameHost.Execute("call UIMessageBox.OnButtonOK", System.IO.TextWriter.Null));	// the app's end
+	}
 }

@@ -316,7 +316,7 @@ public class PlayTests
 	{
 		StartSingle();
 		EngineLoop.Run(4f);
-		scene.OnButtonPause();
+		TestGame.Do("back");	// the phone's back key pauses
 		float paused = notes.currentTime;
 		Assert.True(notes.isPause);
 		Assert.True(notes.playStatus.pause.gameObject.activeSelf);
