@@ -573,12 +573,18 @@ public static class GameHost
 	}
 
 	// The top-down track: ten units long at the first speed; a note is judged by its distance from the keys, within a
-	// judgement's time window at a song of 120 beats a minute (NoteSettings.DecideTime).
+	// judgement's time window at a song of 120 beats a minute (NoteSettings.DecideTime); each key layout turns the screen's
+	// touches into its keys' (a key's collider, the track's camera).
 	static void TopPlay(XPlayNoteTrack track)
 	{
 		(track.size, track.speed) = (10f, 1f);
 		var rate = track.decideRate;
 		(rate.great, rate.cool, rate.good, rate.bad) = (0.3f, 0.5f, 0.7f, 1f);
+		foreach (var layout in new[] { track.interfaceKey4, track.interfaceKey5, track.interfaceKey6 })
+		{
+			var touches = layout.gameObject.AddComponent<XTouchDispatcher>();	// the screen's touches to the layout's keys
+			(touches.rayCastCamera, touches.keyCollider) = (track.mainCamera, layout.keys.Select(key => key.gameObject.AddComponent<Collider>()).ToArray());
+		}
 	}
 
 	// The notes fly from the ring's start to its keys (z 0) evenly in time, z counting down the flight; a touch before a
@@ -653,8 +659,8 @@ public static class GameHost
 		return Path.Combine(Directory.GetCurrentDirectory(), "assets");
 	}
 
-	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, cc <line>, type <text>, labels,
-	// wait <seconds>, pause, resume, back, quit. Returns false at the app's end: quit, or the game's Application.Quit.
+	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, touch <finger> <Type>[#n], lift <finger>,
+	// cc <line>, type <text>, labels, wait <seconds>, pause, resume, back, quit. Returns false at the app's end: quit, or the game's Application.Quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -697,6 +703,17 @@ public static class GameHost
 			Call(words.Skip(1).ToArray(), output);
 			EngineLoop.Step();
 			break;
+		case "touch":	// finger n put on the screen over the shown object, or moved there while held (the screen shows the world one to one)
+			var over = words.Length == 3 ? Shown(words[2], out _, out _) : null;
+			if (over == null) { output.WriteLine("usage: touch <finger> <Type>[#n], over one shown"); break; }
+			Input.Finger(int.Parse(words[1]), over.transform.position);
+			EngineLoop.Step();
+			break;
+		case "lift":	// and lifted: the touch ends in one frame and is gone in the next
+			Input.LiftFinger(words.Length == 2 ? int.Parse(words[1]) : 0);
+			EngineLoop.Step();
+			EngineLoop.Step();
+			break;
 		case "drag":	// a finger pressed on it, moved by x,y and lifted
 			Drag(words.Skip(1).ToArray(), output);
 			EngineLoop.Step();
@@ -727,14 +744,9 @@ public static class GameHost
 	{
 		int dot = words.Length > 0 ? words[0].LastIndexOf('.') : -1;
 		if (dot < 0) { output.WriteLine("usage: call <Type>.<Method> [args]"); return; }
-		string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
-		string[] pick = typeName.Split('#');	// Type#n: the n-th of them shown, top to bottom and left to right (an item of a list)
-		typeName = pick[0];
-		var type = typeof(UISceneManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName);
+		string methodName = words[0].Substring(dot + 1);
+		var target = Shown(words[0].Substring(0, dot), out Type type, out string typeName);
 		if (type == null) { output.WriteLine("no type " + typeName); return; }
-		var shown = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().Where(b => b.isActiveAndEnabled);
-		var target = pick.Length == 1 ? shown.FirstOrDefault() :
-			shown.OrderBy(b => -b.transform.position.y).ThenBy(b => b.transform.position.x).ElementAtOrDefault(int.Parse(pick[1]) - 1);
 		var args = words.Skip(1).ToArray();
 		bool Wired(Behaviour control, List<EventDelegate> onChange) =>
 			control.isActiveAndEnabled && target != null && onChange.Any(d => d.target == target && d.methodName == methodName);
@@ -782,6 +794,18 @@ public static class GameHost
 		}
 		if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour) behaviour.StartCoroutine(routine);
 		else if (result != null) output.WriteLine(result);
+	}
+
+	// The shown one of that type, or of Type#n the n-th of them shown, top to bottom and left to right (an item of a list).
+	static Behaviour Shown(string name, out Type type, out string typeName)
+	{
+		string[] pick = name.Split('#');
+		string typeN = typeName = pick[0];
+		type = typeof(UISceneManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeN || t.FullName == typeN);
+		if (type == null) return null;
+		var shown = UnityEngine.Object.FindObjectsOfType(type).OfType<Behaviour>().Where(b => b.isActiveAndEnabled);
+		return pick.Length == 1 ? shown.FirstOrDefault() :
+			shown.OrderBy(b => -b.transform.position.y).ThenBy(b => b.transform.position.x).ElementAtOrDefault(int.Parse(pick[1]) - 1);
 	}
 
 	// A finger pressed on the shown object of that type (its script may be idle: the touch reaches its collider, unless

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input (engine not available here): touches, keys and the mouse that the host or a test
-// injects (SetTouches, PressKey, SetMouse); each injection is seen during the next frame that EngineLoop runs.
+// injects (Finger, LiftFinger, PressKey, SetMouse); each injection is seen during the next frame that EngineLoop runs.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,7 +8,7 @@ namespace UnityEngine
 	{
 		private static readonly object s_Lock = new object();
 		private static Touch[] s_Touches = new Touch[0];
-		private static Touch[] s_NextTouches;
+		private static readonly SortedDictionary<int, HeldFinger> s_Fingers = new SortedDictionary<int, HeldFinger>();
 		private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
@@ -71,12 +71,37 @@ namespace UnityEngine
 			return s_MouseUp[button];
 		}
 
-		// Stand-in injection: the touches seen during the next frame only (phases as given).
-		public static void SetTouches(params Touch[] touches)
+		private sealed class HeldFinger
+		{
+			public Vector2 position, seen;
+			public bool began = true, lifted;
+		}
+
+		// Stand-in injection: a finger put on the screen at that point, or moved there while it is held; it is a touch of
+		// every frame until lifted: Began, then Moved (when it moved since the last frame) or Stationary.
+		public static void Finger(int fingerId, Vector2 position)
 		{
 			lock (s_Lock)
 			{
-				s_NextTouches = (Touch[])touches.Clone();
+				HeldFinger finger;
+				if (!s_Fingers.TryGetValue(fingerId, out finger) || finger.lifted)
+				{
+					s_Fingers[fingerId] = finger = new HeldFinger { seen = position };
+				}
+				finger.position = position;
+			}
+		}
+
+		// Stand-in injection: the finger lifted, a touch Ended in the next frame and gone after it.
+		public static void LiftFinger(int fingerId)
+		{
+			lock (s_Lock)
+			{
+				HeldFinger finger;
+				if (s_Fingers.TryGetValue(fingerId, out finger))
+				{
+					finger.lifted = true;
+				}
 			}
 		}
 
@@ -103,8 +128,20 @@ namespace UnityEngine
 		{
 			lock (s_Lock)
 			{
-				s_Touches = s_NextTouches ?? new Touch[0];
-				s_NextTouches = null;
+				List<Touch> touches = new List<Touch>();
+				foreach (KeyValuePair<int, HeldFinger> f in new List<KeyValuePair<int, HeldFinger>>(s_Fingers))
+				{
+					HeldFinger finger = f.Value;
+					TouchPhase phase = finger.began ? TouchPhase.Began : finger.lifted ? TouchPhase.Ended :
+						finger.position != finger.seen ? TouchPhase.Moved : TouchPhase.Stationary;
+					touches.Add(new Touch(f.Key, finger.position, phase) { deltaPosition = finger.position - finger.seen });
+					(finger.began, finger.seen) = (false, finger.position);
+					if (phase == TouchPhase.Ended)
+					{
+						s_Fingers.Remove(f.Key);
+					}
+				}
+				s_Touches = touches.ToArray();
 				s_Up.Clear();
 				s_Up.UnionWith(s_Held);
 				s_Held.Clear();
@@ -130,7 +167,7 @@ namespace UnityEngine
 			lock (s_Lock)
 			{
 				s_Touches = new Touch[0];
-				s_NextTouches = null;
+				s_Fingers.Clear();
 				s_Held.Clear();
 				s_Down.Clear();
 				s_Up.Clear();

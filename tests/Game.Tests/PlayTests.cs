@@ -520,11 +520,11 @@ public class PlayTests
 
 	// The chart tool opened from the main menu (cc tool); its Notes folder (beside the data folder on Android) holds a song
 	// folder: a chart and its sounds.
-	static void OpenChartTool()
+	static void OpenChartTool(int notes = 16)
 	{
 		string song = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.persistentDataPath), "Notes", "sample");
 		System.IO.Directory.CreateDirectory(song);
-		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(16)));
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "sample_easy.bytes"), ChartWriter.Write(ChartWriter.Sample(notes)));
 		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "music.wav"), ChartWriter.SilentWav(12f));
 		System.IO.File.WriteAllBytes(System.IO.Path.Combine(song, "key.wav"), ChartWriter.SilentWav(0.1f));
 		TestGame.Do("cc tool");
@@ -564,7 +564,7 @@ public class PlayTests
 		TestGame.Do("call UIToolMusicItem.OnClick", "call UIToolNoteItem.OnClick", "call UIToolMenu.OnTopDownButton");
 		XPlayNoteTrack track = null;
 		Assert.True(TestGame.StepUntil(() => (track = Shown<XPlayNoteTrack>()) != null && track.currentTime >= ChartWriter.TuneTime));
-		TestGame.Do("call XTouchKey#1.OnTouchDown", "call XTouchKey#1.OnTouchUp");	// the first note, on the left key, at its time
+		TestGame.Do("touch 0 XTouchKey#1", "lift 0");	// the first note, on the left key, at its time
 		TUserInterface display = track.userInterface;
 		Assert.Equal(("GREAT", "1"), (display.decideLabel.text, display.comboLabel.text));
 		TestGame.Do("call XToolOption.OnToggleAuto");	// the next notes, one a beat, pressed by auto
@@ -576,6 +576,35 @@ public class PlayTests
 		Assert.True(track.isPlaying && Math.Abs(track.currentTime - track.endTime / 2) < 0.1f);
 		TestGame.Do("call XToolOption.OnButtonExit");
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "ToolScene" && UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
+	}
+
+	// The top-down player's slides by a finger on the screen (XTouchDispatcher): pressed at the first key at its time, moved
+	// over and lifted at the last key at its end; the next one lifted over another key.
+	[Fact]
+	public void ChartToolTopDownPlayerJudgesSlidesByTheFingerLiftedAtTheirLastKey()
+	{
+		NewAccount("Slider");
+		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+		OpenChartTool(20);
+		TestGame.Do("call UIToolMusicItem.OnClick", "call UIToolNoteItem.OnClick", "call UIToolMenu.OnTopDownButton");
+		XPlayNoteTrack track = null;
+		Assert.True(TestGame.StepUntil(() => (track = Shown<XPlayNoteTrack>()) != null && track.isPlaying));
+		void At(float beat, params string[] commands)	// the sample's notes a beat apart from the second tune on
+		{
+			Assert.True(TestGame.StepUntil(() => track.currentTime >= ChartWriter.TuneTime + (beat * 60f - 1f) / ChartWriter.Tempo));
+			TestGame.Do(commands);
+		}
+		TUserInterface display = track.userInterface;
+		At(7f, "touch 0 XTouchKey#2");	// the 8th note slides from the second key to the first in a beat
+		At(7.5f, "touch 0 XTouchKey#1");
+		At(8f, "lift 0");
+		Assert.Equal(("GREAT", "1"), (display.decideLabel.text, display.comboLabel.text));
+		At(14f, "touch 1 XTouchKey#3", "lift 1");
+		Assert.Equal(("GREAT", "1"), (display.decideLabel.text, display.comboLabel.text));
+		At(15f, "touch 1 XTouchKey#4");	// the 16th from the fourth key to the third, lifted over the fifth
+		At(15.5f, "touch 1 XTouchKey#5");
+		At(16f, "lift 1");
+		Assert.Equal(("MISS", ""), (display.decideLabel.text, display.comboLabel.text));
 	}
 
 	[Fact]
