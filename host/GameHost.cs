@@ -97,14 +97,27 @@ public static class GameHost
 				Asset(edit);
 				edit.widget = edit.GetComponent<UIWidget>();
 				edit.inputMessage.onSubmit.Add(new EventDelegate(edit, "OnInputMessage"));
+				edit.buttonChangeUsername.onClick.Add(new EventDelegate(edit, "OnButtonUsername"));	// a name and a country are changed once
+				edit.buttonChangeCountry.onClick.Add(new EventDelegate(edit, "OnButtonNation"));
 				foreach (var (toggle, handler) in new[] { (edit.toggleScrolling, "OnToggleScrolling"), (edit.toggleBlink, "OnToggleBlink"), (edit.toggleRandomColor, "OnToggleRandomColor") })
 					Wire(toggle, edit, handler, 0);
 				foreach (var (slider, handler) in new[] { (edit.sliderScrolling, "OnSliderScrolling"), (edit.sliderBlink, "OnSliderBlink"), (edit.sliderColorR, "OnSliderColorR"),
 					(edit.sliderColorG, "OnSliderColorG"), (edit.sliderColorB, "OnSliderColorB") }) slider.onChange.Add(new EventDelegate(edit, handler));
 			}) },
 		{ "UIUserEditProfile.userMessage", (new[] { typeof(UIUserMessage) }, null) },
-		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, Hide) },
-		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, Hide) },
+		{ "UIUserEditProfile.changeUsernamePrefab", (new[] { typeof(UIUserChangeName) }, parts =>
+			{
+				var change = (UIUserChangeName)parts[0];
+				change.inputName.onSubmit.Add(new EventDelegate(change, "OnInputSubmit"));	// Enter with a new name enables the accept
+				change.buttonAccept.onClick.Add(new EventDelegate(change, "OnButtonAccept"));
+				Hide(change);
+			}) },
+		{ "UIUserEditProfile.changeCountryPrefab", (new[] { typeof(UIUserChangeCountry) }, parts =>
+			{
+				var change = (UIUserChangeCountry)parts[0];
+				change.buttonAccept.onClick.Add(new EventDelegate(change, "OnButtonAccept"));	// enabled by another country
+				Hide(change);
+			}) },
 		{ "UIUserEditProfile.changePhotoPrefab", (new[] { typeof(UIUserChangePhoto) }, Hide) },
 		// the rankings: a tab a list, each list with a scroll view of its own; the region lists are their own
 		{ "UIMainPopup.rankingPrefab", (new[] { typeof(UIRankingPanel) }, parts => Ranking((UIRankingPanel)parts[0])) },
@@ -297,7 +310,21 @@ public static class GameHost
 				OnOff(settings.Vibration, "Vibration", 10);
 				OnOff(settings.PushAlram, "PushAlram", 11);
 			}) },
-		{ "UIGameOptions.redeemObject", (new[] { typeof(UISettingRedeem) }, parts => Hide(parts[0])) },
+		// the redeem code: its two halves and accept (enabled by four characters in each) shown while redeeming is allowed
+		{ "UIGameOptions.redeemObject", (new[] { typeof(UISettingRedeem) }, parts =>
+			{
+				var redeem = (UISettingRedeem)parts[0];
+				var input = redeem.enableObject;
+				foreach (var half in new[] { input.inputCoupon1, input.inputCoupon2 })
+				{
+					half.onChange.Add(new EventDelegate(redeem, "OnInputChange"));
+					half.onSubmit.Add(new EventDelegate(redeem, "OnInputSubmit"));
+				}
+				input.acceptButton.onClick.Add(new EventDelegate(redeem, "OnButtonAccept"));
+				foreach (var part in new Component[] { input.inputCoupon1, input.inputCoupon2, input.acceptButton }) part.transform.parent = input.gameObject.transform;
+				redeem.disableObject.labelTime.transform.parent = redeem.disableObject.gameObject.transform;
+				Hide(redeem);
+			}) },
 		{ "UIGameOptions.languagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
 		{ "UICreateAccount.selectLanguagePrefab", (new[] { typeof(UISettingLanguage) }, parts => Languages((UISettingLanguage)parts[0])) },
 		{ "UIMainPopup.visOptionPrefab", (new[] { typeof(UISettingVisualizer) }, parts => Visualizer((UISettingVisualizer)parts[0])) },
@@ -327,6 +354,7 @@ public static class GameHost
 				var mode = (UISingleUnlockMode)parts[0];
 				Asset(mode);
 				Wire(mode.toggleAll, mode, "OnToggleAll", 0);
+				mode.unlockButton.onClick.Add(new EventDelegate(mode, "OnButtonUnlock"));	// enabled by songs selected that the coupons pay
 				foreach (var part in new Component[] { mode.unlockMsgBox.labelCoupon, mode.unlockMsgBox.spriteCoupon, mode.unlockMsgBox.labelCouponCount })
 					part.transform.parent = mode.unlockMsgBox.msgbox.transform;	// the confirm box's coupon and cost
 			}) },
@@ -376,6 +404,9 @@ public static class GameHost
 		{ "UILoginSceneManager.msgboxExit", Box("msg_exit") },
 		{ "UIMainSceneManager.msgboxExit", Box("msg_exit") },
 		{ "UIConcoursPlay.closingBox", Box("msg_contest_closing") },
+		// a concours stage's play panel (from the days and from a result): its retry box's OK, enabled by the retry's gold
+		{ "UIConcoursMode.playPrefab", (new[] { typeof(UIConcoursPlay) }, RetryBox) },
+		{ "UIResultContest.concoursPrefab", (new[] { typeof(UIConcoursPlay) }, RetryBox) },
 		{ "UISurvivalPlay.closingBox", Box("msg_contest_closing") },
 		{ "UIFestivalComing.labelDiamond", (new[] { typeof(UIIntEffect) }, null) },
 		{ "UIFestivalLobby.labelPoint", (new[] { typeof(UIIntEffect) }, null) },
@@ -494,6 +525,13 @@ public static class GameHost
 			if (part is Component c && c != box) c.transform.parent = box.transform;
 			else if (field.FieldType.IsValueType) InBox(part, box);	// a struct of parts (a coupon's icon, count, table)
 		}
+	}
+
+	static void RetryBox(Component[] parts)
+	{
+		var retry = ((UIConcoursPlay)parts[0]).retryMsgBox;
+		InBox(retry, retry.msgbox);
+		retry.button.onClick.Add(new EventDelegate(retry.msgbox, "OnButtonOK"));
 	}
 
 	// A box's text: its message label localized.

@@ -230,8 +230,7 @@ public class FestivalTests : IDisposable
 		Frames(0.3f);
 		int gold = Me.gold;
 		string oldKey = PlayInfo.playkey;
-		TestGame.Do("call UIConcoursPlay.OnButtonRetry");
-		Active<UIConcoursPlay>().retryMsgBox.msgbox.OnButtonOK();
+		TestGame.Do("call UIConcoursPlay.OnButtonRetry", "call UIMessageBox.OnButtonOK");	// the retry box's OK, the gold enough
 		Assert.True(TestGame.StepUntil(() => PlayInfo.playkey != oldKey, 5));
 		Assert.Equal(gold - GameApp.commonTable.FestivalRetryCost, Me.gold);
 	}

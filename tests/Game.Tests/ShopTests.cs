@@ -291,15 +291,15 @@ public class ShopTests
 		var popup = EnterMain();
 		popup.OpenOption();
 		var options = Shown<UIGameOptions>().Single();
-		options.OnButtonRedeem();
 		var redeem = options.redeemObject.GetComponent<UISettingRedeem>();
+		TestGame.Do("call UIGameOptions.OnButtonRedeem", "type AB", "type 1234");	// a half short: its accept takes no touch
+		var screen = new System.IO.StringWriter();
+		GameHost.Execute("call UISettingRedeem.OnButtonAccept", screen);
+		Assert.Equal("acceptButton is disabled", screen.ToString().Trim());
+		TestGame.Do("call UISettingRedeem.OnButtonClose", "wait 0.3", "call UIGameOptions.OnButtonRedeem");	// opened again, empty
 		void Send(string code)
 		{
-			redeem.enableObject.inputCoupon1.value = code.Substring(0, 4);
-			redeem.enableObject.inputCoupon2.value = code.Substring(5);
-			redeem.OnInputChange();
-			Assert.True(redeem.enableObject.acceptButton.isEnabled);
-			redeem.OnButtonAccept();
+			TestGame.Do("type " + code.Substring(0, 4), "type " + code.Substring(5), "call UISettingRedeem.OnButtonAccept");
 			Assert.True(TestGame.StepUntil(() => redeem.enableObject.inputCoupon1.value == "", 5));
 		}
 

@@ -307,8 +307,12 @@ public class SocialTests : IDisposable
 		var edit = Find<UIUserEditProfile>();
 		Assert.True(TestGame.StepUntil(() => edit.widget.alpha >= 1f && Shows(name), 5));
 
-		// a name of 2 to 16 characters, changed once
+		// a name of 2 to 16 characters, changed once: its accept takes a touch once a new name is entered
+		static string Say(string command) { var w = new System.IO.StringWriter(); GameHost.Execute(command, w); return w.ToString(); }
 		TestGame.Do("call UIUserEditProfile.OnButtonUsername");
+		Assert.Equal("buttonAccept is disabled", Say("call UIUserChangeName.OnButtonAccept").Trim());
+		TestGame.Do("type " + name);
+		Assert.Equal("buttonAccept is disabled", Say("call UIUserChangeName.OnButtonAccept").Trim());
 		foreach (var bad in new[] { "X", "Seventeen_letters" })
 		{
 			TestGame.Do("type " + bad, "call UIUserChangeName.OnButtonAccept", "call UIMessageBox.OnButtonOK");
@@ -318,16 +322,15 @@ public class SocialTests : IDisposable
 		string newName = Unique("Renamed");
 		TestGame.Do("type " + newName, "call UIUserChangeName.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.name == newName && Me.isNameChanged, 5));
-		Assert.False(edit.buttonChangeUsername.isEnabled);
+		Assert.Equal("buttonChangeUsername is disabled", Say("call UIUserEditProfile.OnButtonUsername").Trim());
 
 		// the one country change is not used up by the country the account has
 		TestGame.StepUntil(() => false, 0.5f);
-		TestGame.Do("call UIUserEditProfile.OnButtonNation", "call UIUserChangeCountry.OnCountrySelected Country KR", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
-		Assert.True(TestGame.StepUntil(() => Find<UIMessageBox>() != null, 5));	// the error
-		Assert.False(Me.isCountryChanged);
-		TestGame.Do("call UIMessageBox.OnButtonOK", "call UIUserChangeCountry.OnCountrySelected Country US", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
+		TestGame.Do("call UIUserEditProfile.OnButtonNation", "call UIUserChangeCountry.OnCountrySelected Country KR");
+		Assert.Equal("buttonAccept is disabled", Say("call UIUserChangeCountry.OnButtonAccept").Trim());
+		TestGame.Do("call UIUserChangeCountry.OnCountrySelected Country US", "call UIUserChangeCountry.OnButtonAccept", "call UIMessageBox.OnButtonOK");
 		Assert.True(TestGame.StepUntil(() => Me.nation == "US" && Me.isCountryChanged, 5));
-		Assert.False(edit.buttonChangeCountry.isEnabled);
+		Assert.Equal("buttonChangeCountry is disabled", Say("call UIUserEditProfile.OnButtonNation").Trim());
 
 		TestGame.StepUntil(() => false, 0.5f);
 		TestGame.Do("call UIUserEditProfile.OnButtonPhoto");
