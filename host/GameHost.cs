@@ -819,6 +819,7 @@ public static class GameHost
 			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
 		if (method == null) { output.WriteLine("no method {0}.{1} with {2} arguments", typeName, methodName, args.Length); return; }
 		if (target == null && method.IsStatic == false) { output.WriteLine("no active " + typeName); return; }
+		if (s_touchEvents.Contains(methodName) && Untouchable(target, output)) return;
 		var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
 		object result;
 		try
@@ -853,12 +854,22 @@ public static class GameHost
 		var type = words.Length == 2 ? typeof(UISceneManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == words[0]) : null;
 		var target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).OfType<Component>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
 		if (target == null) { output.WriteLine("usage: drag <Type> <x,y>, on one shown"); return; }
-		if (target.gameObject.GetComponents<Collider>().Any(c => c.enabled == false)) { output.WriteLine("no touch reaches " + target.name); return; }
+		if (Untouchable(target, output)) return;
 		var move = (Vector2)Convert(words[1], typeof(Vector2)) / 10f;
 		UICamera.currentTouch = new UICamera.MouseOrTouch();
 		UICamera.Notify(target.gameObject, "OnPress", true);
 		for (int i = 0; i < 10; i++) UICamera.Notify(target.gameObject, "OnDrag", move);
 		UICamera.Notify(target.gameObject, "OnPress", false);
+	}
+
+	// NGUI's touch events, which reach an object only while its collider is on
+	static readonly string[] s_touchEvents = { "OnPress", "OnClick", "OnDoubleClick", "OnDrag", "OnDragStart", "OnDragEnd", "OnScroll" };
+
+	static bool Untouchable(Component target, TextWriter output)
+	{
+		if (target.gameObject.GetComponents<Collider>().All(c => c.enabled)) return false;
+		output.WriteLine("no touch reaches " + target.name);
+		return true;
 	}
 
 	static object Convert(string value, Type type)

@@ -210,11 +210,14 @@ public class PlayTests
 		Assert.Equal(hp + score.maxHP * stone.primaryValue * 0.01f, score.curHP, 3);
 		float used = Time.time;
 		EngineLoop.Step();
-		Assert.False(heal.GetComponent<Collider>().enabled);	// cooling down: a touch does not reach it
+		var again = new System.IO.StringWriter();
+		GameHost.Execute("call UIPlayStoneButton#1.OnPress true", again);	// cooling down: a touch does not reach it
+		Assert.Equal("no touch reaches " + heal.name, again.ToString().Trim());
 		Assert.NotNull(Shown<UISkillFXHeal>());
 
 		int count = PlayInfo.playUser.stones[1].amount;
-		item.SendMessage("OnPress", true);
+		Assert.True(TestGame.StepUntil(() => item.GetComponent<Collider>().enabled, 2f));	// the other stones wait a second
+		TestGame.Do("call UIPlayStoneButton#2.OnPress true");
 		Assert.True(TestGame.StepUntil(() => Me.stones.Single(x => x.uid == PlayInfo.playUser.stones[1].uid).amount == count - 1, 5f));
 		Assert.True(TestGame.StepUntil(() => heal.GetComponent<Collider>().enabled, stone.coolDown + 5f));
 		Assert.InRange(Time.time - used, stone.coolDown, stone.coolDown + 1f);
