@@ -177,6 +177,8 @@ public static class GameHost
 		{ "UIPlayStatus.replayInfo", (new[] { typeof(UIPlayReplayInfo) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.previewInfo", (new[] { typeof(UIPlayPreviewTime) }, hud => Asset(hud[0])) },
 		{ "UIPlayStatus.aiUser", (new[] { typeof(UIPlayAIUser) }, hud => Asset(hud[0])) },
+		// a mode's help: its pages shown one at a time, each hidden until its turn (the art is not here: blank pages)
+		{ "UIGameHelp.gameWidget", (new[] { typeof(UIWidget), typeof(UIWidget), typeof(UIWidget) }, Hide) },
 		{ "UIBattleMode.historyPrefab", (new[] { typeof(UIBattleHistory) }, null) },
 		// the battle screen: its grade opens the grade info, the friendly battle lists the followers; a locked arena's box
 		// holds its conditions and tells them

@@ -407,4 +407,25 @@ public class ModeTests : IDisposable
 		Assert.True(TestGame.StepUntil(() => records != null, 5));
 		Assert.Empty(records);
 	}
+
+	// A mode's help: opened on its first page, the player Busy; each touch fades to the next page, the one on the last closes
+	// it and the player's status is back.
+	[Fact]
+	public void HelpPagesOnByTouchesAndCloseAfterTheLast()
+	{
+		EnterMain();
+		UserStatus status = Me.status;
+		UIMainSceneManager.instance.OpenSingleMode();
+		Assert.True(TestGame.StepUntil(Settled, 5));
+		TestGame.Do("call UISingleMode.OnButtonHelp");
+		UIGameHelp help = Active<UIGameHelp>();
+		bool[] Pages() => help.gameWidget.Select(page => page.gameObject.activeSelf).ToArray();
+		Assert.Equal(new[] { true, false, false }, Pages());
+		Assert.Equal(UserStatus.Busy, Me.status);
+		TestGame.Do("call UIGameHelp.OnButtonClick", "wait 0.6");
+		Assert.Equal(new[] { false, true, false }, Pages());
+		TestGame.Do("back", "wait 0.6", "call UIGameHelp.OnButtonClick", "wait 0.6");	// the back key turns a page too
+		Assert.Null(Active<UIGameHelp>());
+		Assert.Equal(status, Me.status);
+	}
 }
