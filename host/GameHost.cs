@@ -426,6 +426,10 @@ public static class GameHost
 				for (int i = 0; i < list.pointTR.Length; i++) (list.pointTR[i].parent, list.pointTR[i].localPosition) = (list.transform, new Vector3(0f, -100f * i, 0f));	// stage 1 on top
 			}) },
 		{ "UISurvivalPlay.stoneSlot", (Enumerable.Repeat(typeof(UIStone), 3).ToArray(), null) },
+		// the top three players of a song and of a contest's stage, each with parts of their own
+		{ "UISingleMusicInfo.musicRanker", (Enumerable.Repeat(typeof(UISingleMusicInfo.TopRanker), 3).ToArray(), null) },
+		{ "UISurvivalPlay.ranker", (Enumerable.Repeat(typeof(UISurvivalPlay.Ranker), 3).ToArray(), null) },
+		{ "UIConcoursStageInfo.uiRanker", (Enumerable.Repeat(typeof(UIConcoursStageInfo.UIRanker), 3).ToArray(), null) },
 		// the concours days: pages on the grid of its scroll view, centred as the campaign's list; a page holds six stages
 		{ "UIFestivalMode.concoursPrefab", (new[] { typeof(UIConcoursMode) }, parts =>
 			{

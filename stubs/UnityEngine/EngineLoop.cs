@@ -57,7 +57,8 @@ namespace UnityEngine
 		// A prefab's part that the code can't find in a blank placeholder: the field "Owner.field" of a GameObject (or a Transform) holds a
 		// prefab carrying these components (found by a base class), an array field one component of each type, a component
 		// field a part of its own (not shared with the other fields of its type), a field of settings (or a list of them)
-		// naming a prefab in their field "prefab" these parts there; setup gives them the values the prefab would (keys,
+		// naming a prefab in their field "prefab" these parts there, a list of other settings an entry a type given (its own
+		// type); setup gives them the values the prefab would (keys,
 		// kinds, hidden). A GameObject field named a prefab holds an asset: inactive, out of play, while its clones are active.
 		// A type's name alone: each component field of that type is a part of its own with this setup (every message box).
 		public static void RegisterPrefab(string field, Type[] componentTypes, Action<Component[]> setup = null)
@@ -953,13 +954,19 @@ namespace UnityEngine
 					Type entryType = ft.IsArray ? ft.GetElementType() : ft;
 					if (Object.IsSerializableClass(entryType) && !typeof(Object).IsAssignableFrom(entryType) && s_Prefabs.TryGetValue(owner.GetType().Name + "." + field.Name, out named))
 					{
-						// settings that name a prefab in their field "prefab" (a list of them: one entry a part), set up once in place
+						// settings that name a prefab in their field "prefab" (a list of them: one entry a part), set up once in place;
+						// a list of other settings: one entry a type given (its own type), each with parts of its own
 						Array entries = Array.CreateInstance(entryType, ft.IsArray ? named.types.Length : 1);
 						List<Component> parts = new List<Component>();
+						FieldInfo prefabField = entryType.GetField("prefab");
 						for (int i = 0; i < entries.Length; i++)
 						{
 							entries.SetValue(MakeFieldValue(entryType, field.Name, owner, depth), i);
-							GameObject go = (GameObject)entryType.GetField("prefab").GetValue(entries.GetValue(i));
+							if (prefabField == null)
+							{
+								continue;
+							}
+							GameObject go = (GameObject)prefabField.GetValue(entries.GetValue(i));
 							parts.AddRange((ft.IsArray ? new[] { named.types[i] } : named.types).Select(t => AddPrefabPart(go, t)));
 						}
 						field.SetValue(target, ft.IsArray ? entries : entries.GetValue(0));

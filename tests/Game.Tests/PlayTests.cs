@@ -581,6 +581,35 @@ public class PlayTests
 		Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "ToolScene" && UnityEngine.Object.FindObjectOfType<UIToolMusicItem>() != null));
 	}
 
+	// A song's top three on its info in single mode (MusicTop3): three players' saved plays in rank order, a name opening
+	// that player's profile.
+	[Fact]
+	public void SongInfoShowsItsTopThreeEachOpeningTheirProfile()
+	{
+		var players = new List<string>();
+		foreach (float late in new[] { 0.11f, 0f, 0.06f })	// each player's touches that late: the third, the first, the second
+		{
+			if (players.Count == 0) StartSingle();
+			else
+			{
+				TestGame.CreateAccount("Top" + players.Count + "_" + Environment.TickCount % 10000);	// another phone, the same server
+				Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null, 30f));
+				PlaySingle();
+			}
+			TouchOnTime(n => late);
+			Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false));	// saved
+			players.Add(Me.name);
+			scene.OnButtonExit();
+			Assert.True(TestGame.StepUntil(() => EngineLoop.activeScene == "MainScene" && UIMainSceneManager.instance != null));
+		}
+		TestGame.Do("call UIMainSceneManager.OpenSingleMode");	// its first song, EASY
+		string[] Names() => Labels().Split('\n').Where(line => players.Any(p => line == "[userName] " + p)).ToArray();
+		Assert.True(TestGame.StepUntil(() => Names().Length == 3, 5f));
+		Assert.Equal(new[] { players[1], players[2], players[0] }.Select(p => "[userName] " + p), Names());
+		TestGame.Do("call UISingleMusicInfo.OnButtonTopUser3");
+		Assert.True(TestGame.StepUntil(() => Shown<UIUserInfoPanel>()?.userProfile.userName == players[0], 5f));
+	}
+
 	// The top-down player's slides by a finger on the screen (XTouchDispatcher): pressed at the first key at its time, moved
 	// over and lifted at the last key at its end; the next one lifted over another key.
 	[Fact]
