@@ -704,7 +704,8 @@ public static class GameHost
 	}
 
 	// One command a line: call <Type>[#n].<Method> [args], drag <Type> <x,y>, touch <finger> <Type>[#n], lift <finger>,
-	// cc <line>, type <text>, labels, wait <seconds>, pause, resume, back, quit. Returns false at the app's end: quit, or the game's Application.Quit.
+	// cc <line>, type <text>, labels, wait <seconds>, pause, resume, back, quit. Returns false at the app's end: quit, or
+	// the game's Application.Quit.
 	public static bool Execute(string line, TextWriter output)
 	{
 		var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
