@@ -43,6 +43,7 @@ namespace PriveRen.DeviceSound
 			if (string.IsNullOrEmpty(download.error) == true)
 			{
 				AudioClip clip = download.GetAudioClip(false, false);
+				download.Dispose();
 				if (clip != null)
 				{
 					clipList.Add(clip);
@@ -58,6 +59,7 @@ namespace PriveRen.DeviceSound
 			else
 			{
 				Debug.LogWarning(download.error);
+				download.Dispose();
 			}
 
             // 로드에 실패 할 경우 null 반환
