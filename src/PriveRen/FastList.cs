@@ -209,7 +209,7 @@ namespace PriveRen
             if (m_buffer == null) return false;
 
             for (int i = 0; i < m_size; ++i)
-                if (m_buffer[i].Equals(item)) return true;
+                if (EqualityComparer<T>.Default.Equals(m_buffer[i], item)) return true;
             return false;
         }	
 
@@ -218,7 +218,7 @@ namespace PriveRen
 			if (m_buffer == null) return -1;
 
 			for (int i = 0; i < m_size; ++i)
-				if (m_buffer[i].Equals(item)) return i;
+				if (EqualityComparer<T>.Default.Equals(m_buffer[i], item)) return i;
 			return -1;
 		}
 	
