@@ -93,9 +93,8 @@ namespace PriveRen.Festival
 
         public int GetLastStageID()
         {
-            // Returns 0 unless there are at least two stages, so a table with a single stage also
-            // gives 0.
-            if (m_stage.Count > 1)
+            // Returns 0 when there are no stages.
+            if (m_stage.Count > 0)
             {
                 return m_stage[m_stage.Count - 1][0];
             }
