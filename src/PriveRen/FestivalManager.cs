@@ -36,6 +36,9 @@ namespace PriveRen
         private static TimeSpan s_tsZero = new TimeSpan(0);
 
         private static Dictionary<ContestType, Texture> s_texDic = new Dictionary<ContestType, Texture>();
+
+        private static IEnumerator s_updateRoutine;
+        private static IEnumerator s_rewardRoutine;
         #endregion
 
 
@@ -162,14 +165,14 @@ namespace PriveRen
                 s_schedule.Clear();
             }
 
-            GameApp.StopCoroutine(UpdateTime());
-            GameApp.StopCoroutine(RequestContestReward());
+            if (s_updateRoutine != null) GameApp.StopCoroutine(s_updateRoutine);
+            if (s_rewardRoutine != null) GameApp.StopCoroutine(s_rewardRoutine);
         }
 
 		public static void Init(FestivalData data)
 		{
-			GameApp.StopCoroutine(UpdateTime());
-			GameApp.StopCoroutine(RequestContestReward());
+			if (s_updateRoutine != null) GameApp.StopCoroutine(s_updateRoutine);
+			if (s_rewardRoutine != null) GameApp.StopCoroutine(s_rewardRoutine);
 
             if (data == null || (!data.valid && !data.next.valid))
             {
@@ -246,7 +249,9 @@ namespace PriveRen
 
             s_table.InitTable(order, s_quest, () =>
             {
-                GameApp.StartCoroutine(UpdateTime());
+                if (s_updateRoutine != null) GameApp.StopCoroutine(s_updateRoutine);
+                s_updateRoutine = UpdateTime();
+                GameApp.StartCoroutine(s_updateRoutine);
             });
         }
 
@@ -442,8 +447,9 @@ namespace PriveRen
 
                 if( (!isRewardTaken && status == Status.Ended) || status == Status.Closed)
                 {
-                    GameApp.StopCoroutine(RequestContestReward());
-                    GameApp.StartCoroutine(RequestContestReward());
+                    if (s_rewardRoutine != null) GameApp.StopCoroutine(s_rewardRoutine);
+                    s_rewardRoutine = RequestContestReward();
+                    GameApp.StartCoroutine(s_rewardRoutine);
                 }
 			}
 			
@@ -502,8 +508,9 @@ namespace PriveRen
 									onChangeStatus(status);
 								}
 
-                                GameApp.StopCoroutine(RequestContestReward());
-                                GameApp.StartCoroutine(RequestContestReward());
+                                if (s_rewardRoutine != null) GameApp.StopCoroutine(s_rewardRoutine);
+                                s_rewardRoutine = RequestContestReward();
+                                GameApp.StartCoroutine(s_rewardRoutine);
 							}
                             else if (onContestEndTimeLeft != null)
                             {
