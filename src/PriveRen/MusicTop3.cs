@@ -2,7 +2,8 @@
  * Caches the top three scores for each song chart, fetched from the server in batches per chart id
  * and kept current by live ranking events. A caller asks through RequestRanker. A cached list is
  * returned at once; otherwise the request is remembered in one shared callback slot, and whichever
- * of the server reply or a live event first brings data for that song answers it. Name and nation
+ * of the chart's server reply or a live event for that song and chart comes first answers it; a
+ * reply without the song's rows answers with the shared empty list. Name and nation
  * changes of the local player are patched into the cached entries, and a disconnect wipes all
  * cache and request state. The static constructor hooks these events the first time the class is
  * used.
@@ -149,6 +150,12 @@ namespace PriveRen
                     {
                         s_loaded.Add(noteid);
                         UpdateMusicTop3(noteid, data);
+                        if (s_callback.musicid != 0 && s_callback.noteid == noteid)
+                        {
+                            var pending = s_callback.callback;
+                            s_callback.Clear();
+                            if (pending != null) pending(s_emptyList);
+                        }
                     }
                 }, false
                 );
@@ -191,9 +198,9 @@ namespace PriveRen
                         ranker.nation = data.users[i][j][4];
                         ranker.date = ServerTime.Now;
                     }
-                    // Only the song id is compared with the pending slot, not the chart id. The
+                    // Both the song id and the chart id are compared with the pending slot. The
                     // callback runs once and is then cleared.
-                    if(s_callback.musicid == musicid)
+                    if(s_callback.musicid == musicid && s_callback.noteid == noteid)
                     {
                         s_callback.musicid = 0;
                         s_callback.noteid = 0;
@@ -267,7 +274,7 @@ namespace PriveRen
                 {
                     ranklist.RemoveAt(3);
                 }
-                if (s_callback.musicid == data.musicid)
+                if (s_callback.musicid == data.musicid && s_callback.noteid == data.noteid)
                 {
                     s_callback.musicid = 0;
                     s_callback.noteid = 0;
@@ -290,7 +297,7 @@ namespace PriveRen
                 ranklist = new List<Ranker>(3);
                 ranklist.Add(ranker);
                 s_top3.Add(key, ranklist);
-                if (s_callback.musicid == data.musicid)
+                if (s_callback.musicid == data.musicid && s_callback.noteid == data.noteid)
                 {
                     s_callback.musicid = 0;
                     s_callback.noteid = 0;
