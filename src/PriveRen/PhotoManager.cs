@@ -31,6 +31,7 @@ namespace PriveRen
         {
             s_bind.Clear();
             s_dic.Clear();
+            s_failed.Clear();
         }
 
         public static Texture Find(string url)
@@ -96,27 +97,28 @@ namespace PriveRen
                     yield return www;
                     if (www.error == null)
                     {
-                        if (www.texture != null)
+                        tex = www.texture;
+                        if (tex != null)
                         {
                             if (s_bind.ContainsKey(url))
                             {
-                                s_bind[url] = www.texture;
+                                s_bind[url] = tex;
                             }
                             else if (url == PriveRen.Me.image)
                             {
-                                s_bind.Add(url, www.texture);
+                                s_bind.Add(url, tex);
                             }
 
                             if (s_dic.ContainsKey(url))
                             {
-                                s_dic[url] = new WeakReference(www.texture);
+                                s_dic[url] = new WeakReference(tex);
                             }
                             else
                             {
-                                s_dic.Add(url, new WeakReference(www.texture));
+                                s_dic.Add(url, new WeakReference(tex));
                             }
 
-                            callback(url, www.texture);
+                            callback(url, tex);
                         }
                         else
                         {
