@@ -13,7 +13,7 @@ namespace PriveRen
         private float m_diseaseHP = 0f;
         private float m_diseaseMP = 0f;
 
-        private float m_shieldRatio = 0f;
+        private float m_shieldRatio = -1f;
 
         // 재생
         private float m_regenHP = 1f;
@@ -122,7 +122,7 @@ namespace PriveRen
             get
             {
                 if (m_activeBarrier) return 0f;
-                if (m_shieldRatio > 0f) return m_shieldRatio;
+                if (m_shieldRatio >= 0f) return m_shieldRatio;
 
                 return 1f;
             }
@@ -175,7 +175,7 @@ namespace PriveRen
                     break;
 
                 case PrimaryAttribute.Shiled:
-                    m_shieldRatio = 0f;
+                    m_shieldRatio = -1f;
                     break;
             }
         }
