@@ -156,6 +156,7 @@ namespace PriveRen.Replay
 		{
 			m_actions.ResetAction();
 			m_notes.ResetNote();
+			m_scoreTime = 0;
 		}
 
 		public string ToBase64()
