@@ -39,24 +39,28 @@ namespace PriveRen.Security
 
 		public string Encrypt(string text)
 		{
-			ICryptoTransform transform = crypto.CreateEncryptor();
-			byte[] bytes = Encoding.UTF8.GetBytes(text);
-			byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
+			using (ICryptoTransform transform = crypto.CreateEncryptor())
+			{
+				byte[] bytes = Encoding.UTF8.GetBytes(text);
+				byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
 
-			return Convert.ToBase64String(result);
+				return Convert.ToBase64String(result);
+			}
 		}
 
 		public string Decrypt(string text)
 		{
 			try
 			{
-				ICryptoTransform transform = crypto.CreateDecryptor();
-				byte[] bytes = Convert.FromBase64String(text);
-				byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
+				using (ICryptoTransform transform = crypto.CreateDecryptor())
+				{
+					byte[] bytes = Convert.FromBase64String(text);
+					byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
 
-				// Trailing NUL characters are trimmed. Bad Base64, a wrong key or broken padding
-				// is logged and gives an empty string here, while DecryptBytes gives null.
-				return Encoding.UTF8.GetString(result).TrimEnd('\0');
+					// Trailing NUL characters are trimmed. Bad Base64, a wrong key or broken padding
+					// is logged and gives an empty string here, while DecryptBytes gives null.
+					return Encoding.UTF8.GetString(result).TrimEnd('\0');
+				}
 			}
 			catch(Exception e)
 			{
@@ -67,19 +71,23 @@ namespace PriveRen.Security
 
 		public string EncryptBytes(byte[] bytes)
 		{
-			ICryptoTransform transform = crypto.CreateEncryptor();
-			byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
+			using (ICryptoTransform transform = crypto.CreateEncryptor())
+			{
+				byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
 
-			return Convert.ToBase64String(result);
+				return Convert.ToBase64String(result);
+			}
 		}
 
 		public byte[] DecryptBytes(string text)
 		{
 			try
 			{
-				ICryptoTransform transform = crypto.CreateDecryptor();
-				byte[] bytes = Convert.FromBase64String(text);
-				return transform.TransformFinalBlock(bytes, 0, bytes.Length);
+				using (ICryptoTransform transform = crypto.CreateDecryptor())
+				{
+					byte[] bytes = Convert.FromBase64String(text);
+					return transform.TransformFinalBlock(bytes, 0, bytes.Length);
+				}
 			}
 			catch(Exception e)
 			{
