@@ -52,7 +52,7 @@ namespace PriveRen.Security
 
 		public static implicit operator int(SecurityDouble x)
 		{
-			return (int)(x.m_value + 0.5) - s_magic;
+			return (int)Math.Floor(x.m_value + 0.5) - s_magic;
 		}
 	}
 }
