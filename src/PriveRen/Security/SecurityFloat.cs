@@ -47,7 +47,7 @@ namespace PriveRen.Security
 
 		public static implicit operator int(SecurityFloat x)
 		{
-			return (int)(x.m_value + 0.5f) - s_magic;
+			return Mathf.FloorToInt(x.m_value + 0.5f) - s_magic;
 		}
 	}
 }
