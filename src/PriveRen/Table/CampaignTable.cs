@@ -154,7 +154,7 @@ namespace PriveRen.Table
 
 			if (m_data.TryGetValue(level, out levelData))
 			{
-				return levelData.musics;
+				return levelData.musics ?? new List<LevelMusic>();
 			}
 
 			return new List<LevelMusic>();
