@@ -187,6 +187,8 @@ namespace PriveRen.Table
 			data.Sort((GradeData o1, GradeData o2)=>{	
 				return o1.point.CompareTo(o2.point);	
 			});
+			for(int i = 0 ; i < data.Count ; ++i)
+				data[i].next = (i + 1 < data.Count) ? data[i + 1].point : data[i].point + 1;
 
 			//4.7 對存本地的資料進行格式序列化
 			using (MemoryStream memoryStream = new MemoryStream())      
