@@ -88,6 +88,14 @@ namespace PriveRen.Table
 				m_data[mission.chapterID - 1].missions.Add(mission);
 				csv = bytes.ReadCSV();
 			}
+
+			// 배열순서가 lvl 순서로 되어 있지 않아서 정렬한다.
+			for(int i=0;i<m_data.Count;i++)
+			{
+				m_data[i].missions.Sort((Mission m1, Mission m2) => {
+					return m1.stageID.CompareTo(m2.stageID);
+				});
+			}
 			return true;
 		}
 
