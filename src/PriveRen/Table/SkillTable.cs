@@ -7,6 +7,7 @@
  * the current language.
  */
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
@@ -18,8 +19,8 @@ namespace PriveRen.Table
     {
         /// <summary>
         /// Parses one CSV row by fixed column position: id, attribute, grade, sprite, duration,
-        /// cooldown, mana cost and value. An unparsable number throws, and float.Parse follows the
-        /// current culture's decimal separator.
+        /// cooldown, mana cost and value. An unparsable number throws, and float.Parse uses the
+        /// invariant culture, so a dot is the decimal separator whatever the device locale.
         /// </summary>
         public PrimarySkill(BetterList<string> temp)
         {
@@ -35,9 +36,9 @@ namespace PriveRen.Table
             this.attribute = (PrimaryAttribute)int.Parse(temp[1]);
             this.grade = int.Parse(temp[2]);
             this.spriteName = temp[3];
-            this.duration = float.Parse(temp[4]);
-            this.coolDown = float.Parse(temp[5]);
-            this.manaCost = float.Parse(temp[6]);
+            this.duration = float.Parse(temp[4], CultureInfo.InvariantCulture);
+            this.coolDown = float.Parse(temp[5], CultureInfo.InvariantCulture);
+            this.manaCost = float.Parse(temp[6], CultureInfo.InvariantCulture);
             this.skillValue = int.Parse(temp[7]);
         }
 
