@@ -62,22 +62,23 @@ namespace PriveRen
         }
 
         /// <summary>
-        /// Writes at index m_size, growing the buffer first when it is full.
+        /// Writes just past the last live entry, growing the buffer first when it is full.
         /// </summary>
         public void Add(float time, System.Action callback)
         {
-            if (this.m_size == this.m_buffer.Length)
+            if (this.m_head + this.m_size == this.m_buffer.Length)
             {
                 this.AllocateMore();
             }
-            this.m_buffer[this.m_size].time = time;
-            this.m_buffer[this.m_size].callback = callback;
+            this.m_buffer[this.m_head + this.m_size].time = time;
+            this.m_buffer[this.m_head + this.m_size].callback = callback;
             this.m_size = this.m_size + 1;
         }
 
         public void Clear()
         {
-            while (this.m_head < this.m_size)
+            int end = this.m_head + this.m_size;
+            while (this.m_head < end)
             {
                 this.m_buffer[this.m_head].time = 0;
                 this.m_buffer[this.m_head].callback = null;
@@ -100,15 +101,15 @@ namespace PriveRen
         }
 
         /// <summary>
-        /// Bubble sort over the first m_size entries by ascending time. Only a strictly greater
+        /// Bubble sort over the m_size live entries by ascending time. Only a strictly greater
         /// time causes a swap, so equal times keep their insertion order. For times 3, 1, 2 the
         /// first pass gives 1, 3, 2 and then 1, 2, 3, and a second pass with no swaps ends the
         /// loop.
         /// </summary>
         public void Sort()
         {
-            int start = 0;
-            int stop = this.m_size - 1;
+            int start = this.m_head;
+            int stop = this.m_head + this.m_size - 1;
 
             bool flag = true;
             while (flag)
@@ -126,9 +127,9 @@ namespace PriveRen
                     else if (!flag)
                     {
                         // Until the first swap of a pass, start trails the scan by one, so the
-                        // next pass begins near the end of the ordered prefix instead of at index
-                        // 0.
-                        start = i == 0 ? 0 : i - 1;
+                        // next pass begins near the end of the ordered prefix instead of at the
+                        // head.
+                        start = i == this.m_head ? this.m_head : i - 1;
                     }
                 }
             }
@@ -202,12 +203,12 @@ namespace PriveRen
 
         public void Add(float time, TValue value)
         {
-            if (this.m_size == this.m_buffer.Length)
+            if (this.m_head + this.m_size == this.m_buffer.Length)
             {
                 this.AllocateMore();
             }
-            this.m_buffer[this.m_size].time = time;
-            this.m_buffer[this.m_size].value = value;
+            this.m_buffer[this.m_head + this.m_size].time = time;
+            this.m_buffer[this.m_head + this.m_size].value = value;
             this.m_size = this.m_size + 1;
         }
 
@@ -230,8 +231,8 @@ namespace PriveRen
 
         public void Sort()
         {
-            int start = 0;
-            int stop = this.m_size - 1;
+            int start = this.m_head;
+            int stop = this.m_head + this.m_size - 1;
 
             bool flag = true;
             while (flag)
@@ -248,7 +249,7 @@ namespace PriveRen
                     }
                     else if (!flag)
                     {
-                        start = i == 0 ? 0 : i - 1;
+                        start = i == this.m_head ? this.m_head : i - 1;
                     }
                 }
         }
