@@ -60,19 +60,23 @@ namespace PriveRen
                 m_onStepEvent += value;
                 if (bNeedStart)
                 {
-                    GameApp.StartCoroutine(UpdateStep());
+                    m_updateStepRoutine = UpdateStep();
+                    GameApp.StartCoroutine(m_updateStepRoutine);
                 }
             }
             remove {
                 m_onStepEvent -= value;
-                if (m_onStepEvent == null)
+                if (m_onStepEvent == null && m_updateStepRoutine != null)
                 {
-                    GameApp.StopCoroutine(UpdateStep());
+                    GameApp.StopCoroutine(m_updateStepRoutine);
+                    m_updateStepRoutine = null;
                 }
             }
         }
 
         private event Action<Step> m_onStepEvent;
+
+        private IEnumerator m_updateStepRoutine;
 
         private bool m_bNeedReload;
 
