@@ -26,8 +26,9 @@ public class STweenPlayer : MonoBehaviour
 			this.enabled = false;
 			if(m_onComplete != null)
 			{
-				m_onComplete();
+				System.Action onComplete = m_onComplete;
 				m_onComplete = null;
+				onComplete();
 			}
 			return;
 		}
