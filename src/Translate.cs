@@ -162,6 +162,8 @@ public class Translate : MonoBehaviour
         // replaces any existing file of that name.
         string path = Path.Combine(outputPath, language + ".txt");
         StreamWriter s = File.CreateText(path);
+        try
+        {
         s.WriteLine(language);
 
         for (int i = 0; i < m_textList.Count; ++i)
@@ -201,7 +203,11 @@ public class Translate : MonoBehaviour
             Debug.LogFormat("progress : {0}/{1}", i + 1, m_textList.Count);
         }
 
-        s.Close();
+        }
+        finally
+        {
+            s.Close();
+        }
         Debug.Log("complete.");
     }
 
