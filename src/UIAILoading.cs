@@ -122,7 +122,7 @@ public class UIAILoading : UILoading
             musicInfo.musicDifficulty.text = string.Empty;
         }
 
-        freeMusic.SetActive(PlayInfo.curMusic.note.isLock);
+        freeMusic.SetActive(PlayInfo.curMusic.note != null && PlayInfo.curMusic.note.isLock);
     }
 
     /// <summary>
