@@ -84,7 +84,7 @@ public class UIBattleFriendList : MonoBehaviour
 			    m_viewList.Add(item);
 			}
 
-		    if(data.users.Count > 0)
+		    if(data.users.Count > 0 || m_viewList.Count == 0)
 		        scrollView.Init(m_viewList.Count, OnIndexChanged);
 
             noUserObject.SetActive(data.users.Count == 0);
