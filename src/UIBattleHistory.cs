@@ -33,6 +33,7 @@ public class UIBattleHistory : UIPopupPanel
 
 	private bool m_bDragEvent;
 	private FastList<ItemData> m_viewList = new FastList<ItemData>(50);
+	private int m_loadedCount;
 
 	void Start()
 	{
@@ -59,13 +60,14 @@ public class UIBattleHistory : UIPopupPanel
 	void RequestHistory()
 	{
 		NetGetMatchLog.Param param = new NetGetMatchLog.Param();
-		param.rankingStart = m_viewList.Count + 1;
-		param.rankingEnd = m_viewList.Count + LoadCount;
+		param.rankingStart = m_loadedCount + 1;
+		param.rankingEnd = m_loadedCount + LoadCount;
 
 		GameNet.Request<NetGetMatchLog>("getMatchLog", param, delegate (int error, NetGetMatchLog data)
 		{
 			if (error == 0) {
 				if (data.logs.Length > 0) {
+					m_loadedCount += data.logs.Length;
 					for (int i = 0; i < data.logs.Length; i++) {
 						var music = Music.Find(data.logs[i].musicid);
 						if (music == null)
