@@ -58,6 +58,7 @@ public class UIBattleMode : MonoBehaviour
 	private System.Action	m_onBack				= null;
 	private GameObject		m_historyObject			= null;
 	private NetEventMatch	m_mathData				= null;
+	private Coroutine		m_npcSearch				= null;
 
 	//-------------------------------------------------------------------------------------------
 	void Awake()
@@ -371,7 +372,11 @@ public class UIBattleMode : MonoBehaviour
 	public void OnButtonAICancel()
 	{
 		searchMoving.StopSearch("UN");
-		StopCoroutine(UpdateNpcSearch());
+		if (m_npcSearch != null)
+		{
+			StopCoroutine(m_npcSearch);
+			m_npcSearch = null;
+		}
 		if (m_mathData != null)
 		{
 			var param = new NetVoidMatch.Param();
@@ -459,7 +464,7 @@ public class UIBattleMode : MonoBehaviour
 
 		case 1:	//컴퓨터와 대전
 			m_mathData = data;
-			StartCoroutine(UpdateNpcSearch());
+			m_npcSearch = StartCoroutine(UpdateNpcSearch());
 			break;
 
 		default:
