@@ -449,6 +449,8 @@ public class UIChallengeNew : UIPopupPanel
 
     void OnEventCancelChallenge()
     {
+        m_status = Status.Closing;
+
         OpenMessageBox(msgboxCanceled, (bool bOK)=>{
             CloseTween();        
         });
