@@ -267,7 +267,7 @@ public class UIChallengeRequest : UIPopupPanel
             {
                 //  응답을 기다린다.
                 m_status = Status.Waiting;
-                m_timeOut = (ServerTime.ToDateTime(data.expire) - ServerTime.Now).Seconds;
+                m_timeOut = (float)(ServerTime.ToDateTime(data.expire) - ServerTime.Now).TotalSeconds;
                 m_timeOut = Mathf.Clamp(m_timeOut, 20.0f, 60.0f);
 
                 challengeButtonObject.SetActive(false);
