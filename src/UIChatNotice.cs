@@ -148,7 +148,12 @@ public class UIChatNotice : MonoBehaviour
             else 
             {
                 ranking= (data.ranking+1).ToString(); 
-                ranking += "th";
+                var place = data.ranking + 1;
+                if (place % 100 >= 11 && place % 100 <= 13) ranking += "th";
+                else if (place % 10 == 1) ranking += "st";
+                else if (place % 10 == 2) ranking += "nd";
+                else if (place % 10 == 3) ranking += "rd";
+                else ranking += "th";
                 
             }
 
