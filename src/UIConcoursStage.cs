@@ -52,7 +52,7 @@ public class UIConcoursStage : MonoBehaviour
 				}
 				else
 				{
-					texture[0].depth = 0;
+					texture[0].depth = (value ? 1 : 0);
 					selectTR.localScale = (value ? MaxScale : Vector3.one);
 					selectObject.SetActive(value);
 				}
@@ -72,6 +72,16 @@ public class UIConcoursStage : MonoBehaviour
 	}
 
 	public static event Action<UIConcoursStage> onSelected;
+
+	private void OnEnable()
+	{
+		if (m_selected)
+		{
+			texture[0].depth = 1;
+			selectTR.localScale = MaxScale;
+			selectObject.SetActive(value: true);
+		}
+	}
 
 	private void OnDisable()
 	{
@@ -95,6 +105,7 @@ public class UIConcoursStage : MonoBehaviour
 		{
 			labelScore.enabled = false;
 		}
+		justGreat.SetActive(stageData.justGreat);
 		failObject.SetActive(stageData.status == PriveRen.Festival.Stage.Status.Failed);
 		passObject.SetActive(stageData.status == PriveRen.Festival.Stage.Status.Success);
 	}
