@@ -223,7 +223,8 @@ public class UIDecideRing : MonoBehaviour {
         for (int i = 0; i < decideTouches.Length; i++)
         {
             NoteKeyType noteKey = (NoteKeyType)(i + 1);
-            noteKey.SetPosition(decideTouches[i].transform.localPosition + pos);
+            decideTouches[i].transform.localPosition += pos;
+            noteKey.SetPosition(decideTouches[i].transform.localPosition);
         }
     }
 
