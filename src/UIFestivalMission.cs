@@ -43,8 +43,8 @@ public class UIFestivalMission : UIPopupPanel {
 		}
 
 		OpenTween(() => {
-			// Rows are built once, so their count stays fixed at the mission count from the first
-			// open.
+			// Rows are first built here; later refreshes add or hide rows as the mission count
+			// changes.
 			if (null == m_itemList) {
 				var missions = FestivalManager.GetMissions();
 
@@ -81,14 +81,29 @@ public class UIFestivalMission : UIPopupPanel {
 	}
 
 	void UpdateList() {
-		var missions = FestivalManager.GetMissions();
+		if (null == m_itemList) {
+			return;
+		}
 
-		for (int i = 0; i < missions.Count; ++i) {
-			// The guard skips missions that have no row, and rows beyond the mission count keep
-			// their old data.
-			if (i < m_itemList.Count) {
+		var missions = FestivalManager.GetMissions();
+		bool changed = m_itemList.Count != missions.Count;
+
+		while (m_itemList.Count < missions.Count) {
+			var itemObj	 = NGUITools.AddChild(itemGrid.gameObject, itemPrefab);
+			m_itemList.Add(itemObj.GetComponent<UIFestivalMissionItem>());
+		}
+
+		for (int i = 0; i < m_itemList.Count; ++i) {
+			// Rows beyond the mission count are hidden.
+			bool used = i < missions.Count;
+			m_itemList[i].gameObject.SetActive(used);
+			if (used) {
 				m_itemList[i].SetMission(missions[i]);
 			}
+		}
+
+		if (changed) {
+			itemGrid.Reposition();
 		}
 	}
 
