@@ -19,6 +19,7 @@ public class UIFestivalRanking : UIPopupPanel
 	private List<ItemInfo> m_itemList = new List<ItemInfo>(LoadUserCount);
 	private FastList<ItemInfo> m_viewList = new FastList<ItemInfo>(LoadUserCount);
 	private ItemInfo m_pageItem = new ItemInfo(new PageInfo());
+	private int m_loadIndex = 0;
 
 	protected FastList<ItemInfo> viewList { get { return m_viewList; } }
 	public PageInfo pageInfo { get { return m_pageItem.page; } }
@@ -58,6 +59,7 @@ public class UIFestivalRanking : UIPopupPanel
 		UIFestivalRankingItem.onUserInfo -= OnUserPhoto;
 
 		m_rankList.Clear();
+		m_loadIndex = 0;
 		m_viewList.Clear();
 
 		pageInfo.Clear();
@@ -162,6 +164,7 @@ public class UIFestivalRanking : UIPopupPanel
 					scrollView.Clear();
 
 					m_rankList.Clear();
+					m_loadIndex = 0;
 
 					pageInfo.page = page;
 					pageInfo.start = start.ToString();
@@ -199,13 +202,13 @@ public class UIFestivalRanking : UIPopupPanel
 
 	void RequestUser()
 	{
-		if (m_viewList.Count >= m_rankList.Count)
+		if (m_loadIndex >= m_rankList.Count)
 		{
 			UIInputWait.Remove("RequestRanking");
 			return;
 		}
 
-		int start = m_viewList.Count;
+		int start = m_loadIndex;
 		int end = start;
 		List<int> newUserList = new List<int>();
 		for (int i = start; i < m_rankList.Count; i++)
@@ -288,18 +291,18 @@ public class UIFestivalRanking : UIPopupPanel
 
 				item.Set(ranking + i, m_rankList[i], user);
 				m_viewList.Add(item);
+				++viewIndex;
 			}
-
-			++viewIndex;
 		}
+		m_loadIndex = end;
 
 		// add page
-		if (m_viewList.Count >= m_rankList.Count)
+		if (m_loadIndex >= m_rankList.Count)
 		{
 			m_viewList.Add(m_pageItem);
 		}
 
-		SetDragEvent(m_viewList.Count < m_rankList.Count);
+		SetDragEvent(m_loadIndex < m_rankList.Count);
 
 		scrollView.Init(m_viewList.Count, OnIndexChanged);
 	}
@@ -310,7 +313,7 @@ public class UIFestivalRanking : UIPopupPanel
 		if (co.y < 0f)
 		{
 			SetDragEvent(false);
-			if (m_viewList.Count < m_rankList.Count)
+			if (m_loadIndex < m_rankList.Count)
 			{
 				RequestUser();
 			}
