@@ -282,6 +282,10 @@ public class UIFestivalResult : MonoBehaviour
 					InitTop3();
 				}
 			}
+			else
+			{
+				m_bLoadTop3 = false;
+			}
 		}, true);
 	}
 
@@ -297,6 +301,10 @@ public class UIFestivalResult : MonoBehaviour
 				GameUser.Add(data.users);
 
 				InitTop3();
+			}
+			else
+			{
+				m_bLoadTop3 = false;
 			}
 		}, true);
 	}
