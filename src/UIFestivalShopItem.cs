@@ -101,6 +101,7 @@ public class UIFestivalShopItem : MonoBehaviour
                 m_localize = couponInfo.name.GetComponent<UILocalize>();
             }
 
+            hasObject.SetActive(false);
             List<S.ShopItem> items = S.GameApp.shopTable.couponItems;
 
             for(int i = 0; i < items.Count; ++i)
