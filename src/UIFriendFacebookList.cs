@@ -47,6 +47,11 @@ public class UIFriendFacebookList : MonoBehaviour
 		UIFriendFacebookItem.onSendGift			+= OnItemSendGift;
 		UIFriendFacebookItem.onReceiveGift		+= OnItemReceiveGift;
 
+		if(m_bRefresh == false)
+		{
+			SetDragEvent(m_fbFriends != null && m_fbFriends.Count > 0 && m_viewList.Count > 0);
+		}
+
 		if(m_bRefresh == true)
 		{
 			// 최초입장.
@@ -299,6 +304,8 @@ public class UIFriendFacebookList : MonoBehaviour
 				if(error == 0)
 				{
 					Me.stamp = data.stamp;
+					item.itemData.hasGift = false;
+					item.itemData.Update();
 				}
 				else
 				{
@@ -409,7 +416,7 @@ public class UIFriendFacebookList : MonoBehaviour
 				if(data.users.Count > 0)
 				{
 					scrollView.Init(m_viewList.Count, OnIndexChanged);
-					SetDragEvent(data.users.Count >= MaxLoadCount);
+					SetDragEvent(m_fbFriends.Count > loadCount);
 				}
 				else
 				{
