@@ -87,6 +87,7 @@ public class UIFriendFacebookStamp : MonoBehaviour
 						}
 						else
 						{
+							m_stamp = -1;
 							OnChangeStamp();
 						}
 					});
