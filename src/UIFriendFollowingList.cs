@@ -152,6 +152,7 @@ public class UIFriendFollowingList : MonoBehaviour
         {
             if (error != 0)
             {
+                SetDragEvent(m_users.Count > 0);
                 return;
             }
 
