@@ -114,6 +114,7 @@ public class UIFriendListItem : MonoBehaviour
 
         m_data = data;
         m_data.onChange += UpdateStatus;
+        m_status = (Status)(-1);
 
         userPhoto.SetImage(data.image, data.name);
         userName.text = data.name;
