@@ -63,6 +63,7 @@ public class UIGameNewsContents : UIPopupPanel
 				if (i < m_musicItems.Count)
 				{
 					newMusic = m_musicItems[i];
+					newMusic.gameObject.SetActive(true);
 				}
 				else
 				{
@@ -99,6 +100,7 @@ public class UIGameNewsContents : UIPopupPanel
 				if (i < m_stoneItems.Count)
 				{
 					newStone = m_stoneItems[i];
+					newStone.gameObject.SetActive(true);
 				}
 				else
 				{
