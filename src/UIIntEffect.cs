@@ -87,7 +87,15 @@ public class UIIntEffect : MonoBehaviour
 			{
 				m_current = m_target;
 				m_label.text = string.Format(format, m_current);
+				if(m_onUpdate != null)
+					m_onUpdate(m_current);
+				m_diff = 0;
 				enabled = false;
+				if(m_onComplete != null)
+				{
+					m_onComplete();
+					m_onComplete = null;
+				}
 				return;
 			}
 			
