@@ -55,7 +55,7 @@ public class UILinkTail : UINote
 	/// <summary>멈춤</summary>
 	public override void Stop()
 	{
-		if (m_state == NoteState.STOP) return;
+		if (m_state == NoteState.STOP || m_linkData == null) return;
 
 		m_state = NoteState.STOP;
 
