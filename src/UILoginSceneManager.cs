@@ -411,6 +411,7 @@ public class UILoginSceneManager : UISceneManager
         if (data.profile != null && data.profile.status.suspend && data.profile.status.reason != null)
         {
             m_bAppQuit = true;
+            m_bConneced = false;
             GameNet.Disconnect();
 
             if (data.profile.status.reason.refund > 0)
