@@ -74,9 +74,11 @@ public class UIMainSound : MonoBehaviour
 		StopAllCoroutines();
 
 		for (int i=0;i<this.m_requestWWW.Count;++i)
-		if (this.m_requestWWW[i].assetBundle != null)
 		{
-			this.m_requestWWW[i].assetBundle.Unload(true);
+			if (this.m_requestWWW[i].assetBundle != null)
+			{
+				this.m_requestWWW[i].assetBundle.Unload(true);
+			}
 			this.m_requestWWW[i].Dispose();
 		}
 		this.m_requestWWW.Clear();
