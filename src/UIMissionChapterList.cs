@@ -47,9 +47,17 @@ public class UIMissionChapterList : MonoBehaviour
                 itemData.count = string.Format("{0} / {1}", userChapter.GetClearCount(i), GameApp.missionTable.GetChapter(i).missions.Count);
                 m_viewList.Add(itemData);
             }
-
-            scrollView.Init(m_viewList.Count, OnIndexChanged);
         }
+        else
+        {
+            for (int i = 0; i < m_viewList.Count; i++)
+            {
+                ItemData itemData = m_viewList[i];
+                itemData.count = string.Format("{0} / {1}", userChapter.GetClearCount(itemData.chapterID), GameApp.missionTable.GetChapter(itemData.chapterID).missions.Count);
+            }
+        }
+
+        scrollView.Init(m_viewList.Count, OnIndexChanged);
 
         gameObject.SetActive(true);
     }
