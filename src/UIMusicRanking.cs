@@ -304,6 +304,8 @@ public class UIMusicRanking : UIPopupPanel
             Debug.Log(www.error);
             OpenMessageBox(msgboxReplayError);
         }
+
+        www.Dispose();
     }
 
     //-------------------------------------------------
