@@ -289,11 +289,11 @@ public class UINoteLoader : UILoader
 			{
 				if (m_loadData[i].cached)
 				{
-					m_loadData[i].ratio = cachedRatio / cachedCount;
+					m_loadData[i].ratio = (uncachedCount == 0 ? 1f : cachedRatio) / cachedCount;
 				}
 				else
 				{
-					m_loadData[i].ratio = uncachedRatio / uncachedCount;
+					m_loadData[i].ratio = (cachedCount == 0 ? 1f : uncachedRatio) / uncachedCount;
 				}
 			}
 
