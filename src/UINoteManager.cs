@@ -201,6 +201,7 @@ public class UINoteManager : MonoBehaviour
     private bool m_bMissionFailed = false;
     private AIPlayer m_aiPlayer;
     private float m_tempoScale = 1;
+    private Coroutine m_playWait;
 
     private enum ePlayState
     {
@@ -470,7 +471,7 @@ public class UINoteManager : MonoBehaviour
 
         if ( PlayInfo.curMusic.music != null ) {
             m_iPlayState = ePlayState.ST_WAIT;
-            StartCoroutine( PlayWait( 2.0f ) );
+            m_playWait = StartCoroutine( PlayWait( 2.0f ) );
         } else {
             m_iPlayState = ePlayState.ST_PLAYING;
         }
@@ -500,7 +501,7 @@ public class UINoteManager : MonoBehaviour
         }
 
         m_iPlayState = ePlayState.ST_WAIT;
-        StartCoroutine( PlayWait( 2.0f ) );
+        m_playWait = StartCoroutine( PlayWait( 2.0f ) );
     }
 
     IEnumerator PlayWait( float waitTime )
@@ -569,6 +570,10 @@ public class UINoteManager : MonoBehaviour
         }
 
         m_iPlayState = ePlayState.ST_STOP;
+        if ( m_playWait != null ) {
+            StopCoroutine( m_playWait );
+            m_playWait = null;
+        }
 
         m_currentTime = 0;
         m_iShowNote = 0;
@@ -1043,7 +1048,8 @@ public class UINoteManager : MonoBehaviour
     {
         if ( m_audio.isPlaying ) {
             m_soundTime = m_noteTrack.mainSoundTime + NoteSettings.SoundSyncTime;
-            m_audio.time = m_currentTime - m_soundTime;
+            m_audio.Stop();
+            m_bSoundReady = true;
         }
     }
 
