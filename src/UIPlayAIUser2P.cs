@@ -150,7 +150,7 @@ public class UIPlayAIUser2P : MonoBehaviour
                         {
                             if (note.isEndTime)
                             {
-                                note.decision = SetDecision(note.decision, false);
+                                note.decision = SetDecision(note.start.decision, false);
                             }
                             else
                             {
@@ -229,6 +229,7 @@ public class UIPlayAIUser2P : MonoBehaviour
         sliderHP.value = 1;
         sliderMP.value = 1;
         m_score = (SecurityDouble)0d;
+        m_combo = 0;
         m_decideCombo = 0;
         m_decideCount = 0;
         m_decideTotal = 0;
@@ -309,6 +310,7 @@ public class UIPlayAIUser2P : MonoBehaviour
 
         m_playSkill.Clear();
         m_receiveSkillTime.Clear();
+        m_bReceiveVampire = false;
     }
 
     private NoteDecision SetDecision(NoteDecision decide, bool bUpdateScore)
@@ -419,8 +421,9 @@ public class UIPlayAIUser2P : MonoBehaviour
                 case NoteType.LONG:
                 case NoteType.LINK:
                     {
-                        m_noteScoreList.Add(note.playTime - NoteSettings.NoteSyncTime, new NoteData(note, false));
-                        m_noteScoreList.Add(note.endTime - NoteSettings.NoteSyncTime, new NoteData(note, true));
+                        NoteData startData = new NoteData(note, false);
+                        m_noteScoreList.Add(note.playTime - NoteSettings.NoteSyncTime, startData);
+                        m_noteScoreList.Add(note.endTime - NoteSettings.NoteSyncTime, new NoteData(note, true) { start = startData });
                     }
                     break;
             }
@@ -460,7 +463,7 @@ public class UIPlayAIUser2P : MonoBehaviour
 
         if (m_activeSkill.hasBarrier && hp <= (m_maxHP * 0.1f))
         {
-            m_curHP = m_maxHP * 0.1f;
+            hp = m_maxHP * 0.1f;
             userBuff.OnActivePassive(SecondaryAttribute.PassiveBarrier, m_activeSkill.barrierTime);
         }
 
@@ -965,6 +968,7 @@ public class UIPlayAIUser2P : MonoBehaviour
     private class NoteData
     {
         INote m_note;
+        public NoteData start;
         public NoteData(INote note, bool endTime)
         {
             m_note = note;
