@@ -96,7 +96,7 @@ public class UIPlayHPLabel : MonoBehaviour
                 textMaxHP.color = m_colNormal;
                 centerRenderer.color = m_colNormal;
             }
-            else if(m_colNormal.a < 1f)
+            else if(m_colNormal.a < 1f || centerRenderer.color != m_colNormal)
             {
                 m_colNormal.a = 1f;
                 textCurHP.color = m_colNormal;
