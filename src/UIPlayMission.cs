@@ -422,6 +422,7 @@ public class UIPlayMission : MonoBehaviour
 
                 case Mission.Condition.Speed :
                     Speed.fillAmount = 0;
+                    Speed.complete = false;
                     break;
 
                 case Mission.Condition.Health :
