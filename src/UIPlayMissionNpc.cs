@@ -83,7 +83,7 @@ public class UIPlayMissionNpc : MonoBehaviour
             {
                 isFainting = false;
                 faintObject.SetActive(false);
-                skillObject.SetActive(true);
+                skillObject.SetActive(isActive);
             }
         }
         /// <summary>
