@@ -161,6 +161,8 @@ public class UIPlayRankerUser : MonoBehaviour, System.IComparable<UIPlayRankerUs
         userScore.gameObject.SetActive(true);
         if (m_ranker.isMe)
         {
+            PlayScore.onScoreEvent -= OnScore;
+            PlayScore.onMissEvent -= OnMiss;
             PlayScore.onScoreEvent += OnScore;
             PlayScore.onMissEvent += OnMiss;
         }
