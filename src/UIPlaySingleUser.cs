@@ -46,6 +46,10 @@ public class UIPlaySingleUser : MonoBehaviour
         {
             m_bSkillMode = true;
         }
+        else
+        {
+            m_bSkillMode = false;
+        }
 
         if (m_bSkillMode)
         {
