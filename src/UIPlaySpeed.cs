@@ -183,6 +183,7 @@ public class UIPlaySpeed : MonoBehaviour
 
         if (m_speedMode != setting)
         {
+            m_speedMode = setting;
             curSpeed.text = m_speedMode.ToText();
         }
         curSpeed.enabled = true;
