@@ -106,6 +106,7 @@ public class UIPlayStoneButton : MonoBehaviour
     private bool m_bRequest;
 
     private Collider m_collider;
+    private Coroutine m_lockRoutine;
 
     private System.Collections.Generic.Dictionary<PriveRen.SecondaryAttribute, UIPassiveFX>
         m_passiveFX = new System.Collections.Generic.Dictionary<PriveRen.SecondaryAttribute, UIPassiveFX>();
@@ -270,9 +271,9 @@ public class UIPlayStoneButton : MonoBehaviour
         PriveRen.Network.GameNet.Request<PriveRen.Network.NetConsumeStone>("consumeStone", param, (error, data) =>
         {
             m_bRequest = false;
+            m_usedCount -= 1;
             if (error == 0)
             {
-                m_usedCount -= 1;
                 PriveRen.Me.SetUserStoneCount(m_stone.uid, data.count);
                 if (data.count <= 0)
                 {
@@ -335,7 +336,11 @@ public class UIPlayStoneButton : MonoBehaviour
 
     public void SetCoolTimeForce(float waitTime)
     {
-        StartCoroutine(UpdateLockSkill(waitTime));
+        if (m_lockRoutine != null)
+        {
+            StopCoroutine(m_lockRoutine);
+        }
+        m_lockRoutine = StartCoroutine(UpdateLockSkill(waitTime));
     }
 
     public void SetCoolTimeOnce()
