@@ -198,7 +198,7 @@ public class UIPlayTool : MonoBehaviour {
     public void OnEnableToggle() {
         if( !contents.activeSelf && UIToggle.current.value) {
             if (m_noteMgr.isPlaying) {
-                uiTimeSlider.enabled = true;
+                uiTimeSlider.enabled = false;
                 uiTimeSlider.GetComponent<Collider>().enabled = false;
                 uiTimeThumb.enabled = false;
                 EnableUpdate(true);
