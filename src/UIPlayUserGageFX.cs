@@ -48,7 +48,7 @@ public class UIPlayUserGageFX : MonoBehaviour {
 			
 			m_ratio = m_curTime / this.duration;
 			
-			m_cachedTR.localPosition = Vector2.Lerp( this.tweenPos.from, this.tweenPos.to, m_ratio);
+			m_cachedTR.localPosition = Vector3.Lerp( this.tweenPos.from, this.tweenPos.to, m_ratio);
 			
 	        m_color.a = Mathf.Lerp(tweenAlpha.from, tweenAlpha.to, tweenAlpha.animationCurve.Evaluate(m_ratio));
 			spriteRenderer.color = m_color;
