@@ -80,7 +80,7 @@ public class UIPlayUserPhoto : MonoBehaviour {
     }
 
     void OnTextureLoaded(string url, Texture texture) {
-        if (texture != null) {
+        if (texture != null && (url == null || url == m_image)) {
             photoRenderer.material.mainTexture = texture;
             photoRenderer.gameObject.SetActive(true);
             defaultRenderer.enabled = false;
