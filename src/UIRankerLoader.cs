@@ -155,5 +155,7 @@ public class UIRankerLoader : UILoader
         {
             SetComplete(index, null);
         }
+
+        www.Dispose();
     }
 }
