@@ -12,6 +12,7 @@ public class UIRankingList : MonoBehaviour
     public UIScrollView2 scrollView;
 
     private bool m_bDragEvent = false;
+    private int m_loadedCount = 0;
     private List<RankData> m_rankList = new List<RankData>(LoadPageCount);
     private List<ItemInfo> m_itemList = new List<ItemInfo>(LoadPageCount);
     private PriveRen.FastList<ItemInfo> m_viewList = new PriveRen.FastList<ItemInfo>(LoadPageCount);
@@ -52,6 +53,7 @@ public class UIRankingList : MonoBehaviour
     public void ClearList()
     {
         m_rankList.Clear();
+        m_loadedCount = 0;
         m_viewList.Clear();
 
         pageInfo.Clear();
@@ -136,6 +138,7 @@ public class UIRankingList : MonoBehaviour
                     scrollView.Clear();
 
                     m_rankList.Clear();
+                    m_loadedCount = 0;
 
                     pageInfo.page = page;
                     pageInfo.start = start.ToString();
@@ -173,13 +176,13 @@ public class UIRankingList : MonoBehaviour
     private void RequestUser()
     {
         //停止请求
-        if (m_viewList.Count >= m_rankList.Count)
+        if (m_loadedCount >= m_rankList.Count)
         {
             UIInputWait.Remove(@"RequestRanking");
             return;
         }
 
-        int start = m_viewList.Count;
+        int start = m_loadedCount;
         int end = start;
 
         List<int> uids = new List<int>();
@@ -269,12 +272,14 @@ public class UIRankingList : MonoBehaviour
             }
         }
 
-        if (m_viewList.Count >= m_rankList.Count)
+        m_loadedCount = end;
+
+        if (m_loadedCount >= m_rankList.Count)
         {
             m_viewList.Add(m_pageItem);
         }
 
-        SetDragEvent(m_viewList.Count < m_rankList.Count);
+        SetDragEvent(m_loadedCount < m_rankList.Count);
         scrollView.Init(m_viewList.Count, OnIndexChanged);
     }
 
@@ -284,7 +289,7 @@ public class UIRankingList : MonoBehaviour
         if (constraint.y < 0f)
         {
             SetDragEvent(false);
-            if (m_viewList.Count < m_rankList.Count)
+            if (m_loadedCount < m_rankList.Count)
             {
                 RequestUser();
             }
