@@ -21,6 +21,7 @@ public class UIRankingMusic : UIRankingList
         }
         else if (m_isUnlock != unlock && viewList.Count > 0)
         {
+            m_isUnlock = unlock;
             scrollView.Init(viewList.Count, OnIndexChanged);
         }
     }
