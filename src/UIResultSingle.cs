@@ -167,7 +167,7 @@ public class UIResultSingle : MonoBehaviour
         /// </summary>
         public void SetNewRank(MusicRank rank, bool isAllCombo)
         {
-            if( medalClear.enabled == false && rank != MusicRank.RANK_NONE )
+            if( medalClear.enabled == false && rank != MusicRank.RANK_NONE && rank != MusicRank.RANK_F )
             {
                 medalClear.SetNewMedal();
             }
