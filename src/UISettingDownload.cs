@@ -83,7 +83,7 @@ public class UISettingDownload : UIPopupPanel
         UISceneManager.onBackButton -= OnButtonClose;
         if (m_www != null)
         {
-            if (m_www.assetBundle != null)
+            if (m_www.isDone && m_www.assetBundle != null)
                 m_www.assetBundle.Unload(true);
 
             m_www.Dispose();
