@@ -372,6 +372,7 @@ public class UISettingVisualizer : MonoBehaviour
     {
         if(!m_bSetMode && !toggleUser.value)
         {
+            m_curOption.glow = glowValue;
             m_userOption = m_curOption;
 
             toggleUser.value = true;
@@ -389,6 +390,7 @@ public class UISettingVisualizer : MonoBehaviour
     {
         if(!m_bSetMode && !toggleUser.value)
         {
+            m_curOption.blur = blurValue;
             m_userOption = m_curOption;
 
             toggleUser.value = true;
@@ -406,6 +408,7 @@ public class UISettingVisualizer : MonoBehaviour
     {
         if(!m_bSetMode && !toggleUser.value)
         {
+            m_curOption.brightness = brightnessValue;
             m_userOption = m_curOption;
 
             toggleUser.value = true;
