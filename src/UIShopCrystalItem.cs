@@ -143,6 +143,7 @@ public class UIShopCrystalItem : MonoBehaviour
 
       DateTime m_endTime;
       int lastSec;
+      int lastDays;
       Status status;
 
       //-----------------------------------------------------------------------
@@ -190,9 +191,10 @@ public class UIShopCrystalItem : MonoBehaviour
          }
          else
          {
-            if (status != Status.OverDays)
+            if (status != Status.OverDays || ts.Days != lastDays)
             {
                status = Status.OverDays;
+               lastDays = ts.Days;
                this.labelTime.text = string.Format("{0} Days", ts.Days);
             }
          }
