@@ -58,14 +58,16 @@ public class UIShopGoldItem : MonoBehaviour
                 if (status != Status.OneDay)
                 {
                     status = Status.OneDay;
+                    lastSec = -1;
                     labelTime.text = "1 Day";
                 }
             }
             else
             {
-                if (status != Status.OverDays)
+                if (status != Status.OverDays || ts.Days != lastSec)
                 {
                     status = Status.OverDays;
+                    lastSec = ts.Days;
                     labelTime.text = string.Format("{0} Days", ts.Days);
                 }
             }
