@@ -61,7 +61,7 @@ public class UIShopPurchase : MonoBehaviour
 			NGUITools.PlaySound(openSound);
 		}
 
-		// Stored after SetActive because OnEnable leaves it untouched; only OnDisable clears it.
+		// Stored after SetActive because OnEnable leaves it untouched; an answer or OnDisable clears it.
 		m_onCallback = callback;
 	}
 
@@ -79,9 +79,11 @@ public class UIShopPurchase : MonoBehaviour
 	//--------------------------------------------------------------------------
 	public void OnButtonOK()
 	{
-		if(m_onCallback != null)
+		Action<bool> callback = m_onCallback;
+		m_onCallback = null;
+		if(callback != null)
 		{
-			m_onCallback(true);
+			callback(true);
 		}
 
 		// Invoke looks up OnClose by name, so renaming that method stops the box from closing.
@@ -91,9 +93,11 @@ public class UIShopPurchase : MonoBehaviour
 	//--------------------------------------------------------------------------
 	public void OnButtonCancel()
 	{
-		if(m_onCallback != null)
+		Action<bool> callback = m_onCallback;
+		m_onCallback = null;
+		if(callback != null)
 		{
-			m_onCallback(false);
+			callback(false);
 		}
 
 		Invoke("OnClose", 0.1f);
