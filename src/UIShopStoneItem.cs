@@ -22,6 +22,7 @@ public class UIShopStoneItem : MonoBehaviour
         public UILabel labelTime;
         private DateTime _endTime;
         private int lastSec;
+        private int lastDays;
         private enum Status { None, Less24, OneDay, OverDays }
         private Status status;
 
@@ -66,9 +67,10 @@ public class UIShopStoneItem : MonoBehaviour
             }
             else
             {
-                if (status != Status.OverDays)
+                if (status != Status.OverDays || lastDays != ts.Days)
                 {
                     status = Status.OverDays;
+                    lastDays = ts.Days;
                     labelTime.text = String.Format("{0} Days", ts.Days);
                 }
             }
