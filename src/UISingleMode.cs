@@ -151,7 +151,9 @@ public class UISingleMode : MonoBehaviour
         CC.Remove("clear");
         CC.Remove("mission");
 
-        m_mainSound.PlayBGM();
+        if (m_mainSound != null) {
+            m_mainSound.PlayBGM();
+        }
         if (m_onBack != null) {
             m_onBack();
             m_onBack = null;
@@ -475,6 +477,13 @@ public class UISingleMode : MonoBehaviour
 
     private void OnCommandClear(string[] args, Action<string> output)
     {
+        if (m_selectedMusic == null) {
+            if (output != null) {
+                output("error - no music selected");
+            }
+            return;
+        }
+
         NetPlaySingle.Param paramPlay = new NetPlaySingle.Param();
         paramPlay.musicid = m_selectedMusic.id;
         paramPlay.noteid = m_noteID;
@@ -536,7 +545,13 @@ public class UISingleMode : MonoBehaviour
             return;
         }
 
-        int missionID = Int32.Parse(args[1]);
+        int missionID;
+        if (!Int32.TryParse(args[1], out missionID)) {
+            if (output != null) {
+                output("error - !mission {id}");
+            }
+            return;
+        }
         Mission mission = GameApp.missionTable.Find(missionID);
         if (mission != null)
         {
