@@ -78,6 +78,7 @@ public class UISkillBuff : MonoBehaviour
         isActive = true;
         isReceive = receive;
         primaryAttr = stone.attribute;
+        secondaryAttr = PriveRen.SecondaryAttribute.None;
         stoneIcon.sprite = UIPlaySceneManager.instance.stoneSprites.GetPrimary(primaryAttr);
         stoneType.sprite = UIPlaySceneManager.instance.stoneSprites.GetType(stone.type);
         stoneObject.SetActive(true);
@@ -93,6 +94,7 @@ public class UISkillBuff : MonoBehaviour
         isActive = true;
         isReceive = receive;
         secondaryAttr = attr;
+        primaryAttr = PriveRen.PrimaryAttribute.None;
         buffIcon.sprite = UIPlaySceneManager.instance.stoneSprites.GetSecondary(attr);
         stoneObject.SetActive(false);
         buffObject.SetActive(true);
