@@ -159,6 +159,10 @@ public class UISkillButton : MonoBehaviour
                     m_bEmptyCount = true;
                 }
 			}
+			else
+			{
+                m_usedCount--;
+			}
 		}, false);
     }
 
@@ -169,6 +173,7 @@ public class UISkillButton : MonoBehaviour
         m_stone = stone;
         m_playScore = playScore;
         m_bCoolTime = false;
+        m_bLockSkill = false;
         m_bEmptyCount = false;
         m_bRequest = false;
         m_usedCount = 0;
