@@ -136,7 +136,8 @@ public class UISkillFX : MonoBehaviour
 					if (secondary.isActive && !secondary.isSelfSkill) secondary.Stop();
 				}
 			}
-			m_primary[stone.attribute].Play(stone, stone.primaryValue);
+			if (m_primary.ContainsKey(stone.attribute))
+				m_primary[stone.attribute].Play(stone, stone.primaryValue);
 		}
 		if (stone.secondary != null)
 		{
