@@ -86,6 +86,11 @@ public class UISkillFXBlizzard : UISkillFXBase
 
 	protected override void OnStop()
 	{
+		if (m_shakeDuration > 0)
+		{
+			m_shakeDuration = 0;
+			m_cameraTR.localPosition = m_cameraOriginPos;
+		}
 		if (m_state != State.None)
 		{
 			UIPlaySceneManager.instance.noteManager.OnChangeShowTime(UIPlaySceneManager.instance.noteManager.speedMode.ToFloat());
