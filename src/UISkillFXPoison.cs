@@ -24,14 +24,12 @@ public class UISkillFXPoison : UISkillFXBase
 
     protected override void OnUpdate() {
         m_time += UnityEngine.Time.deltaTime;
-
-        if (m_time <= m_duration) {
-            m_damageTime += UnityEngine.Time.deltaTime;
-            if (m_damageTime >= damageTickTime) {
-                m_damageTime = 0f;
-                playScore.SetDamage(m_damageAmount);
-            }
-        } else {
+        m_damageTime += UnityEngine.Time.deltaTime;
+        if (m_damageTime >= damageTickTime) {
+            m_damageTime -= damageTickTime;
+            playScore.SetDamage(m_damageAmount);
+        }
+        if (m_time >= m_duration) {
             Stop();
         }
     }
