@@ -39,6 +39,7 @@ public class UISpriteFont : MonoBehaviour
 			case FontStyle.Normal: return normalFont;
 			case FontStyle.Bold: return boldFont;
 			case FontStyle.ShadowBold: return shadowBoldFont;
+			case FontStyle.Text: return textFont;
 			default: break;
 		}
 		
