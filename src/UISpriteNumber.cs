@@ -114,6 +114,7 @@ public class UISpriteNumber : MonoBehaviour
 	private void UpdateValue(int value)
 	{
 		this.m_value = value;
+		if (m_limit != 0 && value >= m_limit) value = m_limit - 1;
 
 		int index = 0;
 		if (value == 0)
