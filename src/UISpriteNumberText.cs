@@ -171,6 +171,10 @@ public class UISpriteNumberText : MonoBehaviour
 				count++;
 				value /= 10;
 			}
+			else if(numbers[id].isComma)
+			{
+				numbers[id].enabled = true;
+			}
 			id++;
 		}
 		
