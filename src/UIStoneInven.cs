@@ -333,7 +333,7 @@ public class UIStoneInven : UIPopupPanel
 	private void OnRefineComplete(Stone stone)
 	{
 		// The detail panel and the grid slot with the same uid get the refined gem; the slot is
-		// drawn as enabled.
+		// drawn enabled only when the gem can be equipped.
 		stoneInfo.SetStone(stone);
 
 		for (int i = 0; i < m_items.Count; ++i)
@@ -342,7 +342,7 @@ public class UIStoneInven : UIPopupPanel
 			// context 값으로 처리한다
 			if (m_items[i].stone.uid == stone.uid)
 		 	{
- 				m_items[i].SetStone(stone, true);
+ 				m_items[i].SetStone(stone, CanEquipStone(stone));
 				break;
 			}
 		}
