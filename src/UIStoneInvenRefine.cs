@@ -231,6 +231,7 @@ public class UIStoneInvenRefine : MonoBehaviour
 		// 진행된 상황을 보여줌
 		StartCoroutine(UpdateRefine());
 
+		Stone stone = m_stone;
 		NetRefineStone.Param param = new NetRefineStone.Param();
 		param.stoneid = m_stone.uid;
 		
@@ -247,7 +248,7 @@ public class UIStoneInvenRefine : MonoBehaviour
 				Me.AddUserStone(refineProgress.refineStone);
                 Analytics.CustomEvent("stone_refine", new Dictionary<string, object>
                 {
-                    { "stonid", m_stone.id },
+                    { "stonid", stone.id },
                 });
             }
 			else
