@@ -47,7 +47,7 @@ public class UIStoneInvenSlot : MonoBehaviour
 		// toggle이 활성화 되어 있을경우
 		// OnToggle이 불러지니깐 해당 버튼을 누른걸로 처리 해주어야 한다.
 		// 안그러면 처리가 진행이 안됨.
-		if (toggle.value == true && m_stone.uid != newStone.uid)
+		if (toggle.value == true && (m_stone == null || newStone == null || m_stone.uid != newStone.uid))
 			toggle.Set(false, true);
 
 		// The same instance returns early, so a changed enableStone for an unchanged gem is not
