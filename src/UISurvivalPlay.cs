@@ -315,6 +315,9 @@ public class UISurvivalPlay : UIPopupPanel
 		UpdateButton();
 
 		gameObject.SetActive(true);
+
+		if (musicAlbum.mainTexture == null)
+			StartCoroutine(LoadMusicTexture(music));
 	}
 
 	void	OnFestivalChangeStatus(FestivalManager.Status status)
@@ -374,15 +377,17 @@ public class UISurvivalPlay : UIPopupPanel
 					GameUser.Add(data.top3[i].uid, data.top3[i].name, data.top3[i].nation, data.top3[i].sp, data.top3[i].bp, data.top3[i].image);
 				
 				if (top3Dic != null)
-					top3Dic.Add(stage, data.top3);
+					top3Dic[stage] = data.top3;
 
-				UpdateTop3(data.top3);
+				if (this.m_stageID == stage)
+					UpdateTop3(data.top3);
 			}
 			else
 			{
 				if (top3Dic != null && top3Dic.ContainsKey(stage))
 					top3Dic.Remove(stage);
-				UpdateTop3(null);
+				if (this.m_stageID == stage)
+					UpdateTop3(null);
 			}
 		}, true);
 	}
@@ -486,6 +491,7 @@ public class UISurvivalPlay : UIPopupPanel
 				if(error == 0)
 				{
 					FestivalManager.stage.SetStageRevive(this.m_stageID);
+					m_status = Stage.Status.None;
 					FestivalManager.stage.Life = data.life;
 					buttons.SetState(PlayButtons.State.Play);
 					passObject.SetActive(false);
