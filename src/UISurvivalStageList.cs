@@ -99,11 +99,11 @@ public class UISurvivalStageList : MonoBehaviour
 				
 				this.m_stageList.Add(stage);
 
-				if (this.pointTR[index].localPosition.y > this.m_topPos)
-					this.m_topPos = this.pointTR[index].localPosition.y;
+				if (this.pointTR[index + 1].localPosition.y > this.m_topPos)
+					this.m_topPos = this.pointTR[index + 1].localPosition.y;
 				
-				if (this.pointTR[index].localPosition.y < this.m_bottomPos)
-					this.m_bottomPos = this.pointTR[index].localPosition.y;
+				if (this.pointTR[index + 1].localPosition.y < this.m_bottomPos)
+					this.m_bottomPos = this.pointTR[index + 1].localPosition.y;
 
 				index++;
 			}
