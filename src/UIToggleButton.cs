@@ -78,6 +78,9 @@ public class UIToggleButton : MonoBehaviour
 		if(overlap || !m_IsActive)
 			normalWidget.alpha = 1f;
 
+		if(activeWidget == null)
+			return;
+
 		activeWidget.gameObject.SetActive(m_IsActive);
 
 		if(m_IsActive)
