@@ -13,7 +13,7 @@ public class UIToolKeySoundItem : MonoBehaviour {
 	private AudioClip m_audioClip;
 
 	public bool selected {
-		get { return spriteFrame.alpha == 1.0f; }
+		get { return spriteSelected.enabled; }
 		set { spriteSelected.enabled = value; }
 	}
 
