@@ -78,7 +78,7 @@ public class UIToolKeySoundList : MonoBehaviour {
 
 		Transform trans = itemGrid.transform;
 
-		string[] filenames = System.IO.Directory.GetFiles(strPath, "*.*");
+		string[] filenames = System.IO.Directory.Exists(strPath) ? System.IO.Directory.GetFiles(strPath, "*.*") : new string[0];
 		int index = 0;
 		foreach(var path in filenames)
 		{
