@@ -15,7 +15,7 @@ public class UIToolMusicItem : MonoBehaviour {
 	public List<string> noteList = new List<string>();
 
 	public bool selected {
-		get { return spriteFrame.alpha == 1.0f; }
+		get { return spriteSelected.enabled; }
 		set { spriteSelected.enabled = value; }
 	}
 
