@@ -11,7 +11,7 @@ public class UIToolNoteItem : MonoBehaviour {
 	private string m_notePath;
 
 	public bool selected {
-		get { return spriteFrame.alpha == 1.0f; }
+		get { return spriteSelected.enabled; }
 		set { spriteSelected.enabled = value; }
 	}
 
