@@ -33,6 +33,7 @@ public class UITutorialHand : MonoBehaviour {
 	public void Stop()
 	{
 		StopAllCoroutines();
+		m_noteQueue.Clear();
 		spriteNormal.enabled = true;
 		spriteTouch.enabled = false;
 		m_bPlaying = false;

@@ -152,7 +152,7 @@ public class UITutorialManager : MonoBehaviour {
 			while(m_iShowNote < PlayInfo.curMusic.noteTrack.noteList.Count)
 			{
 				INote noteData = PlayInfo.curMusic.noteTrack.noteList[m_iShowNote];
-				if(noteData.playTime - m_noteMgr.showTime <= m_noteMgr.currentTime)
+				if(noteData.playTime <= m_noteMgr.currentTime)
 				{
 					m_iShowNote++;
 				}
