@@ -57,15 +57,17 @@ public class UIUserInfoPanel : UIPopupPanel
         GameNet.Request<NetGetProfile>( "getProfile", param,
             (int error, NetGetProfile data) =>
             {
+                if( uid != m_uid ) return;
                 if( error == 0 )
                 {
-                    userProfile.SetProfile( m_uid, data );
+                    if( !gameObject.activeInHierarchy ) return;
+                    userProfile.SetProfile( uid, data );
                     StartCoroutine( OpenTween(userProfile.widget, null) );
                 }
                 else
                 {
                     // On failure the profile view stays hidden.
-                    Debug.LogWarning( "Invalid userid : " + m_uid );
+                    Debug.LogWarning( "Invalid userid : " + uid );
                 }
             }
             );
