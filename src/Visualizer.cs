@@ -121,7 +121,7 @@ public class Visualizer : MonoBehaviour {
         // get spectrum and compute RMS
         ad.GetOutputData(volume, channel);
         sum = 0;
-        for (i = 0; i < updateSamples; i++) {
+        for (i = 0; i < numSamples; i++) {
             sum += volume[i] * volume[i];
         }
         rmsValue = Mathf.Sqrt(sum / (float)numSamples);
