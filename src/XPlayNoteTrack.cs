@@ -561,7 +561,7 @@ public class XPlayNoteTrack : MonoBehaviour
 		m_bPlaying = true;
 		for (int i = 0; i < m_startNote.Length; i++)
 		{
-			while (m_showNote[i] != null && (m_fCurTime + m_fShowTime > m_showNote[i].playTime))
+			while (m_showNote[i] != null && (m_fCurTime > m_showNote[i].playTime))
 			{
 				m_showNote[i] = m_hideNote[i] = m_curNote[i] = m_showNote[i].next;
 			}
