@@ -72,6 +72,7 @@ public class XTouchDispatcher : MonoBehaviour {
 				m_touches[t.fingerId].pressed = true;
 				m_touches[t.fingerId].unpressed = false;
 				m_touches[t.fingerId].moved = true;
+				m_touches[t.fingerId].lastMoveKey = -1;
 				m_touches[t.fingerId].position = t.position;
 				m_touches[t.fingerId].ray = rayCastCamera.ScreenPointToRay(m_touches[t.fingerId].position);
 				if (t.fingerId > m_maxFindgerID) 
@@ -109,9 +110,11 @@ public class XTouchDispatcher : MonoBehaviour {
 					{
 						if(!m_keys[j].current)
 						{
-							m_keys[j].current = m_keys[j].collider.Raycast(m_touches[i].ray, out m_touches[i].rayHit, 15.0f);
+							RaycastHit hit;
+							m_keys[j].current = m_keys[j].collider.Raycast(m_touches[i].ray, out hit, 15.0f);
 							m_keys[j].touchID = i;
 							if(m_keys[j].current){
+								m_touches[i].rayHit = hit;
 								m_touches[i].lastMoveKey = j;
 							}
 						}
@@ -199,7 +202,8 @@ public class XTouchDispatcher : MonoBehaviour {
 					{
 						m_touches[i].moved = false;
 						int id = m_touches[i].lastMoveKey;
-						m_keys[id].keyScript.OnTouchDragEnd(i);
+						if(id >= 0)
+							m_keys[id].keyScript.OnTouchDragEnd(i);
 					}
 				}
 			}
