@@ -25,9 +25,9 @@ namespace PriveRen.Security
 
 		public int ToInt()
 		{
-			// Adding 0.5 before truncating rounds the value: 2.5 with offset 40 is stored as 42.5,
+			// Adding 0.5 before flooring rounds the value: 2.5 with offset 40 is stored as 42.5,
 			// becomes 43, and returns 3.
-			return (int)(m_value + 0.5) - s_magic;
+			return (int)Math.Floor(m_value + 0.5) - s_magic;
 		}
 
 		public static implicit operator SecurityDouble(double x)
