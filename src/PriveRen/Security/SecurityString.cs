@@ -34,19 +34,20 @@ namespace PriveRen.Security
 
 		static byte[] Encrypt(string text)
 		{
-			ICryptoTransform transform = m_aes.CreateEncryptor(m_aes.Key, m_aes.IV);
-			byte[] bytes = Encoding.UTF8.GetBytes(text);
-			byte[] result = transform.TransformFinalBlock(bytes, 0, bytes.Length);
-
-			return result;
+			using (ICryptoTransform transform = m_aes.CreateEncryptor(m_aes.Key, m_aes.IV))
+			{
+				byte[] bytes = Encoding.UTF8.GetBytes(text);
+				return transform.TransformFinalBlock(bytes, 0, bytes.Length);
+			}
 		}
 
 		static string Decrypt(byte[] buffer)
 		{
-			ICryptoTransform transform = m_aes.CreateDecryptor(m_aes.Key, m_aes.IV);
-			byte[] result = transform.TransformFinalBlock(buffer, 0, buffer.Length);
-
-			return Encoding.UTF8.GetString(result).TrimEnd('\0');
+			using (ICryptoTransform transform = m_aes.CreateDecryptor(m_aes.Key, m_aes.IV))
+			{
+				byte[] result = transform.TransformFinalBlock(buffer, 0, buffer.Length);
+				return Encoding.UTF8.GetString(result).TrimEnd('\0');
+			}
 		}
 
 		/// <summary>
