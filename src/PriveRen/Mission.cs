@@ -68,7 +68,7 @@ namespace PriveRen
             if (m_stoneSkills != null)
                 m_conditions.Add(Condition.Npc, m_stoneSkills.Count);
 
-            skillCollTime = float.Parse(buffer[17]);
+            skillCollTime = float.Parse(buffer[17], System.Globalization.CultureInfo.InvariantCulture);
 
             // Reads the pairs at 18-19, 20-21 and 22-23. A pair is kept only when its song id is
             // positive; its note id is stored as read.

@@ -31,7 +31,7 @@ namespace PriveRen
             bpm = temp[4];
             // Column 5 is the length in seconds and becomes "mm:ss". For example, 185.7 gives
             // (int)(185.7/60) = 3 minutes and 185 % 60 = 5 seconds, so the result is "03:05".
-            float time = float.Parse(temp[5]);
+            float time = float.Parse(temp[5], System.Globalization.CultureInfo.InvariantCulture);
             playtime = String.Format("{0:D2}:{1:D2}", (int)(time / 60), ((int)time % 60));
             price = int.Parse(temp[6]);
             date = temp[7];
