@@ -68,6 +68,8 @@ public class UIConcoursStageInfo : MonoBehaviour
 
 	private Dictionary<int, NetGetContestStageTop3.Ranker[]> m_ranker = new Dictionary<int, NetGetContestStageTop3.Ranker[]>();
 
+	private int m_stageID;
+
 	void Awake()
 	{
 	}
@@ -104,6 +106,7 @@ public class UIConcoursStageInfo : MonoBehaviour
 			uiRecord.failed.text = "-";
 			uiRecord.avg.text = "-";
 			uiRecord.score.text = "-";
+			m_stageID = 0;
 			UpdateTop3(null);
 		}
 	}
@@ -123,6 +126,7 @@ public class UIConcoursStageInfo : MonoBehaviour
 
 	private void SetRanker(int stage)
 	{
+		m_stageID = stage;
 		if (m_ranker.ContainsKey(stage) == true) {
 			UpdateTop3(m_ranker[stage]);
 		} else {
@@ -134,13 +138,15 @@ public class UIConcoursStageInfo : MonoBehaviour
 					for (int i = 0; i < data.top3.Length; i++) {
 						GameUser.Add(data.top3[i].uid, data.top3[i].name, data.top3[i].nation, data.top3[i].sp, data.top3[i].bp, data.top3[i].image);
 					}
-					m_ranker.Add(stage, data.top3);
-					UpdateTop3(data.top3);
+					m_ranker[stage] = data.top3;
+					if (m_stageID == stage)
+						UpdateTop3(data.top3);
 				} else {
 					if (m_ranker.ContainsKey(stage) == true) {
 						m_ranker.Remove(stage);
 					}
-					UpdateTop3(null);
+					if (m_stageID == stage)
+						UpdateTop3(null);
 				}
 			}, true);
 		}
