@@ -251,7 +251,7 @@ public class UIRankingList : MonoBehaviour
         int ranking = (pageInfo.page - 1) * LoadPageCount + 1;
 
         int itemCount = m_viewList.Count;
-        for (int i = start; i < end; i++, ++itemCount)
+        for (int i = start; i < end; i++)
         {
             PriveRen.GameUser.User userData = PriveRen.GameUser.GetUser(m_rankList[i].uid);
             if (userData != null)
@@ -269,6 +269,7 @@ public class UIRankingList : MonoBehaviour
 
                 item.Set(ranking + i, m_rankList[i].uid, m_rankList[i].score, userData);
                 m_viewList.Add(item);
+                ++itemCount;
             }
         }
 
