@@ -386,6 +386,7 @@ public class UIFriendFacebookList : MonoBehaviour
 			{
 				if(error != 0)
 				{
+					SetDragEvent(m_fbFriends.Count > 0);
 					return;
 				}
 

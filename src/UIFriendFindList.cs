@@ -36,6 +36,7 @@ public class UIFriendFindList : MonoBehaviour
 		{
 			m_viewList[n].Update();
 		}
+		SetDragEvent(m_viewList.Count > 0);
 	}
 
 	void OnDisable()
@@ -148,6 +149,7 @@ public class UIFriendFindList : MonoBehaviour
 			{
 				if(error != 0)
 				{
+					SetDragEvent(m_viewList.Count > 0);
 					return;
 				}
 

@@ -38,6 +38,7 @@ public class UIFriendFollowerList : MonoBehaviour
         UIFriendListItem.onChallenge += OnItemChallenge;
         UIFriendListItem.onChat += OnItemChat;
 
+        if (!m_bRefresh) SetDragEvent(m_viewList.Count > 0);
         if (m_bRefresh)
         {
             m_bRefresh = false;
@@ -158,6 +159,7 @@ public class UIFriendFollowerList : MonoBehaviour
             {
                 if (error != 0)
                 {
+                    SetDragEvent(m_viewList.Count > 0);
                     return;
                 }
 

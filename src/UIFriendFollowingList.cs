@@ -35,6 +35,7 @@ public class UIFriendFollowingList : MonoBehaviour
         UIFriendListItem.onChallenge += OnItemChallenge;
         UIFriendListItem.onChat += OnItemChat;
 
+        if (!m_bRefresh) SetDragEvent(m_users.Count > 0);
         if (m_bRefresh)
         {
             m_bRefresh = false;
