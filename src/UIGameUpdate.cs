@@ -28,7 +28,7 @@ public class UIGameUpdate : MonoBehaviour
         
         if(m_www != null)
         {
-			if(m_www.assetBundle != null)
+			if(m_www.isDone && m_www.assetBundle != null)
 				m_www.assetBundle.Unload(false);
 
             m_www.Dispose();

@@ -75,7 +75,7 @@ public class UIMainSound : MonoBehaviour
 
 		for (int i=0;i<this.m_requestWWW.Count;++i)
 		{
-			if (this.m_requestWWW[i].assetBundle != null)
+			if (this.m_requestWWW[i].isDone && this.m_requestWWW[i].assetBundle != null)
 			{
 				this.m_requestWWW[i].assetBundle.Unload(true);
 			}
