@@ -164,6 +164,7 @@ public class UIShopCouponItem : MonoBehaviour
 
       DateTime m_endTime;
       int lastSec;
+      int lastDays;
       Status status;
 
       //-----------------------------------------------------------------------
@@ -208,8 +209,9 @@ public class UIShopCouponItem : MonoBehaviour
          }
          else
          {
-            if (status != Status.OverDays)
+            if (status != Status.OverDays || lastDays != ts.Days)
             {
+               lastDays = ts.Days;
                status = Status.OverDays;
                labelTime.text = string.Format("{0} Days", ts.Days);
             }
