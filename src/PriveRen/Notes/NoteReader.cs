@@ -618,6 +618,7 @@ public class NoteReader : IDisposable
                         filepath = Path.GetFileNameWithoutExtension(filepath);
                         filepath = filepath + ".mp3";
                         path = Path.Combine(m_soundPath, filepath);
+                        www.Dispose();
                         www = new WWW(path);
                         while (!www.isDone)
                         {
@@ -628,6 +629,7 @@ public class NoteReader : IDisposable
                             clip = www.GetAudioClip(false, false);
                         }
                     }
+                    www.Dispose();
                 }
 
                 if (clip != null)
