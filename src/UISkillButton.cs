@@ -60,6 +60,7 @@ public class UISkillButton : MonoBehaviour
     private PlayScore               m_playScore;
     private bool                    m_bCoolTime;
     private bool                    m_bLockSkill;
+    private Coroutine               m_lockRoutine;
     private bool                    m_bEmptyCount;
     private int                     m_itemCount;
     private int                     m_usedCount;
@@ -200,7 +201,11 @@ public class UISkillButton : MonoBehaviour
 
     public void SetCoolTimeForce(float waitTime)
     {
-        StartCoroutine(UpdateLockSkill(waitTime));
+        if (m_lockRoutine != null)
+        {
+            StopCoroutine(m_lockRoutine);
+        }
+        m_lockRoutine = StartCoroutine(UpdateLockSkill(waitTime));
     }
 
     public void SetCoolTimeOnce()
