@@ -478,6 +478,8 @@ public class BattleTests
 		Assert.True(TestGame.StepUntil(() => PlayInfo.bEnterGame == false, 60f), "the result saves the match");
 		Assert.True(PlayInfo.matchUser.battleResult.score > 0);
 		Assert.InRange(ai.Score - PlayInfo.matchUser.battleResult.score, 0, 1);
+		var counts = PlayInfo.matchUser.battleResult;	// every note judged once by the computer, a long or link note too
+		Assert.Equal(PlayInfo.curMusic.noteTrack.noteCount, counts.great + counts.cool + counts.good + counts.bad + counts.miss);
 		Assert.True(TestGame.StepUntil(() => Active<UIResultBattleComplete>()?.user1P.loseObject.activeSelf == true || Active<UIResultBattleStop>()?.user1P.loseObject.activeSelf == true));	// when the score has counted up
 		LeavePlay();
 	}

@@ -126,6 +126,7 @@ public class LoginTests
 		Assert.True(NewGuestSees(new Dictionary<string, string> { { "SUSPEND", "hack" } }, () => BoxOpen("msgboxAccountSuspendHacking"),
 			"type Cheater", "call UICreateAccount.OnCountrySelected Country KR", "call UICreateAccount.OnButtonRegister"));
 		Assert.False(GameNet.isConnected);
+		Assert.False(BoxOpen("msgboxNetworkError"));	// the disconnect it makes is no network error
 		Assert.Equal("LoginScene", EngineLoop.activeScene);
 	}
 
