@@ -106,7 +106,7 @@ public class FestivalTests : IDisposable
 		return Active<UIResultContest>();
 	}
 
-	// Job 22: the hub shows one screen at a time, with the diamonds held: before the start it counts down, while it runs
+	// The hub shows one screen at a time, with the diamonds held: before the start it counts down, while it runs
 	// the lobby shows the days and today's quests, after the end the result screen shows the top 3 and the next
 	// festival's countdown.
 	[Fact]
@@ -147,7 +147,7 @@ public class FestivalTests : IDisposable
 		Assert.Contains(Localization.Get("msg_notification_festival_start"), output.ToString());
 	}
 
-	// Job 23: the stage map and lives; a play that dies counts as failed, a life revives the stage, a completed play is
+	// The stage map and lives; a play that dies counts as failed, a life revives the stage, a completed play is
 	// saved by the result (saveContest) and its Next opens the next stage, which plays again.
 	[Fact]
 	public void SurvivalStageFailsRevivesClearsAndGoesOnToTheNextStage()
@@ -185,7 +185,7 @@ public class FestivalTests : IDisposable
 		Assert.Equal(new List<int> { 3, 4, 5 }, PlayInfo.contest.nextStage);
 	}
 
-	// Job 24: the concours days are pages of six stages, paged by Next under their day's header; a tapped stage shows its
+	// The concours days are pages of six stages, paged by Next under their day's header; a tapped stage shows its
 	// top 3 (getContestStageTop3) and plays (playContest, its sample chart in PlayScene, here played by the auto player);
 	// the result saves it (saveContest); playing it again costs the retry gold.
 	[Fact]
@@ -235,7 +235,7 @@ public class FestivalTests : IDisposable
 		Assert.Equal(gold - GameApp.commonTable.FestivalRetryCost, Me.gold);
 	}
 
-	// Job 22, quests: an all-combo contest play moves today's all-combo quest on (addFestivalQuest); its reward, taken in
+	// Festival quests: an all-combo contest play moves today's all-combo quest on (addFestivalQuest); its reward, taken in
 	// the quest popup, pays the diamonds (setFestivalQuestReward) once.
 	[Fact]
 	public void AnAllComboPlayMovesTheQuestOnAndItsRewardPaysDiamonds()
@@ -270,7 +270,7 @@ public class FestivalTests : IDisposable
 		Assert.Equal(diamond + 5, Me.diamond);
 	}
 
-	// Job 22, shop: a tab a list, no box shown until opened; a coupon bought with diamonds in its box (purchaseFestival),
+	// Festival shop: a tab a list, no box shown until opened; a coupon bought with diamonds in its box (purchaseFestival),
 	// then the purchase's box; one that costs more than the diamonds left is refused before any request, in its box.
 	[Fact]
 	public void FestivalShopSellsForDiamondsAndRefusesWithoutEnough()
@@ -365,7 +365,7 @@ public class FestivalTests : IDisposable
 		Assert.Equal((4000, Stage.Status.Failed, 2, 1, 1, 500), (stage.score, stage.status, stage.playedCount, stage.passCount, stage.failCount, stage.average));
 	}
 
-	// Job 22, ranking and reward: a cleared stage ranks me first (getFestivalRanking, my rank and score); after the end
+	// Festival ranking and reward: a cleared stage ranks me first (getFestivalRanking, my rank and score); after the end
 	// the result shows me in the top 3 and my tier's reward is taken once (setFestivalReward).
 	[Fact]
 	public void RankingAndTheRewardTakenOnceAfterTheEnd()
