@@ -10,35 +10,35 @@ public class UIConcoursOnCenter : UICenterOnChild
 		{
 			m_scrollView = NGUITools.FindInParents<UIScrollView>(base.gameObject);
 		}
-		GameObject gameObject = null;
+		GameObject centered = null;
 		UIPanel panel = m_scrollView.panel;
 		Vector3[] worldCorners = panel.worldCorners;
-		Vector3 vector = (worldCorners[2] + worldCorners[0]) * 0.5f;
+		Vector3 panelCenter = (worldCorners[2] + worldCorners[0]) * 0.5f;
 		if (target != null)
 		{
 			Transform cachedTransform = panel.cachedTransform;
-			gameObject = target.gameObject;
-			Vector3 vector2 = cachedTransform.InverseTransformPoint(target.position);
-			Vector3 vector3 = cachedTransform.InverseTransformPoint(vector);
-			Vector3 vector4 = vector2 - vector3;
+			centered = target.gameObject;
+			Vector3 targetPos = cachedTransform.InverseTransformPoint(target.position);
+			Vector3 centerPos = cachedTransform.InverseTransformPoint(panelCenter);
+			Vector3 offset = targetPos - centerPos;
 			if (!m_scrollView.canMoveHorizontally)
 			{
-				vector4.x = 0f;
+				offset.x = 0f;
 			}
 			if (!m_scrollView.canMoveVertically)
 			{
-				vector4.y = 0f;
+				offset.y = 0f;
 			}
-			vector4.z = 0f;
-			cachedTransform.localPosition -= vector4;
+			offset.z = 0f;
+			cachedTransform.localPosition -= offset;
 			Vector4 clipOffset = panel.clipOffset;
-			clipOffset.x += vector4.x;
-			clipOffset.y += vector4.y;
+			clipOffset.x += offset.x;
+			clipOffset.y += offset.y;
 			panel.clipOffset = clipOffset;
 		}
 		if (onCenter != null)
 		{
-			onCenter(gameObject);
+			onCenter(centered);
 		}
 	}
 }
