@@ -199,7 +199,7 @@ public class UISingleMusicInfo : MonoBehaviour
 
 	void UpdateMusicInfo(Music music, int noteid)
 	{
-		if((int)music.id != m_musicid)
+		if(music.id != m_musicid)
 		{
 			musciAlbum.mainTexture = music.texture;
 			musicArtist.text = music.artist;

@@ -92,7 +92,7 @@ public class UISingleMusicListItem : MonoBehaviour
         }
         else
         {
-            m_updateTime -= Time.deltaTime * 5f;
+            m_updateTime -= Time.deltaTime * hideSpeed;
             if (m_updateTime <= 0f)
             {
                 m_updating = false;
