@@ -489,12 +489,12 @@ public class UISingleMode : MonoBehaviour
         paramPlay.noteid = m_noteID;
         paramPlay.ranker = false;
 
-        GameNet.Request<NetPlaySingle>("playSingle", paramPlay, delegate(int error1, NetPlaySingle data1)
+        GameNet.Request<NetPlaySingle>("playSingle", paramPlay, delegate(int playError, NetPlaySingle playData)
         {
-            if (error1 == 0)
+            if (playError == 0)
             {
                 NetSaveSingle.SuccessParam param = new NetSaveSingle.SuccessParam();
-                param.playkey = data1.playkey;
+                param.playkey = playData.playkey;
                 param.result.finish = 1;
                 param.result.score = 280000;
                 param.result.combo = 100;

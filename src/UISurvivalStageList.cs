@@ -113,8 +113,8 @@ public class UISurvivalStageList : MonoBehaviour
 			}
 		}
 
-		var pointCount = FestivalManager.stage.Count;
-		var increase = 1f / (pointCount * this.pointCount);
+		var stageCount = FestivalManager.stage.Count;
+		var increase = 1f / (stageCount * this.pointCount);
 
 		var bDark = false;
 		var front = this.pointTR[m_targetIndex].localPosition;
@@ -124,7 +124,7 @@ public class UISurvivalStageList : MonoBehaviour
 			var obj = Instantiate(this.pointPrefab);
 			var tr = obj.transform;
 			tr.parent = lineTR;
-			tr.localPosition = Interp(t, pointCount);
+			tr.localPosition = Interp(t, stageCount);
 			tr.localRotation = Quaternion.identity;
 			tr.localScale = Vector3.one;
 

@@ -71,9 +71,9 @@ public class UIToolKeySoundList : MonoBehaviour {
 	{
 		string strPath = GetSoundPath();
 
-		foreach(UIToolKeySoundItem note in m_sounds)
+		foreach(UIToolKeySoundItem soundItem in m_sounds)
 		{
-			note.gameObject.SetActive(false);
+			soundItem.gameObject.SetActive(false);
 		}
 
 		Transform trans = itemGrid.transform;

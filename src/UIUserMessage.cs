@@ -86,18 +86,18 @@ public class UIUserMessage : MonoBehaviour
         if( m_option.isBlink )
         {
             // The blink period shrinks from 1 s at blink 0 to 0.1 s at blink 1; alpha rises over
-            // the first half and falls over the second. With blink 0.5, bt is 0.55, and at
+            // the first half and falls over the second. With blink 0.5, blinkPeriod is 0.55, and at
             // m_blinkTime 0.4 alpha is 0.15/0.275, about 0.55.
-            float bt = Mathf.Lerp( 1f, 0.1f, m_option.blink );
+            float blinkPeriod = Mathf.Lerp( 1f, 0.1f, m_option.blink );
             m_blinkTime += Time.deltaTime;
-            if( m_blinkTime > bt )
+            if( m_blinkTime > blinkPeriod )
                 m_blinkTime = 0f;
 
-            float bt2 = bt * 0.5f;
-            if( m_blinkTime < bt2 )
-                labelText.alpha = Mathf.Lerp( 0f, 1f, m_blinkTime / bt2 );
+            float halfPeriod = blinkPeriod * 0.5f;
+            if( m_blinkTime < halfPeriod )
+                labelText.alpha = Mathf.Lerp( 0f, 1f, m_blinkTime / halfPeriod );
             else
-                labelText.alpha = Mathf.Lerp( 0f, 1f, (bt - m_blinkTime) / bt2 );
+                labelText.alpha = Mathf.Lerp( 0f, 1f, (blinkPeriod - m_blinkTime) / halfPeriod );
         }
 
         if( m_option.isRandomColor )

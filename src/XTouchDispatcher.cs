@@ -201,9 +201,9 @@ public class XTouchDispatcher : MonoBehaviour {
 					if(!bFound)
 					{
 						m_touches[i].moved = false;
-						int id = m_touches[i].lastMoveKey;
-						if(id >= 0)
-							m_keys[id].keyScript.OnTouchDragEnd(i);
+						int lastKey = m_touches[i].lastMoveKey;
+						if(lastKey >= 0)
+							m_keys[lastKey].keyScript.OnTouchDragEnd(i);
 					}
 				}
 			}
