@@ -43,9 +43,9 @@ namespace PriveRen.Network
             { }
         }
 
-        class Prim31JSonEncoder : BestHTTP.SocketIO.JsonEncoders.IJsonEncoder
+        class Prime31JsonEncoder : BestHTTP.SocketIO.JsonEncoders.IJsonEncoder
         {
-            public Prim31JSonEncoder() { }
+            public Prime31JsonEncoder() { }
 
             public List<object> Decode(string json)
             {
@@ -646,7 +646,7 @@ namespace PriveRen.Network
             option.QueryParamsOnlyForHandshake = true;
             s_manager = new SocketManager(uri, option);
 
-            s_manager.Encoder = new Prim31JSonEncoder(); // Prime31 JSon 파싱 쓰기 위해 지정
+            s_manager.Encoder = new Prime31JsonEncoder(); // Prime31 JSon 파싱 쓰기 위해 지정
 
             InitEvent(s_manager.Socket);
         }
