@@ -116,7 +116,7 @@ namespace PriveRen
 
 			if (index < data.Length)
 			{
-				m_amount = Convert.ToInt32(data[index]);
+				m_amount = data[index];
 				m_type   = StoneType.Item;
 			}
 			else if (m_secondary != null)
@@ -203,46 +203,46 @@ namespace PriveRen
 		private string BuildDescription()
 		{
 			string primaryDesc = Localization.Get(string.Format("skill_primary_attr_{0}", (int)attribute));
-            string tempText1 = string.Empty;
-			string tempText2 = string.Empty;
+            string valueText = string.Empty;
+			string durationText = string.Empty;
 
             if (attribute.IsDamage())
 			{
 				if (m_damageBonus > 0f)
 				{
-					tempText1 = string.Format("[d8ff27]{0}[-]([d8ff27]{1}+{2}[-])", damage, primaryValue, m_damageBonus);
+					valueText = string.Format("[d8ff27]{0}[-]([d8ff27]{1}+{2}[-])", damage, primaryValue, m_damageBonus);
 				}
 				else
 				{
-					tempText1 = string.Format("[d8ff27]{0}[-]", damage);
+					valueText = string.Format("[d8ff27]{0}[-]", damage);
 				}
 			}
 			else if (attribute == PrimaryAttribute.Heal || attribute == PrimaryAttribute.Shiled)
 			{
-				tempText1 = string.Format("[d8ff27]{0}%[-]", primaryValue);
+				valueText = string.Format("[d8ff27]{0}%[-]", primaryValue);
 			}
 
 			if (m_primary.duration > 0f)
 			{
-				tempText2 = string.Format("[d8ff27]{0}[-]", m_primary.duration);
+				durationText = string.Format("[d8ff27]{0}[-]", m_primary.duration);
 			}
 
 			switch (attribute)
 			{
-                case PrimaryAttribute.Heal:     m_descDetail = string.Format(primaryDesc, tempText1); break;
-                case PrimaryAttribute.Shiled:   m_descDetail = string.Format(primaryDesc, tempText2, tempText1); break;
+                case PrimaryAttribute.Heal:     m_descDetail = string.Format(primaryDesc, valueText); break;
+                case PrimaryAttribute.Shiled:   m_descDetail = string.Format(primaryDesc, durationText, valueText); break;
                 case PrimaryAttribute.Dispel:   m_descDetail = primaryDesc; break;
-                case PrimaryAttribute.Meteor:   m_descDetail = string.Format(primaryDesc, tempText1); break;
-                case PrimaryAttribute.Blizzard: m_descDetail = string.Format(primaryDesc, tempText2, tempText1); break;
-                case PrimaryAttribute.Bomb:     m_descDetail = string.Format(primaryDesc, tempText2, tempText1); break;
-                case PrimaryAttribute.Thunder:  m_descDetail = string.Format(primaryDesc, tempText2, tempText1); break;
-                case PrimaryAttribute.Poison:   m_descDetail = string.Format(primaryDesc, tempText2, tempText1); break;
-                case PrimaryAttribute.Quake:    m_descDetail = string.Format(primaryDesc, tempText2); break;
-                case PrimaryAttribute.Cloud:    m_descDetail = string.Format(primaryDesc, tempText2); break;
-                case PrimaryAttribute.Flash:    m_descDetail = string.Format(primaryDesc, tempText2); break;
-                case PrimaryAttribute.Speed:    m_descDetail = string.Format(primaryDesc, tempText2); break;
-                case PrimaryAttribute.Silence:  m_descDetail = string.Format(primaryDesc, tempText2); break;
-                case PrimaryAttribute.Friendly: m_descDetail = string.Format(primaryDesc, tempText2); break;
+                case PrimaryAttribute.Meteor:   m_descDetail = string.Format(primaryDesc, valueText); break;
+                case PrimaryAttribute.Blizzard: m_descDetail = string.Format(primaryDesc, durationText, valueText); break;
+                case PrimaryAttribute.Bomb:     m_descDetail = string.Format(primaryDesc, durationText, valueText); break;
+                case PrimaryAttribute.Thunder:  m_descDetail = string.Format(primaryDesc, durationText, valueText); break;
+                case PrimaryAttribute.Poison:   m_descDetail = string.Format(primaryDesc, durationText, valueText); break;
+                case PrimaryAttribute.Quake:    m_descDetail = string.Format(primaryDesc, durationText); break;
+                case PrimaryAttribute.Cloud:    m_descDetail = string.Format(primaryDesc, durationText); break;
+                case PrimaryAttribute.Flash:    m_descDetail = string.Format(primaryDesc, durationText); break;
+                case PrimaryAttribute.Speed:    m_descDetail = string.Format(primaryDesc, durationText); break;
+                case PrimaryAttribute.Silence:  m_descDetail = string.Format(primaryDesc, durationText); break;
+                case PrimaryAttribute.Friendly: m_descDetail = string.Format(primaryDesc, durationText); break;
                 default:                        m_descDetail = primaryDesc; break;
 			}
 

@@ -175,18 +175,17 @@ namespace PriveRen.Replay
 					return null;
 			}
 
-			byte[] b = new byte[bytes.Length - Data.SaveData.Header.Length];
-			Array.Copy(bytes, Data.SaveData.Header.Length, b, 0, b.Length);
+			byte[] compressed = new byte[bytes.Length - Data.SaveData.Header.Length];
+			Array.Copy(bytes, Data.SaveData.Header.Length, compressed, 0, compressed.Length);
 
-			byte[] decompressed = CLZF2.Decompress(b);
+			byte[] decompressed = CLZF2.Decompress(compressed);
 
 			if(decompressed == null || decompressed.Length == 0)
 				return null;
 
 			using(var ms = new MemoryStream(decompressed))
 			{
-				var data = new ReplayData(ms);
-				return data;
+				return new ReplayData(ms);
 			}
 		}
 
@@ -213,8 +212,7 @@ namespace PriveRen.Replay
 
 				using(var ms = new MemoryStream(bytes))
 				{
-					var data = new ReplayData(ms);
-					return data;
+					return new ReplayData(ms);
 				}
 			} catch
 			{

@@ -39,19 +39,19 @@ namespace PriveRen.Security
 			// Each step x ^ m ^ (m << k) swaps the masked bits with those k places higher, which
 			// interleaves the two 16-bit halves; then every other bit is flipped, so 1 becomes
 			// 0x55555554.
-			int m = (x ^ (x >> 8)) & (int)0x0000ff00;
+			int m = (x ^ (x >> 8)) & 0x0000ff00;
 			x = x ^ m ^ (m << 8);
 
-			m = (x ^ (x >> 4)) & (int)0x00f0f0f0;
+			m = (x ^ (x >> 4)) & 0x00f0f0f0;
 			x = x ^ m ^ (m << 4);
 
-			m = (x ^ (x >> 2)) & (int)0x0c0c0c0c;
+			m = (x ^ (x >> 2)) & 0x0c0c0c0c;
 			x = x ^ m ^ (m << 2);
 
-			m = (x ^ (x >> 1)) & (int)0x22222222;
+			m = (x ^ (x >> 1)) & 0x22222222;
 			x = x ^ m ^ (m << 1);
 
-			x = x ^ (int)0x55555555;
+			x = x ^ 0x55555555;
 			return x;
 		}
 
@@ -59,18 +59,18 @@ namespace PriveRen.Security
 		{
 			// Undoes Shuffle in reverse order, since each swap is its own inverse, so every int
 			// round-trips.
-			x = x ^ (int)0x55555555;
+			x = x ^ 0x55555555;
 
-			int m = (x ^ (x >> 1)) & (int)0x22222222;
+			int m = (x ^ (x >> 1)) & 0x22222222;
 			x = x ^ m ^ (m << 1);
 
-			m = (x ^ (x >> 2)) & (int)0x0c0c0c0c;
+			m = (x ^ (x >> 2)) & 0x0c0c0c0c;
 			x = x ^ m ^ (m << 2);
 
-			m = (x ^ (x >> 4)) & (int)0x00f0f0f0;
+			m = (x ^ (x >> 4)) & 0x00f0f0f0;
 			x = x ^ m ^ (m << 4);
 
-			m = (x ^ (x >> 8)) & (int)0x0000ff00;
+			m = (x ^ (x >> 8)) & 0x0000ff00;
 			x = x ^ m ^ (m << 8);
 
 			return x;

@@ -32,9 +32,9 @@ namespace PriveRen.Table
 				}
 
 				minValue = int.Parse(temp[3]);
-				m_maxValue = new List<int>(7);
+				m_maxValue = new List<int>(Stone.MaxGrade);
 
-				for (int i = 0; i < 7; ++i)
+				for (int i = 0; i < Stone.MaxGrade; ++i)
 				{
 					m_maxValue.Add(int.Parse(temp[4 + i]));
 				}

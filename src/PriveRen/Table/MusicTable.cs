@@ -22,9 +22,9 @@ namespace PriveRen.Table
 
 		public MusicTable (AssetBundle assetBundle)
 		{
-			TextAsset TextAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
-			if(TextAsset != null){
-				using (MemoryStream memoryStream = new MemoryStream(TextAsset.bytes))          
+			TextAsset textAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
+			if(textAsset != null){
+				using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))          
 				{
 					BinaryFormatter binaryFormatter = new BinaryFormatter();
 					m_data = (Dictionary<int, Music>)binaryFormatter.Deserialize(memoryStream);
@@ -66,8 +66,7 @@ namespace PriveRen.Table
 
 		public List<int> GetFreeMusic()
 		{
-			List<int> temp = new List<int>(m_freeMusic);
-			return temp;
+			return new List<int>(m_freeMusic);
 		}
 
 		public void InitNoteTable(NoteTable noteTable)
@@ -96,7 +95,7 @@ namespace PriveRen.Table
 				}
 			} 
 			// 튜토리얼 음악은 없애버린다.
-			m_data.Remove(0);
+			m_data.Remove(TutorialMusicID);
 		}
 
 		public void LoadMusicTexture(AssetBundle assetBundle)
@@ -168,8 +167,8 @@ namespace PriveRen.Table
 			list = byteReader.ReadCSV();
 			while(list!=null)
 			{
-				bool notsave = int.Parse(list[10]) == 1;
-				if(notsave){
+				bool include = int.Parse(list[10]) == 1;
+				if(include){
 					Music music = new Music(list.buffer);
 					data.Add(music.id, music);
 				}
