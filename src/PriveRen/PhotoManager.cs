@@ -74,12 +74,12 @@ namespace PriveRen
             }
             else
             {
-                WeakReference obj = null;
-                if (s_dic.TryGetValue(url, out obj))
+                WeakReference reference = null;
+                if (s_dic.TryGetValue(url, out reference))
                 {
-                    if (obj.Target != null)
+                    if (reference.Target != null)
                     {
-                        tex = obj.Target as Texture;
+                        tex = reference.Target as Texture;
                     }
                     else
                     {

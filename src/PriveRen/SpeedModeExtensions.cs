@@ -24,8 +24,8 @@ namespace PriveRen
 				float stride = 10;
 				float sum = Mathf.Log10(num + stride * 6) + 0.75f;
 				for (SpeedMode i=SpeedMode.SPEED_05; i<=SpeedMode.SPEED_85; i++) {
-					float fps = sum - Mathf.Log10(num);
-					speedValue[(int)i] = Mathf.Clamp(fps, MinLimit, MaxLimit);
+					float showTime = sum - Mathf.Log10(num);
+					speedValue[(int)i] = Mathf.Clamp(showTime, MinLimit, MaxLimit);
 					num += stride;
 				}
 				for (int i=0; i<=(int)SpeedMode.SPEED_05; i++) {

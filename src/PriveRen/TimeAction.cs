@@ -111,10 +111,10 @@ namespace PriveRen
             int start = this.m_head;
             int stop = this.m_head + this.m_size - 1;
 
-            bool flag = true;
-            while (flag)
+            bool swapped = true;
+            while (swapped)
             {
-                flag = false;
+                swapped = false;
                 for (int i = start; i < stop; ++i)
                 {
                     if (this.m_buffer[i].time.CompareTo(this.m_buffer[i + 1].time) > 0)
@@ -122,9 +122,9 @@ namespace PriveRen
                         ActionData temp = this.m_buffer[i];
                         this.m_buffer[i] = this.m_buffer[i + 1];
                         this.m_buffer[i + 1] = temp;
-                        flag = true;
+                        swapped = true;
                     }
-                    else if (!flag)
+                    else if (!swapped)
                     {
                         // Until the first swap of a pass, start trails the scan by one, so the
                         // next pass begins near the end of the ordered prefix instead of at the
@@ -234,10 +234,10 @@ namespace PriveRen
             int start = this.m_head;
             int stop = this.m_head + this.m_size - 1;
 
-            bool flag = true;
-            while (flag)
+            bool swapped = true;
+            while (swapped)
             {
-                flag = false;
+                swapped = false;
                 for (int i = start; i < stop; ++i)
                 {
                     if (this.m_buffer[i].time.CompareTo(this.m_buffer[i + 1].time) > 0)
@@ -245,9 +245,9 @@ namespace PriveRen
                         ValueData temp = this.m_buffer[i];
                         this.m_buffer[i] = this.m_buffer[i + 1];
                         this.m_buffer[i + 1] = temp;
-                        flag = true;
+                        swapped = true;
                     }
-                    else if (!flag)
+                    else if (!swapped)
                     {
                         start = i == this.m_head ? this.m_head : i - 1;
                     }

@@ -40,9 +40,9 @@ namespace PriveRen
 			public static explicit operator RecordValue(int data32)
 			{
 				var score = data32 & 0x000fffff;
-				var c = ((data32 >> 24) & 0x03) != 0;
+				var allCombo = ((data32 >> 24) & 0x03) != 0;
 				var rank = (MusicRank)((data32 >> 20) & 0x0f);
-				return new RecordValue(score, rank, c);
+				return new RecordValue(score, rank, allCombo);
 			}
 
 			public RecordValue(int rank, int score, int allcombo)

@@ -18,10 +18,10 @@ namespace PriveRen.Table
 		public DailyRewardTable (AssetBundle assetBundle)
 		{
 	      	//2.1 取得存儲是csv化成二進制的本地存儲檔名.
-	      	TextAsset TextAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
+	      	TextAsset textAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
 	      	//2.2 存判斷 daily table 是否為空	
-	      	if(TextAsset != null){
-				using (MemoryStream memoryStream = new MemoryStream(TextAsset.bytes))          
+	      	if(textAsset != null){
+				using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))          
 				{
 					BinaryFormatter binaryFormatter = new BinaryFormatter();	//2.2.1 用 生成一 BinaryFormatter
 			        m_data = (Dictionary<int, DailyReward>)binaryFormatter.Deserialize(memoryStream);	//2.2.2 BinaryFormatter 與 memoryStream準換成	Dictionary<int, DailyReward>  

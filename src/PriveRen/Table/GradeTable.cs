@@ -20,11 +20,11 @@ namespace PriveRen.Table
 		//2. 構造函數的 gradeTable + 二進制的處理 
 		public GradeTable (AssetBundle assetBundle)
 		{	//2.1 從 assetBundle 讀出 GradeTable
-			TextAsset TextAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
+			TextAsset textAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
 			//2.3 讀入 GradeTable.bytes 是一個 二進制文件記錄着 所有等級
 			//2.3.1 用 Stream數據流 byteArray 做數據參數來 開啟 二進製流
-			if(TextAsset != null){
-				using (MemoryStream memoryStream = new MemoryStream(TextAsset.bytes))          
+			if(textAsset != null){
+				using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))          
 				{
 					//2.3.2 用 BinaryFormatter 從 binary流裏 讀數值
 					BinaryFormatter binaryFormatter = new BinaryFormatter();

@@ -19,9 +19,9 @@ namespace PriveRen.Table
 		//2. 構造函數
 		public LevelTable (AssetBundle assetBundle)
 		{	//3. 得到 載入的 assetBundle的 csv
-			TextAsset TextAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
-			if(TextAsset != null){
-				using (MemoryStream memoryStream = new MemoryStream(TextAsset.bytes))          
+			TextAsset textAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
+			if(textAsset != null){
+				using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))          
 				{
 					BinaryFormatter binaryFormatter = new BinaryFormatter();
 						m_data = (LevelData)binaryFormatter.Deserialize(memoryStream);

@@ -15,9 +15,9 @@ namespace PriveRen.Table
 
 		public NationTable (AssetBundle assetBundle)
 		{	//1. 讀取 二進制 的 NationTable
-			TextAsset TextAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
-			if(TextAsset != null){
-				using (MemoryStream memoryStream = new MemoryStream(TextAsset.bytes))          
+			TextAsset textAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
+			if(textAsset != null){
+				using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))          
 				{
 					BinaryFormatter binaryFormatter = new BinaryFormatter();
 					m_data = (Dictionary<string, string>)binaryFormatter.Deserialize(memoryStream);

@@ -18,12 +18,12 @@ namespace PriveRen.Table
 		public NoteTable (AssetBundle assetBundle)
 		{
 			//4. 取得csv 化 二進制 存在本地 csv的名字
-			TextAsset TextAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
+			TextAsset textAsset = assetBundle.LoadAsset(FileName, typeof(TextAsset)) as TextAsset;
 			//5. 判斷TextAsset是否為空
-			if(TextAsset != null){
+			if(textAsset != null){
 				//6. 讀入 NoteTable.bytes 是一個 二進制文件記錄着 musicid對應的 note table記錄
 				//6.1 用 Stream數據流 byteArray 做數據參數來 開啟 二進製流
-				using (MemoryStream memoryStream = new MemoryStream(TextAsset.bytes))          
+				using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))          
 				{
 					//6.1 生成 BinaryFormatter
 					BinaryFormatter binaryFormatter = new BinaryFormatter();

@@ -157,10 +157,10 @@ namespace PriveRen.Replay.Data
 				// stay under 1310.72 s (17 bits) and the delay under 40.96 s (12 bits) to fit, and
 				// the ushort count allows at most 65535 notes.
 				var diff = m_buffer[i].decideTime > m_buffer[i].touchTime ? m_buffer[i].decideTime - m_buffer[i].touchTime : 0;
-				uint t0 = (uint)(m_buffer[i].touchTime * 100 + 0.5f);
-				uint t1 = (uint)(diff * 100 + 0.5f);
+				uint touchHundredths = (uint)(m_buffer[i].touchTime * 100 + 0.5f);
+				uint delayHundredths = (uint)(diff * 100 + 0.5f);
 
-				writer.Write((t0 << 15) | (t1 << 3) | (byte)m_buffer[i].decision);
+				writer.Write((touchHundredths << 15) | (delayHundredths << 3) | (byte)m_buffer[i].decision);
 			}
 		}
 	}
