@@ -236,7 +236,7 @@ public class UIConcoursMode : UIContestMode
 	private void CreateStage()
 	{
 		m_bStageCreated = true;
-		int num = 1;
+		int stageId = 1;
 		for (int i = 0; i < PriveRen.FestivalManager.schedule.Count; i++)
 		{
 			if (PriveRen.FestivalManager.schedule[i].isEnd)
@@ -244,10 +244,10 @@ public class UIConcoursMode : UIContestMode
 				break;
 			}
 			DateTime date = PriveRen.FestivalManager.schedule[i].date;
-			UIConcoursStep uIConcoursStep = null;
+			UIConcoursStep step = null;
 			if (i < m_stepList.Count)
 			{
-				uIConcoursStep = m_stepList[i].comp;
+				step = m_stepList[i].comp;
 			}
 			else
 			{
@@ -257,13 +257,13 @@ public class UIConcoursMode : UIContestMode
 				stepInfo.gameObject = NGUITools.AddChild(itemGrid.gameObject, itemPrefab);
 				stepInfo.comp = stepInfo.gameObject.GetComponent<UIConcoursStep>();
 				m_stepList.Add(stepInfo);
-				uIConcoursStep = stepInfo.comp;
-				uIConcoursStep.InitStep(date);
+				step = stepInfo.comp;
+				step.InitStep(date);
 			}
 			for (int j = 0; j < 6; j++)
 			{
-				uIConcoursStep.SetStage(j, num);
-				num++;
+				step.SetStage(j, stageId);
+				stageId++;
 			}
 		}
 		itemGrid.cellWidth = screenWidget.width;
@@ -307,8 +307,8 @@ public class UIConcoursMode : UIContestMode
 
 	public void OnButtonHelp()
 	{
-		GameObject gameObject = NGUITools.AddChild(base.gameObject, gameHelpPrefab);
-		gameObject.GetComponent<UIGameHelp>().OpenHelp();
+		GameObject helpObject = NGUITools.AddChild(base.gameObject, gameHelpPrefab);
+		helpObject.GetComponent<UIGameHelp>().OpenHelp();
 	}
 
 	public void OnButtonRanking()
@@ -335,8 +335,8 @@ public class UIConcoursMode : UIContestMode
 			}
 			if (m_playPanel == null)
 			{
-				GameObject gameObject = NGUITools.AddChild(base.gameObject, playPrefab);
-				m_playPanel = gameObject.GetComponent<UIConcoursPlay>();
+				GameObject playObject = NGUITools.AddChild(base.gameObject, playPrefab);
+				m_playPanel = playObject.GetComponent<UIConcoursPlay>();
 				m_playPanel.onPlay = OnStagePlay;
 			}
 			if (m_playPanel != null)
@@ -407,19 +407,19 @@ public class UIConcoursMode : UIContestMode
 
 	public void OnButtonPrev()
 	{
-		int num = m_stepList.FindIndex((StepInfo item) => item.gameObject == m_curObject);
-		if (num > 0)
+		int index = m_stepList.FindIndex((StepInfo item) => item.gameObject == m_curObject);
+		if (index > 0)
 		{
-			centerOnChild.CenterOn(m_stepList[num - 1].gameObject.transform);
+			centerOnChild.CenterOn(m_stepList[index - 1].gameObject.transform);
 		}
 	}
 
 	public void OnButtonNext()
 	{
-		int num = m_stepList.FindIndex((StepInfo item) => item.gameObject == m_curObject);
-		if (num >= 0 && num < m_stepList.Count - 1)
+		int index = m_stepList.FindIndex((StepInfo item) => item.gameObject == m_curObject);
+		if (index >= 0 && index < m_stepList.Count - 1)
 		{
-			centerOnChild.CenterOn(m_stepList[num + 1].gameObject.transform);
+			centerOnChild.CenterOn(m_stepList[index + 1].gameObject.transform);
 		}
 	}
 
@@ -428,15 +428,15 @@ public class UIConcoursMode : UIContestMode
 		if (m_stepList.Count > 0)
 		{
 			DateTime now = PriveRen.ServerTime.Now;
-			Transform transform = m_stepList[m_stepList.Count - 1].transform;
+			Transform target = m_stepList[m_stepList.Count - 1].transform;
 			for (int i = 0; i < m_stepList.Count; i++)
 			{
 				if (m_stepList[i].dateTime < now)
 				{
-					transform = m_stepList[i].transform;
+					target = m_stepList[i].transform;
 				}
 			}
-			centerOnChild.CenterOn(transform);
+			centerOnChild.CenterOn(target);
 		}
 	}
 
@@ -505,23 +505,23 @@ public class UIConcoursMode : UIContestMode
 		if (!(m_curObject == obj))
 		{
 			m_curObject = obj;
-			int num = m_stepList.FindIndex((StepInfo item) => item.gameObject == obj);
-			if (num < 0)
+			int index = m_stepList.FindIndex((StepInfo item) => item.gameObject == obj);
+			if (index < 0)
 			{
 				dateStep.labelStep.text = string.Empty;
 				dateStep.prevButton.isEnabled = false;
 				dateStep.nextButton.isEnabled = false;
 				return;
 			}
-			dateStep.labelStep.text = m_stepList[num].text;
-			dateStep.stepDate = m_stepList[num].dateTime;
+			dateStep.labelStep.text = m_stepList[index].text;
+			dateStep.stepDate = m_stepList[index].dateTime;
 			dateStep.labelStep.color = ((PriveRen.FestivalManager.GetToday() == dateStep.stepDate) ? dateStep.todayColor : dateStep.otherColor);
-			if (num == 0)
+			if (index == 0)
 			{
 				dateStep.prevButton.isEnabled = false;
 				dateStep.nextButton.isEnabled = true;
 			}
-			else if (num == m_stepList.Count - 1)
+			else if (index == m_stepList.Count - 1)
 			{
 				dateStep.prevButton.isEnabled = true;
 				dateStep.nextButton.isEnabled = false;
