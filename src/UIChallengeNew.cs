@@ -464,7 +464,7 @@ public class UIChallengeNew : UIPopupPanel
 
 		switch ( matchtype )
         {
-			case 0:
+			case (int)PriveRen.Network.MusicMatchType.UserRequest:
 				{
                     if ( m_isPlaying )
                     {

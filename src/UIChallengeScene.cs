@@ -46,7 +46,7 @@ public class UIChallengeScene : UISceneManager
 	{
 		switch(matchData.matchtype)
 		{
-		case 0:
+		case (int)PriveRen.Network.MusicMatchType.UserRequest:
 			break;
 
 		default:

@@ -64,10 +64,9 @@ public class UIConcoursStage : MonoBehaviour
 	{
 		set
 		{
-			UITexture uITexture = texture[0];
 			Color color = value ? Color.white : new Color(0.3f, 0.3f, 0.3f, 1f);
 			texture[1].color = color;
-			uITexture.color = color;
+			texture[0].color = color;
 		}
 	}
 
@@ -123,9 +122,8 @@ public class UIConcoursStage : MonoBehaviour
 		{
 			if (m_music != null)
 			{
-				UITexture uITexture = texture[0];
 				Texture musicTexture = texture[1].mainTexture = m_music.texture;
-				uITexture.mainTexture = musicTexture;
+				texture[0].mainTexture = musicTexture;
 			}
 			if (stageData.status == PriveRen.Festival.Stage.Status.Success)
 			{

@@ -87,27 +87,27 @@ public class UIDailyRewardItem : MonoBehaviour
         case 1:
             progress = (step == UserDailyReward.Step.Step1Progress);
             ready = (step == UserDailyReward.Step.Step1Ready);
-            complete = (int)step > 2;
+            complete = step > UserDailyReward.Step.Step1Ready;
             break;
         case 2:
             progress = (step == UserDailyReward.Step.Step2Progress);
             ready = (step == UserDailyReward.Step.Step2Ready);
-            complete = (int)step > 4;
+            complete = step > UserDailyReward.Step.Step2Ready;
             break;
         case 3:
             progress = (step == UserDailyReward.Step.Step3Progress);
             ready = (step == UserDailyReward.Step.Step3Ready);
-            complete = (int)step > 6;
+            complete = step > UserDailyReward.Step.Step3Ready;
             break;
         case 4:
             progress = (step == UserDailyReward.Step.Step4Progress);
             ready = (step == UserDailyReward.Step.Step4Ready);
-            complete = (int)step > 8;
+            complete = step > UserDailyReward.Step.Step4Ready;
             break;
         case 5:
             progress = (step == UserDailyReward.Step.Step5Progress);
             ready = (step == UserDailyReward.Step.Step5Ready);
-            complete = (int)step > 10;
+            complete = step > UserDailyReward.Step.Step5Ready;
             break;
         }
         

@@ -170,7 +170,7 @@ public class UIFestivalRanking : UIPopupPanel
 					pageInfo.start = start.ToString();
 					pageInfo.end = end.ToString();
 					pageInfo.prevEnable = page > 1;
-					pageInfo.nextEnable = (int)(data.users.Length / 2) > count;
+					pageInfo.nextEnable = data.users.Length / 2 > count;
 
 					int stop = Mathf.Min(data.users.Length, count * 2);
 					for (int i = 0; i < stop; i+=2)

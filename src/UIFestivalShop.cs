@@ -394,7 +394,7 @@ public class UIFestivalShop : UIPopupPanel
                         {
                             // Records the song unlock for the player, then SetBuyMusic updates
                             // this grid item to show the song as bought.
-                            Me.musicRecord.SetUnlock(data.musicid, 4);
+                            Me.musicRecord.SetUnlock(data.musicid, (int)MusicMode.ANOTHER);
                             item.SetBuyMusic();
                         }
 

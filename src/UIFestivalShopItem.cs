@@ -110,10 +110,9 @@ public class UIFestivalShopItem : MonoBehaviour
                 {
                     couponInfo.gameObject.SetActive(true);
 
-                    var sprite = couponInfo.spriteBack;
-                    var sprn = S.MusicModeExtensions.ToCouponSprite(shopItem.coupon);
-                    couponInfo.spriteIcon.spriteName = sprn;
-                    sprite.spriteName = sprn;
+                    var couponSprite = S.MusicModeExtensions.ToCouponSprite(shopItem.coupon);
+                    couponInfo.spriteIcon.spriteName = couponSprite;
+                    couponInfo.spriteBack.spriteName = couponSprite;
                     couponInfo.name.text = items[i].name;
                     m_localize.key = items[i].nameKey;
                     couponInfo.count.text = shopItem.couponCount.ToString();

@@ -144,7 +144,7 @@ public class UIFriendFindList : MonoBehaviour
 		NetFindUserByName.Param param = new NetFindUserByName.Param();
 		param.name	= inputName.value;
 		param.start	= m_viewList.Count;
-		param.end	= m_viewList.Count + 15 - 1;
+		param.end	= m_viewList.Count + MaxLoadCount - 1;
 		GameNet.Request<NetFindUserByName>("findUserByName", param, (error, data) =>
 			{
 				if(error != 0)
