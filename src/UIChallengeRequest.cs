@@ -160,23 +160,23 @@ public class UIChallengeRequest : UIPopupPanel
         musicInfo.musicTitle.text = "Random";
         musicInfo.musicLevel.text = string.Empty;
 
-        BattleGrade userBp = new BattleGrade(Me.battlePoint);
+        BattleGrade user1Grade = new BattleGrade(Me.battlePoint);
         user1P.userPhoto.SetImage(Me.image, Me.name);
         user1P.userName.text = Me.name;
         user1P.userLevel.text = Me.level.ToString();
         user1P.userNation.spriteName = Me.nation;
         user1P.userNation.MakePixelPerfect();
-        user1P.userGrade.spriteName = userBp.ToGradeSprite();
-        user1P.userGradeLevel.spriteName = userBp.ToLevelSprite();
+        user1P.userGrade.spriteName = user1Grade.ToGradeSprite();
+        user1P.userGradeLevel.spriteName = user1Grade.ToLevelSprite();
 
-        BattleGrade user2Bp = new BattleGrade(bp);
+        BattleGrade user2Grade = new BattleGrade(bp);
         user2P.userPhoto.SetImage(image, name);
         user2P.userName.text = name;
         user2P.userLevel.text = (GameApp.levelTable.GetLevel(sp)).ToString();
         user2P.userNation.spriteName = nation;
         user2P.userNation.MakePixelPerfect();
-        user2P.userGrade.spriteName = user2Bp.ToGradeSprite();
-        user2P.userGradeLevel.spriteName = user2Bp.ToLevelSprite();
+        user2P.userGrade.spriteName = user2Grade.ToGradeSprite();
+        user2P.userGradeLevel.spriteName = user2Grade.ToLevelSprite();
 
         challengeButtonObject.SetActive(true);
         waitingObject.SetActive(false);
@@ -531,14 +531,14 @@ public class UIChallengeRequest : UIPopupPanel
 
     void OpenMessageBox(GameObject prefab, System.Action<bool> callback)
     {
-        GameObject parent = NGUITools.AddChild(gameObject, prefab);
-        UIMessageBox msgbox = parent.GetComponent<UIMessageBox>();
+        GameObject boxObject = NGUITools.AddChild(gameObject, prefab);
+        UIMessageBox msgbox = boxObject.GetComponent<UIMessageBox>();
 
         if (msgbox != null)
         {
             msgbox.OpenBox((bool bOK) =>
             {
-                Destroy(parent);
+                Destroy(boxObject);
 
                 if (callback != null)
                 {
@@ -548,7 +548,7 @@ public class UIChallengeRequest : UIPopupPanel
         }
         else
         {
-            Destroy(parent);
+            Destroy(boxObject);
 
             if (callback != null)
             {

@@ -89,11 +89,11 @@ public class UICreateAccount : MonoBehaviour {
 	public void OnButtonCountry()
 	{
 		GameObject obj = NGUITools.AddChild(gameObject, selectCountryPrefab);
-		UISelectCountry countryPrefab = obj.GetComponent<UISelectCountry>();
+		UISelectCountry selectCountry = obj.GetComponent<UISelectCountry>();
 		
-		if(countryPrefab != null)
+		if(selectCountry != null)
 		{
-			countryPrefab.onSelected += OnCountrySelected;
+			selectCountry.onSelected += OnCountrySelected;
 			obj.SetActive(true);
 		}
 		else

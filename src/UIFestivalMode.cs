@@ -297,9 +297,9 @@ public class UIFestivalMode : MonoBehaviour
                     NetAddFestivalQuest.Param param = new NetAddFestivalQuest.Param();
                     param.mission = questType;
 
-                    GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param, (int error2, NetAddFestivalQuest data2) => {
-                        if(error2 == 0) {
-                            FestivalManager.SetMission(data2.quest.day, data2.quest.missions);
+                    GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param, (int error, NetAddFestivalQuest data) => {
+                        if(error == 0) {
+                            FestivalManager.SetMission(data.quest.day, data.quest.missions);
                         }
                     }, true);
 

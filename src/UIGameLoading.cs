@@ -14,20 +14,20 @@ public class UIGameLoading : MonoBehaviour
 	{
 		gameObject.SetActive(true);
 
-		GameObject prefab = null;
+		GameObject loadingObject = null;
 		switch (PlayInfo.gameMode)
 		{
 			case GameMode.NONE: break;
-			case GameMode.BATTLE: prefab = NGUITools.AddChild(gameObject, battlePrefab); break;
-			case GameMode.MISSION: prefab = NGUITools.AddChild(gameObject, missionPrefab); break;
-			case GameMode.AI: prefab = NGUITools.AddChild(gameObject, aiPrefab); break;
-			default: prefab = NGUITools.AddChild(gameObject, singlePrefab); break;
+			case GameMode.BATTLE: loadingObject = NGUITools.AddChild(gameObject, battlePrefab); break;
+			case GameMode.MISSION: loadingObject = NGUITools.AddChild(gameObject, missionPrefab); break;
+			case GameMode.AI: loadingObject = NGUITools.AddChild(gameObject, aiPrefab); break;
+			default: loadingObject = NGUITools.AddChild(gameObject, singlePrefab); break;
 		}
 
-		if (prefab != null)
+		if (loadingObject != null)
 		{
-			prefab.SetActive(true);
-			var loading = prefab.GetComponent<UILoading>();
+			loadingObject.SetActive(true);
+			var loading = loadingObject.GetComponent<UILoading>();
 			if (loading != null)
 			{
 				loading.StartLoad(
@@ -36,7 +36,7 @@ public class UIGameLoading : MonoBehaviour
 						onComplete(success);
 						this.gameObject.SetActive(false);
 
-						GameObject.Destroy(prefab);
+						GameObject.Destroy(loadingObject);
 					});
 			}
 			else
@@ -45,7 +45,7 @@ public class UIGameLoading : MonoBehaviour
 				onComplete(false);
 				gameObject.SetActive(false);
 
-				GameObject.Destroy(prefab);
+				GameObject.Destroy(loadingObject);
 			}
 		}
 		else
@@ -64,10 +64,10 @@ public class UIGameLoading : MonoBehaviour
 			{
 				gameObject.SetActive(true);
 				
-				var prefab = NGUITools.AddChild(gameObject, singlePrefab);
-				if (prefab != null)
+				var loadingObject = NGUITools.AddChild(gameObject, singlePrefab);
+				if (loadingObject != null)
 				{
-					var loading = prefab.GetComponent<UISingleLoading>();
+					var loading = loadingObject.GetComponent<UISingleLoading>();
 					if (loading != null)
 					{
 						loading.ReloadRanker(success =>
@@ -75,7 +75,7 @@ public class UIGameLoading : MonoBehaviour
 							onComplete();
 							this.gameObject.SetActive(false);
 							
-							GameObject.Destroy(prefab);
+							GameObject.Destroy(loadingObject);
 						});
 					}
 					else
@@ -84,7 +84,7 @@ public class UIGameLoading : MonoBehaviour
 						onComplete();
 						gameObject.SetActive(false);
 						
-						GameObject.Destroy(prefab);
+						GameObject.Destroy(loadingObject);
 					}
 				}
 				else

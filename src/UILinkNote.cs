@@ -223,10 +223,10 @@ public class UILinkNote : UINote
 
                     if (m_noteData.isDuel == true)
                     {
-                        var tColor = duelStartColor;
-                        var tColor2 = duelColor;
-                        tColor.a = tColor2.a = Mathf.Lerp(0.4f, 1.0f, tick);
-                        duelRenderer.color = Color.Lerp(tColor, tColor2, Mathf.PingPong(Time.time * 10.0f, 1.0f));
+                        var from = duelStartColor;
+                        var to = duelColor;
+                        from.a = to.a = Mathf.Lerp(0.4f, 1.0f, tick);
+                        duelRenderer.color = Color.Lerp(from, to, Mathf.PingPong(Time.time * 10.0f, 1.0f));
                     }
                 }
                 else
@@ -408,18 +408,18 @@ public class UILinkNote : UINote
         }
 
         m_bPressed = false;
-        bool tRes = true;
+        bool allLinksDecided = true;
 
         for (int i = 0; i < m_links.Count; i++)
         {
             if (m_links[i].isDecided == false)
             {
-                tRes = false;
+                allLinksDecided = false;
                 break;
             }
         }
 
-        if (tRes == true)
+        if (allLinksDecided == true)
         {
             SendDecide(m_decide, m_curKey);
 
