@@ -283,7 +283,7 @@ public class UINoteManager : MonoBehaviour
                 m_playSpeed.time += Time.deltaTime;
             }
 
-            if ( PlayInfo.isPreview && m_currentTime >= 30 ) {//Preview Playtime : 30s
+            if ( PlayInfo.isPreview && m_currentTime >= PlayInfo.previewTime ) {//Preview Playtime : 30s
                 OnPlayComplete( false );
                 return;
             }
@@ -327,7 +327,7 @@ public class UINoteManager : MonoBehaviour
         }
 
         if ( PlayInfo.isPreview ) {
-            if ( m_currentTime >= ( 30 - m_showTime ) ) {
+            if ( m_currentTime >= ( PlayInfo.previewTime - m_showTime ) ) {
                 return;
             }
         }
@@ -817,8 +817,7 @@ public class UINoteManager : MonoBehaviour
 
     public bool AddBombNote()
     {
-        NoteKeyType randKey = (NoteKeyType)UnityEngine.Random.Range( (int)( NoteKeyType.KEY_1 ), (int)( NoteKeyType.KEY_6 + 1 ) );//Convert to NoteKeyType.KEY_1~6
-        NoteKeyType key = randKey;
+        NoteKeyType key = (NoteKeyType)UnityEngine.Random.Range( (int)( NoteKeyType.KEY_1 ), (int)( NoteKeyType.KEY_6 + 1 ) );//Convert to NoteKeyType.KEY_1~6
         float currentTime = this.currentTime + m_showTime;
         float lockTimeMin = m_noteTrack.timePerGrid * 1.1f;
         float lockTimeMax = m_noteTrack.timePerGrid * 3;
@@ -1127,7 +1126,7 @@ public class UINoteManager : MonoBehaviour
             noteObject = BombNotePrefab;
             break;
         }
-        GameObject newNote = (GameObject)Instantiate( noteObject );
+        GameObject newNote = Instantiate( noteObject );
         Transform noteTransform = newNote.transform;
         noteTransform.parent = m_rootTransform;
         noteTransform.localScale = Vector3.one;

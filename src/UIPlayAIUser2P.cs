@@ -203,9 +203,9 @@ public class UIPlayAIUser2P : MonoBehaviour
             m_user.result.combo = m_combo;
         }
 
-        if ((int)m_score > 300000)
+        if ((int)m_score > ScoreRate.MAX_SCORE)
         {
-            m_score = (SecurityDouble)300000d;
+            m_score = (SecurityDouble)ScoreRate.MAX_SCORE;
         }
 
         scoreEffect.value = m_score.ToInt();

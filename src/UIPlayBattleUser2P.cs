@@ -129,8 +129,8 @@ public class UIPlayBattleUser2P : MonoBehaviour
 			if(m_score <= m_realScore + m_addScore)
 			{
 				m_score = m_realScore + m_addScore;
-				if(m_score > 300000.0)
-					m_score = 300000.0;
+				if(m_score > ScoreRate.MAX_SCORE)
+					m_score = ScoreRate.MAX_SCORE;
 				scoreEffect.value = (int)(m_score + 0.5);
 			}
 		}

@@ -28,7 +28,7 @@ public class UIPlayPreviewTime : MonoBehaviour {
     {
         if (noteMgr.isPlaying)
         {
-            timeCount.value = (int)(30 - noteMgr.currentTime);
+            timeCount.value = (int)(PriveRen.PlayInfo.previewTime - noteMgr.currentTime);
         }
     }
 

@@ -154,7 +154,7 @@ public class UIPlayRankerUser : MonoBehaviour, System.IComparable<UIPlayRankerUs
     void OnPlay()
     {
         m_realScore = 0f;
-        m_totalScore = 300000f;
+        m_totalScore = ScoreRate.MAX_SCORE;
         m_combo = 0;
         userScore.value = 0;
         missTweener.gameObject.SetActive(false);
@@ -235,9 +235,9 @@ public class UIPlayRankerUser : MonoBehaviour, System.IComparable<UIPlayRankerUs
     void OnExtraScore(int score)
     {
         m_realScore += score;
-        if(m_realScore > 300000f)
+        if(m_realScore > ScoreRate.MAX_SCORE)
         {
-            m_realScore = 300000f;
+            m_realScore = ScoreRate.MAX_SCORE;
         }
         userScore.value = (int)(m_realScore + 0.5);
         if (m_realScore > m_topRanker.m_realScore)

@@ -34,12 +34,12 @@ public class UIPlayTool : MonoBehaviour {
         get { return (visGlow.value * 3.0f + 1.0f); }
     }
     private int blurValue {
-        set { visBlur.value = (float)(value/6.0f); }
+        set { visBlur.value = value/6.0f; }
         get { return (int)(visBlur.value * 6.0f + 0.5f); }
     }
     private float brightnessValue {
-        set { visBrightness.value = (float)((value-0.2f)/0.8f); }
-        get { return (float)(visBrightness.value * 0.8f + 0.2f); }
+        set { visBrightness.value = (value-0.2f)/0.8f; }
+        get { return visBrightness.value * 0.8f + 0.2f; }
     }
 
     // Use this for initialization

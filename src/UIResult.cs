@@ -46,7 +46,7 @@ public class UIResult : MonoBehaviour {
 				if (FestivalManager.IsMissionEnabled(QuestType.AllCombo)) {
 					// The result opens from this callback whether or not the request failed. The
 					// return below keeps it from opening a second time.
-					GameNet.Request<NetAddFestivalQuest> ("addFestivalQuest", new NetAddFestivalQuest.Param{ mission = 3 }, (int error, NetAddFestivalQuest data) => {
+					GameNet.Request<NetAddFestivalQuest> ("addFestivalQuest", new NetAddFestivalQuest.Param{ mission = (int)QuestType.AllCombo }, (int error, NetAddFestivalQuest data) => {
 						if(error == 0) {
 							FestivalManager.SetMission(data.quest.day, data.quest.missions);
 						}

@@ -192,15 +192,15 @@ public class UIResultBattleComplete : MonoBehaviour
 
         if (PlayInfo.playUser.battleResult.score == PlayInfo.matchUser.battleResult.score)
         {
-            m_resultStatus = 1;
+            m_resultStatus = (int)WinnerType.Draw;
         }
         else if (PlayInfo.playUser.battleResult.score > PlayInfo.matchUser.battleResult.score)
         {
-            m_resultStatus = 2;
+            m_resultStatus = (int)WinnerType.WinnerUser;
         }
         else
         {
-            m_resultStatus = 0;
+            m_resultStatus = (int)WinnerType.WinnerMatch;
         }
 
         if (PlayInfo.isChallenge == true)
@@ -250,7 +250,7 @@ public class UIResultBattleComplete : MonoBehaviour
         if (FestivalManager.IsMissionEnabled(QuestType.Challenge) == true)
         {
             NetAddFestivalQuest.Param param = new NetAddFestivalQuest.Param();
-            param.mission = 4;
+            param.mission = (int)QuestType.Challenge;
 
             GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param, (error, data) =>
             {
@@ -287,12 +287,12 @@ public class UIResultBattleComplete : MonoBehaviour
             {
                 PlayInfo.bEnterGame = false;
                 m_saveData = data;
-                if (status == 2)
+                if (status == (int)WinnerType.WinnerUser)
                 {
                     if (FestivalManager.IsMissionEnabled(QuestType.BattleWin) == true)
                     {
                         NetAddFestivalQuest.Param param2 = new NetAddFestivalQuest.Param();
-                        param2.mission = 2;
+                        param2.mission = (int)QuestType.BattleWin;
 
                         GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param2, (error2, data2) =>
                         {
@@ -404,15 +404,15 @@ public class UIResultBattleComplete : MonoBehaviour
 
         switch (m_resultStatus)
         {
-            case 2:
+            case (int)WinnerType.WinnerUser:
                 user1P.winObject.SetActive(true);
                 user2P.loseObject.SetActive(true);
                 break;
-            case 0:
+            case (int)WinnerType.WinnerMatch:
                 user1P.loseObject.SetActive(true);
                 user2P.winObject.SetActive(true);
                 break;
-            case 1:
+            case (int)WinnerType.Draw:
                 user1P.drawObject.SetActive(true);
                 user2P.drawObject.SetActive(true);
                 break;
@@ -434,13 +434,13 @@ public class UIResultBattleComplete : MonoBehaviour
         }
         switch (m_resultStatus)
         {
-            case 2:
+            case (int)WinnerType.WinnerUser:
                 battleResult.OpenWin(m_prePoint, m_gainGold, m_saveData);
                 break;
-            case 0:
+            case (int)WinnerType.WinnerMatch:
                 battleResult.OpenLose(m_prePoint, m_saveData);
                 break;
-            case 1:
+            case (int)WinnerType.Draw:
                 battleResult.OpenDraw(m_prePoint, m_gainGold, m_saveData);
                 break;
         }

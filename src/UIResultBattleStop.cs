@@ -160,7 +160,7 @@ public class UIResultBattleStop : MonoBehaviour
         if (PriveRen.FestivalManager.IsMissionEnabled(PriveRen.QuestType.Challenge))
         {
             NetAddFestivalQuest.Param param = new NetAddFestivalQuest.Param();
-            param.mission = 4;
+            param.mission = (int)PriveRen.QuestType.Challenge;
             GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param, (error, data) =>
             {
                 if (error == 0)
@@ -199,7 +199,7 @@ public class UIResultBattleStop : MonoBehaviour
                 if (status == (int)PriveRen.WinnerType.WinnerUser && PriveRen.FestivalManager.IsMissionEnabled(PriveRen.QuestType.BattleWin))
                 {
                     NetAddFestivalQuest.Param param2 = new NetAddFestivalQuest.Param();
-                    param2.mission = 2;
+                    param2.mission = (int)PriveRen.QuestType.BattleWin;
                     GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param2, (error2, data2) =>
                     {
                         if (error2 == 0)

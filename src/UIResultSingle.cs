@@ -539,7 +539,7 @@ public class UIResultSingle : MonoBehaviour
             if( score.Rank >= MusicRank.RANK_S && FestivalManager.IsMissionEnabled(QuestType.SingleRankS) )
             {
                 NetAddFestivalQuest.Param param = new NetAddFestivalQuest.Param();
-                param.mission = 1;
+                param.mission = (int)QuestType.SingleRankS;
 
                 GameNet.Request<NetAddFestivalQuest>("addFestivalQuest", param, (int error2, NetAddFestivalQuest data2)=>
                 {
