@@ -312,10 +312,10 @@ public abstract class UINote : MonoBehaviour
 
     protected void AddExtraScore(double score, int combo)
     {
-        int combo2 = s_noteMgr.playScore.AddNoteScore(score, combo);
+        int addedScore = s_noteMgr.playScore.AddNoteScore(score, combo);
         if (PlayInfo.recordData != null && combo > 0)
         {
-            PlayInfo.recordData.AddExtraScore(currentTime, combo2);
+            PlayInfo.recordData.AddExtraScore(currentTime, addedScore);
         }
     }
 

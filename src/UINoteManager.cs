@@ -818,7 +818,7 @@ public class UINoteManager : MonoBehaviour
     public bool AddBombNote()
     {
         NoteKeyType key = (NoteKeyType)UnityEngine.Random.Range( (int)( NoteKeyType.KEY_1 ), (int)( NoteKeyType.KEY_6 + 1 ) );//Convert to NoteKeyType.KEY_1~6
-        float currentTime = this.currentTime + m_showTime;
+        float playTime = this.currentTime + m_showTime;
         float lockTimeMin = m_noteTrack.timePerGrid * 1.1f;
         float lockTimeMax = m_noteTrack.timePerGrid * 3;
 
@@ -840,11 +840,11 @@ public class UINoteManager : MonoBehaviour
                 } else if ( m_keyNote[j].Count > 0 ) {
                     UINote note = m_keyNote[j][m_keyNote[j].Count - 1];
                     if ( note.noteType == NoteType.SHORT ) {
-                        if ( currentTime - note.note.playTime < lockTimeMin ) {
+                        if ( playTime - note.note.playTime < lockTimeMin ) {
                             isOverlapped = true;
                         }
                     } else if ( note.noteType == NoteType.LONG ) {
-                        if ( currentTime - note.note.longTime < lockTimeMin ) {
+                        if ( playTime - note.note.longTime < lockTimeMin ) {
                             isOverlapped = true;
                         }
                     } else if ( note.noteType == NoteType.LINK ) {
@@ -858,7 +858,7 @@ public class UINoteManager : MonoBehaviour
             if ( !isOverlapped ) {
                 for ( int j = m_iShowNote ; j < m_noteTrack.noteList.Count ; j++ ) {
                     INote note = m_noteTrack.noteList[j];
-                    if ( note.playTime - currentTime >= lockTimeMax ) {
+                    if ( note.playTime - playTime >= lockTimeMax ) {
                         break;
                     }
 
@@ -866,7 +866,7 @@ public class UINoteManager : MonoBehaviour
                         isOverlapped = true;
                         break;
                     }
-                    if ( Mathf.Abs( note.playTime - currentTime ) <= lockTimeMin ) {
+                    if ( Mathf.Abs( note.playTime - playTime ) <= lockTimeMin ) {
                         if ( key <= NoteKeyType.KEY_3 ) {
                             if ( note.key <= NoteKeyType.KEY_3 ) {
                                 isOverlapped = true;
@@ -883,7 +883,7 @@ public class UINoteManager : MonoBehaviour
 
                 if ( !isOverlapped ) {
                     UINote note = m_notePool.GetNote( NoteType.BOMB );
-                    note.PlayBomb( key, currentTime );
+                    note.PlayBomb( key, playTime );
                     return true;
                 }
             }

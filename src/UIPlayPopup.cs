@@ -284,10 +284,10 @@ public class UIPlayPopup : MonoBehaviour, IPopupManager
 
 	UIStoneInfo GetStoneInfo(Stone stone)
 	{
-		int num = 3;
-		if(Localization.language == "Russian") num = 1;
+		int maxCount = 3;
+		if(Localization.language == "Russian") maxCount = 1;
 
-		if(stone.secondary != null && stone.secondary.Count >= num)
+		if(stone.secondary != null && stone.secondary.Count >= maxCount)
 		{
 			if(m_stoneInfo2 == null)
 				m_stoneInfo2 = OpenPanel<UIStoneInfo>(stoneInfoPrefab2);

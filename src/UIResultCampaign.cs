@@ -140,15 +140,15 @@ public class UIResultCampaign : MonoBehaviour
 	{
 		for (int iCurrentLevel = PriveRen.Me.campaign.currentLevel; iCurrentLevel >= 1; iCurrentLevel--)
 		{
-			var laList = PriveRen.GameApp.campaignTable.GetLevelMusics(iCurrentLevel);
-			for (int i = 0; i < laList.Count; ++i)
+			var levelMusics = PriveRen.GameApp.campaignTable.GetLevelMusics(iCurrentLevel);
+			for (int i = 0; i < levelMusics.Count; ++i)
 			{
-				if (laList[i].music.id == PriveRen.PlayInfo.curMusic.musicid && laList[i].note.noteid == PriveRen.PlayInfo.curMusic.noteid)
+				if (levelMusics[i].music.id == PriveRen.PlayInfo.curMusic.musicid && levelMusics[i].note.noteid == PriveRen.PlayInfo.curMusic.noteid)
 					continue;
 
-				if (PriveRen.Me.campaign.Contains(laList[i].music.id, laList[i].note.level) == false)
+				if (PriveRen.Me.campaign.Contains(levelMusics[i].music.id, levelMusics[i].note.level) == false)
 				{
-					return new NextMusic{ music = laList[i].music, note = laList[i].note };
+					return new NextMusic{ music = levelMusics[i].music, note = levelMusics[i].note };
 				}
 			}
 		}

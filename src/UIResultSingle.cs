@@ -376,10 +376,10 @@ public class UIResultSingle : MonoBehaviour
         }
 
         // A top score of zero is treated as no score and shown as none.
-        int topterror = MusicTop3.GetTopScore(PlayInfo.curMusic.musicid, PlayInfo.curMusic.noteid);
-        if( topterror != 0 )
+        int topScore = MusicTop3.GetTopScore(PlayInfo.curMusic.musicid, PlayInfo.curMusic.noteid);
+        if( topScore != 0 )
         {
-            scoreInfo.topScore.value = topterror;
+            scoreInfo.topScore.value = topScore;
         }
         else
         {

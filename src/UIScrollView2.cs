@@ -308,12 +308,12 @@ public class UIScrollView2 : UIScrollView
 	{
 		// Offset needed to bring the template bounds back inside the clip area; below 0.001
 		// nothing moves and the result is false.
-		Vector3 vector = mPanel.CalculateConstrainOffset(bounds.min, bounds.max);
-		if (vector.magnitude > 0.001f)
+		Vector3 constraint = mPanel.CalculateConstrainOffset(bounds.min, bounds.max);
+		if (constraint.magnitude > 0.001f)
 		{
 			if (!instant && dragEffect == DragEffect.MomentumAndSpring)
 			{
-				Vector3 pos = mTrans.localPosition + vector;
+				Vector3 pos = mTrans.localPosition + constraint;
 				pos.x = Mathf.Round(pos.x);
 				pos.y = Mathf.Round(pos.y);
 				// Springs to a pixel-rounded target and resyncs the window when the spring ends;
@@ -323,7 +323,7 @@ public class UIScrollView2 : UIScrollView
 			}
 			else
 			{
-				MoveRelative(vector);
+				MoveRelative(constraint);
 				mMomentum = Vector3.zero;
 				mScroll = 0f;
 			}
@@ -604,7 +604,7 @@ public class UIScrollView2 : UIScrollView
 				var vMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 				var vMax = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 				Matrix4x4 toLocal = mTrans.worldToLocalMatrix;
-				bool reallyYes = false;
+				bool found = false;
 
 				for (int i = 0; i < widgetsA.Length; i++)
 				{
@@ -619,7 +619,7 @@ public class UIScrollView2 : UIScrollView
 						vMax = Vector3.Max(v, vMax);
 						vMin = Vector3.Min(v, vMin);
 					}
-					reallyYes = true;
+					found = true;
 				}
 
 				for (int i = 0; i < widgetsB.Length; i++)
@@ -634,10 +634,10 @@ public class UIScrollView2 : UIScrollView
 						vMax = Vector3.Max(v, vMax);
 						vMin = Vector3.Min(v, vMin);
 					}
-					reallyYes = true;
+					found = true;
 				}
 
-				if (reallyYes)
+				if (found)
 				{
 					var bound = new Bounds(vMin, Vector3.zero);
 					bound.Encapsulate(vMax);

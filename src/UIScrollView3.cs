@@ -257,12 +257,12 @@ public class UIScrollView3 : UIScrollView
 	{
 		// Offset that brings the template bounds back inside the clip; below 0.001 the result is
 		// false.
-		Vector3 vector = mPanel.CalculateConstrainOffset(bounds.min, bounds.max);
-		if (vector.magnitude > 0.001f)
+		Vector3 constraint = mPanel.CalculateConstrainOffset(bounds.min, bounds.max);
+		if (constraint.magnitude > 0.001f)
 		{
 			if (!instant && dragEffect == DragEffect.MomentumAndSpring)
 			{
-				Vector3 pos = mTrans.localPosition + vector;
+				Vector3 pos = mTrans.localPosition + constraint;
 				pos.x = Mathf.Round(pos.x);
 				pos.y = Mathf.Round(pos.y);
 				// Springs to a pixel-rounded target and resyncs when done; the instant path moves
@@ -272,7 +272,7 @@ public class UIScrollView3 : UIScrollView
 			}
 			else
 			{
-				MoveRelative(vector);
+				MoveRelative(constraint);
 				mMomentum = Vector3.zero;
 				mScroll = 0f;
 			}
@@ -624,7 +624,7 @@ public class UIScrollView3 : UIScrollView
 				var vMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 				var vMax = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 				Matrix4x4 toLocal = mTrans.worldToLocalMatrix;
-				bool reallyYes = false;
+				bool found = false;
 
 				for (int i = 0; i < widgetsA.Length; i++)
 				{
@@ -639,7 +639,7 @@ public class UIScrollView3 : UIScrollView
 						vMax = Vector3.Max(v, vMax);
 						vMin = Vector3.Min(v, vMin);
 					}
-					reallyYes = true;
+					found = true;
 				}
 
 				for (int i = 0; i < widgetsB.Length; i++)
@@ -654,10 +654,10 @@ public class UIScrollView3 : UIScrollView
 						vMax = Vector3.Max(v, vMax);
 						vMin = Vector3.Min(v, vMin);
 					}
-					reallyYes = true;
+					found = true;
 				}
 
-				if (reallyYes)
+				if (found)
 				{
 					var bound = new Bounds(vMin, Vector3.zero);
 					bound.Encapsulate(vMax);

@@ -254,8 +254,8 @@ public class UISettingRedeem : UIPopupPanel
         if (reward.crystal > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenCrystal(reward.crystal, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenCrystal(reward.crystal, delegate()
             {
                 reward.crystal = 0;
                 Destroy(openObj);
@@ -265,8 +265,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.gold > 0 )
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenGold(reward.gold, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenGold(reward.gold, delegate()
             {
                 reward.gold = 0;
                 Destroy(openObj);
@@ -276,8 +276,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.refine > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenRefine(reward.refine, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenRefine(reward.refine, delegate()
             {
                 reward.refine = 0;
                 Destroy(openObj);
@@ -287,8 +287,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.diamond > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenDiamond(reward.diamond, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenDiamond(reward.diamond, delegate()
             {
                 reward.diamond = 0;
                 Destroy(openObj);
@@ -298,8 +298,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.easyCoupon > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenCoupon(MusicMode.EASY, reward.easyCoupon, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenCoupon(MusicMode.EASY, reward.easyCoupon, delegate()
             {
                 reward.easyCoupon = 0;
                 Destroy(openObj);
@@ -309,8 +309,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.normalCoupon > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenCoupon(MusicMode.NORMAL, reward.normalCoupon, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenCoupon(MusicMode.NORMAL, reward.normalCoupon, delegate()
             {
                 reward.normalCoupon = 0;
                 Destroy(openObj);
@@ -320,8 +320,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.hardCoupon > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenCoupon(MusicMode.HARD, reward.hardCoupon, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenCoupon(MusicMode.HARD, reward.hardCoupon, delegate()
             {
                 reward.hardCoupon = 0;
                 Destroy(openObj);
@@ -331,8 +331,8 @@ public class UISettingRedeem : UIPopupPanel
         else if (reward.extremeCoupon > 0)
         {
             var openObj = NGUITools.AddChild(this.gameObject, openRewardPrefab);
-            var kaiseki = openObj.GetComponent<UIOpenReward>();
-            kaiseki.OpenCoupon(MusicMode.EXTREME, reward.extremeCoupon, delegate()
+            var rewardPopup = openObj.GetComponent<UIOpenReward>();
+            rewardPopup.OpenCoupon(MusicMode.EXTREME, reward.extremeCoupon, delegate()
             {
                 reward.extremeCoupon = 0;
                 Destroy(openObj);
