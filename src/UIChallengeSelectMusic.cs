@@ -38,10 +38,10 @@ public class UIChallengeSelectMusic : UIPopupPanel
         //  toggle을 이벤트 발생없이 켠다.
         for (int i = 0; i < toggleMode.Length; i++)
         {
-            bool bInfo = toggleMode[i].instantTween;
+            bool savedInstantTween = toggleMode[i].instantTween;
             toggleMode[i].instantTween = true;
             toggleMode[i].Set(false, false);
-            toggleMode[i].instantTween = bInfo;
+            toggleMode[i].instantTween = savedInstantTween;
         }
 
         SetToggle(MusicMode.EASY);

@@ -82,7 +82,7 @@ public class UILinkTail : UINote
 		m_moveTo = PriveRen.NoteKeyTypeExtensions.ToPosition(linkData.key);
 		m_tailMoveTo = PriveRen.NoteKeyTypeExtensions.ToPosition(linkData.nextLink.key);
 
-		m_offestPos = 2.0f / linkData.GetLinkTime();
+		m_guideScrollSpeed = 2.0f / linkData.GetLinkTime();
 		
 		//
 		// 가이드 라인 세팅
@@ -160,7 +160,7 @@ public class UILinkTail : UINote
 				else
 				{
 					var offset = m_guideMat.mainTextureOffset;
-					offset.x -= Time.deltaTime * m_offestPos;
+					offset.x -= Time.deltaTime * m_guideScrollSpeed;
 					m_guideMat.mainTextureOffset = offset;
 				}
 			}
@@ -190,7 +190,7 @@ public class UILinkTail : UINote
 					}
 
 					var guideOffset = m_guideMat.mainTextureOffset;
-					guideOffset.x -= Time.deltaTime * m_offestPos;
+					guideOffset.x -= Time.deltaTime * m_guideScrollSpeed;
 					m_guideMat.mainTextureOffset = guideOffset;
 				}
 				else
@@ -212,7 +212,7 @@ public class UILinkTail : UINote
 				if (UINote.currentTime < nextTime)
 				{
 					var offset = m_guideMat.mainTextureOffset;
-					offset.x -= Time.deltaTime * m_offestPos;
+					offset.x -= Time.deltaTime * m_guideScrollSpeed;
 					m_guideMat.mainTextureOffset = offset;
 
 					linkLine.SetPosition(0, m_linkNote.notePress.localPosition);
@@ -381,7 +381,7 @@ public class UILinkTail : UINote
 	private PriveRen.NoteLink m_linkData;
 	private Vector3 m_moveTo;
 	private Vector3 m_tailMoveTo;
-	private float m_offestPos;
+	private float m_guideScrollSpeed;
 
 	private Material m_guideMat;
 }

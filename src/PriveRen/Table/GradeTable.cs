@@ -167,20 +167,20 @@ namespace PriveRen.Table
 			
 			while(list!=null)
 			{
-				GradeData note = new GradeData(list.buffer);
+				GradeData row = new GradeData(list.buffer);
 				if(last != null)
-					last.next = note.point;
-				last = note;
+					last.next = row.point;
+				last = row;
 			
-				if(note.grade<1 || note.grade>MaxGrade)
+				if(row.grade<1 || row.grade>MaxGrade)
 				{	//報錯 處理grade超出了 MaxGrade
 					throw new Exception("GradeTable save error : invalid grade");
-				}else if(note.level<1 || note.level>MaxLevel)
+				}else if(row.level<1 || row.level>MaxLevel)
 				{	//報錯 處理level超出了 MaxLevel
 					throw new Exception("GradeTable save error : invalid level");
 				}
 
-				data.Add(note);	
+				data.Add(row);	
 				list = byteReader.ReadCSV();
 			}
 			//4.6  排序   點數比較 

@@ -31,7 +31,7 @@ namespace PriveRen.Replay.Data
 		/// <summary>
 		/// 글로우를 넉넉하게 잡아 준다.
 		/// </summary>
-		private const int GlowSize = 128;
+		private const int GrowSize = 128;
 
 		/// <summary>
 		/// 이벤트 데이터는 시간 순으로 정렬되어 있다.
@@ -62,7 +62,7 @@ namespace PriveRen.Replay.Data
 			m_size = 0;
 			m_count = 0;
 
-			int capacity = maxCombo + GlowSize;
+			int capacity = maxCombo + GrowSize;
 			m_buffer = new ActionData[capacity];
 		}
 
@@ -217,7 +217,7 @@ namespace PriveRen.Replay.Data
 
 		private void AllocateMore()
 		{
-			int newSize = m_buffer.Length + GlowSize;
+			int newSize = m_buffer.Length + GrowSize;
 			ActionData[] newBuffer = new ActionData[newSize];
 			if (m_size > 0)
 			{

@@ -12,7 +12,7 @@ namespace PriveRen.Replay.Data
 {
 	class SaveNotes : IReplayNote
 	{
-		const int GlowSize = 32;
+		const int GrowSize = 32;
 
 		NoteData[] m_buffer;
 		int m_head;
@@ -113,9 +113,9 @@ namespace PriveRen.Replay.Data
 		{
 			if(index >= m_buffer.Length)
 			{
-				// Growing GlowSize past the index saves a reallocation for the notes that follow;
+				// Growing GrowSize past the index saves a reallocation for the notes that follow;
 				// entries between the old end and the index stay zeroed.
-				AllocateMore(index + GlowSize);
+				AllocateMore(index + GrowSize);
 			}
 
 			m_buffer[index].touchTime = touchTime;
