@@ -83,7 +83,7 @@ public class UIBombNote : UINote
 
         float showTimeRatio = UINote.showTime / SpeedMode.SPEED_05.ToFloat();
         m_bombChangeTime = m_playTime - UINote.showTime * Mathf.Lerp(0.8f, 0.3f, showTimeRatio);
-        m_bombBlendTime = Mathf.Min(m_bombChangeTime, m_bombChangeTime - 0.2f);
+        m_bombBlendTime = m_bombChangeTime - 0.2f;
 
         gameObject.SetActive(true);
     }

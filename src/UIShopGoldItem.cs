@@ -20,6 +20,7 @@ public class UIShopGoldItem : MonoBehaviour
         private Status status;
         private DateTime endTime_;
         private int lastSec;
+        private int lastDays;
 
         public bool enabled
         {
@@ -58,16 +59,15 @@ public class UIShopGoldItem : MonoBehaviour
                 if (status != Status.OneDay)
                 {
                     status = Status.OneDay;
-                    lastSec = -1;
                     labelTime.text = "1 Day";
                 }
             }
             else
             {
-                if (status != Status.OverDays || ts.Days != lastSec)
+                if (status != Status.OverDays || ts.Days != lastDays)
                 {
                     status = Status.OverDays;
-                    lastSec = ts.Days;
+                    lastDays = ts.Days;
                     labelTime.text = string.Format("{0} Days", ts.Days);
                 }
             }

@@ -163,14 +163,9 @@ namespace PriveRen.Table
 			//4.4 把 csv 內容抽出
 			list = byteReader.ReadCSV();
 			//4.5 把 csv 內容存到 data 
-			GradeData last = null;
-			
 			while(list!=null)
 			{
 				GradeData row = new GradeData(list.buffer);
-				if(last != null)
-					last.next = row.point;
-				last = row;
 			
 				if(row.grade<1 || row.grade>MaxGrade)
 				{	//報錯 處理grade超出了 MaxGrade

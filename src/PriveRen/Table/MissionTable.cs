@@ -89,14 +89,19 @@ namespace PriveRen.Table
 				csv = bytes.ReadCSV();
 			}
 
+			SortByStage(m_data);
+			return true;
+		}
+
+		static void SortByStage(List<Chapter> chapters)
+		{
 			// 배열순서가 lvl 순서로 되어 있지 않아서 정렬한다.
-			for(int i=0;i<m_data.Count;i++)
+			for(int i=0;i<chapters.Count;i++)
 			{
-				m_data[i].missions.Sort((Mission m1, Mission m2) => {
+				chapters[i].missions.Sort((Mission m1, Mission m2) => {
 					return m1.stageID.CompareTo(m2.stageID);
 				});
 			}
-			return true;
 		}
 
 		public static void Save(string savePath, TextAsset textAsset)
@@ -115,13 +120,7 @@ namespace PriveRen.Table
 				list = byteReader.ReadCSV();	
 			}
 
-			// 배열순서가 lvl 순서로 되어 있지 않아서 정렬한다.
-			for(int i=0;i<data.Count;i++)
-			{
-				data[i].missions.Sort((Mission m1, Mission m2) => {
-					return m1.stageID.CompareTo(m2.stageID);
-				});
-			}
+			SortByStage(data);
 	
 			using (MemoryStream memoryStream = new MemoryStream())      
 			{	
