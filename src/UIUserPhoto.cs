@@ -38,9 +38,10 @@ public class UIUserPhoto : MonoBehaviour
         get { return m_image; }
     }
 
+    // Loaded, or nothing to load: a symbol, an npc sprite or a failed download
     public bool isComplete
     {
-        get { return m_status == Status.Complete;  }
+        get { return m_status == Status.Complete || m_status == Status.None;  }
     }
 
     private Status      m_status;

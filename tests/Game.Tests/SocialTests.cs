@@ -335,6 +335,13 @@ public class SocialTests : IDisposable
 		TestGame.StepUntil(() => false, 0.5f);
 		TestGame.Do("call UIUserEditProfile.OnButtonPhoto");
 		TestGame.StepUntil(() => false, 0.5f);	// its items come after the open tween
+		// a Google Play bind with no avatar shows the symbol, not a wait that never ends
+		SignInAs(Unique("gp"), null);
+		TestGame.Do("call UIUserSelectPhotoItem#2.OnButtonConnect", "call UIMessageBox.OnButtonOK");
+		SignInAs(null, null);
+		var googlePlay = UnityEngine.Object.FindObjectsOfType<UIUserSelectPhotoItem>().Single(item => item.linkCode == LinkCode.GP);
+		Assert.True(TestGame.StepUntil(() => Me.links.isBindLink(LinkCode.GP) && googlePlay.photoObject.activeSelf, 5));
+		Assert.True(TestGame.StepUntil(() => !googlePlay.waitObject.activeSelf, 1));
 		TestGame.Do("call UIUserChangePhoto.OnButtonColor3", "call UIUserChangePhoto.OnButtonClose");
 		Assert.True(TestGame.StepUntil(() => Me.image == "color3", 5));
 
