@@ -147,8 +147,8 @@ public class UIChatNotice : MonoBehaviour
             else if( data.ranking == 2 ) ranking= "3rd";
             else 
             {
-                ranking= (data.ranking+1).ToString(); 
                 var place = data.ranking + 1;
+                ranking= place.ToString(); 
                 if (place % 100 >= 11 && place % 100 <= 13) ranking += "th";
                 else if (place % 10 == 1) ranking += "st";
                 else if (place % 10 == 2) ranking += "nd";
